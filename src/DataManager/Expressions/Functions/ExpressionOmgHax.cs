@@ -1,0 +1,752 @@
+namespace Keysight.BenchVue.DataManager.Expressions.Functions
+{
+    using Keysight.BenchVue.DataManagerShared;
+
+    using System;
+    using System.Linq;
+    using System.Reflection;
+
+    [Obfuscation(ApplyToMembers=false, Exclude = true)]
+    internal class getDataBeforeAndAfterAlarm : Function
+    {
+        /// <summary>
+        /// alarm data, trace and Count are required; the starting value and alarm value are
+        /// optional.
+        /// </summary>
+        protected override int LeastNumParameters { get => 3; }
+
+        protected override int MostNumParameters { get => 5; }
+
+        /// <summary>
+        /// alarm windows, Nth samples and running maxima all depend on the whole input, so every
+        /// result is recomputed in full.
+        /// </summary>
+        public override bool CanCalculateIncrementally { get => false; }
+
+        protected override Atomic Evaluate(IBVDataItemReadOnly[] p, IBVDataItemReadOnly[] indep)
+        {
+            // get the parameters
+            IBVDataItemReadOnly alarmDependentData = p[0];
+            IBVDataItemReadOnly trace = p[1];
+            // indep[0] belongs to the alarm data and indep[1] to the trace. The trace's
+            // independent data is what gets trimmed.
+            IBVDataItemReadOnly independentData = indep[0];
+            IBVDataItemReadOnly independentTrace = indep[1];
+            long startIndexOfWindow = 0;
+            // alarmValue only matters when haveAlarmValue is set; otherwise an alarm is any
+            // non-zero sample.
+            long alarmValue = 1;
+
+            // the two variables that user inputs
+            long addToIndex = 0;
+            bool haveStartingTarget = false;
+            bool haveAlarmValue = false;
+
+            // first I must verify type since it can be different for each alarm function. Key words any data types not a BVData type is not supported so do not
+            // have to check for something that has the wrong type being passed in
+            if (alarmDependentData.NumElements == 0 || trace.NumElements == 0 || trace.NumElements != alarmDependentData.NumElements)
+            {
+                // one mask index addresses both the alarm data and the trace, so they must be
+                // non-empty and of equal length.
+                throw new InvalidExpressionException(
+                    DataManagerShared.DataManagerException.ErrorNumberEnum.ARRAY_TYPE_ERROR, "In the function, the data points for Trace and Alarm are different");
+            }
+
+            // verufy the count
+            if (p.Count() > 2)
+            {
+                if (p[2].NumElements > 1)
+                {
+                    throw new InvalidExpressionException(
+                        DataManagerShared.DataManagerException.ErrorNumberEnum.ARRAY_TYPE_ERROR, "In the function, Count cannot be an array");
+                }
+                if (!(p[2].TypeOfOneElement == typeof(int) || p[2].TypeOfOneElement == typeof(long)))
+                {
+                    throw new InvalidExpressionException(
+                        DataManagerShared.DataManagerException.ErrorNumberEnum.ARRAY_TYPE_ERROR, "In the function, Count can only be an int or a long");
+                }
+
+                // Count is the number of extra samples kept on each side of an alarm run. Three
+                // parameters are always required, so Count is always set and is at least 1.
+                if (p[2].GetItemAsLong(0) <= 0)
+                {
+                    throw new InvalidExpressionException(
+                        DataManagerShared.DataManagerException.ErrorNumberEnum.ARRAY_TYPE_ERROR, "In the function, Count cannot be less then or equal to 0 ");
+                }
+
+                addToIndex = p[2].GetItemAsLong(0);
+            }
+
+            // verufy the startingValue
+            if (p.Count() > 3)
+            {
+                haveStartingTarget = true;
+                if (p[3].NumElements > 1)
+                {
+                    throw new InvalidExpressionException(
+                        DataManagerShared.DataManagerException.ErrorNumberEnum.ARRAY_TYPE_ERROR, "In the function, starting Value cannot be an array");
+                }
+            }
+
+            // verify the alarm value
+            if (p.Count() > 4)
+            {
+                if (p[4].NumElements > 1)
+                {
+                    throw new InvalidExpressionException(
+                        DataManagerShared.DataManagerException.ErrorNumberEnum.ARRAY_TYPE_ERROR, "In the function,  Alarm value cannot be an array");
+                }
+
+                alarmValue = p[3].GetItemAsLong(0);
+                haveAlarmValue = true;
+            }
+
+            // validity check for the independent data
+            if (independentData.NumElements == 0 || independentTrace.NumElements == 0 || independentTrace.NumElements != independentData.NumElements)
+            {
+                // the independent data of alarm and trace is trimmed with the same mask, so it has
+                // the same length rule.
+                throw new InvalidExpressionException(
+                    DataManagerShared.DataManagerException.ErrorNumberEnum.ARRAY_TYPE_ERROR,
+                    "In the function, the independent data has a different number of points for Trace and Alarm or have no points.");
+            }
+
+            // if there is a startingTarget the use it
+            if (haveStartingTarget)
+            {
+                // now I should be good to go so find the closest element in the independent data to the starting target
+                if (p[4].TypeOfOneElement == typeof(int) || p[4].TypeOfOneElement == typeof(long))
+                {
+                    // -1 if couldn't find
+                    startIndexOfWindow = binarySearchForClosestIndexLong(p[4], independentData);
+                }
+                else if (p[4].TypeOfOneElement == typeof(double) || p[4].TypeOfOneElement == typeof(float))
+                {
+                    // -1 if couldn't find
+                    startIndexOfWindow = binarySearchForClosestIndexDouble(p[4], independentData);
+                }
+                else
+                {
+                    throw new InvalidExpressionException(
+                        DataManagerShared.DataManagerException.ErrorNumberEnum.ARRAY_TYPE_ERROR, "In the function, starting Value can only be an int or a long or a double");
+                }
+
+                // error if it can't find the startingTarget
+                if (startIndexOfWindow == -1)
+                {
+                    // -1 from either search means the starting value could not be matched in the
+                    // independent data, and that is treated as an error.
+                    throw new InvalidExpressionException(
+                        DataManagerShared.DataManagerException.ErrorNumberEnum.ARRAY_TYPE_ERROR, "In the function, starting Value not found in Independent Data");
+                }
+            }
+
+            // start process. I'm making it a bool array because this how Data Manager does its mask array. And it uses trim with a mask array to then we do not have
+            // to do any type of error checking. It also does not need to find intersection in independent data since it is already filtered using the alarm condition set.
+            using (ISpoolableDataArray<bool> mask = SpoolableArrayFactory<bool>.CreateWithCapacity(trace.NumElements))
+            {
+                // bad data is defined as 0 so bad data is the opposite. this allows the haveAlarmValue to be added
+                Predicate<long> alarmPredicateTrueIfAlarmValue = (index) => haveAlarmValue ?
+                    alarmDependentData.GetItemAsInt(index) != alarmValue || index == alarmDependentData.NumElements - 1 :
+                    alarmDependentData.GetItemAsInt(index) == 0 || index == alarmDependentData.NumElements - 1;
+
+                // good data is any data that is not 0 or does not equal the alarmValue (if haveAlarmValue)
+                Predicate<long> alarmPredicateTrueIfAlarm = (index) => haveAlarmValue ?
+                    alarmDependentData.GetItemAsInt(index) == alarmValue : alarmDependentData.GetItemAsLong(index) != 0;
+
+                // start at the configured startIndexOfWindow
+                for (long i = startIndexOfWindow; i < alarmDependentData.NumElements; i++)
+                {
+                    // this checks for an alarm if true then we have a start of an alarm window
+                    if (alarmPredicateTrueIfAlarm(i))
+                    {
+                        // this checks for the the end of the alarm window
+                        for (long w = i; w < alarmDependentData.NumElements; w++)
+                        {
+                            // this checks for the the end of the alarm window. if anything besides the alarmValue then its good data or end of alarm window
+                            if (alarmPredicateTrueIfAlarmValue(w))
+                            {
+                                // -1 is there since the function start at the gooddata after alarm. alarmDependentData[x] is the start of alarm. alarmDependentData[x-1] is good data
+                                // -2 been there because it has to be end of alarm then the alarm is the d being checked. so alarmDependentData[z]-1 = alarm, alarmDependentData[z] = more alarm,
+                                // alarmDependentData[z- 1] = good data
+                                //
+                                // for the below checks its < and > since your checking from bad data to the alarm window.
+                                long alarmWindowStart = i - addToIndex < 0 ? 0 : i - addToIndex;
+                                // w is the first index after i where the alarm stops, or the last
+                                // index, so the window runs from Count samples before the alarm
+                                // start to Count samples after the last alarm sample. For example,
+                                // an alarm at indices 5..7 (w = 8) with Count 2 marks 3..9, and
+                                // the end is clamped to the last index.
+                                long alarmWindowEnd = w - 1 + addToIndex
+
+                                    // this check to make sure it doesn't overflow
+                                    > alarmDependentData.NumElements - 1 ? alarmDependentData.NumElements - 1 : w - 1 + addToIndex;
+
+                                // this start filling the boolean mask array
+                                for (long k = alarmWindowStart; k <= alarmWindowEnd; k++)
+                                {
+                                    mask[k] = true;
+                                }
+
+                                // this start looking for the next alarm window from current spot
+                                i = w;
+
+                                // the outer scan resumes at w and its i++ moves past it. w is
+                                // either a non-alarm sample or the last one, so no alarm start is
+                                // skipped.
+                                break;
+                            }
+                        }
+
+                        // this make the function a single shot
+                        if (haveStartingTarget)
+                        {
+                            // with a starting value only the first alarm window at or after the
+                            // start index is kept, and any later alarms are ignored.
+                            break;
+                        }
+                    }
+                }
+
+                // this now trims both the trace and indepTrace
+                return new VariableReference(new Variable(trace.Trim(mask), independentTrace.Trim(mask)));
+            }
+        }
+
+        /// <summary>
+        ///     This returns -1 if the value around can't be found within the dataItem
+        /// </summary>
+        /// <param name="target">
+        ///     4 element array 0 have the startingValue in it
+        /// </param>
+        /// <param name="theData">
+        ///     This is the independentData to searching for an element closest to the target
+        /// </param>
+        /// <returns></returns>
+        internal static long binarySearchForClosestIndexLong(IBVDataItemReadOnly target, IBVDataItemReadOnly theData)
+        {
+            long theTarget = target.GetItemAsLong(0);
+
+            // direction is taken only from the first and last samples, so the halving is only
+            // meaningful when the independent data is monotonic, either rising or falling.
+            long BInd = 0, EInd = theData.NumElements - 1, acrossPoint = theData.GetItemAsLong(BInd), thatPoint = theData.GetItemAsLong(EInd);
+
+            // detect if its going in a different direction
+            bool falsegoing = (acrossPoint > thatPoint) ? true : false;
+            // if true then it means that data is false going and out of range
+            // if falsegoing = true then acrosspoint should be greater than thatpoint a true going one would make it false
+
+            // -1 because its only looking between rage and the target could be outisde of range
+            if (falsegoing ? ((theTarget < thatPoint) ||
+                    (theTarget > acrossPoint)) : ((theTarget < acrossPoint) ||
+                    (theTarget > thatPoint)))
+            {
+                // a target outside the span of the two end samples cannot be bracketed, so -1 is
+                // returned before searching.
+                return -1;
+            }
+
+            while (true)
+            {
+                //starts by looking at BInd
+                if (acrossPoint == theTarget)
+                {
+                    return BInd;
+                }
+
+                // look at EInd
+                if (thatPoint == theTarget)
+                {
+                    return EInd;
+                }
+
+                // this is the size of the array in between the values that ar already looked at (Binda and EInd)
+                long midRange = (EInd - BInd) / 2;
+
+                // if this is true then there is nothing nothing in between two  element array ex: size 2 where BInd == 0 and EInd == 1
+                if (midRange == 0)
+                {
+                    // the loop stops once BInd and EInd are adjacent, e.g. 0 and 1 give midRange
+                    // 0. Only an exact match is returned, so a target lying between two
+                    // neighbouring samples ends in -1.
+                    break;
+                }
+
+                // this is to find the middle element index location
+                long middleIndex = BInd + midRange;
+
+                // prepare the middle element for the comparison
+                long middlePoint = theData.GetItemAsLong(middleIndex);
+
+                // if its found in the middleIndex return it
+                if (middlePoint == theTarget)
+                {
+                    return middleIndex;
+                }
+
+                // this mean that the middle element is less than the target then keep its value but sets the indices to continue looking for exact value
+                if (middlePoint < theTarget)
+                {
+                    // in falling data a middle value below the target means the target lies toward
+                    // the start, so the end index moves in. In rising data the start index moves
+                    // up instead.
+                    if (falsegoing)    // false going direction
+                    {
+                        thatPoint = middlePoint;
+                        EInd = middleIndex;
+                        thatPoint = theData.GetItemAsLong(EInd);
+                    }
+                    else // true going direction
+                    {
+                        acrossPoint = middlePoint;
+                        BInd = middleIndex;
+                        acrossPoint = theData.GetItemAsLong(BInd);
+                    }
+                }
+                else if (falsegoing)
+                {
+                    // this mean that the middle element is greater than the target then keep its value but sets the indices to continue looking for exact value
+                    acrossPoint = middlePoint;
+                    // falling data with a middle value above the target means the target lies
+                    // further on, so the start moves to the middle.
+                    BInd = middleIndex;
+                    acrossPoint = theData.GetItemAsLong(BInd);
+                }
+                else
+                {
+                    // rising data with a middle value above the target means the target lies
+                    // before the middle, so the end moves down.
+                    thatPoint = middlePoint;
+                    EInd = middleIndex;
+                    thatPoint = theData.GetItemAsLong(EInd);
+                }
+            }
+
+            return -1;
+        }
+
+        /// <summary>
+        ///     This returns -1 if the value around can't be found within the dataItem
+        /// </summary>
+        /// <param name="target">
+        ///     4 element array 0 have the startingValue in it
+        /// </param>
+        /// <param name="theData">
+        ///     This is the independentData to searching for an element closest to the target
+        /// </param>
+        /// <returns></returns>
+        internal static long binarySearchForClosestIndexDouble(IBVDataItemReadOnly target, IBVDataItemReadOnly theData)
+        {
+            double theTarget = target.GetItemAsDouble(0);
+
+            long BInd = 0, EInd = theData.NumElements - 1;
+            double acrossPoint = theData.GetItemAsDouble(BInd), thatPoint = theData.GetItemAsDouble(EInd);
+
+            // detect if its going in a different direction
+            bool falsegoing = (acrossPoint > thatPoint) ? true : false;
+            // if true then it means that data is false going
+
+            if (falsegoing)
+            {
+                if (theTarget >= thatPoint)
+                {
+                    return 0;
+                }
+
+                if (theTarget <= acrossPoint)
+                {
+                    return EInd;
+                }
+            }
+            else
+            {
+                // for rising data a target at or beyond either end is clamped to the first or last
+                // index rather than rejected as the long search does.
+                if (theTarget <= acrossPoint)
+                {
+                    return 0;
+                }
+
+                if (theTarget >= thatPoint)
+                {
+                    return EInd;
+                }
+            }
+
+            while (true)
+            {
+                // this is the size of the array in between the values that ar already looked at (Binda and EInd)
+                long midRange = (EInd - BInd) / 2;
+
+                // if this is true then there is nothing nothing in between two  element array ex: size 2 where BInd == 0 and EInd == 1
+                if (midRange == 0)
+                {
+                    break;
+                }
+
+                // this is to find the middle element index location
+                long middleIndex = BInd + midRange;
+
+                // prepare the middle element for the comparison
+                double middlePoint = theData.GetItemAsDouble(middleIndex);
+
+                // if its found in the middleIndex return it
+                if (middlePoint == theTarget)
+                {
+                    // matching uses exact double equality, so a target between samples, or
+                    // differing by rounding, falls through to -1.
+                    return middleIndex;
+                }
+
+                // this mean that the middle element is less than the target then keep its value but sets the indices to continue looking for exact value
+                if (middlePoint < theTarget)
+                {
+                    if (falsegoing)    // false going direction
+                    {
+                        thatPoint = middlePoint;
+                        EInd = middleIndex;
+                        thatPoint = theData.GetItemAsDouble(EInd);
+                    }
+                    else // true going direction
+                    {
+                        acrossPoint = middlePoint;
+                        BInd = middleIndex;
+                        acrossPoint = theData.GetItemAsDouble(BInd);
+                    }
+                }
+                else if (falsegoing)
+                {
+                    // this mean that the middle element is greater than the target then keep its value but sets the indices to continue looking for exact value
+                    acrossPoint = middlePoint;
+                    BInd = middleIndex;
+                    acrossPoint = theData.GetItemAsDouble(BInd);
+                }
+                else
+                {
+                    thatPoint = middlePoint;
+                    EInd = middleIndex;
+                    thatPoint = theData.GetItemAsDouble(EInd);
+                }
+            }
+
+            return -1;
+        }
+    }
+
+    [Obfuscation(ApplyToMembers=false, Exclude = true)]
+    internal class getEveryNthElement : Function
+    {
+        protected override int LeastNumParameters { get => 2; }
+
+        protected override int MostNumParameters { get => 2; }
+
+        public override bool CanCalculateIncrementally { get => false; }
+
+        protected override Atomic Evaluate(IBVDataItemReadOnly[] p, IBVDataItemReadOnly[] indep)
+        {
+            IBVDataItemReadOnly data = p[0];
+            IBVDataItemReadOnly indexHowOften = p[1];
+
+            // empty data gives no result instead of an error.
+            if (data.NumElements == 0)
+                return null;
+
+            if (indexHowOften.NumElements > 1)
+                throw new InvalidExpressionException(DataManagerException.ErrorNumberEnum.INVALID_ARRAY_SLICE,
+                    "In getDataAtEvery function, the index value must not be an array.");
+
+            long w = indexHowOften.GetItemAsLong(0);
+
+            if (w <= 0)
+                throw new InvalidExpressionException(DataManagerException.ErrorNumberEnum.INVALID_ARRAY_SLICE,
+                    "In getDataAtEvery function, the index value must be greater than 0");
+
+            using (ISpoolableDataArray<bool> mask = SpoolableArrayFactory<bool>.CreateWithCapacity(data.NumElements / w))
+            {
+                // starting at w - 1 keeps the Nth, 2Nth, and later samples counted from 1. With w
+                // = 3 and 10 samples, indices 2, 5 and 8 are kept.
+                for (long i = w - 1; i < data.NumElements; i = i + w)
+                {
+                    mask[i] = true;
+                }
+
+                Variable v;
+
+                // the independent data is optional here; without it only the dependent data is
+                // trimmed.
+                if (indep[0] != null)
+                    v = new Variable(data.Trim(mask), indep[0].Trim(mask));
+                else
+                    v = new Variable(data.Trim(mask), null);
+
+                return new VariableReference(v);
+            }
+        }
+    }
+
+    [Obfuscation(ApplyToMembers=false, Exclude = true)]
+    internal class maxOfAllSweeps : Function
+    {
+        protected override int LeastNumParameters { get => 2; }
+
+        protected override int MostNumParameters { get => 2; }
+
+        public override bool CanCalculateIncrementally { get => false; }
+
+        protected override Atomic Evaluate(IBVDataItemReadOnly[] p, IBVDataItemReadOnly[] indep)
+        {
+            IBVDataItemReadOnly data = p[0];
+            IBVDataItemReadOnly independentData = indep[0];
+
+            if (data.NumElements == 0 || independentData.NumElements == 0)
+            {
+                return null;
+            }
+
+            // each output point pairs a dependent value with an independent value by index, so the
+            // two lengths must match.
+            if (data.NumElements != independentData.NumElements)
+            {
+                throw new InvalidExpressionException(DataManagerException.ErrorNumberEnum.INVALID_ARRAY_SLICE,
+                    "Dependent Data and Independent Data should have same number of elements");
+            }
+
+            IBVDataItemReadOnly channelIndicator = p[1];
+
+            if (channelIndicator.NumElements > 1)
+            {
+                throw new InvalidExpressionException(DataManagerException.ErrorNumberEnum.INVALID_ARRAY_SLICE,
+                    "NumberOfSweeps has to be an integer");
+            }
+
+            // when this is 0 the independent output takes the x value where the current maximum
+            // was found; any other value keeps the x value of the current sample.
+            long isNumSweeps = channelIndicator.GetItemAsLong(0);
+
+            BVDataItem output = data.GetNewEmptyClone(data.NumElements);
+            BVDataItem independentOutputData = independentData.GetNewEmptyClone(independentData.NumElements);
+
+            // Copy the first element of the input data to the output data.
+            // I'm also copying the first element of the independent data
+            output.Append(data, 0);
+            independentOutputData.Append(independentData, 0);
+
+            if (data.TypeOfOneElement == typeof(double) || data.TypeOfOneElement == typeof(float))
+            {
+                double previousBaseline = data.GetItemAsDouble(0);
+                int dataIndex = 0;
+
+                for (int i = 1; i < data.NumElements; i++)
+                {
+                    double currentBaseline = data.GetItemAsDouble(i);
+
+                    // <= lets a later equal sample take over the maximum. For data 1, 3, 2, 5 the
+                    // output is 1, 3, 3, 5, and with the flag at 0 the third point reuses the x
+                    // value of index 1.
+                    if (previousBaseline <= currentBaseline)
+                    {
+                        dataIndex = i;
+                        previousBaseline = currentBaseline;
+                    }
+
+                    output.Append(data, dataIndex);
+
+                    if (isNumSweeps == 0)
+                        independentOutputData.Append(independentData, dataIndex);
+                    else
+                        independentOutputData.Append(independentData, i);
+                }
+
+                return new VariableReference(new Variable(output, independentOutputData));
+            }
+            else if (data.TypeOfOneElement == typeof(int) || data.TypeOfOneElement == typeof(long))
+            {
+                // long samples are compared as doubles, so the same running-max loop works for
+                // both integer types.
+                double previousBaseline = data.GetItemAsLong(0);
+                int dataIndex = 0;
+
+                for (int i = 1; i < data.NumElements; i++)
+                {
+                    double currentBaseline = data.GetItemAsLong(i);
+
+                    if (previousBaseline <= currentBaseline)
+                    {
+                        dataIndex = i;
+                        previousBaseline = currentBaseline;
+                    }
+
+                    output.Append(data, dataIndex);
+
+                    if (isNumSweeps == 0)
+                        independentOutputData.Append(independentData, dataIndex);
+                    else
+                        independentOutputData.Append(independentData, i);
+                }
+
+                return new VariableReference(new Variable(output, independentOutputData));
+            }
+
+            // only double, float, int and long samples are handled, and any other type is
+            // rejected.
+            throw new InvalidExpressionException(DataManagerException.ErrorNumberEnum.UNDEFINED_ERROR,
+                "Got an unrecognized data type in the maxOfAllSweeps() function.");
+        }
+    }
+
+    [Obfuscation(ApplyToMembers=false, Exclude = true)]
+    internal class maxOfAllSweepsForMultiChannel : Function
+    {
+        protected override int LeastNumParameters { get => 2; }
+
+        /// <summary>
+        /// every parameter except the last is a channel and the last is the sweep flag, so up to
+        /// 1000 channels are accepted.
+        /// </summary>
+        protected override int MostNumParameters { get => 1001; }
+
+        public override bool CanCalculateIncrementally { get => false; }
+
+        protected override Atomic Evaluate(IBVDataItemReadOnly[] dependent, IBVDataItemReadOnly[] independent)
+        {
+            // dynamic lets the running maximum hold either a double or a long result. Starting at
+            // 0 means channel 0 stays selected when no first sample is above zero.
+            dynamic previousBaseline = 0;
+            var previousIndex = 0;
+            var yIndex = 0;
+
+            // each dependent parameter, including the trailing flag, must have an independent
+            // counterpart.
+            if (dependent.Count() - 1 != independent.Count() - 1)
+            {
+                throw new InvalidExpressionException(DataManagerException.ErrorNumberEnum.INVALID_ARRAY_SLICE,
+                    "Variables contain unequal independent and dependent data");
+            }
+
+            // picks the channel with the largest first sample. The strict < keeps the earliest
+            // channel on ties, and channel 0's element type decides how every channel is read.
+            for (var i = 0; i < dependent.Count() - 1; i++)
+            {
+                if (dependent[i].NumElements == 0 || independent[i].NumElements == 0)
+                {
+                    // any empty channel makes the whole result empty.
+                    return null;
+                }
+
+                if (dependent[i].NumElements != independent[i].NumElements)
+                {
+                    throw new InvalidExpressionException(DataManagerException.ErrorNumberEnum.INVALID_ARRAY_SLICE,
+                        "Dependent Data and Independent Data should have same number of elements for each variable");
+                }
+
+                // get the max if the first element of the array
+                if (dependent[0].TypeOfOneElement == typeof(double) || dependent[0].TypeOfOneElement == typeof(float))
+                {
+                    if (previousBaseline < dependent[i].GetItemAsDouble(0))
+                    {
+                        previousIndex = i;
+                    }
+
+                    previousBaseline = dependent[previousIndex].GetItemAsDouble(0);
+                }
+                else if (dependent[0].TypeOfOneElement == typeof(int) || dependent[0].TypeOfOneElement == typeof(long))
+                {
+                    if (previousBaseline < dependent[i].GetItemAsLong(0))
+                    {
+                        previousIndex = i;
+                    }
+
+                    previousBaseline = dependent[previousIndex].GetItemAsLong(0);
+                }
+                else
+                {
+                    throw new InvalidExpressionException(DataManagerException.ErrorNumberEnum.UNDEFINED_ERROR,
+                        "Got an unrecognized data type in the minOfAllSweepsForMultiChannel() function.");
+                }
+            }
+
+            // Get Number of sweeps
+            var numberOfSweeps = dependent[dependent.Count() - 1];
+
+            if (numberOfSweeps.NumElements > 1)
+            {
+                throw new InvalidExpressionException(DataManagerException.ErrorNumberEnum.INVALID_ARRAY_SLICE,
+                    "NumberOfSweeps has to be an integer");
+            }
+
+            var isNumSweeps = numberOfSweeps.GetItemAsLong(0);
+
+            // output is sized from channel 0, and the loops read index i from every channel, so no
+            // channel may be shorter than channel 0.
+            var output = dependent[0].GetNewEmptyClone(dependent[0].NumElements);
+            var independentOutputData = independent[0].GetNewEmptyClone(independent[0].NumElements);
+
+            // Copy the first element of the input data to the output data.
+            // I'm also copying the first element of the independent data
+            output.Append(dependent[previousIndex], yIndex);
+            // the first point comes from the channel with the largest first sample, but its x
+            // value is always taken from channel 0.
+            independentOutputData.Append(independent[0], yIndex);
+
+            if (dependent[0].TypeOfOneElement == typeof(double) || dependent[0].TypeOfOneElement == typeof(float))
+            {
+                for (var i = 1; i < dependent[0].NumElements; i++)
+                {
+                    for (var j = 0; j < dependent.Count() - 1; j++)
+                    {
+                        var currentBaseline = dependent[j].GetItemAsDouble(i);
+
+                        // the running maximum carries over from earlier indices, so point i is the
+                        // largest value over all channels up to i. On ties the later channel and
+                        // index win.
+                        if (previousBaseline <= currentBaseline)
+                        {
+                            previousIndex = j;
+                            yIndex = i;
+                            previousBaseline = currentBaseline;
+                        }
+                    }
+
+                    output.Append(dependent[previousIndex], yIndex);
+
+                    // the flag has the same meaning as in maxOfAllSweeps, but the x value comes
+                    // from the channel that holds the maximum.
+                    if (isNumSweeps == 0)
+                        independentOutputData.Append(independent[previousIndex], yIndex);
+                    else
+                        independentOutputData.Append(independent[previousIndex], i);
+                }
+
+                return new VariableReference(new Variable(output, independentOutputData));
+            }
+            else
+            {
+                // types other than double and float were already limited to int and long by the
+                // first loop, so this branch only sees those.
+                for (var i = 1; i < dependent[0].NumElements; i++)
+                {
+                    for (var j = 0; j < dependent.Count() - 1; j++)
+                    {
+                        double currentBaseline = dependent[j].GetItemAsLong(i);
+
+                        if (previousBaseline <= currentBaseline)
+                        {
+                            previousIndex = j;
+                            yIndex = i;
+                            previousBaseline = currentBaseline;
+                        }
+                    }
+
+                    output.Append(dependent[previousIndex], yIndex);
+
+                    if (isNumSweeps == 0)
+                        independentOutputData.Append(independent[previousIndex], yIndex);
+                    else
+                        independentOutputData.Append(independent[previousIndex], i);
+                }
+
+                return new VariableReference(new Variable(output, independentOutputData));
+            }
+        }
+    }
+}

@@ -1,0 +1,87 @@
+using System;
+using Keysight.MeldaNex.DataManagerShared;
+
+namespace Keysight.MeldaNex.DataManager.Expressions.Functions
+{
+    // Begin of tanInverse function
+    [System.Reflection.Obfuscation(Exclude = true, ApplyToMembers = false)]
+    internal class tanInverse : Function
+    {
+        protected override int LeastNumParameters
+        {
+            get { return 2; }
+        }
+
+        protected override int MostNumParameters
+        {
+            get
+            {
+                return 2;
+            }
+        }
+
+        /// <summary>
+        /// Arctangent of each value. The result is in radians when the mode is 0 and in degrees
+        /// when it is 1.
+        /// </summary>
+        protected override Atomic Evaluate(IBVDataItemReadOnly[] p, IBVDataItemReadOnly[] indep)
+        {
+            var dependent = p[0];
+            var independent = indep[0];
+            var argument = p[1];
+
+            // The mode must be one element equal to 0 or 1. It is checked before the empty-data
+            // check, so a bad mode throws even on empty data.
+            if (argument.NumElements > 1)
+            {
+                throw new InvalidExpressionException(DataManagerException.ErrorNumberEnum.CommaInAssignmentExpression, "degreeOrRadian has to be an integer");
+            }
+
+            var argumentAsLong = argument.GetItemAsLong(0);
+
+            if (argumentAsLong < 0 || argumentAsLong > 1)
+            {
+                throw new InvalidExpressionException(DataManagerException.ErrorNumberEnum.CommaInAssignmentExpression, "degreeOrRadian can either be 0 or 1 , 0 for radian and 1 for radian");
+            }
+
+            Atomic result = null;
+
+            // Empty input gives null.
+            if (dependent.NumElements == 0 || independent.NumElements == 0) return null;
+
+            if (dependent.NumElements != independent.NumElements)
+            {
+                throw new InvalidExpressionException(DataManagerException.ErrorNumberEnum.CommaInAssignmentExpression, "Dependent Data and Independent Data should have same number of elements");
+            }
+
+            if (dependent.TypeOfOneElement == typeof(float) || dependent.TypeOfOneElement == typeof(long) || dependent.TypeOfOneElement == typeof(double) || dependent.TypeOfOneElement == typeof(int) || dependent.TypeOfOneElement == typeof(MinMaxAvgDataPoint))
+            {
+                var newDependent = SpoolableArrayFactory<double>.CreateWithCapacity(dependent.NumElements);
+
+                for (long i = 0; i < dependent.NumElements; i++)
+                {
+                    // Math.Atan accepts every input. Results lie in [-π/2, π/2], infinities map to
+                    // ±π/2, and NaN stays NaN.
+                    double tanInverse = Math.Atan(dependent.GetItemAsDouble(i));
+                    if (argumentAsLong == 0)
+                    {
+                        newDependent[i] = tanInverse;
+                    }
+                    else
+                    {
+                        // Example: an input of 1 gives π/4 rad, which is 45 degrees.
+                        newDependent[i] = tanInverse * (180 / Math.PI);
+                    }
+                }
+                result = Atomic.CreateFromData(newDependent);
+            }
+            else
+            {
+                throw new InvalidExpressionException(DataManagerException.ErrorNumberEnum.TypeUnknown, "Got an unrecognized data type in the tanInverse function.");
+            }
+
+
+            return result;
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using Keysight.MeldaNex.DataManagerShared;
+
+namespace Keysight.MeldaNex.DataManager.Expressions
+{
+    /// <summary>
+    /// Thrown for malformed expressions, such as a non-variable index target or a wrong parameter
+    /// count. The constructors are internal, so only this assembly raises it.
+    /// </summary>
+    [Serializable()]
+    public class InvalidExpressionException : DataManagerException
+    {
+        internal InvalidExpressionException(DataManagerException.ErrorNumberEnum error_number,
+            string error_message) :
+            base(error_number, error_message)
+        {
+        }
+        internal InvalidExpressionException(Exception e)
+            : base(e)
+        {
+        }
+    }
+}
