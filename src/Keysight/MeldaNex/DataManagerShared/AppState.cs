@@ -2,7 +2,7 @@ using HDF5DotNet;
 using System.Linq;
 using Keysight.CommunicationsFabric.Protocol;
 
-namespace Keysight.MeldaNex.DataManagerShared
+namespace Keysight.BenchVue.DataManagerShared
 {
     [Keys("BVAppState")]
     public class AppState : GenericMetaData<byte>

@@ -4,7 +4,7 @@ using Keysight.CommunicationsFabric.Protocol;
 
 
 
-namespace Keysight.MeldaNex.DataManagerShared
+namespace Keysight.BenchVue.DataManagerShared
 {
     /// <summary>
     /// The Keys string names this item type; each item class in this library uses its own distinct

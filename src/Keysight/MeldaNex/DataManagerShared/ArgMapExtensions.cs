@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Keysight.MeldaNex.Common.Resources;
+using Keysight.BenchVue.Common.Resources;
 using Keysight.CommunicationsFabric.Protocol;
 
 
-namespace Keysight.MeldaNex.DataManagerShared
+namespace Keysight.BenchVue.DataManagerShared
 {
     /// <summary>
     /// Writes typed values into ArgMap messages exchanged between processes and reads them back.

@@ -3,7 +3,7 @@ using HDF5DotNet;
 using Keysight.CommunicationsFabric.Protocol;
 using Units;
 
-namespace Keysight.MeldaNex.DataManagerShared
+namespace Keysight.BenchVue.DataManagerShared
 {
 	[Keys("BVAxisUnit")]
 	public class AxisUnit : UnitsSingle

@@ -3,7 +3,7 @@ using HDF5DotNet;
 using Keysight.CommunicationsFabric.Protocol;
 using System.IO;
 
-namespace Keysight.MeldaNex.DataManagerShared
+namespace Keysight.BenchVue.DataManagerShared
 {
     [Keys("BVBinaryBlog")]
     public class BinaryBlog : GenericMetaData<byte>

@@ -3,7 +3,7 @@ using System.Linq;
 using HDF5DotNet;
 using Keysight.CommunicationsFabric.Protocol;
 
-namespace Keysight.MeldaNex.DataManagerShared
+namespace Keysight.BenchVue.DataManagerShared
 {
 	/// <summary>
 	/// Both this key and _contentTypeKey begin with a space. ArgMap lookups in this class use

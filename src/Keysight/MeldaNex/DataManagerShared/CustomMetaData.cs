@@ -5,7 +5,7 @@ using System.Text;
 using System.Reflection;
 using Keysight.CommunicationsFabric.Protocol;
 
-namespace Keysight.MeldaNex.DataManagerShared
+namespace Keysight.BenchVue.DataManagerShared
 {
     /// <summary>
     /// Base for user-keyed values. The key is the type prefix (_base_key) followed by the user key

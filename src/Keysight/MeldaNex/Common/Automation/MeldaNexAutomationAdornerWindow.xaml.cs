@@ -4,11 +4,11 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
-using Keysight.MeldaNex.Common.TypeSystem;
+using Keysight.BenchVue.Common.TypeSystem;
 
-namespace Keysight.MeldaNex.Common.Automation
+namespace Keysight.BenchVue.Common.Automation
 {
-	public partial class MeldaNexAutomationAdornerWindow : Window
+	public partial class BenchVueAutomationAdornerWindow : Window
 	{
 		private const int GWL_EXSTYLE = -20;
 		private const uint WS_EX_LAYERED = 0x80000;
@@ -23,7 +23,7 @@ namespace Keysight.MeldaNex.Common.Automation
 		Visual _DpiReference = null;
 		
 		
-		public MeldaNexAutomationAdornerWindow()
+		public BenchVueAutomationAdornerWindow()
 		{
 			this.InitializeComponent();
 			this.SourceInitialized += this.DraggableListAdornerWindow_SourceInitialized;

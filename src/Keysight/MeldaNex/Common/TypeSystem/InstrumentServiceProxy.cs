@@ -1,13 +1,13 @@
-using Keysight.MeldaNex.Common.Threading;
+using Keysight.BenchVue.Common.Threading;
 using Keysight.CommunicationsFabric.Protocol;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 
-namespace Keysight.MeldaNex.Common.TypeSystem
+namespace Keysight.BenchVue.Common.TypeSystem
 {
-    public class InstrumentServiceProxy : MeldaNexServiceProxyBase, IInstrumentServiceProxy
+    public class InstrumentServiceProxy : BenchVueServiceProxyBase, IInstrumentServiceProxy
     {
         /// <summary>
         /// The list is null when the service call fails; see ResourceListErrorCallbackMaker.
@@ -92,7 +92,7 @@ namespace Keysight.MeldaNex.Common.TypeSystem
             }
             catch (Exception e)
             {
-                MeldaNexLogger.Instance.Log("[PCShell.InstManagerServiceProxy] Got bad results in IsSimulationMode: " + e.Message);
+                BenchVueLogger.Instance.Log("[PCShell.InstManagerServiceProxy] Got bad results in IsSimulationMode: " + e.Message);
             }
 
             return isSimulated;
@@ -218,7 +218,7 @@ namespace Keysight.MeldaNex.Common.TypeSystem
                 errorCode = (int)iresult["ErrorCode"];
 
             if (errorCode != 0)
-                throw MeldaNexException.GetExceptionObject(iresult);
+                throw BenchVueException.GetExceptionObject(iresult);
 
             //Loop through return_values and attach to each InstrumentResource
             if (iresult.ContainsKey(ServiceConstant.ReturnValue))
@@ -284,7 +284,7 @@ namespace Keysight.MeldaNex.Common.TypeSystem
                 errorCode = (int)results["ErrorCode"];
 
             if (errorCode != 0)
-                throw MeldaNexException.GetExceptionObject(results);
+                throw BenchVueException.GetExceptionObject(results);
 
             if (results.Contains(ServiceConstant.ReturnValue))
             {
@@ -329,7 +329,7 @@ namespace Keysight.MeldaNex.Common.TypeSystem
             // logged.
             var results = CallWait(() => InstrumentServiceOperation.DeviceClear, parameters, TimeSpan.FromSeconds(30));
             var errorCode = VerifyErrorCodeIsZero(results);
-            MeldaNexLogger.Instance.Log("[PCShell.InstManagerServiceProxy] clear instrument return with: " + errorCode);
+            BenchVueLogger.Instance.Log("[PCShell.InstManagerServiceProxy] clear instrument return with: " + errorCode);
 
         }
 
@@ -350,7 +350,7 @@ namespace Keysight.MeldaNex.Common.TypeSystem
                 errorCode = (int)results["ErrorCode"];
 
             if (errorCode != 0)
-                throw MeldaNexException.GetExceptionObject(results);
+                throw BenchVueException.GetExceptionObject(results);
 
             if (results.ContainsKey(ServiceConstant.ReturnValue))
             {
@@ -372,7 +372,7 @@ namespace Keysight.MeldaNex.Common.TypeSystem
 
         public InstrumentResource GetResource(string Address)
         {
-            MeldaNexLogger.Instance.Log("[InstrumnetServiceProxy][GetResource] address = {0}", Address);
+            BenchVueLogger.Instance.Log("[InstrumnetServiceProxy][GetResource] address = {0}", Address);
             VerifyService();
 
             InstrumentResource resource = null;
@@ -386,8 +386,8 @@ namespace Keysight.MeldaNex.Common.TypeSystem
 
             if (errorCode != 0)
             {
-                MeldaNexLogger.Instance.Log("[InstrumnetServiceProxy][GetResource] nErrorCode = {0} {1}", errorCode, results); 
-                throw MeldaNexException.GetExceptionObject(results);
+                BenchVueLogger.Instance.Log("[InstrumnetServiceProxy][GetResource] nErrorCode = {0} {1}", errorCode, results); 
+                throw BenchVueException.GetExceptionObject(results);
             }
 
             if (results.ContainsKey(ServiceConstant.ReturnValue))
@@ -500,7 +500,7 @@ namespace Keysight.MeldaNex.Common.TypeSystem
                     errorCode = (int)returnValue["ErrorCode"];
 
                 if (errorCode != 0)
-                    throw MeldaNexException.GetExceptionObject(returnValue);
+                    throw BenchVueException.GetExceptionObject(returnValue);
 
                 //Loop through return_values and attach to each InstrumentResource
                 if (returnValue.ContainsKey(ServiceConstant.ReturnValue))
@@ -541,7 +541,7 @@ namespace Keysight.MeldaNex.Common.TypeSystem
             }
             catch (Exception e)
             {
-                MeldaNexLogger.Instance.Log("[PCShell.InstManagerServiceProxy] Got bad results in IsShowOnlyFavorites: " + e.Message);
+                BenchVueLogger.Instance.Log("[PCShell.InstManagerServiceProxy] Got bad results in IsShowOnlyFavorites: " + e.Message);
             }
 
             return isShowOnlyFavorites;
@@ -563,7 +563,7 @@ namespace Keysight.MeldaNex.Common.TypeSystem
             }
             catch (Exception e)
             {
-                MeldaNexLogger.Instance.Log("[PCShell.InstManagerServiceProxy] Got bad results in IsRefreshInProgress: " + e.Message);
+                BenchVueLogger.Instance.Log("[PCShell.InstManagerServiceProxy] Got bad results in IsRefreshInProgress: " + e.Message);
             }
 
             return isShowOnlyFavorites;
@@ -591,7 +591,7 @@ namespace Keysight.MeldaNex.Common.TypeSystem
             }
             catch (Exception e)
             {
-                MeldaNexLogger.Instance.Log("[PCShell.InstManagerServiceProxy] Got bad results in GetIOLibraries: " + e.Message);
+                BenchVueLogger.Instance.Log("[PCShell.InstManagerServiceProxy] Got bad results in GetIOLibraries: " + e.Message);
             }
 
             return output;
@@ -663,7 +663,7 @@ namespace Keysight.MeldaNex.Common.TypeSystem
                 errorCode = (int)results["ErrorCode"];
 
             if (errorCode != 0)
-                throw MeldaNexException.GetExceptionObject(results);
+                throw BenchVueException.GetExceptionObject(results);
 
             if (results.ContainsKey(ServiceConstant.ReturnValue))
             {
@@ -694,7 +694,7 @@ namespace Keysight.MeldaNex.Common.TypeSystem
                 errorCode = (int)results["ErrorCode"];
 
             if (errorCode != 0)
-                throw MeldaNexException.GetExceptionObject(results);
+                throw BenchVueException.GetExceptionObject(results);
 
             if (results.ContainsKey(ServiceConstant.ReturnValue))
             {

@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
-using Keysight.MeldaNex.DataManagerShared;
+using Keysight.BenchVue.DataManagerShared;
 
-namespace Keysight.MeldaNex.DataManager.Expressions
+namespace Keysight.BenchVue.DataManager.Expressions
 {
     /// <summary>
     /// This handles everything about the generic function, except actually calculating each of the data points.

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Keysight.MeldaNex.DataManagerShared;
+using Keysight.BenchVue.DataManagerShared;
 
-namespace Keysight.MeldaNex.DataManager.Expressions
+namespace Keysight.BenchVue.DataManager.Expressions
 {
     /// <summary>
     /// Turns two evaluated integer operands into the AtomicIndexRange that Index consumes. Int and

@@ -1,7 +1,7 @@
 using System;
-using Keysight.MeldaNex.DataManagerShared;
+using Keysight.BenchVue.DataManagerShared;
 
-namespace Keysight.MeldaNex.DataManager.Expressions
+namespace Keysight.BenchVue.DataManager.Expressions
 {
     /// <summary>
     /// Holds a 32-bit integer as an Atomic, and GetDataType reports System.Int32. Index and

@@ -1,7 +1,7 @@
 using System;
-using Keysight.MeldaNex.DataManagerShared;
+using Keysight.BenchVue.DataManagerShared;
 
-namespace Keysight.MeldaNex.DataManager.Expressions
+namespace Keysight.BenchVue.DataManager.Expressions
 {
     /// <summary>
     /// Thrown for malformed expressions, such as a non-variable index target or a wrong parameter

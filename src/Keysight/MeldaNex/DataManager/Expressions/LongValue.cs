@@ -1,7 +1,7 @@
 using System;
-using Keysight.MeldaNex.DataManagerShared;
+using Keysight.BenchVue.DataManagerShared;
 
-namespace Keysight.MeldaNex.DataManager.Expressions
+namespace Keysight.BenchVue.DataManager.Expressions
 {
     /// <summary>
     /// The 64-bit counterpart of IntValue. GetDataType reports System.Int64, and it is accepted as

@@ -1,9 +1,9 @@
-using Keysight.MeldaNex.DataManagerShared;
+using Keysight.BenchVue.DataManagerShared;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Keysight.MeldaNex.DataManager.Expressions
+namespace Keysight.BenchVue.DataManager.Expressions
 {
     /// <summary>
     /// This class defines a simple operation in the math engine.

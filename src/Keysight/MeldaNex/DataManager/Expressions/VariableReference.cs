@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Keysight.MeldaNex.DataManagerShared;
+using Keysight.BenchVue.DataManagerShared;
 
-namespace Keysight.MeldaNex.DataManager.Expressions
+namespace Keysight.BenchVue.DataManager.Expressions
 {
     /// <summary>
     /// Points at a live Variable and, while one is held, at a snapshot of it. Disposing releases

@@ -1,6 +1,6 @@
-using Keysight.MeldaNex.DataManagerShared;
+using Keysight.BenchVue.DataManagerShared;
 
-namespace Keysight.MeldaNex.DataManager.FileExport
+namespace Keysight.BenchVue.DataManager.FileExport
 {
     /// <summary>
     /// This class holds a chart's layout data

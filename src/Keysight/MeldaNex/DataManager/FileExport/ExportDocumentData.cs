@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using Keysight.MeldaNex.DataManagerShared;
+using Keysight.BenchVue.DataManagerShared;
 using System.Diagnostics;
-namespace Keysight.MeldaNex.DataManager.FileExport
+namespace Keysight.BenchVue.DataManager.FileExport
 {
     /// <summary>
     /// This class holds all document information used when exporting data/chart

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text;
 using HDF5DotNet;
 
-namespace Keysight.MeldaNex.DataManager.HDF5Interface
+namespace Keysight.BenchVue.DataManager.HDF5Interface
 {
     /// <summary>
     /// Static helpers that write and read typed attributes on HDF5 objects. The boolean, string and

@@ -1,8 +1,8 @@
 using System;
 using System.Reflection;
-using Keysight.MeldaNex.DataManagerShared;
+using Keysight.BenchVue.DataManagerShared;
 
-namespace Keysight.MeldaNex.DataManager.Expressions.Functions
+namespace Keysight.BenchVue.DataManager.Expressions.Functions
 {
 	/// <summary>
 	/// Function <code>abs(x)</code> or <code>abs(r,i)</code> returns absolute value of <code>x</code> or complex number <code>r + ij</code>.

@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using Keysight.MeldaNex.DataManagerShared;
+using Keysight.BenchVue.DataManagerShared;
 
-namespace Keysight.MeldaNex.DataManager.Expressions.Functions
+namespace Keysight.BenchVue.DataManager.Expressions.Functions
 { 
 	/// <summary>
 	/// N = alarm( x, min, max[, nomVal, errLevel, normLevel] )

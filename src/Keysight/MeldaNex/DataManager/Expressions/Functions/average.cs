@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Reflection;
-using Keysight.MeldaNex.DataManagerShared;
+using Keysight.BenchVue.DataManagerShared;
 
-namespace Keysight.MeldaNex.DataManager.Expressions.Functions
+namespace Keysight.BenchVue.DataManager.Expressions.Functions
 {
 	/// <summary>
 	/// Function <code>average(x)</code> returns average of array <code>x</code>.

@@ -1,8 +1,8 @@
 using System;
 using System.Reflection;
-using Keysight.MeldaNex.DataManagerShared;
+using Keysight.BenchVue.DataManagerShared;
 
-namespace Keysight.MeldaNex.DataManager.Expressions.Functions
+namespace Keysight.BenchVue.DataManager.Expressions.Functions
 {
     /// <summary>
     /// Function for implementing the running average over all sweeps built-in (called by BuiltInExpressions).

@@ -1,8 +1,8 @@
 using System;
 using System.Reflection;
-using Keysight.MeldaNex.DataManagerShared;
+using Keysight.BenchVue.DataManagerShared;
 
-namespace Keysight.MeldaNex.DataManager.Expressions.Functions
+namespace Keysight.BenchVue.DataManager.Expressions.Functions
 {
 	/// <summary>
 	/// y = clip( x, min, max )

@@ -2,9 +2,9 @@ using System;
 using System.Numerics;
 using System.Reflection;
 using System.Linq;
-using Keysight.MeldaNex.DataManagerShared;
+using Keysight.BenchVue.DataManagerShared;
 
-namespace Keysight.MeldaNex.DataManager.Expressions.Functions
+namespace Keysight.BenchVue.DataManager.Expressions.Functions
 {
 	/// <summary>
 	/// Function <code>complex(r)</code> or <code>complex(r,i)</code> returns complex number <code>r + ij</code> or

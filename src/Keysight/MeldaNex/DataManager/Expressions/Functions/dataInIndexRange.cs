@@ -1,7 +1,7 @@
 using System.Reflection;
-using Keysight.MeldaNex.DataManagerShared;
+using Keysight.BenchVue.DataManagerShared;
 
-namespace Keysight.MeldaNex.DataManager.Expressions.Functions
+namespace Keysight.BenchVue.DataManager.Expressions.Functions
 {
 	/// <summary>
 	/// S = dataInIndexRange( X, min, max )

@@ -1,10 +1,10 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using Keysight.MeldaNex.DataManagerShared;
-using DataManagerException = Keysight.MeldaNex.DataManagerShared.DataManagerException;
+using Keysight.BenchVue.DataManagerShared;
+using DataManagerException = Keysight.BenchVue.DataManagerShared.DataManagerException;
 
-namespace Keysight.MeldaNex.DataManager.Expressions.Functions
+namespace Keysight.BenchVue.DataManager.Expressions.Functions
 {
     [Obfuscation(Exclude = true, ApplyToMembers = false)]
     internal class maxOfNSweepsForMultiChannel : Function

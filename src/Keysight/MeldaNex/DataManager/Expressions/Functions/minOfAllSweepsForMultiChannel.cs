@@ -1,10 +1,10 @@
 using System;
 using System.Linq;
-using Keysight.MeldaNex.DataManager.Expressions.Filters;
-using Keysight.MeldaNex.DataManagerShared;
+using Keysight.BenchVue.DataManager.Expressions.Filters;
+using Keysight.BenchVue.DataManagerShared;
 using System.Reflection;
 
-namespace Keysight.MeldaNex.DataManager.Expressions.Functions
+namespace Keysight.BenchVue.DataManager.Expressions.Functions
 {
     // Implements a running minimum over the sweeps of several variables.
     [Obfuscation(Exclude = true, ApplyToMembers = false)]

@@ -1,9 +1,9 @@
 using System.Linq;
-using Keysight.MeldaNex.DataManager.Expressions.Filters;
-using Keysight.MeldaNex.DataManagerShared;
+using Keysight.BenchVue.DataManager.Expressions.Filters;
+using Keysight.BenchVue.DataManagerShared;
 using System.Reflection;
 
-namespace Keysight.MeldaNex.DataManager.Expressions.Functions
+namespace Keysight.BenchVue.DataManager.Expressions.Functions
 {
     // Implements getting minimum y value in a sweep of N sweeps
     [Obfuscation(Exclude = true, ApplyToMembers = false)]

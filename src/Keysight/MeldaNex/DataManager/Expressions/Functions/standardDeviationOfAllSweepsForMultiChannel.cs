@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
-using Keysight.MeldaNex.DataManagerShared;
+using Keysight.BenchVue.DataManagerShared;
 
-namespace Keysight.MeldaNex.DataManager.Expressions.Functions
+namespace Keysight.BenchVue.DataManager.Expressions.Functions
 {
     // Begin of standardDeviationOfAllSweepsForMultiChannel function
     [System.Reflection.Obfuscation(Exclude = true, ApplyToMembers = false)]

@@ -1,7 +1,7 @@
-using Keysight.MeldaNex.DataManagerShared;
+using Keysight.BenchVue.DataManagerShared;
 using System;
 
-namespace Keysight.MeldaNex.DataManager.Expressions.Functions
+namespace Keysight.BenchVue.DataManager.Expressions.Functions
 {
     // Begin of standardDeviationOfNSweeps function
     [System.Reflection.Obfuscation(Exclude = true, ApplyToMembers = false)]

@@ -1,8 +1,8 @@
-using Keysight.MeldaNex.DataManagerShared;
+using Keysight.BenchVue.DataManagerShared;
 using System;
 using System.Linq;
 
-namespace Keysight.MeldaNex.DataManager.Expressions.Functions
+namespace Keysight.BenchVue.DataManager.Expressions.Functions
 {
     // Begin of standardDeviationOfNSweepsForMultiChannel function
     [System.Reflection.Obfuscation(Exclude = true, ApplyToMembers = false)]

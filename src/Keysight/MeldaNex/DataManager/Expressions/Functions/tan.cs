@@ -1,7 +1,7 @@
 using System;
-using Keysight.MeldaNex.DataManagerShared;
+using Keysight.BenchVue.DataManagerShared;
 
-namespace Keysight.MeldaNex.DataManager.Expressions.Functions
+namespace Keysight.BenchVue.DataManager.Expressions.Functions
 {
     // Begin of tan function
     [System.Reflection.Obfuscation(Exclude = true, ApplyToMembers = false)]

@@ -1,8 +1,8 @@
 using System;
-using Keysight.MeldaNex.DataManagerShared;
+using Keysight.BenchVue.DataManagerShared;
 using System.Numerics;
 
-namespace Keysight.MeldaNex.DataManager.Expressions.Functions
+namespace Keysight.BenchVue.DataManager.Expressions.Functions
 {
     [System.Reflection.Obfuscation(Exclude = true, ApplyToMembers = false)]
     internal class tenRaiseToPower : Function

@@ -9,19 +9,19 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using Keysight.MeldaNex.Common.ChartControl.Model;
-using Keysight.MeldaNex.Common.ChartControl.ViewModel.Composite;
-using Keysight.MeldaNex.Common.ChartControl.ViewModel.Primitive;
-using Keysight.MeldaNex.Common.ChartControl.View.ChartComponent;
-using Keysight.MeldaNex.Common.ChartControl.View.ToolBar;
-using Keysight.MeldaNex.Common.Resources.Resources;
-using Keysight.MeldaNex.Common.TypeSystem;
-using Keysight.MeldaNex.Common.Extensions;
-using Keysight.MeldaNex.Common.UI;
+using Keysight.BenchVue.Common.ChartControl.Model;
+using Keysight.BenchVue.Common.ChartControl.ViewModel.Composite;
+using Keysight.BenchVue.Common.ChartControl.ViewModel.Primitive;
+using Keysight.BenchVue.Common.ChartControl.View.ChartComponent;
+using Keysight.BenchVue.Common.ChartControl.View.ToolBar;
+using Keysight.BenchVue.Common.Resources.Resources;
+using Keysight.BenchVue.Common.TypeSystem;
+using Keysight.BenchVue.Common.Extensions;
+using Keysight.BenchVue.Common.UI;
 using Keysight.CommunicationsFabric.Protocol;
 using System.Text;
 
-namespace Keysight.MeldaNex.Common.ChartControl.ViewModel.Composite
+namespace Keysight.BenchVue.Common.ChartControl.ViewModel.Composite
 {
     public partial class DatalogChartCommonViewModel : ViewModelBase
     {

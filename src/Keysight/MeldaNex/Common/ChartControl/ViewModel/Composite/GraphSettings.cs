@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using Keysight.MeldaNex.Common.Resources;
-using Keysight.MeldaNex.Common.Resources.Resources;
-using Keysight.MeldaNex.Common.TypeSystem;
+using Keysight.BenchVue.Common.Resources;
+using Keysight.BenchVue.Common.Resources.Resources;
+using Keysight.BenchVue.Common.TypeSystem;
 
-namespace Keysight.MeldaNex.Common.ChartControl.ViewModel.Composite
+namespace Keysight.BenchVue.Common.ChartControl.ViewModel.Composite
 {
     /// <summary>
     /// Dialog view-model over one chart component. Y ranges are either chart-wide

@@ -1,6 +1,6 @@
-using Keysight.MeldaNex.Common.TypeSystem;
+using Keysight.BenchVue.Common.TypeSystem;
 
-namespace Keysight.MeldaNex.Common.ChartControl.ViewModel.Composite
+namespace Keysight.BenchVue.Common.ChartControl.ViewModel.Composite
 {
     /// <summary>
     /// One entry in a units-per-division list. Value holds the number and Label holds its display
