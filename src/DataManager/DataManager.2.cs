@@ -246,9 +246,9 @@ namespace Keysight.BenchVue.DataManager
 
                         try
                         {
-                            if( name.IndexOfAny(Path.GetInvalidFileNameChars()) > 0)
+                            if( name.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
                                 throw new DataManagerException(DataManagerException.ErrorNumberEnum.INVALID_FUNCTION_ARGS, "Illegal characters in file name");
-                            if( path.IndexOfAny(Path.GetInvalidPathChars()) > 0)
+                            if( path.IndexOfAny(Path.GetInvalidPathChars()) >= 0)
                                 throw new DataManagerException(DataManagerException.ErrorNumberEnum.INVALID_FUNCTION_ARGS, "Illegal characters in path name");
                             lock (_dataset_file_creation_lock_object)
                             {
@@ -353,9 +353,9 @@ namespace Keysight.BenchVue.DataManager
                             // If given a file, save with the export function.  Otherwise, do it in-place.
                             if ((path != null) && (name != null))
                             {
-                                if (name.IndexOfAny(Path.GetInvalidFileNameChars()) > 0)
+                                if (name.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
                                     throw new DataManagerException(DataManagerException.ErrorNumberEnum.INVALID_FUNCTION_ARGS, "Illegal characters in file name");
-                                if (path.IndexOfAny(Path.GetInvalidPathChars()) > 0)
+                                if (path.IndexOfAny(Path.GetInvalidPathChars()) >= 0)
                                     throw new DataManagerException(DataManagerException.ErrorNumberEnum.INVALID_FUNCTION_ARGS, "Illegal characters in path name");
                                 if (!path.EndsWith(@"\"))
                                     path = path + @"\";
@@ -439,9 +439,9 @@ namespace Keysight.BenchVue.DataManager
                         // Otherwise save in-place.
                         if ((path != null) && (name != null))
                         {
-                            if (name.IndexOfAny(Path.GetInvalidFileNameChars()) > 0)
+                            if (name.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
                                 throw new DataManagerException(DataManagerException.ErrorNumberEnum.INVALID_FUNCTION_ARGS, "Illegal characters in file name");
-                            if (path.IndexOfAny(Path.GetInvalidPathChars()) > 0)
+                            if (path.IndexOfAny(Path.GetInvalidPathChars()) >= 0)
                                 throw new DataManagerException(DataManagerException.ErrorNumberEnum.INVALID_FUNCTION_ARGS, "Illegal characters in path name");
                             if (!path.EndsWith(@"\"))
                                 path = path + @"\";
@@ -454,7 +454,7 @@ namespace Keysight.BenchVue.DataManager
                                 {
                                     if ((path != null) && (name != null))
                                     {
-                                        Dataset dsToSave = GetDatasetFromHandle(ds).GetSnapshot( Dataset.SnapshotRequestEnum.RECORD_FILE_NAME );
+                                        Dataset dsToSave = GetDatasetFromHandle(ds).GetSnapshot();
                                         dsToSave.ExportAsHDF5(path, name);
                                         dsToSave.Clear();
                                     }
@@ -892,7 +892,7 @@ namespace Keysight.BenchVue.DataManager
                 case "CompletedCopyDatasetToNamespaceCommand":
                     {
                         var threadId = payload.GetThreadID();
-                        DatasetCopyToNamespaceHandler dsCopy = DatasetCopyToNamespaceThreadList.Find(x => x.ThreadId == threadId);
+                        DatasetCopyToNamespaceHandler dsCopy = DatasetCopyToNamespaceThreadList.Find(x => x.threadId == threadId);
                         if (dsCopy == null)
                             break;
                         lock (DatasetCopyToNamespaceThreadList)
@@ -905,7 +905,7 @@ namespace Keysight.BenchVue.DataManager
                 case "AbortCopyDatasetToNamespaceCommand":
                     {
                         var threadId = payload.GetThreadID();
-                        DatasetCopyToNamespaceHandler dsCopy = DatasetCopyToNamespaceThreadList.Find(x => x.ThreadId == threadId);
+                        DatasetCopyToNamespaceHandler dsCopy = DatasetCopyToNamespaceThreadList.Find(x => x.threadId == threadId);
                         if (dsCopy == null)
                             break;
 
@@ -1778,7 +1778,7 @@ namespace Keysight.BenchVue.DataManager
                 case "AbortLongRetrieval":
                     {
                         var threadId = payload.GetThreadID();
-                        ReturnLargeDataBuffer ldbt = LargeDataRetrievalThreadList.Find(x => x.ThreadId == threadId);
+                        ReturnLargeDataBuffer ldbt = LargeDataRetrievalThreadList.Find(x => x.threadId == threadId);
                         if (ldbt == null)
                         {
                             returns.AddException(new DataManagerException(DataManagerException.ErrorNumberEnum.ABORT_RETRIEVAL_NOT_RUNNING,
@@ -1797,12 +1797,12 @@ namespace Keysight.BenchVue.DataManager
                 case "FinishLongRetrieval":
                     {
                         var threadId = payload.GetThreadID();
-                        ReturnLargeDataBuffer ldbt = LargeDataRetrievalThreadList.Find(x => x.ThreadId == threadId);
+                        ReturnLargeDataBuffer ldbt = LargeDataRetrievalThreadList.Find(x => x.threadId == threadId);
                         if (ldbt == null)
                         {
                             lock (LargeVarRetrievalThreadList)
                             {
-                                if (LargeVarRetrievalThreadList.Find(x => x.ThreadId == threadId) != null)
+                                if (LargeVarRetrievalThreadList.Find(x => x.threadId == threadId) != null)
                                     break;
                             }
                         }
@@ -2303,7 +2303,7 @@ namespace Keysight.BenchVue.DataManager
                         {
                             var threadId = payload.GetThreadID();
 
-                            ReturnLargeVarBuffer ldbt = LargeVarRetrievalThreadList.Find(x => x.ThreadId == threadId);
+                            ReturnLargeVarBuffer ldbt = LargeVarRetrievalThreadList.Find(x => x.threadId == threadId);
                             if (ldbt == null)
                                 throw new DataManagerException(DataManagerException.ErrorNumberEnum.FINISH_VAR_RETRIEVAL_NOT_RUNNING,
                                         "Tried to finish a variable retrieval that wasn't running.");
@@ -2331,7 +2331,7 @@ namespace Keysight.BenchVue.DataManager
                 case "AbortLongVariableRetrieval":
                     {
                         var threadId = payload.GetThreadID();
-                        ReturnLargeVarBuffer ldbt = LargeVarRetrievalThreadList.Find(x => x.ThreadId == threadId);
+                        ReturnLargeVarBuffer ldbt = LargeVarRetrievalThreadList.Find(x => x.threadId == threadId);
                         if (ldbt == null)
                             throw new DataManagerException(DataManagerException.ErrorNumberEnum.ABORT_VAR_RETRIEVAL_NOT_RUNNING,
                                     "Tried to abort a variable retrieval that wasn't running.");
@@ -2817,7 +2817,7 @@ namespace Keysight.BenchVue.DataManager
                 case "CompletedExportDataUsingInbuiltLayout":
                     {
                         var threadId = payload.GetThreadID();
-                        DataExportOperationHandler dataExportTask = DataExportOperationHandlerTaskList.Find(x => x.ThreadId == threadId);
+                        DataExportOperationHandler dataExportTask = DataExportOperationHandlerTaskList.Find(x => x.threadId == threadId);
                         if (dataExportTask == null)
                             break;
                         lock (DataExportOperationHandlerTaskList)
@@ -2830,7 +2830,7 @@ namespace Keysight.BenchVue.DataManager
                 case "AbortExportDataUsingInbuiltLayout":
                     {
                         var threadId = payload.GetThreadID();
-                        DataExportOperationHandler dataExportTask = DataExportOperationHandlerTaskList.Find(x => x.ThreadId == threadId);
+                        DataExportOperationHandler dataExportTask = DataExportOperationHandlerTaskList.Find(x => x.threadId == threadId);
                         if (dataExportTask == null)
                             break;
 
@@ -2912,7 +2912,7 @@ namespace Keysight.BenchVue.DataManager
                         {
                             int proc = payload.GetProcessId();
                             string svc = payload.GetNewServiceName();
-                            DatasetContentsReturnList.RemoveAll(x => x.ProcessId == proc && x.ServiceName == svc);
+                            DatasetContentsReturnList.RemoveAll(x => x.ReceivingProcessId == proc && x.ReceivingServiceName == svc);
                         }
                         catch
                         {

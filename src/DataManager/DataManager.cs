@@ -16,6 +16,7 @@ using csmatio.io;
 using HDF5DotNet;
 using System.IO.Compression;
 using System.Collections.Concurrent;
+using System.IO;
 
 #if !Core
 using System.Windows;
@@ -312,6 +313,352 @@ namespace Keysight.BenchVue.DataManager
         public ArgMap ServiceHandler(string opId, ArgMap payload)
         {
             return DataManagerServiceHandler("", opId, payload);
+        }
+
+        /*****************************************************************************
+         * Service roles, registration and state
+         *****************************************************************************/
+
+        internal struct service_info_struct
+        {
+            public int procId;
+            public MService service;
+        }
+
+        internal struct SlaveDM_info_struct
+        {
+            public int procId;
+            public string serviceName;
+        }
+
+        /// <summary>
+        /// The data handles of one BeginUpdate/EndUpdate (or AppendMultipleImmediate) sequence, and
+        /// the event their dependent variables wait on until the sequence is committed.
+        /// </summary>
+        internal class UpdateStuff : IDisposable
+        {
+            internal DataHandle[] handles;
+            internal ManualResetEvent variable_wait_event = new ManualResetEvent(false);
+
+            internal UpdateStuff(DataHandle[] handles_to_update)
+            {
+                handles = handles_to_update;
+            }
+
+            internal DataHandle this[int i] { get { return handles[i]; } }
+
+            internal int Count() { return handles.Length; }
+
+            public void Dispose()
+            {
+                variable_wait_event.Dispose();
+            }
+        }
+
+        private const ulong MIN_DISK_SPACE_ALLOWABLE = 25 * 1024 * 1024;
+
+        /// <summary>
+        /// True while the master data manager (the global "BenchVueDataManager" service) is the last one
+        /// constructed in this process.
+        /// </summary>
+        internal static bool IsMaster { get; private set; }
+
+        /// <summary>
+        /// The service that hosts this process's datasets; every handle carries it.
+        /// </summary>
+        internal static string GetDMServiceName { get { return _dm_service_name; } }
+        private static string _dm_service_name;
+
+        internal static readonly object SnapshotLock = new object();
+
+        private static List<UpdateStuff> _objectsBeingUpdated = new List<UpdateStuff>();
+
+        private ICommunicationManager _cm;
+        private MService _service;
+        private string _ServiceName;
+        private int _newServiceNumber;
+        private ConcurrentDictionary<string, service_info_struct> OpenServicesList = new ConcurrentDictionary<string, service_info_struct>();
+        private ConcurrentDictionary<string, SlaveDM_info_struct> SlaveDataManagerList = new ConcurrentDictionary<string, SlaveDM_info_struct>();
+        private ConcurrentDictionary<DatasetHandle, Dataset> Datasets = new ConcurrentDictionary<DatasetHandle, Dataset>();
+        private List<Tuple<VarHandle, bool>> _pending_updates = new List<Tuple<VarHandle, bool>>();
+        private int _busy_notification_count;
+        private volatile bool _is_busy;
+        private object _dataset_file_creation_lock_object = new object();
+        private List<ReturnLargeDataBuffer> LargeDataRetrievalThreadList = new List<ReturnLargeDataBuffer>();
+        private List<ReturnLargeVarBuffer> LargeVarRetrievalThreadList = new List<ReturnLargeVarBuffer>();
+        private List<DatasetCopyToNamespaceHandler> DatasetCopyToNamespaceThreadList = new List<DatasetCopyToNamespaceHandler>();
+        private List<DataExportOperationHandler> DataExportOperationHandlerTaskList = new List<DataExportOperationHandler>();
+        private Dictionary<string, CancellationTokenSource> DataExportTaskList = new Dictionary<string, CancellationTokenSource>();
+        private List<ReturnDatasetContents> DatasetContentsReturnList = new List<ReturnDatasetContents>();
+        private Thread _memory_management_thread;
+
+        /// <summary>
+        /// Registers the data manager service on the fabric and serves it until ShutDownDataManagerCommand.
+        /// The master serves "BenchVueDataManager"; any other one serves this process's local name
+        /// and registers itself with the master as a slave.
+        /// </summary>
+        public DataManager(bool isMaster)
+        {
+            IsMaster = isMaster;
+            _ServiceName = isMaster ? DataManagerKeys.DataManagerServiceName : DataManagerKeys.LocalDataManagerServiceName;
+            _dm_service_name = _ServiceName;
+            _cm = CommunicationManager.Instance;
+
+            _service = new MService(_ServiceName);
+            _service.ServiceCalledCallback = _service.ServiceCalledCallback + mservice_event_handler;
+            _service.RegistrationInfo["desc"] = "BenchVue Data Manager service";
+            _service.Start();
+
+            if (!isMaster)
+            {
+                ArgMap paramReq = new ArgMap();
+                paramReq.AddCurrentProcessID();
+                paramReq.AddNewServiceName(_ServiceName);
+                ArgMap tempRet = _cm.CallWait(_cm.ServiceNode, DataManagerKeys.DataManagerServiceName, "RegisterSlaveDataManagerCommand", paramReq);
+                if (tempRet.ContainsError())
+                {
+                    throw tempRet.GetException();
+                }
+            }
+        }
+
+        private void Shutdown()
+        {
+            foreach (var name in OpenServicesList.Keys.ToArray())
+            {
+                service_info_struct si;
+                if (OpenServicesList.TryRemove(name, out si) && si.service != null)
+                    si.service.Close();
+            }
+            foreach (var h in Datasets.Keys.ToArray())
+            {
+                DeleteDataset(h);
+            }
+            _service.Close();
+        }
+
+        /// <summary>
+        /// A client process has exited: its services, slave registration and datasets go with it.
+        /// </summary>
+        private void ProcessExitHandler(object sender, EventArgs e)
+        {
+            int pid = ((System.Diagnostics.Process)sender).Id;
+            foreach (var s in OpenServicesList.Where(x => x.Value.procId == pid).ToArray())
+            {
+                service_info_struct si;
+                if (OpenServicesList.TryRemove(s.Key, out si) && si.service != null)
+                    si.service.Close();
+            }
+            foreach (var s in SlaveDataManagerList.Where(x => x.Value.procId == pid).ToArray())
+            {
+                SlaveDM_info_struct si;
+                SlaveDataManagerList.TryRemove(s.Key, out si);
+            }
+            foreach (var d in Datasets.Where(x => x.Value.Owner == pid).ToArray())
+            {
+                DeleteDataset(d.Key);
+                PublishUpdateForDatasetDeletion(d.Key);
+            }
+        }
+
+        internal static bool IsPartOfUpdateSequence(DataHandle h)
+        {
+            return _objectsBeingUpdated.ToArray().Any(u => u.handles.Contains(h));
+        }
+
+        /*****************************************************************************
+         * Datasets
+         *****************************************************************************/
+
+        internal Dataset GetDatasetFromHandle(DatasetHandle h)
+        {
+            Dataset d = null;
+            if (h != null && !Datasets.TryGetValue(h, out d) && h.IsNamespace)
+            {
+                Dataset outer = Datasets.FirstOrDefault(x => x.Key.Name == h.Name).Value;
+                if (outer != null)
+                    d = outer.GetNamespace(h.Namespace);
+            }
+            if (d == null)
+                throw new DataManagerException(DataManagerException.ErrorNumberEnum.cannotFindDataset,
+                    "Cannot find the dataset '" + (h == null ? "" : h.Name) + "'.");
+            return d;
+        }
+
+        internal DatasetHandle AddDataset(string name, string path, int process_id)
+        {
+            Dataset d = new Dataset(name, path, process_id);
+            DatasetHandle h = d.GetHandle();
+            if (!Datasets.TryAdd(h, d))
+                throw new DataManagerException(DataManagerException.ErrorNumberEnum.nameConflict, "A dataset with that path/name already exists.");
+            return h;
+        }
+
+        internal void DeleteDataset(DatasetHandle h)
+        {
+            Dataset d = GetDatasetFromHandle(h);
+            d.IsBeingDeleted = true;
+            DeleteVariablesUpdatesForDataset(d);
+            Datasets.TryRemove(h, out d);
+            d.Clear();
+        }
+
+        private void DeleteDatasetNamespace(DatasetHandle h)
+        {
+            DatasetNamespace ns = (DatasetNamespace)GetDatasetFromHandle(h);
+            DeleteVariablesUpdatesForDataset(ns);
+            ns.ContainingDataset.DeleteNamespace(ns);
+        }
+
+        private Dataset FindDataset(string path, string name)
+        {
+            string full_path = Dataset.GetFullDatasetPath(path, name);
+            return Datasets.FirstOrDefault(x => x.Key.Name == full_path).Value;
+        }
+
+        private bool DatasetExists(string name, string path, bool check_in_memory_only)
+        {
+            if (FindDataset(path, name) != null)
+                return true;
+            return !check_in_memory_only && File.Exists(Dataset.GetFullDatasetPath(path, name) + ".hdf5");
+        }
+
+        /// <summary>
+        /// The name itself while no dataset in memory has that path/name, else null.
+        /// </summary>
+        private string GetUniqueDatasetName(string name, string path)
+        {
+            return DatasetExists(name, path, true) ? null : name;
+        }
+
+        internal DatasetInfoStruct[] GetDatasetInfoArray()
+        {
+            return Datasets.Select(x => new DatasetInfoStruct(x.Key, x.Value.Owner, x.Value.DmOwner)).ToArray();
+        }
+
+        internal DatasetContents GetDatasetContentsFromMemory(string path, string name, int max_items_to_return)
+        {
+            Dataset d = FindDataset(path, name);
+            return d == null ? null : d.GetDatasetContents(max_items_to_return);
+        }
+
+        internal void RestoreData(DatasetHandle h)
+        {
+            GetDatasetFromHandle(h).ReadFromHDF5(this);
+        }
+
+        internal VarHandle GetVariable(DatasetHandle ds, string name)
+        {
+            Variable v = GetDatasetFromHandle(ds).GetVarFromName(name);
+            return v == null ? null : v.GetHandle();
+        }
+
+        internal DataHandle GetDataHandle(DatasetHandle ds, string name)
+        {
+            Data d = GetDatasetFromHandle(ds).GetDataFromName(name);
+            return d == null ? null : d.GetHandle();
+        }
+
+        internal ArgMap CreateData(DatasetHandle ds, string name, BVDataBundle contents, int process_id, bool data_size_is_constant)
+        {
+            ArgMap p = new ArgMap();
+            p.AddDatasetHandle(ds);
+            p.AddDataName(name);
+            p.AddDataBundle(contents);
+            p.AddProcessID(process_id);
+            p.AddDataConstantSizeFlag(data_size_is_constant);
+            return DataManagerServiceHandler("", "CreateData", p);
+        }
+
+        private Variable[] BVVarArrayToVariableArray(BVVarArray v)
+        {
+            return ((IEnumerable<VarHandle>)v).Select(h => GetDatasetFromHandle(h.Dataset).GetVarFromHandle(h)).ToArray();
+        }
+
+        private void WaitForVariablesToFinishCopiesAndPauseThem(DataHandle[] handles, ManualResetEvent wait_for_this)
+        {
+            foreach (var d in Datasets.Values.ToArray())
+                d.WaitForVariablesToFinishCopiesAndPauseThem(handles, wait_for_this);
+        }
+
+        private void RemoveWaitFromUpdatedVariables(ManualResetEvent wait_for_this)
+        {
+            foreach (var d in Datasets.Values.ToArray())
+                d.RemoveWaitFromUpdatedVariables(wait_for_this);
+        }
+
+        private bool DatasetExistsInSlave(SlaveDM_info_struct slave, string path, string name)
+        {
+            ArgMap p = new ArgMap();
+            p.AddName(name);
+            p.AddPath(path);
+            p.AddCheckInMemoryOnlyFlag(true);
+            ArgMap r = CallSlaveDataManager(slave, "CheckDatasetExistence", p);
+            return !r.ContainsError() && r.GetDatasetExistence();
+        }
+
+        private ArgMap CallSlaveDataManager(SlaveDM_info_struct slave, string opId, ArgMap payload)
+        {
+            return _cm.CallWait(_cm.ServiceNode, slave.serviceName, opId, payload);
+        }
+
+        /*****************************************************************************
+         * Disk space and memory
+         *****************************************************************************/
+
+        private static bool DriveFreeBytes(string folder, out ulong free_bytes)
+        {
+            free_bytes = 0;
+            try
+            {
+                free_bytes = (ulong)new DriveInfo(Path.GetPathRoot(Path.GetFullPath(folder))).AvailableFreeSpace;
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        private static bool TempDriveFreeBytes(out ulong free_bytes)
+        {
+            return DriveFreeBytes(Path.GetTempPath(), out free_bytes);
+        }
+
+        /// <summary>
+        /// Merges the pieces of every dataset's data in the background, one pass at a time. When
+        /// memory runs out, clients are told the data manager is busy while everything is packed,
+        /// and then that process memory is low.
+        /// </summary>
+        internal void RunMemoryManagementThread()
+        {
+            lock (Datasets)
+            {
+                if (_memory_management_thread != null && _memory_management_thread.IsAlive)
+                    return;
+                _memory_management_thread = new Thread(() =>
+                {
+                    try
+                    {
+                        foreach (var d in Datasets.Values.ToArray())
+                            d.TryToFreeMemory(false);
+                    }
+                    catch (Exception e) when (e is OutOfMemoryException || e is InsufficientMemoryException)
+                    {
+                        PublishDataManagerBusyNotification(true);
+                        foreach (var d in Datasets.Values.ToArray())
+                            d.FreeMaximumMemory();
+                        PublishDataManagerBusyNotification(false);
+                        PublishDataManagerLowProcessMemoryNotification();
+                    }
+                }) { IsBackground = true, Priority = ThreadPriority.BelowNormal };
+                _memory_management_thread.Start();
+            }
+        }
+
+        internal bool IsBusyWithMemoryManagement()
+        {
+            return _is_busy;
         }
     }
 

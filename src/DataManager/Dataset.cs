@@ -171,6 +171,16 @@ namespace Keysight.BenchVue.DataManager
         }
 
         /// <summary>
+        /// Ends a background save or restore that failed: its message becomes the last file error.
+        /// </summary>
+        internal void HandleFileOperationException(Exception ex)
+        {
+            LastFileOperationErrorMessage = ex.Message;
+            FileOperationInProgress = false;
+            FileOperationProgressPercent = 100;
+        }
+
+        /// <summary>
         /// Contains any import or export exception, if any, following the last export or import operation.
         /// </summary>
         public string LastFileOperationErrorMessage
@@ -3322,6 +3332,7 @@ namespace Keysight.BenchVue.DataManager
                          ns.Clear();
                      } catch { }
                       } );
+                 th.Start();
             }
         }
 
