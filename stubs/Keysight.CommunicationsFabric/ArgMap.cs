@@ -32,8 +32,9 @@ namespace Keysight.CommunicationsFabric.Protocol
 
         public void Add(string key, object value) { _map[key] = value; }
         public void Put(string key, object value) { _map[key] = value; }
-        /// <summary>Merges every entry of other into this map.</summary>
+        /// <summary>Merges every entry of other into this map (also as IDictionary).</summary>
         public void Add(ArgMap other) { if (other != null) foreach (var kv in other._map) _map[kv.Key] = kv.Value; }
+        public void Add(IDictionary other) { if (other != null) foreach (DictionaryEntry kv in other) _map[Convert.ToString(kv.Key, CultureInfo.InvariantCulture)] = kv.Value; }
         public bool ContainsKey(string key) => key != null && _map.ContainsKey(key);
         public bool Contains(string key) => ContainsKey(key);
         public bool Remove(string key) => _map.Remove(key);
