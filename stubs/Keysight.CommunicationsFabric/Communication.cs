@@ -79,7 +79,7 @@ namespace Keysight.CommunicationsFabric.Protocol
         readonly object _lock = new object();
         readonly Dictionary<string, Action<ServiceParameters>> _services = new Dictionary<string, Action<ServiceParameters>>();
         readonly Dictionary<string, SubscriberCallback> _subscribers = new Dictionary<string, SubscriberCallback>();
-        readonly Dictionary<string, Task> _topicQueues = new Dictionary<string, Task>();
+        readonly Dictionary<string, Task> _queues = new Dictionary<string, Task>();
         readonly HashSet<Timer> _callTimers = new HashSet<Timer>();   // keeps pending call timers alive
 
         CommunicationManager() { }
@@ -95,7 +95,7 @@ namespace Keysight.CommunicationsFabric.Protocol
         internal void Unregister(string serviceName)
         {
             bool removed;
-            lock (_lock) removed = serviceName != null && _services.Remove(serviceName);
+            lock (_lock) { removed = serviceName != null && _services.Remove(serviceName); _queues.Remove("call:" + serviceName); }
             if (removed) CommunicationDirectory.GetInstance().Refresh();
         }
 
@@ -132,8 +132,9 @@ namespace Keysight.CommunicationsFabric.Protocol
         /// <summary>
         /// Hands a copy of the payload to the service on a worker thread; done gets a copy of the reply, or
         /// the error: the service's own, its exception's message, or that no such service is registered.
+        /// Calls made without waiting (ordered) reach a service one after another, in the order sent.
         /// </summary>
-        void Dispatch(string service, string operationId, ArgMap payload, Action<ArgMap, string> done)
+        void Dispatch(string service, string operationId, ArgMap payload, bool ordered, Action<ArgMap, string> done)
         {
             Action<ServiceParameters> handler;
             lock (_lock) _services.TryGetValue(service ?? "", out handler);
@@ -142,14 +143,23 @@ namespace Keysight.CommunicationsFabric.Protocol
             int answered = 0;
             Action<ArgMap, string> respond = (result, error) =>
             {
-                if (Interlocked.Exchange(ref answered, 1) == 0)
-                    done(error == null ? LxiBinaryObjectCoder.Copy(result) : null, error);
+                if (Interlocked.Exchange(ref answered, 1) != 0) return;
+                ArgMap reply = null;
+                if (error == null) try { reply = LxiBinaryObjectCoder.Copy(result); } catch (Exception ex) { error = ex.Message; }
+                done(reply, error);
             };
-            new Thread(() =>
+            Action run = () =>
             {
                 try { handler(new ServiceParameters(service, operationId, request, respond)); }
                 catch (Exception ex) { respond(null, ex.Message); }
-            }) { IsBackground = true, Name = service + " " + operationId }.Start();
+            };
+            if (!ordered) { new Thread(() => run()) { IsBackground = true, Name = service + " " + operationId }.Start(); return; }
+            lock (_lock)
+            {
+                Task last;
+                _queues.TryGetValue("call:" + service, out last);
+                _queues["call:" + service] = (last ?? Task.FromResult(0)).ContinueWith(_ => run());
+            }
         }
 
         public ArgMap CallWait(string node, string service, string operationId, ArgMap payload) => CallWait(node, service, operationId, payload, DefaultTimeout);
@@ -163,7 +173,7 @@ namespace Keysight.CommunicationsFabric.Protocol
             using (var answered = new ManualResetEvent(false))
             {
                 bool waiting = true;
-                Dispatch(service, operationId, payload, (result, err) => { lock (answered) if (waiting) { reply = result; error = err; answered.Set(); } });
+                Dispatch(service, operationId, payload, false, (result, err) => { lock (answered) if (waiting) { reply = result; error = err; answered.Set(); } });
                 bool inTime = answered.WaitOne((int)Math.Min(timeoutMilliseconds, int.MaxValue));
                 lock (answered) waiting = false;
                 if (!inTime) throw new TimeoutException("Timeout waiting for " + service + " to answer " + operationId + " after " + timeoutMilliseconds + " ms");
@@ -186,7 +196,7 @@ namespace Keysight.CommunicationsFabric.Protocol
                 else error?.Invoke(err);
             };
             lock (_callTimers) _callTimers.Add(timer = new Timer(_ => done(null, "Timeout waiting for " + service + " to answer " + operationId), null, timeoutMilliseconds, Timeout.Infinite));
-            Dispatch(service, operationId, payload, (result, err) => ThreadPool.QueueUserWorkItem(_ => done(result, err)));
+            Dispatch(service, operationId, payload, true, (result, err) => ThreadPool.QueueUserWorkItem(_ => done(result, err)));
             return IsRegistered(service);
         }
 
@@ -199,8 +209,8 @@ namespace Keysight.CommunicationsFabric.Protocol
                 SubscriberCallback callbacks;
                 if (!_subscribers.TryGetValue(topic, out callbacks)) return;
                 Task last;
-                _topicQueues.TryGetValue(topic, out last);
-                _topicQueues[topic] = (last ?? Task.FromResult(0)).ContinueWith(_ =>
+                _queues.TryGetValue("topic:" + topic, out last);
+                _queues["topic:" + topic] = (last ?? Task.FromResult(0)).ContinueWith(_ =>
                 {
                     foreach (SubscriberCallback cb in callbacks.GetInvocationList())
                     {
