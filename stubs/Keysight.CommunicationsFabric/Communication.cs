@@ -292,10 +292,10 @@ namespace Keysight.CommunicationsFabric.Protocol
         }
     }
 
-    /// <summary>The connection to the fabric; in this process it is always at hand once established.</summary>
+    /// <summary>The connection to the fabric: this process itself, so it is there from the start until Close.</summary>
     public static class RemoteConnection
     {
-        static bool _connected;
+        static bool _connected = true;
         public static event EventHandler<ConnectionStatusEventArgs> OnConnect;
         public static event EventHandler<ConnectionStatusEventArgs> OnConnectionStatusChanged;
 
