@@ -165,7 +165,7 @@ namespace Keysight.BenchVue.Common.TypeSystem
         /// </summary>
         public void Dispose()
         {
-            Utility.SetThreadToCulture(this.previousCulture);
+            Utility.SetThreadCultureToCulture(this.previousCulture);
         }
 
         #endregion
