@@ -83,6 +83,13 @@ namespace Keysight.BenchVue.DataManagerShared
             _argmap_key = argmap_key;
         }
         /// <summary>
+        /// Constructor
+        /// </summary>
+        /// <param name="keys">The bundle key, then optionally the argmap key (else the same).</param>
+        public KeysAttribute(string[] keys) : this(keys[0], keys[keys.Length - 1])
+        {
+        }
+        /// <summary>
         /// Optional Key used in Bundles.
         /// </summary>
         public string BundleKey { get { return _bundle_key; } set { _bundle_key = value; } }

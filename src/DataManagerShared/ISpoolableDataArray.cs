@@ -8,7 +8,7 @@ namespace Keysight.BenchVue.DataManagerShared
     /// because the return type of Factory::CreateWithCapacity() depends on the parameter.
     /// </summary>
     /// <typeparam name="T"></typeparam>
-    public interface ISpoolableDataArray<T> : IEnumerable<T>
+    public interface ISpoolableDataArray<T> : ISpoolableDataArrayMemoryEventResponse, System.IDisposable, IEnumerable<T>
     {
         
         /// <summary>
