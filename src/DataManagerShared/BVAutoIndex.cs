@@ -4,7 +4,6 @@ using System.Numerics;
 using Keysight.CommunicationsFabric.Protocol;
 using HDF5DotNet;
 using System.Linq;
-using Keysight.BenchVue.Control;
 
 namespace Keysight.BenchVue.DataManagerShared
 {

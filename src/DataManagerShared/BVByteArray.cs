@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using System.Windows;
-using Keysight.BenchVue.Control;
 using System.Windows.Markup;
 using Keysight.CommunicationsFabric.Protocol;
 using System.IO;

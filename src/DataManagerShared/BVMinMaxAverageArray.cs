@@ -11,7 +11,6 @@ using System.Web.UI.WebControls.WebParts;
 using HDF5DotNet;
 using Keysight.CommunicationsFabric.Protocol;
 using Keysight.BenchVue.DataManagerShared;
-using BenchVue.Shared;
 
 
 

@@ -11,7 +11,6 @@ using HDF5DotNet;
 using Keysight.CommunicationsFabric.Protocol;
 using Keysight.BenchVue.DataManagerShared;
 
-using BenchVue.Shared;
 
 
 

@@ -13,7 +13,6 @@ using HDF5DotNet;
 using Keysight.CommunicationsFabric.Protocol;
 using Keysight.BenchVue.DataManagerShared;
 
-using BenchVue.Shared;
 
 
 

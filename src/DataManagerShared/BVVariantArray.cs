@@ -464,7 +464,7 @@ namespace Keysight.BenchVue.DataManagerShared
             return variants;
         }
 
-        public override BVBundleItem Clone(DataManagerBundle.AllocLengthDataType num = default(DataManagerBundle.AllocLengthDataType))
+        public override BVBundleItem Clone(AllocLengthDataType num = default(AllocLengthDataType))
         {
             // The backing array is shared with this instance, and no variants are copied.
             return new BVVariantArray(_theData);

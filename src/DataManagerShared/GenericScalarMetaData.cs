@@ -6,7 +6,6 @@ using System.Runtime.Serialization;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Reflection;
-using Common;
 using HDF5DotNet;
 
 namespace Keysight.BenchVue.DataManagerShared

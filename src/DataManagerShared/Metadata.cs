@@ -1,8 +1,5 @@
-using Csp.Well_Known_ArgMap_field_definitions;
 using HDF5DotNet;
-using Keysight.CCL.Wsl;
 using Keysight.CommunicationsFabric.Protocol;
-using Keysight.Licensing.FeatureLicense;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using HDF5DotNet;
-using Keysight.CommunicationsFabric.CommonTypes.CFSampleTypes;
 using Keysight.CommunicationsFabric.Protocol;
 using System.Numerics;
 

@@ -1,14 +1,8 @@
 using System;
 using System.Reflection;
-using Common;
-using Common.Licensing;
 using Keysight.CommunicationsFabric.Protocol;
 using Keysight.Ccl.Wsl;
 using Keysight.CommunicationsFabric;
-using Keysight.CommunicationsFabric.Addressing;
-using Keysight.CommunicationsFabric.Common.Journaling;
-using Keysight.Ccl.Wsl.WslMessaging;
-using Keysight.Ccl.Wsl.Common;
 using HDF5DotNet;
 
 namespace Keysight.BenchVue.DataManagerShared

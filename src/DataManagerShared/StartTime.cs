@@ -1,4 +1,3 @@
-using Csp.Well_Known_ArgMap_field_definitions;
 using HDF5DotNet;
 using Keysight.CommunicationsFabric.Protocol;
 using System;

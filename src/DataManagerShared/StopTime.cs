@@ -1,6 +1,4 @@
-using Csp.Well_Known_ArgMap_field_definitions;
 using HDF5DotNet;
-using Keysight.CommunicationsFabric.CommonTypes.CFSampleTypes;
 using Keysight.CommunicationsFabric.Protocol;
 using System;
 using System.Xml.Serialization;

@@ -1,6 +1,6 @@
 using System;
 using Keysight.BenchVue.DataManagerShared;
-using Keysight.BenchVue.DataManagerShared.Metadata;
+using static Keysight.BenchVue.DataManagerShared.Metadata;
 using System.Linq;
 
 namespace Keysight.BenchVue.DataManager.FileExport

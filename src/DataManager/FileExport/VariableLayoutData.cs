@@ -1,5 +1,5 @@
 using Keysight.BenchVue.DataManagerShared;
-using Keysight.BenchVue.DataManagerShared.ContentType;
+using static Keysight.BenchVue.DataManagerShared.ContentType;
 using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;

@@ -98,6 +98,15 @@ namespace Keysight.BenchVue.DataManagerShared
             p.Add(MultiDimArrayKey, multiDimDataList);
         }
 
+        internal static BVMultidimensionalDataReadOnly[] GetVarDataArray(this ArgMap p)
+        {
+            // Reads back what AddVarDataArray wrote: one sub-map per item. Null when none was sent.
+            ArgList multiDimDataList = p.GetArgList(MultiDimArrayKey, null);
+            if (multiDimDataList == null)
+                return null;
+            return multiDimDataList.Cast<ArgMap>().Select(m => m.GetVarData()).ToArray();
+        }
+
         internal static void AddVarArray(this ArgMap p, BVVarArray v)
         {
             v.AddToArgMap(p);
@@ -428,7 +437,7 @@ namespace Keysight.BenchVue.DataManagerShared
         internal static void AddFileExportData(this ArgMap p, DataHandle[] data, FileExportTypeEnum type)
         {
             p.Add(file_export_type_string, (short)type);
-            new BVDataArray(data).AddToArgMap(p);
+            p.AddDataHandleArray(data);
         }
 
         internal static FileExportTypeEnum GetFileExportType(this ArgMap p)

@@ -1,7 +1,7 @@
 using System.Linq;
 using HDF5DotNet;
 using Keysight.CommunicationsFabric.Protocol;
-using Units;
+using static Keysight.BenchVue.DataManagerShared.Units;
 
 namespace Keysight.BenchVue.DataManagerShared
 {
