@@ -27,7 +27,7 @@ namespace Keysight.BenchVue.Common.Automation
         // Starts AppDataloggingTFFeature.
         public CallResult StartDatalogging(IAppDatalogBenchVueAutomationProperty prop)
         {
-            bool setPropResult = SetProperty(prop, false);
+            ArgMap setPropResult = SetProperty(prop, false);
             return new CallResult(setPropResult); 
 
         }
@@ -50,7 +50,7 @@ namespace Keysight.BenchVue.Common.Automation
 
         public CallResult GetAppTrace(IDataArrayBenchVueAutomationProperty property)
         {
-            bool getPropResult = GetProperty(property, false);
+            ArgMap getPropResult = GetProperty(property, false);
             return new CallResult(getPropResult);
         }
 
@@ -69,7 +69,7 @@ namespace Keysight.BenchVue.Common.Automation
 
         public CallResult GetAppScreenImage(IImageBenchVueAutomationProperty prop)
         {
-            bool getPropResult = GetProperty(prop, false);
+            ArgMap getPropResult = GetProperty(prop, false);
             return new CallResult(getPropResult);
         }
 

@@ -1358,7 +1358,7 @@ namespace Keysight.BenchVue.Common.Automation
                 // The direct cast throws if the payload is not a data-array property, and that is
                 // reported as a failed CallResult.
                 var property = (IDataArrayBenchVueAutomationProperty)BenchVueAutomationProperty.FromArgMap(parms.Payload.GetArgMap("Property"));
-                IDatasetHandle datasetHandle = property.DataArrayDatasetHandle;
+                DataManagerShared.DatasetHandle datasetHandle = property.DataArrayDatasetHandle;
 
                 result = ((IGetAppTraceTFFeature)this).CloseAppTraceSession(property);
             }

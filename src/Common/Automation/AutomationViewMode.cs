@@ -122,7 +122,7 @@ public enum AutomationViewMode
         /// Keyed by language. The Dictionary indexer throws KeyNotFoundException for a language
         /// with no entry, so read it with TryGetValue.
         /// </summary>
-        Dictionary<BenchVue.Common.Resources.enumLanguages, string> DefaultTitle { get; set; }
+        Dictionary<Keysight.BenchVue.Common.Resources.enumLanguages, string> DefaultTitle { get; set; }
         string UserComment { get; set; }
 
         BenchVueAutomationPropertyOperations DefaultView { get; set; }
@@ -157,10 +157,10 @@ public enum AutomationViewMode
 
     public interface IImageBenchVueAutomationProperty : IBenchVueAutomationProperty, INotifyPropertyChanged
     {
-        Dictionary<BenchVue.Common.Resources.enumLanguages, string> DefaultSaveDialogTitle { get; set; }
-        Dictionary<BenchVue.Common.Resources.enumLanguages, string> DefaultSaveTitle { get; set; }
-        Dictionary<BenchVue.Common.Resources.enumLanguages, string> DefaultSaveTemporalTitle { get; set; } 
-        Dictionary<BenchVue.Common.Resources.enumLanguages, string> DefaultSaveAllTitle { get; set; }    
+        Dictionary<Keysight.BenchVue.Common.Resources.enumLanguages, string> DefaultSaveDialogTitle { get; set; }
+        Dictionary<Keysight.BenchVue.Common.Resources.enumLanguages, string> DefaultSaveTitle { get; set; }
+        Dictionary<Keysight.BenchVue.Common.Resources.enumLanguages, string> DefaultSaveTemporalTitle { get; set; } 
+        Dictionary<Keysight.BenchVue.Common.Resources.enumLanguages, string> DefaultSaveAllTitle { get; set; }    
         string DefaultFullyQualifiedSaveFileName { get; set; } // For design time mode 
         string ImageDataFileExtension { get; set; }  //For Save dialog box file filter
         bool showOptionToAutoOpen { get; set; } //Hide or show the Auto open combo box on Save As dialog box
@@ -179,8 +179,8 @@ public enum AutomationViewMode
         string TrueMask { get; }
 
         // Support localization of true/false text in single and multi sequence steps:
-        Dictionary<BenchVue.Common.Resources.enumLanguages, string> TrueMaskTitles { get; set; }
-        Dictionary<BenchVue.Common.Resources.enumLanguages, string> FalseMaskTitles { get; set; }
+        Dictionary<Keysight.BenchVue.Common.Resources.enumLanguages, string> TrueMaskTitles { get; set; }
+        Dictionary<Keysight.BenchVue.Common.Resources.enumLanguages, string> FalseMaskTitles { get; set; }
     }
 
     public interface ICommandBenchVueAutomationProperty : IBenchVueAutomationProperty, INotifyPropertyChanged
@@ -194,7 +194,7 @@ public enum AutomationViewMode
         /// An int, matching the int keys of the inner enumDescriptions dictionaries.
         /// </summary>
         int CurrentValue { get; set; }
-        Dictionary<BenchVue.Common.Resources.enumLanguages, Dictionary<int, string>> enumDescriptions { get; set; }
+        Dictionary<Keysight.BenchVue.Common.Resources.enumLanguages, Dictionary<int, string>> enumDescriptions { get; set; }
 
         /// <summary>
         /// Use enumDescriptions, which holds index-to-text per language, instead of this
@@ -216,7 +216,7 @@ public enum AutomationViewMode
         string LastStatePath { get; set; }
         string BinaryDataFileNameFilter { get; set; }
         string BinaryDataFileExtension { get; set; }
-        Dictionary<BenchVue.Common.Resources.enumLanguages, string> DefaultFileOpenToolTip { get; set; }
+        Dictionary<Keysight.BenchVue.Common.Resources.enumLanguages, string> DefaultFileOpenToolTip { get; set; }
     }
 
     /// <summary>

@@ -37,13 +37,13 @@ namespace Keysight.BenchVue.Common.Automation
 		/// Create a new call result with an property result, error code, message and exception
 		/// </summary>
 		/// <param name="resultProperty">The returned automation property</param>
-		/// <param name="nError">The error code, 0 indicates no error</param>
+		/// <param name="code">The error code, 0 indicates no error</param>
 		/// <param name="message">A Message</param>
 		/// <param name="exp">If an error: an exception</param>
-		public CallResult(IBenchVueAutomationProperty resultProperty, int nError = 0, string message = "", BenchVueException exp = null)
+		public CallResult(IBenchVueAutomationProperty resultProperty, int code = 0, string message = "", BenchVueException exp = null)
 		{
 			this._message = message;
-			this._errorCode = nError;
+			this._errorCode = code;
 			this._exception = exp;
 			this._resultProperty = resultProperty;
 		}

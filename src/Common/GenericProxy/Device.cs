@@ -44,8 +44,8 @@ namespace Keysight.BenchVue.Common.GenericProxy
         private bool bFlag = false;
         public const String Oscilloscope = "Oscilloscope";
 
-        public event BenchVue.Common.TypeSystem.delegateLogSCPI LogSCPIEvent;
-        public event BenchVue.Common.TypeSystem.delegateLogErrors LogErrors;
+        public event Keysight.BenchVue.Common.TypeSystem.delegateLogSCPI LogSCPIEvent;
+        public event Keysight.BenchVue.Common.TypeSystem.delegateLogErrors LogErrors;
 
         /// <summary>
         /// Uses a 15000 ms open timeout and no buffer resize, and Query never treats this device as
@@ -65,7 +65,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
         /// </summary>
         private Device(String Address, bool bIsSimulated, int connectTimeout, int timeout)
         {
-            TypeSystem.InstrumentServiceProxy oService = new BenchVue.Common.TypeSystem.InstrumentServiceProxy();
+            TypeSystem.InstrumentServiceProxy oService = new Keysight.BenchVue.Common.TypeSystem.InstrumentServiceProxy();
             this._InstrumentResource = oService.GetResource(Address);
             this.connectTimeout = connectTimeout;
             this._TimeoutMilliseconds = timeout;
@@ -548,7 +548,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                 catch (AccessViolationException e)
                 {
                     BenchVueLogger.Instance.LogError("[Keysight.BenchVue.Common.SAProxy.IO.ReadFloatList] " + e.Message);
-                    throw (new BenchVue.Common.TypeSystem.BenchVueException(-2147221338, e.Message));
+                    throw (new Keysight.BenchVue.Common.TypeSystem.BenchVueException(-2147221338, e.Message));
                 }
 
                 catch (COMException e)
@@ -600,7 +600,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                         if (retries == 0)
                         {
                             BenchVueLogger.Instance.LogError("[Keysight.BenchVue.Common.SAProxy.IO.ReadFloatList] " + e.Message + e.StackTrace);
-                            throw (new BenchVue.Common.TypeSystem.BenchVueException(e));
+                            throw (new Keysight.BenchVue.Common.TypeSystem.BenchVueException(e));
                         }
                         throw;
                     }
@@ -716,7 +716,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                                 if (!string.IsNullOrEmpty(errorResult) && errorResult.Contains("System error"))
                                     continue;
 
-                                throw new BenchVue.Common.TypeSystem.BenchVueException(errorCode, errorResult);
+                                throw new Keysight.BenchVue.Common.TypeSystem.BenchVueException(errorCode, errorResult);
                             }
                             else
                             {
@@ -777,7 +777,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                             {
                                 if (!string.IsNullOrEmpty(strErrorMessageBack) && strErrorMessageBack.Contains("System error"))
                                     continue;
-                                throw new BenchVue.Common.TypeSystem.BenchVueException(result, strErrorMessageBack);
+                                throw new Keysight.BenchVue.Common.TypeSystem.BenchVueException(result, strErrorMessageBack);
                             }
                             else
                             {
@@ -910,7 +910,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
             int result = 0;
             lock (_syncRoot)
             {
-                TypeSystem.InstrumentServiceProxy oService = new BenchVue.Common.TypeSystem.InstrumentServiceProxy();
+                TypeSystem.InstrumentServiceProxy oService = new Keysight.BenchVue.Common.TypeSystem.InstrumentServiceProxy();
                 List<InstrumentResource> instrumentResourceList = new List<InstrumentResource>();
                 instrumentResourceList.Add(this._InstrumentResource);
                 // The clear goes through the instrument service, not through this session. The

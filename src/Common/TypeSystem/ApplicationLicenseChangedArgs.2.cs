@@ -6,7 +6,7 @@ namespace Keysight.BenchVue.Common.TypeSystem
     /// event args about application license changed
     /// </summary>
     [Serializable]
-    public class ApplicationLicenseChangedArgs : EventArgs
+    public partial class ApplicationLicenseChangedArgs : EventArgs
     {
         #region Construction
         /// <summary>

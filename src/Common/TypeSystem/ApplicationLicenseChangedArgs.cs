@@ -7,7 +7,7 @@ namespace Keysight.BenchVue.Common.TypeSystem
     /// <summary>
     /// Information object indicating which feature's license has changed.
     /// </summary>
-    public class ApplicationLicenseChangedArgs : EventArgs
+    public partial class ApplicationLicenseChangedArgs : EventArgs
     {
         /// <summary>
         /// Application ID
@@ -35,11 +35,9 @@ namespace Keysight.BenchVue.Common.TypeSystem
         public bool IsEnabled;
 
         /// <summary>
-        /// Default constructor.
+        /// Whether the license has received its activation
         /// </summary>
-        public ApplicationLicenseChangedArgs()
-        {
-        }
+        public bool HasReceivedActivation;
 
         /// <summary>
         /// Secondary constructor.
@@ -67,7 +65,8 @@ namespace Keysight.BenchVue.Common.TypeSystem
                 FeatureName = (string)am["FeatureName"],
                 FeatureVersion = (string)am["FeatureVersion"],
                 IsTrial = (bool)am["IsTrial"],
-                IsEnabled = (bool)am["IsEnabled"]
+                IsEnabled = (bool)am["IsEnabled"],
+                HasReceivedActivation = am.GetBool("HasReceivedActivation", false)
             };
         }
 
@@ -77,7 +76,7 @@ namespace Keysight.BenchVue.Common.TypeSystem
         /// <returns></returns>
         public ArgMap ToArgMap()
         {
-            // Writes the same five keys that FromArgMap reads, so a round trip reproduces every
+            // Writes the same keys that FromArgMap reads, so a round trip reproduces every
             // field.
             return new ArgMap()
             {
@@ -85,7 +84,8 @@ namespace Keysight.BenchVue.Common.TypeSystem
                 ["FeatureName"] = FeatureName,
                 ["FeatureVersion"] = FeatureVersion,
                 ["IsTrial"] = IsTrial,
-                ["IsEnabled"] = IsEnabled
+                ["IsEnabled"] = IsEnabled,
+                ["HasReceivedActivation"] = HasReceivedActivation
             };
         }
     }

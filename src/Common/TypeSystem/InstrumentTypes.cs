@@ -38,7 +38,7 @@ namespace Keysight.BenchVue.Common.TypeSystem
 
     public enum IOLibraryVendor
     {
-        Agilent,
+        Keysight,
         NI,
         Other,
         None,

@@ -129,6 +129,16 @@ namespace Keysight.BenchVue.Common.TypeSystem
         /// </summary>
         [Description("Bench Api Service Interop")]
         BenchApiServiceInterop,
+        /// <summary>
+        /// an app's bench service (BenchAppService)
+        /// </summary>
+        [Description("Bench App")]
+        App,
+        /// <summary>
+        /// a viewer's bench service (BenchAppService in viewer mode)
+        /// </summary>
+        [Description("Bench App Viewer")]
+        Viewer,
 
     }
 }

@@ -5,8 +5,8 @@ namespace Keysight.BenchVue.Common.UI.Controls.DrawingTools
     using System.Xml.Serialization;
     using System.Diagnostics;
     using System.Reflection;
-    using BenchVue.Common;
-    using BenchVue.Common.TypeSystem;
+    using Keysight.BenchVue.Common;
+    using Keysight.BenchVue.Common.TypeSystem;
 
     public static class SettingsManager
     {
