@@ -2695,7 +2695,7 @@ namespace Keysight.BenchVue.DataManager
                                 varName = varName + varNumberAdd++;
 
                             Expression varToCreate = new Expression(varName, expression, processID, GetDatasetFromHandle(dsHandle), false);
-                            returns.AddVarData(varToCreate.GetData(payload.GetDataOnlyOption()));
+                            returns.AddVarData(varToCreate.GetData(payload.GetDataOnlyOption(), false));
                         }
                         catch (Exception ex)
                         {

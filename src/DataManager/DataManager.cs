@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Keysight.BenchVue.DataManagerShared;
-using Keysight.CommunicationsFabric.SharedExceptions;
 using Keysight.CommunicationsFabric.Protocol;
+using Protocol = Keysight.CommunicationsFabric.Protocol;
 using System.Linq;
-using Keysight.BenchVue.LogFile;
-using Keysight.CommunicationsFabric.ServiceManagement;
 using System.Threading;
 using Keysight.BenchVue.Common;
 

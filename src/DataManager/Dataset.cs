@@ -12,6 +12,7 @@ using System.IO;
 using System.Reflection;
 using System.Diagnostics;
 using HDF5DotNet;
+using TraceType = Keysight.BenchVue.DataManagerShared.TraceType;
 
 namespace Keysight.BenchVue.DataManager
 {
@@ -1607,7 +1608,7 @@ namespace Keysight.BenchVue.DataManager
                                 if (data.VariableTraceType == TraceType.TraceTypeEnum.NotSpecified && metadata.ContainsMetadata<TraceType>())
                                     data.VariableTraceType = metadata.Get<TraceType>().Value;
 
-                                if (data.MeasDataUnit == UnitEnum.None && metadata.ContainsMetadata<Units>())
+                                if (data.MeasDataUnit == UnitEnum.NotSpecified && metadata.ContainsMetadata<Units>())
                                 {
                                     //We set index 0 to get the unit enum
                                     double dt1 = 0;
@@ -1617,7 +1618,7 @@ namespace Keysight.BenchVue.DataManager
                                     metadata.Get<Units>().GetUnit(0, out enum1, out dt1);
                                     data.MeasDataUnit = enum1;
                                 }
-                                if (data.MeasType == Measurement.MeasurementType.notSpecified && metadata.ContainsMetadata<MeasurementType>())
+                                if (data.MeasType == MeasurementType.MeasurementTypeEnum.NotSpecified && metadata.ContainsMetadata<MeasurementType>())
                                 {
                                     data.MeasType = metadata.Get<MeasurementType>().GetMeasurementTypeEnum();
                                 }
@@ -1887,7 +1888,7 @@ namespace Keysight.BenchVue.DataManager
             ulong numDataLinks = 0;
             try
             {
-                numDataLinks = H5G.getInfo(dataGroup).nLinks;
+                numDataLinks = (ulong)H5G.getInfo(dataGroup).nLinks;
             }
             catch
             {
@@ -2174,7 +2175,7 @@ namespace Keysight.BenchVue.DataManager
                         g = H5G.open(fileHandle, _HDF5_namespace_group_name);
                         // Without a namespace group the open throws, and the outer empty catch
                         // skips namespace loading.
-                        ulong max_ns_count = H5G.getInfo(g).nLinks;
+                        ulong max_ns_count = (ulong)H5G.getInfo(g).nLinks;
                         for ( ulong i = 0; i < max_ns_count; i++)
                         {
                             try
@@ -2338,7 +2339,7 @@ namespace Keysight.BenchVue.DataManager
                         }
                         else
                         {
-                            curVar.SaveToHDF5(group_id, force_data_save: false);
+                            curVar.SaveToHDF5(group_id, appending: false);
                         }
                         varNames.Add(curVar.Name);
                         // Removing from vars while the foreach still enumerates it would make the
@@ -2501,7 +2502,7 @@ namespace Keysight.BenchVue.DataManager
             foreach (Data d in DataDict.Values.ToArray())
             {
                 Console.WriteLine("Writing data object '" + d.Name + "' to HDF5 file.");
-                d.SaveToHDF5(dataGroup, force_data_save: false);
+                d.SaveToHDF5(dataGroup, appending: false);
                 FileOperationProgressPercent = 100 * ++num_items_saved / num_items_to_save;
             }
 

@@ -2,7 +2,6 @@ using Keysight.BenchVue.Common.TypeSystem;
 using System;
 using System.Collections.Generic;
 using Keysight.CommunicationsFabric.Protocol;
-using Keysight.BenchVue.Common.Interface;
 using Keysight.BenchVue.DataManagerShared;
 using Keysight.BenchVue.DataManagerClientInterface;
 using System.Threading;

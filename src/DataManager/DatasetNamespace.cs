@@ -1,5 +1,3 @@
-using Keysight.BenchVue.Common.Interface;
-using Keysight.BenchVue.Common.Calc;
 using Keysight.BenchVue.DataManagerShared;
 
 namespace Keysight.BenchVue.DataManager

@@ -9,7 +9,7 @@ namespace Keysight.BenchVue.DataManager.HDF5Interface
     /// Static helpers that write and read typed attributes on HDF5 objects. The boolean, string and
     /// type readers return a fallback value when the attribute is missing or unreadable.
     /// </summary>
-    public class HDF5InterfaceHelper
+    public static class HDF5InterfaceHelper
     {
         private const string DataTypeAttributeIdentifier = "__BV__Data_Type_Attribute";
         private const string VersionAttributeIdentifier = "__BV_File_Version_Attribute";
@@ -70,7 +70,7 @@ namespace Keysight.BenchVue.DataManager.HDF5Interface
         /// <summary>
         /// Any nonzero byte reads as true. A missing or unreadable attribute yields default_val.
         /// </summary>
-        public static bool GetBooleanAttribute(H5ObjectWithAttributes target, string attr_name, bool default_val = false)
+        public static bool GetBooleanAttribute(this H5ObjectWithAttributes target, string attr_name, bool default_val = false)
         {
             H5AttributeId attributeId = null;
             H5DataTypeId dataTypeId = null;
