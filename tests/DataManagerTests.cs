@@ -1,0 +1,207 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Keysight.BenchVue.DataManagerClientInterface;
+using Keysight.BenchVue.DataManagerShared;
+using Xunit;
+using DM = Keysight.BenchVue.DataManager.DataManager;
+using Proxy = Keysight.BenchVue.DataManagerClientInterface.DataManagerClientProxy;
+
+/// <summary>
+/// The data manager as a client uses it: the global service, and this process's own data manager
+/// hosted in-process through Init(IDataManager), called through DataManagerClientProxy.
+/// </summary>
+public class DataManagerTests : IDisposable
+{
+    static readonly DM Master = new DM(true);
+    readonly DM _local;
+    readonly string _dir = Path.Combine(Path.GetTempPath(), "dmtest" + Guid.NewGuid().ToString("N"));
+
+    public DataManagerTests()
+    {
+        GC.KeepAlive(Master);
+        Directory.CreateDirectory(_dir);
+        _local = new DM(false);
+        Proxy.Init(_local);
+    }
+
+    public void Dispose()
+    {
+        Proxy.Close();
+        Directory.Delete(_dir, true);
+    }
+
+    static BVDataBundle Bundle(params double[] values)
+    {
+        var b = new BVDataBundle();
+        b.Add((BVDoubleArray)values);
+        return b;
+    }
+
+    static double[] Values(BVDataBundle b)
+    {
+        BVDataItem d = b.GetData();
+        return Enumerable.Range(0, (int)d.NumElements).Select(i => d.GetItemAsDouble(i)).ToArray();
+    }
+
+    VarHandle MakeVariable(DatasetHandle ds, params double[] y)
+    {
+        DataHandle x = Proxy.CreateData(ds, "x", Bundle(Enumerable.Range(0, y.Length).Select(i => (double)i).ToArray()));
+        return Proxy.CreateVariable(ds, "v", x, Proxy.CreateData(ds, "y", Bundle(y)));
+    }
+
+    [Fact]
+    public void SecondInitWithoutCloseIsRefused()
+    {
+        Assert.Throws<DataManagerException>(() => Proxy.Init(_local));
+    }
+
+    [Fact]
+    public void DatasetIsCreatedFoundDescribedAndDeleted()
+    {
+        DatasetHandle ds = Proxy.CreateDataset(_dir, "run1");
+        Proxy.AddMetadata(ds, Description.CreateInstance("first run"));
+
+        Assert.True(Proxy.DatasetAlreadyExists(_dir, "run1"));
+        Assert.Contains(Proxy.GetDatasetInfo(), i => i.handle == ds);
+        Assert.Equal("first run", Proxy.GetMetadata<Description>(ds).Value);
+        Proxy.DeleteDataset(ds);
+        Assert.False(Proxy.DatasetAlreadyExists(_dir, "run1"));
+    }
+
+    [Fact]
+    public void DuplicateNameBadCharactersAndUnknownHandleAreRefused()
+    {
+        DatasetHandle ds = Proxy.CreateDataset(_dir, "run1");
+        Assert.Throws<DataManagerException>(() => Proxy.CreateDataset(_dir, "run1"));
+        Assert.Throws<DataManagerException>(() => Proxy.CreateDataset(_dir, "/run2"));
+        Proxy.DeleteDataset(ds);
+        Assert.Throws<DataManagerException>(() => Proxy.GetDataList(ds));
+    }
+
+    [Fact]
+    public void DataIsCreatedAppendedReplacedAndMovedInLongTransfers()
+    {
+        DatasetHandle ds = Proxy.CreateDataset(_dir, "run1");
+        DataHandle d = Proxy.CreateData(ds, "y", Bundle(1, 2));
+        Proxy.AppendData(d, Bundle(3));
+        Assert.Equal(new double[] { 1, 2, 3 }, Values(Proxy.GetData(d)));
+        Proxy.ReplaceData(d, Bundle(7));
+        Assert.Equal(new double[] { 7 }, Values(Proxy.GetData(d)));
+
+        Proxy.SendLargeDataArray(d, true, Bundle(8, 9)).WaitUntilFinished();
+        LargeDataBufferGet get = Proxy.GetLargeDataArray(d, true);
+        get.WaitUntilFinished();
+        Assert.Equal(new double[] { 7, 8, 9 }, Values(get.Data));
+    }
+
+    [Fact]
+    public void VariableGivesItsDataPreviewAndVisibility()
+    {
+        DatasetHandle ds = Proxy.CreateDataset(_dir, "run1");
+        VarHandle v = MakeVariable(ds, 5, 6, 7);
+
+        Assert.Equal(new double[] { 5, 6, 7 }, Values(Proxy.GetVariableData(v, true).DependentData));
+        Assert.Equal(3, Proxy.GetVariablePreview(v).data.NoOfDataPoints);
+        Proxy.SetUserVisibility(v, false);
+        Assert.Empty(Proxy.GetAllVariableHandles(ds, true));
+    }
+
+    [Fact]
+    public void EndUpdateCommitsTheDataAndNotifiesTheClient()
+    {
+        DatasetHandle ds = Proxy.CreateDataset(_dir, "run1");
+        VarHandle v = MakeVariable(ds, 1);
+        DataHandle x = Proxy.GetDataByName(ds, "x"), y = Proxy.GetDataByName(ds, "y");
+        var notified = new ManualResetEvent(false);
+        Proxy.VarUpdateDelegate cb = a => { if (a.Cast<VarHandle>().Contains(v)) notified.Set(); };
+        Proxy.AddDataUpdateCallback(cb);
+        try
+        {
+            Proxy.PublishVariableUpdates(v, true);
+            Proxy.BeginUpdate(new[] { x, y });
+            Proxy.AppendData(x, Bundle(1));
+            Proxy.AppendData(y, Bundle(2));
+            Assert.Equal(new double[] { 1 }, Values(Proxy.GetData(y)));
+            Proxy.EndUpdate(new[] { x, y });
+            Assert.Equal(new double[] { 1, 2 }, Values(Proxy.GetData(y)));
+            Assert.True(notified.WaitOne(5000));
+        }
+        finally
+        {
+            Proxy.RemoveDataUpdateCallback(cb);
+        }
+    }
+
+    [Fact]
+    public void DatasetIsCopiedIntoANamespace()
+    {
+        DatasetHandle src = Proxy.CreateDataset(_dir, "src");
+        MakeVariable(src, 3, 4);
+        DatasetHandle dst = Proxy.CreateDataset(_dir, "dst");
+        DatasetHandle ns = Proxy.CreateDatasetNamespace(dst, "copy");
+
+        DatasetCopyToNamespaceOperation op = Proxy.CopyDatasetToNamespace(src, dst, "copy");
+        Assert.True(op.WaitUntilFinished(TimeSpan.FromSeconds(30)));
+
+        Assert.False(op.Aborted, op.ErrorMessage);
+        Assert.Equal(new[] { "copy" }, Proxy.GetDatasetNamespaceList(dst));
+        Assert.Equal(new double[] { 3, 4 }, Values(Proxy.GetVariableData(Proxy.GetVariableByName(ns, "v"), true).DependentData));
+    }
+
+    DatasetHandle Restore(DatasetHandle ds)
+    {
+        Proxy.DeleteDataset(ds);
+        DatasetHandle again = Proxy.CreateDataset(_dir, "run1");
+        Proxy.RestoreDataset(again);
+        return again;
+    }
+
+    [Fact]
+    public void SavedDatasetIsRestoredWithItsValuesAndMetadata()
+    {
+        DatasetHandle ds = Proxy.CreateDataset(_dir, "run1");
+        MakeVariable(ds, 1.5, 2.5);
+        Proxy.AddMetadata(ds, Description.CreateInstance("saved"));
+        Proxy.SaveDataset(ds);
+
+        DatasetHandle again = Restore(ds);
+        Assert.Equal(new double[] { 1.5, 2.5 }, Values(Proxy.GetVariableData(Proxy.GetVariableByName(again, "v"), true).DependentData));
+        Assert.Equal("saved", Proxy.GetMetadata<Description>(again).Value);
+    }
+
+    [Fact]
+    public void AppendAddsNewDataToTheSavedFile()
+    {
+        DatasetHandle ds = Proxy.CreateDataset(_dir, "run1");
+        MakeVariable(ds, 1);
+        Proxy.SaveDataset(ds);
+        Proxy.AppendData(Proxy.GetDataByName(ds, "x"), Bundle(1));
+        Proxy.AppendData(Proxy.GetDataByName(ds, "y"), Bundle(2));
+        Proxy.AppendToSavedDataset(ds);
+
+        DatasetHandle again = Restore(ds);
+        Assert.Equal(new double[] { 1, 2 }, Values(Proxy.GetData(Proxy.GetDataByName(again, "y"))));
+    }
+
+    [Fact]
+    public void AsyncSaveReportsProgressToTheEnd()
+    {
+        DatasetHandle ds = Proxy.CreateDataset(_dir, "run1");
+        MakeVariable(ds, 4);
+        Proxy.SaveDatasetAsync(ds);
+        SpinWait.SpinUntil(() => Proxy.GetDatasetFileOperationPercentComplete(ds) == 100, 30000);
+
+        Assert.Null(Proxy.GetLastDatasetFileOperationErrorMessage(ds));
+        Assert.True(File.Exists(Path.Combine(_dir, "run1.hdf5")));
+    }
+
+    [Fact]
+    public void RestoringAFileThatIsNotHDF5IsRefused()
+    {
+        File.WriteAllText(Path.Combine(_dir, "run1.hdf5"), "not hdf5");
+        DatasetHandle ds = Proxy.CreateDataset(_dir, "run1");
+        Assert.Throws<DataManagerException>(() => Proxy.RestoreDataset(ds));
+    }
+}
