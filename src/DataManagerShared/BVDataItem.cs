@@ -3,7 +3,6 @@ using System.Numerics;
 using System.Reflection;
 using System.Linq;
 
-using Keysight.Ccl.Wsl;
 using Keysight.CommunicationsFabric.Protocol;
 
 using Csh5 = HDF5DotNet.H5;

@@ -8,7 +8,7 @@ namespace Keysight.BenchVue.DataManagerShared
     /// Block file I/O for the spool files: a buffer is pinned, then bytes move between it and the
     /// file at the file pointer. Managed file I/O, so it runs on Mono as well.
     /// </summary>
-    internal sealed class NativeMethods
+    public sealed class NativeMethods
     {
         private FileStream _file;
         private GCHandle _pinned;

@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using Keysight.CommunicationsFabric.Protocol;
-using Keysight.Ccl.Wsl;
 using Keysight.CommunicationsFabric;
 using HDF5DotNet;
 

@@ -316,6 +316,7 @@ namespace Keysight.BenchVue.DataManagerShared
         private T[] _theData;
         private long _numElements;
         private NativeMethods _winFileIO;
+        private readonly long _uniqueSpoolableDataObjectIdentifier = Interlocked.Increment(ref SpoolableDataArray._last_object_identifier);
         private int _sizeOfOneElement;
         private long _data_in_memory_offset;
         private bool _data_in_memory_has_been_changed;
@@ -2094,6 +2095,28 @@ namespace Keysight.BenchVue.DataManagerShared
                         HDF5DotNet.H5T.close(the_datatype_id);
                     }
                 }
+            }
+        }
+    }
+    /// <summary>
+    /// What all spoolable arrays share: the memory each may keep before it spools, the spool
+    /// directory counter and its lock, and the list of live arrays (held weakly) that memory
+    /// events go to.
+    /// </summary>
+    public static class SpoolableDataArray
+    {
+        public static int MaxBytesToKeepInMemory = 8 * 1024 * 1024;
+        internal static readonly object _new_spool_file_lock = new object();
+        internal static volatile uint _directory_index_number;
+        internal static long _last_object_identifier;
+        private static readonly List<WeakReference> _active_list = new List<WeakReference>();
+
+        internal static void AddObjectToActiveList(WeakReference array)
+        {
+            lock (_active_list)
+            {
+                _active_list.RemoveAll(w => !w.IsAlive);
+                _active_list.Add(array);
             }
         }
     }

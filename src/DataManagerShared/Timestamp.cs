@@ -5,8 +5,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Numerics;
 using csmatio;
-using csmatio.Types;
-using csmatio.IO;
 
 
 using HDF5DotNet;

@@ -217,7 +217,7 @@ namespace Keysight.BenchVue.DataManagerShared
 		/// Create a copy of this BVBundleItem for purpose such as formatting.
 		/// </summary>
 		/// <returns></returns>
-		public override BVBundleItem Clone(AllocLengthDataType num = 0)
+		public override BVBundleItem Clone(AllocLengthDataType num = default(AllocLengthDataType))
 		{
 			// A new list is made, so adding or removing lines on the clone leaves this item's list
 			// unchanged.

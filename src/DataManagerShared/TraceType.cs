@@ -171,7 +171,7 @@ namespace Keysight.BenchVue.DataManagerShared
 		/// Create a copy of this BVBundleItem for purpose such as formatting.
 		/// </summary>
 		/// <returns></returns>
-		public override BVBundleItem Clone(AllocLengthDataType num = 0)
+		public override BVBundleItem Clone(AllocLengthDataType num = default(AllocLengthDataType))
 		{
 			return new TraceType(_type); 
 		}

@@ -551,27 +551,27 @@ namespace Keysight.BenchVue.DataManagerShared
             {
                 case "sec":
                 case "seconds":
-                    return (new UnitsSingle(UnitEnum.kUnit_Time, 1));
+                    return (new UnitsSingle(UnitEnum.Seconds, 1));
                 case "msec":
-                    return (new UnitsSingle(UnitEnum.kUnit_Time, 1e-3));
+                    return (new UnitsSingle(UnitEnum.Seconds, 1e-3));
                 case "nsec":
-                    return (new UnitsSingle(UnitEnum.kUnit_Time, 1e-9));
+                    return (new UnitsSingle(UnitEnum.Seconds, 1e-9));
                 case "usec":
-                    return (new UnitsSingle(UnitEnum.kUnit_Time, 1e-6));
+                    return (new UnitsSingle(UnitEnum.Seconds, 1e-6));
                 case "psec":
-                    return (new UnitsSingle(UnitEnum.kUnit_Time, 1e-12));
+                    return (new UnitsSingle(UnitEnum.Seconds, 1e-12));
                 case "volts":
                 case "volt":
                 case "acvolts":
                 case "acvolt":
-                    return (new UnitsSingle(UnitEnum.kUnit_AC_Volt, 1));
+                    return (new UnitsSingle(UnitEnum.ACVolt, 1));
                 case "dcvolts":
                 case "dcvolt":
-                    return (new UnitsSingle(UnitEnum.kUnit_DC_Volt, 1));
+                    return (new UnitsSingle(UnitEnum.DCVolt, 1));
                 case "watts":
-                    return (new UnitsSingle(UnitEnum.kUnit_Power, 1));
+                    return (new UnitsSingle(UnitEnum.Power, 1));
                 default:
-                    return (new UnitsSingle(UnitEnum.kUnit_None, 1));
+                    return (new UnitsSingle(UnitEnum.NotSpecified, 1));
             }
         }
         internal static Units CreateInstance(long n) { return (new UnitsArray(n)); }
