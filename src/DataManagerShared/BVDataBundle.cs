@@ -286,7 +286,7 @@ namespace Keysight.BenchVue.DataManagerShared
         {
             Dictionary<string, Type> retVal = new Dictionary<string, Type>();
 
-            foreach (Type t in System.Reflection.Assembly.GetAssembly(typeof(BVBundleItem)).GetTypes())
+            foreach (Type t in System.Reflection.Assembly.GetAssembly(typeof(BVBundleItem)).GetLoadableTypes())
             {
                 // Custom metadata types are keyed by prefix in GetFromArgMap instead. Abstract
                 // types and open generics cannot be instantiated.

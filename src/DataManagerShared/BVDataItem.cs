@@ -453,7 +453,7 @@ namespace Keysight.BenchVue.DataManagerShared
             // Find the subclass of BVDataItem which has the correct key and return it
 
             foreach (Type dataitem_type in
-                         Assembly.GetAssembly(typeof(BVDataItem)).GetTypes().
+                         Assembly.GetAssembly(typeof(BVDataItem)).GetLoadableTypes().
                                   Where(type => type.IsSubclassOf(typeof(BVDataItem))))
             {
                 // Abstract classes and open generic definitions are skipped because Activator
@@ -991,7 +991,7 @@ namespace Keysight.BenchVue.DataManagerShared
         {
             // Foreach type which is a subclass of BVDataItem in this DLL
             foreach (Type dataitem_type in
-                         Assembly.GetAssembly(typeof(BVDataItem)).GetTypes().
+                         Assembly.GetAssembly(typeof(BVDataItem)).GetLoadableTypes().
                                   Where(t => t.IsSubclassOf(typeof(BVDataItem))))
             {
                 // Foreach ContainedType attribute
@@ -1037,7 +1037,7 @@ namespace Keysight.BenchVue.DataManagerShared
         {
             // Foreach type which is a subclass of BVDataItem in this DLL
             foreach (Type dataitem_type in
-                         Assembly.GetAssembly(typeof(BVDataItem)).GetTypes().
+                         Assembly.GetAssembly(typeof(BVDataItem)).GetLoadableTypes().
                                   Where(t => t.IsSubclassOf(typeof(BVDataItem))))
             {
                 // Foreach ContainedType attribute
@@ -1077,7 +1077,7 @@ namespace Keysight.BenchVue.DataManagerShared
         {
             // Foreach type which is a subclass of BVDataItem in this DLL
             foreach (Type dataitem_type in
-                         Assembly.GetAssembly(typeof(BVDataItem)).GetTypes().
+                         Assembly.GetAssembly(typeof(BVDataItem)).GetLoadableTypes().
                                   Where(t => t.IsSubclassOf(typeof(BVDataItem))))
             {
                 // Foreach ContainedType attribute

@@ -1,6 +1,9 @@
 using System;
 using System.Numerics;
 
+// The tests reach the data types the way the data manager does, through internal members.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Keysight.BenchVue.Tests")]
+
 namespace Keysight.BenchVue.DataManagerShared
 {
     /// <summary>

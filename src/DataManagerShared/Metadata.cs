@@ -175,7 +175,7 @@ namespace Keysight.BenchVue.DataManagerShared
                 {
                     // Every Metadata subclass in this assembly is checked for each link. One link
                     // can yield several items if several keys match it.
-                    foreach (Type type in Assembly.GetAssembly(typeof(Metadata)).GetTypes().Where(type => type.IsSubclassOf(typeof(Metadata))))
+                    foreach (Type type in Assembly.GetAssembly(typeof(Metadata)).GetLoadableTypes().Where(type => type.IsSubclassOf(typeof(Metadata))))
                     {
                         if (ArgMapKeyForClass(type) == currentObjName)
                         {
@@ -280,7 +280,7 @@ namespace Keysight.BenchVue.DataManagerShared
         static void BuildCustomMetadataList()
         {
 
-            foreach (Type type in Assembly.GetAssembly(typeof(Metadata)).GetTypes().Where(type => type.IsSubclassOf(typeof(Metadata))))
+            foreach (Type type in Assembly.GetAssembly(typeof(Metadata)).GetLoadableTypes().Where(type => type.IsSubclassOf(typeof(Metadata))))
             {
                 if (IsCustomMetadataType(type))
                 {

@@ -117,7 +117,7 @@ namespace Keysight.BenchVue.DataManagerShared
             // assembly is tried, and the first whose key appears in the map builds the object.
             // Returns null when no key matches.
             Timestamp result = null;
-            foreach (var c in from i in Assembly.GetAssembly(typeof(Timestamp)).GetTypes() where i.IsSubclassOf(typeof(Timestamp)) select i)
+            foreach (var c in from i in Assembly.GetAssembly(typeof(Timestamp)).GetLoadableTypes() where i.IsSubclassOf(typeof(Timestamp)) select i)
             {
                 String key = ArgMapKeyForClass(c);
                 if (p.Contains(key))
@@ -366,14 +366,15 @@ namespace Keysight.BenchVue.DataManagerShared
                 this._timestamp.nsec = (Int32)ts[1];
             }
 
-            // Exact inverse of the DateTime constructor. With 25,000 ticks past the start value,
-            // the constructor stores 2 and 5000, and 2*10000 + 5000 gives back 25,000 ticks. A
-            // result outside the DateTime range throws ArgumentOutOfRangeException.
+            // Exact inverse of the DateTime constructor. With 25,000,000 ticks (2.5 s) past the
+            // start value, the constructor stores 2 and 500,000,000, and 2 s + 500,000,000 ns give
+            // back 25,000,000 ticks. A result outside the DateTime range throws
+            // ArgumentOutOfRangeException.
             public DateTime GetDateTimeValue()
             {
                 DateTime unixStart = new DateTime(1970,1,1,new GregorianCalendar());
-                unixStart.AddTicks(-350000);
-                DateTime result = new DateTime(seconds*10000 + nanoseconds + unixStart.Ticks);
+                unixStart = unixStart.AddTicks(-350000);
+                DateTime result = new DateTime(seconds*TimeSpan.TicksPerSecond + nanoseconds/100 + unixStart.Ticks);
                 return result;
             }
 
@@ -506,13 +507,13 @@ namespace Keysight.BenchVue.DataManagerShared
             internal TimestampSingle(DateTime t)
             {
                 DateTime unixStart = new DateTime(1970,1,1,new GregorianCalendar());
-                unixStart.AddTicks(-350000);
-                // The difference is split by truncating division, which keeps sec*10000 + nsec
-                // equal to it. For example, 25,000 gives 2 and 5000, and -25,000 gives -2 and
-                // -5000.
-                Int64 nsecs = t.Ticks - unixStart.Ticks;
-                _timestamp.sec = nsecs / 10000;
-                _timestamp.nsec = (Int32)(nsecs % 10000);
+                unixStart = unixStart.AddTicks(-350000);
+                // The difference in ticks (100 ns each) is split by truncating division into
+                // seconds and nanoseconds. For example, 25,000,000 ticks give 2 and 500,000,000,
+                // and -25,000,000 give -2 and -500,000,000.
+                Int64 ticks = t.Ticks - unixStart.Ticks;
+                _timestamp.sec = ticks / TimeSpan.TicksPerSecond;
+                _timestamp.nsec = (Int32)(ticks % TimeSpan.TicksPerSecond * 100);
             }
 
             internal TimestampSingle(timestamp_struct t)
