@@ -70,6 +70,18 @@ namespace Keysight.BenchVue.Tests
         }
 
         [Fact]
+        public void SupportedExportTypesCarryTheirOwnNames()
+        {
+            var reply = new ArgMap();
+            FileExportGUIData.AddAllExportTypesToArgMap(reply);
+
+            var types = FileExportGUIData.GetAllExportTypesFromArgMap(LxiBinaryObjectCoder.ArgMapFromBytes(LxiBinaryObjectCoder.EncodeToBytes(reply)));
+
+            Assert.Equal("Microsoft Word®", types.Single(t => t.ExportType == FileExportTypeEnum.Word).DisplayString);
+            Assert.Equal("IVI", types.Single(t => t.ExportType == FileExportTypeEnum.IVI).DisplayString);
+        }
+
+        [Fact]
         public void AppendingAnotherTypeIsRefused()
         {
             var doubles = BVDataItem.CreateDataItem(new[] { 1.0, 2.0 });

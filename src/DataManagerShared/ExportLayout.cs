@@ -1018,9 +1018,10 @@ namespace Keysight.BenchVue.DataManagerShared
         {
             _type = type;
 
-            // DisplayStrings is indexed by the enum value, so a value outside 0 to 4 throws
+            // DisplayStrings follows the enum's order. The enum values are flags (1, 2, 4, 8, 16),
+            // so the index is the value's position in that order; any other value throws
             // IndexOutOfRangeException.
-            int index = (int)type; //! this is the same as the enum value
+            int index = Array.IndexOf(Enum.GetValues(typeof(FileExportTypeEnum)), type);
             _displayString = DisplayStrings[index];
         }
 
