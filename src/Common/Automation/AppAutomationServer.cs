@@ -1,7 +1,6 @@
 namespace Keysight.BenchVue.Common.Automation
 {
     using Keysight.CommunicationsFabric.Protocol;
-    using Keysight.CommunicationsFabric.Support;
     using Keysight.BenchVue.Common.AppEvents;
     using Keysight.BenchVue.Common.Resources;
     using Keysight.BenchVue.Common.TypeSystem;

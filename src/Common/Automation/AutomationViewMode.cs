@@ -9,7 +9,6 @@ using Keysight.BenchVue.Common;
 using Keysight.CommunicationsFabric.Protocol;
 using Keysight.CommunicationsFabric;
 using Keysight.BenchVue.Common.TypeSystem;
-using Keysight.BenchVue.Common.Resources.RuntimeLocalization;
 using Keysight.BenchVue.DataManagerShared;
 using Keysight.BenchVue.Common.Resources;
 

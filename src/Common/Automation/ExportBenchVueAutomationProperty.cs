@@ -7,7 +7,6 @@ using System.Text;
 using Keysight.BenchVue.Common.Resources;
 using Keysight.BenchVue.Common;
 using Keysight.BenchVue.DataManagerShared;
-using Keysight.BenchVue.DataManagerShared.Utils;
 using System.IO;
 using System.Net.Http.Headers;
 

@@ -1,6 +1,8 @@
 using Keysight.BenchVue.DataManagerShared;
 using Keysight.CommunicationsFabric.Protocol;
 using System.Runtime.CompilerServices;
+using System.Collections.Generic;
+using Keysight.BenchVue.Common.Resources;
 
 namespace Keysight.BenchVue.Common.Automation
 {
@@ -12,6 +14,14 @@ namespace Keysight.BenchVue.Common.Automation
         private BVImage _image = null;
 
         private const string ImageArgKey = "ImageArgKey";
+
+        public Dictionary<enumLanguages, string> DefaultSaveDialogTitle { get; set; }
+        public Dictionary<enumLanguages, string> DefaultSaveTitle { get; set; }
+        public Dictionary<enumLanguages, string> DefaultSaveTemporalTitle { get; set; }
+        public Dictionary<enumLanguages, string> DefaultSaveAllTitle { get; set; }
+        public string DefaultFullyQualifiedSaveFileName { get; set; }
+        public string ImageDataFileExtension { get; set; }
+        public bool showOptionToAutoOpen { get; set; }
 
         /// <summary>
         /// Constructs the property with defalut values of getters and setters.

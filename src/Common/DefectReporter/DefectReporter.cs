@@ -1,3 +1,4 @@
+using DefectReportingPresentation.DataStructures;
 using Keysight.BenchVue.Common.DefectReporter.Config;
 using Keysight.BenchVue.Common.DefectReporter.Core;
 using Keysight.BenchVue.Common.DefectReporter.Resources;

@@ -1,6 +1,5 @@
 using System;
 using Keysight.CommunicationsFabric.Protocol;
-using Keysight.BenchVue.Common.Interfaces;
 using System.Threading;
 
 namespace Keysight.BenchVue.Common.TypeSystem

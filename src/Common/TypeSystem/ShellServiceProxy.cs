@@ -1,7 +1,5 @@
 using System;
 using Keysight.CommunicationsFabric.Protocol;
-using Keysight.BenchVue.Common.Extensions;
-using Keysight.BenchVue.Common.Logging;
 using System.Collections.Generic;
 using Keysight.BenchVue.Common.Licensing;
 using Keysight.BenchVue.Common.UI.Assets.Wsl;

@@ -1,4 +1,3 @@
-using Keysight.BenchVue.Common.Interfaces;
 using Keysight.BenchVue.Common.ISServiceProxies.Interfaces;
 using Keysight.CommunicationsFabric.Protocol;
 using System;

@@ -30,6 +30,16 @@ namespace Ivi.Visa.Interop
 		void ControlREN([In] RENControlConst mode);
 	}
 
+    public interface IGpib : IVisaSession
+    {
+        void ControlREN(RENControlConst mode);
+    }
+
+    public interface IHislipInstr : IVisaSession
+    {
+        void ControlREN(RENControlConst mode);
+    }
+
     [ComImport, Guid("DB8CBF20-D6D3-11D4-AA51-00A024EE30BD"), TypeIdentifier, InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IResourceManager3 : IResourceManager
     {
