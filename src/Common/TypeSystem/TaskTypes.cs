@@ -7,6 +7,7 @@ namespace Keysight.BenchVue.Common.TypeSystem
         Started,
         InProgress,
         Completed,
+        None,
     }
 
     public enum enumTaskProgressStatusID
