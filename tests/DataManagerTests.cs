@@ -9,20 +9,18 @@ using DM = Keysight.BenchVue.DataManager.DataManager;
 using Proxy = Keysight.BenchVue.DataManagerClientInterface.DataManagerClientProxy;
 
 /// <summary>
-/// The data manager as a client uses it: the global service, and this process's own data manager
-/// hosted in-process through Init(IDataManager), called through DataManagerClientProxy.
+/// The data manager hosted in-process through Init(IDataManager) and called as a client calls it,
+/// through DataManagerClientProxy.
 /// </summary>
 public class DataManagerTests : IDisposable
 {
-    static readonly DM Master = new DM(true);
     readonly DM _local;
     readonly string _dir = Path.Combine(Path.GetTempPath(), "dmtest" + Guid.NewGuid().ToString("N"));
 
     public DataManagerTests()
     {
-        GC.KeepAlive(Master);
         Directory.CreateDirectory(_dir);
-        _local = new DM(false);
+        _local = new DM(true);
         Proxy.Init(_local);
     }
 

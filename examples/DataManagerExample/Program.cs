@@ -22,9 +22,7 @@ static class Program
             Console.WriteLine("usage: DataManagerExample <data.csv> <expression> <export type> <export file>");
             return 2;
         }
-        new DM(true);                 // the global data manager service
-        DM local = new DM(false);     // this process's own, which hosts the datasets
-        Proxy.Init(local);
+        Proxy.Init(new DM(true));     // the data manager service, hosted in this process
         try
         {
             string[][] rows = File.ReadAllLines(args[0]).Where(l => l.Trim().Length > 0).Select(l => l.Split(',')).ToArray();

@@ -356,8 +356,8 @@ namespace Keysight.BenchVue.DataManager
         private const ulong MIN_DISK_SPACE_ALLOWABLE = 25 * 1024 * 1024;
 
         /// <summary>
-        /// True while the master data manager (the global "BenchVueDataManager" service) is the last one
-        /// constructed in this process.
+        /// The master also serves the global "BenchVueDataManager" service; other data managers
+        /// register with it as slaves.
         /// </summary>
         internal static bool IsMaster { get; private set; }
 
@@ -372,7 +372,7 @@ namespace Keysight.BenchVue.DataManager
         private static List<UpdateStuff> _objectsBeingUpdated = new List<UpdateStuff>();
 
         private ICommunicationManager _cm;
-        private MService _service;
+        private List<MService> _services = new List<MService>();
         private string _ServiceName;
         private int _newServiceNumber;
         private ConcurrentDictionary<string, service_info_struct> OpenServicesList = new ConcurrentDictionary<string, service_info_struct>();
@@ -391,21 +391,25 @@ namespace Keysight.BenchVue.DataManager
         private Thread _memory_management_thread;
 
         /// <summary>
-        /// Registers the data manager service on the fabric and serves it until ShutDownDataManagerCommand.
-        /// The master serves "BenchVueDataManager"; any other one serves this process's local name
-        /// and registers itself with the master as a slave.
+        /// Registers the data manager service on the fabric under this process's local name and
+        /// serves it until ShutDownDataManagerCommand. The master serves the global name as well;
+        /// any other one registers itself with the master as a slave.
         /// </summary>
         public DataManager(bool isMaster)
         {
             IsMaster = isMaster;
-            _ServiceName = isMaster ? DataManagerKeys.DataManagerServiceName : DataManagerKeys.LocalDataManagerServiceName;
+            _ServiceName = DataManagerKeys.LocalDataManagerServiceName;
             _dm_service_name = _ServiceName;
             _cm = CommunicationManager.Instance;
 
-            _service = new MService(_ServiceName);
-            _service.ServiceCalledCallback = _service.ServiceCalledCallback + mservice_event_handler;
-            _service.RegistrationInfo["desc"] = "BenchVue Data Manager service";
-            _service.Start();
+            foreach (string name in isMaster ? new[] { _ServiceName, DataManagerKeys.DataManagerServiceName } : new[] { _ServiceName })
+            {
+                MService service = new MService(name);
+                service.ServiceCalledCallback = service.ServiceCalledCallback + mservice_event_handler;
+                service.RegistrationInfo["desc"] = "BenchVue Data Manager service";
+                service.Start();
+                _services.Add(service);
+            }
 
             if (!isMaster)
             {
@@ -432,7 +436,10 @@ namespace Keysight.BenchVue.DataManager
             {
                 DeleteDataset(h);
             }
-            _service.Close();
+            foreach (MService service in _services)
+            {
+                service.Close();
+            }
         }
 
         /// <summary>
@@ -648,6 +655,10 @@ namespace Keysight.BenchVue.DataManager
                             d.FreeMaximumMemory();
                         PublishDataManagerBusyNotification(false);
                         PublishDataManagerLowProcessMemoryNotification();
+                    }
+                    catch (Exception)
+                    {
+                        // Items changed under the pass (added, deleted); the next command runs another.
                     }
                 }) { IsBackground = true, Priority = ThreadPriority.BelowNormal };
                 _memory_management_thread.Start();

@@ -132,6 +132,7 @@ namespace Keysight.BenchVue.DataManager
                     // gives 3 + 1 = 4 MB; 64 KiB gives 0 + 1 = 1 MB.
                     using (MemoryFailPoint memCheck = new MemoryFailPoint(1 + (_max_buffer_transfer_size * 3 >> 20))) ;
                 }
+                catch (NotImplementedException) { } // a runtime without MemoryFailPoint (Mono) cannot check
                 catch (InsufficientMemoryException)
                 {
                     not_too_big = false;

@@ -141,6 +141,7 @@ namespace Keysight.BenchVue.DataManagerClientInterface
                     // MB, and 1 is added. For example, 1 MB needs 4 MB.
                     mfp = new MemoryFailPoint(1 + ((_max_buffer_transfer_size * 3) >> 20));  // in MB
                 }
+                catch (NotImplementedException) { } // a runtime without MemoryFailPoint (Mono) cannot check
                 catch (InsufficientMemoryException)
                 {
                     didMem = false;
