@@ -622,7 +622,7 @@ namespace Keysight.BenchVue.DataManagerShared
             HDF5DotNet.H5DataSetId datasetId = null;
             HDF5DotNet.H5PropertyListId dscpl = null;
             HDF5DotNet.H5PropertyListId accessPropertyList = null;
-            HDF5DotNet.H5PropertyListId transferPropertyList = null;
+            HDF5DotNet.H5PropertyListId linkPropertyList = null;
 
             try
             {
@@ -639,7 +639,7 @@ namespace Keysight.BenchVue.DataManagerShared
                     dataspaceId = HDF5DotNet.H5S.create_simple(1, new long[] { NumElements }, new long[] { -1 });
                     dscpl = H5P.create(H5P.PropertyListClass.DATASET_CREATE);
                     accessPropertyList = H5P.create(H5P.PropertyListClass.DATASET_ACCESS);
-                    transferPropertyList = H5P.create(H5P.PropertyListClass.DATASET_XFER);
+                    linkPropertyList = H5P.create(H5P.PropertyListClass.LINK_CREATE);
 
                     H5P.setChunk(dscpl, new long[] { 1024 });
                 }
@@ -653,7 +653,7 @@ namespace Keysight.BenchVue.DataManagerShared
                     }
                     else
                     {
-                        datasetId = HDF5DotNet.H5D.create(target, name, dataType, dataspaceId, accessPropertyList, dscpl, transferPropertyList);
+                        datasetId = HDF5DotNet.H5D.create(target, name, dataType, dataspaceId, linkPropertyList, dscpl, accessPropertyList);
                     }
                 }
                 catch (HDF5DotNet.H5DcreateException)
@@ -712,9 +712,9 @@ namespace Keysight.BenchVue.DataManagerShared
                     H5P.close(accessPropertyList);
                 }
 
-                if (transferPropertyList != null)
+                if (linkPropertyList != null)
                 {
-                    H5P.close(transferPropertyList);
+                    H5P.close(linkPropertyList);
                 }
             }
 

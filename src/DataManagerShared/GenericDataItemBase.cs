@@ -210,7 +210,7 @@ namespace Keysight.BenchVue.DataManagerShared
         {
             H5DataSpaceId dataspace = null;
             H5DataTypeId type = null;
-            H5PropertyListId dscpl = null, access = null, transfer = null;
+            H5PropertyListId link = null, dscpl = null, access = null;
             H5DataSetId dataset = null;
             try
             {
@@ -222,15 +222,15 @@ namespace Keysight.BenchVue.DataManagerShared
                 else
                 {
                     dataspace = H5S.create_simple(1, new long[] { NumElements }, new long[] { -1 });
+                    link = H5P.create(H5P.PropertyListClass.LINK_CREATE);
                     dscpl = H5P.create(H5P.PropertyListClass.DATASET_CREATE);
                     access = H5P.create(H5P.PropertyListClass.DATASET_ACCESS);
-                    transfer = H5P.create(H5P.PropertyListClass.DATASET_XFER);
                     H5P.setChunk(dscpl, new long[] { 1024 });
                 }
                 try
                 {
                     dataset = data_is_constant_size ? H5D.create(target, name, type, dataspace)
-                                                    : H5D.create(target, name, type, dataspace, access, dscpl, transfer);
+                                                    : H5D.create(target, name, type, dataspace, link, dscpl, access);
                 }
                 catch (H5DcreateException)
                 {
@@ -245,7 +245,7 @@ namespace Keysight.BenchVue.DataManagerShared
                 if (type != null) H5T.close(type);
                 if (dscpl != null) H5P.close(dscpl);
                 if (access != null) H5P.close(access);
-                if (transfer != null) H5P.close(transfer);
+                if (link != null) H5P.close(link);
             }
             if (!IviCompatible)
                 AddArgmapKeyToHDF5Dataset(dataset);
