@@ -406,6 +406,7 @@ namespace Keysight.BenchVue.DataManagerShared
 
             internal UnitsArray(H5DataSetId target)
             {
+                _units = SpoolableArrayFactory<units_struct>.CreateWithCapacity(0);
                 _units.ReadFromHDF5Dataset(target);
             }
 
