@@ -43,11 +43,14 @@ namespace Keysight.BenchVue.Tests
         [Fact]
         public void StringArrayKeepsItsValuesInItsDiskFile()
         {
-            var item = BVDataItem.CreateDataItem<string>(new[] { "a", null, "ü-longer text" });
-            item.Append(BVDataItem.CreateDataItem<string>(new[] { "x", "y" }));
+            using (var item = BVDataItem.CreateDataItem<string>(new[] { "a", null, "ü-longer text" }))
+            using (var more = BVDataItem.CreateDataItem<string>(new[] { "x", "y" }))
+            {
+                item.Append(more);
 
-            Assert.Equal(5, item.NumElements);
-            Assert.Equal(new[] { "a", null, "ü-longer text", "x", "y" }, Enumerable.Range(0, 5).Select(i => item.GetItemAsString(i)));
+                Assert.Equal(5, item.NumElements);
+                Assert.Equal(new[] { "a", null, "ü-longer text", "x", "y" }, Enumerable.Range(0, 5).Select(i => item.GetItemAsString(i)));
+            }
         }
 
         [Fact]

@@ -60,7 +60,12 @@ namespace Keysight.BenchVue.Common.MMF
         private void Map(long capacity)
         {
             Unmap();
-            _mmf = MemoryMappedFile.CreateFromFile(FilePath, FileMode.OpenOrCreate, null, HeaderSize + capacity * EntrySize);
+            // Opened through a FileStream, which takes the path the way the other file calls do.
+            FileStream file = new FileStream(FilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+            long size = HeaderSize + capacity * EntrySize;
+            if (file.Length < size)
+                file.SetLength(size);
+            _mmf = MemoryMappedFile.CreateFromFile(file, null, size, MemoryMappedFileAccess.ReadWrite, null, HandleInheritability.None, false);
             _view = _mmf.CreateViewAccessor();
             _capacity = capacity;
         }
