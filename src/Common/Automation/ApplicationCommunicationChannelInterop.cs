@@ -20,10 +20,9 @@ namespace Keysight.BenchVue.Common.Automation
         /// <returns>CommunicationChannel accroding to version of app</returns>
         public static IApplicationCommunicationChannel GetCommunicationChannel(string appName, Version version)
         {
-            // Version treats an unset build or revision as -1. So "3.0" takes this branch, but
-            // "3.0.0" or "3.0.1" compare greater and get the cancellable channel. On .NET
-            // Framework a null version throws here.
-            if (version <= new Version(3,0))
+            // Only major and minor are compared, so 3.0, 3.0.0 and 3.0.1.0 are all v3.0 apps.
+            // On .NET Framework a null version throws here.
+            if (new Version(version.Major, version.Minor) <= new Version(3,0))
             {
                 // Older apps only answer a plain blocking call and cannot be cancelled remotely.
                 return new NonCancellableAppCommChannel(appName);

@@ -111,11 +111,16 @@ namespace Keysight.BenchVue.Common.Automation
 				_exception = BenchVueException.GetExceptionObject(exArgMap);
 			}
 
-			// If this key is absent, ResultProperty stays null.
+			// The current key wins over the legacy "Property" that the automation server's
+			// return maps carry. If neither is present, ResultProperty stays null.
 			if (map.ContainsKey(ResultPropertyArgKey))
 			{
 				ArgMap apMap = map[ResultPropertyArgKey] as ArgMap;
 				_resultProperty = BenchVueAutomationProperty.FromArgMap(apMap);
+			}
+			else if (map.ContainsKey("Property"))
+			{
+				_resultProperty = BenchVueAutomationProperty.FromArgMap(map["Property"] as ArgMap);
 			}
 		}
 

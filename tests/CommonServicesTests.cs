@@ -1,0 +1,138 @@
+using System;
+using System.Linq;
+using System.Threading;
+using BackEndService;
+using Keysight.BenchVue.Common.AppEvents;
+using Keysight.BenchVue.Common.Automation;
+using Keysight.BenchVue.Common.TypeSystem;
+using Keysight.CommunicationsFabric.Protocol;
+using Xunit;
+
+namespace Keysight.BenchVue.Tests
+{
+    /// <summary>An app as an app writes one: its automation server and app events on its own fabric service.</summary>
+    public class DemoApp : BenchVueAppServiceBase
+    {
+        public readonly DemoAutomationServer Automation;
+        public readonly AppEventsServer Events;
+
+        public DemoApp() : base("DemoApp")
+        {
+            Automation = new DemoAutomationServer(_CommUniqueId);
+            Events = new AppEventsServer(_CommUniqueId);
+            RegisterInteropsService(Automation);
+            RegisterInteropsService(Events);
+            StartInterop();
+        }
+
+        public string PluginName { get { return _CommUniqueId; } }
+
+        public override AppAutomationServer GetAutomationServer() { return Automation; }
+    }
+
+    public class DemoAutomationServer : AppAutomationServer
+    {
+        public double Level = 1.5;
+        public int Triggers;
+        private readonly BenchVueAutomationApplication _app = new BenchVueAutomationApplication();
+
+        public DemoAutomationServer(string pluginName) : base(pluginName)
+        {
+            ((IBenchVueAutomationApplication)_app).AppPluginID = pluginName;
+            var level = new NumberBenchVueAutomationProperty { PropertyID = "Level", Title = "Level", MaxValue = 10 };
+            AddProperty(level,
+                setOperation: a => { Level = ((NumberBenchVueAutomationProperty)a.Property).CurrentValue; return MakeReturnArgmap(); },
+                getOperation: a => { var p = (NumberBenchVueAutomationProperty)a.Property; p.CurrentValue = Level; return MakeReturnArgmap(p); });
+            AddProperty(new CommandBenchVueAutomationProperty { PropertyID = "Trigger", Title = "Trigger" },
+                setOperation: a => { Triggers++; return MakeReturnArgmap(); });
+        }
+
+        public override ArgMap AppCanRespondToAutomation() { return MakeReturnArgmap(); }
+        public override void RefreshSettings() { }
+        public override ArgMap SendSCPI(string cmd, bool isQuery, bool clearErrors, SCPISequenceStepReturnType returnType) { return MakeReturnArgmap(); }
+        public override IBenchVueAutomationApplication ApplicationMetaData { get { return _app; } }
+    }
+
+    public class CommonServicesTests
+    {
+        private static readonly DemoApp App;
+
+        static CommonServicesTests()
+        {
+            BackEndServiceStandIn.Start();
+            App = new DemoApp();
+        }
+
+        [Fact]
+        public void AutomationServerAnswersListGetSetAndCommandThroughTheProxy()
+        {
+            InteropApplication found;
+            using (var interops = new ApplicationInteropServiceProxy())
+                found = interops.GetAllInteropsServicesByType(InteropsServiceType.AppAutomationClient).Single(a => a.PluginName == App.PluginName);
+            var app = new BenchVueAutomationApplication();
+            ((IBenchVueAutomationApplication)app).AppPluginID = found.PluginName;
+            IBasicTFFeature proxy = AppAutomationProxyFactory.GetProxyForApp(app);
+
+            var properties = proxy.GetProperties().GetFlatList();
+            Assert.Equal(new[] { "Level", "Trigger" }, properties.Select(p => p.PropertyID));
+
+            var level = (NumberBenchVueAutomationProperty)properties[0];
+            level.CurrentValue = 2.5;
+            Assert.Equal(0, new CallResult(proxy.SetProperty(level, false)).ErrorCode);
+            Assert.Equal(2.5, App.Automation.Level);
+
+            App.Automation.Level = 7;
+            var got = new CallResult(proxy.GetProperty(level, false));
+            Assert.Equal(7.0, ((NumberBenchVueAutomationProperty)got.ResultProperty).CurrentValue);
+
+            proxy.SetProperty(properties[1], false);
+            Assert.Equal(1, App.Automation.Triggers);
+        }
+
+        [Fact]
+        public void PublishedAppEventReachesItsSubscriber()
+        {
+            App.Events.AddAppEvents(new[] { "Done" });
+            var received = new ManualResetEvent(false);
+            ArgMap payload = null;
+            using (var client = new AppEventsClient(App.PluginName))
+            {
+                client.SubscribeEventListener("Done", (topic, map) => { payload = map; received.Set(); });
+                App.Events.PublishAppEvent("Done", new ArgMap { ["Count"] = 3 });
+                App.Events.PublishAppEvent("NotRegistered", new ArgMap());
+                Assert.True(received.WaitOne(5000));
+            }
+            Assert.Equal(3, payload["Count"]);
+        }
+
+        [Fact]
+        public void ProxyToAMissingShellGivesTheCodesOwnError()
+        {
+            var e = Assert.Throws<Exception>(() => new ShellServiceProxy());
+            Assert.Equal("Unable to connect to shell.", e.Message);
+        }
+
+        [Fact]
+        public void CallResultReadsLegacyKeysAndWrapsExceptions()
+        {
+            var legacy = new CallResult(new ArgMap { ["ReturnCode"] = 5, ["ReturnMessage"] = "busy" });
+            Assert.Equal(5, legacy.ErrorCode);
+            Assert.Equal("busy", legacy.Message);
+            Assert.False(legacy ? true : false);
+
+            var wrapped = new CallResult(new InvalidOperationException("broken"));
+            Assert.Equal(100, wrapped.ErrorCode);
+            var back = new CallResult(wrapped.ToArgMap());
+            Assert.Equal(100, back.ErrorCode);
+            Assert.Equal("broken", back.Message);
+            Assert.NotNull(back.Exception);
+        }
+
+        [Fact]
+        public void OldAppsGetTheBlockingChannel()
+        {
+            using (var channel = ApplicationCommunicationChannelFactory.GetCommunicationChannel(App.PluginName, new Version(3, 0, 0, 0)))
+                Assert.IsType<NonCancellableAppCommChannel>(channel);
+        }
+    }
+}
