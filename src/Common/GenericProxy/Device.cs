@@ -1418,8 +1418,8 @@ namespace Keysight.BenchVue.Common.GenericProxy
         }      
 
         /// <summary>
-        /// Checks the next-to-last ':'-separated piece for "HISLIP". Input with fewer than two
-        /// pieces gives false.
+        /// Checks the next-to-last '::'-separated piece for "HISLIP", as in
+        /// "TCPIP0::host::hislip0::INSTR". Input with fewer than two pieces gives false.
         /// </summary>
         public bool IsConnectionVISAHiSlip(string resourceDescriptor)
         {
@@ -1427,7 +1427,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
             {
                 if (!String.IsNullOrEmpty(resourceDescriptor))
                 {
-                    string[] arrResourceDesc = resourceDescriptor.ToUpperInvariant().Split(':');
+                    string[] arrResourceDesc = resourceDescriptor.ToUpperInvariant().Split(new[] { "::" }, StringSplitOptions.None);
                     string tokenToCheck = null;
                     if (arrResourceDesc.Length > 1)
                         tokenToCheck = arrResourceDesc[arrResourceDesc.Length-2];
