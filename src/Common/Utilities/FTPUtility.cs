@@ -21,7 +21,7 @@ namespace Keysight.BenchVue.Common.Utilities
             {
                 using (var client = new WebClient())
                 {
-                    using (client.OpenRead("http://www.google.com"))
+                    using (client.OpenRead(Properties.Settings.Default.InternetCheckUrl))
                     {
                         IsConnectedInternet = true;
                         return IsConnectedInternet;

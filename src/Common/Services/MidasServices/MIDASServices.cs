@@ -55,7 +55,7 @@ namespace Keysight.BenchVue.Common.Services.MidasServices
         public static string ExportFileName = "";
         public static String APIResponse = "";
 
-        public static string ProdServerUrl = "https://www.vendor.example/my/en/assets/ndx/9922-01278/miscellaneous/verinfo.json";
+        public static string ProdServerUrl = Properties.Settings.Default.MidasVerinfoUrl;
         #endregion
 
         #region WriteLoginDetails - Write login info in file
@@ -221,11 +221,11 @@ namespace Keysight.BenchVue.Common.Services.MidasServices
                         dynamic jresult = JObject.Parse(await response.Content.ReadAsStringAsync());
                         foreach (var result in jresult)
                         {
-                            if (result.Key == "access_token")
+                            if (result.Name == "access_token")
                             {
                                 AccessToken = result.Value.ToString();
                             }
-                            else if (result.Key == "refresh_token")
+                            else if (result.Name == "refresh_token")
                             {
                                 RefreshToken = result.Value.ToString();
                             }
@@ -316,7 +316,7 @@ namespace Keysight.BenchVue.Common.Services.MidasServices
                     jresult = JObject.Parse(await response.Content.ReadAsStringAsync());
                     foreach (var result in jresult)
                     {
-                        if (result.Key == "message") { APIResponse = result.Value.ToString(); }
+                        if (result.Name == "message") { APIResponse = result.Value.ToString(); }
                     }
                 }
 
