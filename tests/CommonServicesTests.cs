@@ -129,6 +129,21 @@ namespace Keysight.BenchVue.Tests
         }
 
         [Fact]
+        public void PropertiesConvertValuesAndComeBackAsTheirKind()
+        {
+            var number = new NumberBenchVueAutomationProperty { PropertyID = "Level", Value = "2.5" };
+            Assert.Equal(2.5, number.CurrentValue);
+            Assert.Equal(0.0, new NumberBenchVueAutomationProperty { Value = null }.CurrentValue);
+            Assert.Equal("on", new StringBenchVueAutomationProperty { Value = " on " }.CurrentValue);
+            Assert.Throws<InvalidCastException>(() => new BoolBenchVueAutomationProperty { Value = "true" });
+
+            var back = BenchVueAutomationProperty.FromArgMap(number.ToArgMap());
+            Assert.IsType<NumberBenchVueAutomationProperty>(back);
+            Assert.Equal(2.5, ((NumberBenchVueAutomationProperty)back).CurrentValue);
+            Assert.Equal("Level", back.PropertyID);
+        }
+
+        [Fact]
         public void OldAppsGetTheBlockingChannel()
         {
             using (var channel = ApplicationCommunicationChannelFactory.GetCommunicationChannel(App.PluginName, new Version(3, 0, 0, 0)))

@@ -344,7 +344,7 @@ namespace Keysight.BenchVue.Common
         }
         public void AddPWTiles(List<TileModel> tileModels)
         {
-            lock (_interopsLock)
+            lock (_tileLock)
             {
                 _BenchTiles.AddRange(tileModels);
             }
