@@ -34,6 +34,7 @@ namespace Keysight.BenchVue.Tests
     {
         public double Level = 1.5;
         public int Triggers;
+        public readonly ManualResetEvent SweepStarted = new ManualResetEvent(false), SweepCancelled = new ManualResetEvent(false);
         private readonly BenchVueAutomationApplication _app = new BenchVueAutomationApplication();
 
         public DemoAutomationServer(string pluginName) : base(pluginName)
@@ -45,6 +46,9 @@ namespace Keysight.BenchVue.Tests
                 getOperation: a => { var p = (NumberBenchVueAutomationProperty)a.Property; p.CurrentValue = Level; return MakeReturnArgmap(p); });
             AddProperty(new CommandBenchVueAutomationProperty { PropertyID = "Trigger", Title = "Trigger" },
                 setOperation: a => { Triggers++; return MakeReturnArgmap(); });
+            AddProperty(new NumberBenchVueAutomationProperty { PropertyID = "Sweep", Title = "Sweep" },
+                getOperation: a => { SweepStarted.Set(); SweepCancelled.WaitOne(10000); return MakeReturnArgmap(automationReturnCode: 1); },
+                cancelOperation: a => { SweepCancelled.Set(); return MakeReturnArgmap(); });
         }
 
         public override ArgMap AppCanRespondToAutomation() { return MakeReturnArgmap(); }
@@ -74,7 +78,7 @@ namespace Keysight.BenchVue.Tests
             IBasicTFFeature proxy = AppAutomationProxyFactory.GetProxyForApp(app);
 
             var properties = proxy.GetProperties().GetFlatList();
-            Assert.Equal(new[] { "Level", "Trigger" }, properties.Select(p => p.PropertyID));
+            Assert.Equal(new[] { "Level", "Trigger", "Sweep" }, properties.Select(p => p.PropertyID));
 
             var level = (NumberBenchVueAutomationProperty)properties[0];
             level.CurrentValue = 2.5;
@@ -87,6 +91,23 @@ namespace Keysight.BenchVue.Tests
 
             proxy.SetProperty(properties[1], false);
             Assert.Equal(1, App.Automation.Triggers);
+        }
+
+        [Fact]
+        public void CancellingAllAutomationStopsARequestInProgress()
+        {
+            var app = new BenchVueAutomationApplication();
+            ((IBenchVueAutomationApplication)app).AppPluginID = App.PluginName;
+            IBasicTFFeature proxy = AppAutomationProxyFactory.GetProxyForApp(app);
+            var sweep = proxy.GetProperties().GetFlatList().Single(p => p.PropertyID == "Sweep");
+
+            var request = System.Threading.Tasks.Task.Run(() => proxy.GetProperty(sweep, false));
+            Assert.True(App.Automation.SweepStarted.WaitOne(5000));
+            while (!request.Wait(100))
+                AppAutomationProxyBase.CancelAll();
+
+            Assert.True(App.Automation.SweepCancelled.WaitOne(0));
+            Assert.Equal(202, new CallResult(request.Result).ErrorCode);
         }
 
         [Fact]
