@@ -1,4 +1,3 @@
-using Keysight.BenchVue.Common.XmlUtility;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

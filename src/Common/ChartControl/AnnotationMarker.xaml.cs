@@ -1,4 +1,3 @@
-using Keysight.BenchVue.Common.Util;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,4 +1,3 @@
-using Keysight.BenchVue.Common.Toolkit.Controls;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,12 +7,9 @@ using System.Windows.Shapes;
 using System.Windows.Media;
 using System.Windows.Ink;
 using System.Linq;
-using Keysight.BenchVue.Common.Imaging;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
 using Keysight.BenchVue.Common.Resources;
-using Keysight.BenchVue.Common.Dlls;
-using Keysight.BenchVue.Common.Logging;
 using CommonStrings = Keysight.BenchVue.Common.Resources.Resources.CommonStrings;
 
 namespace Keysight.BenchVue.Common.ChartControl

@@ -1,7 +1,5 @@
 namespace Keysight.BenchVue.Common.ChartControl
 {
-    using Keysight.BenchVue.Common.GuiReporting;
-    using Keysight.BenchVue.Common.IO;
     using Keysight.BenchVue.Common.Resources;
     using System;
     using System.Collections.Generic;

@@ -47,7 +47,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                MouseCursorTraceValueGrid.Visibility = Visibility.Collapsed;
                MouseCursorTraceCircle.Visibility = Visibility.Collapsed;
 
-               if (CursorMode == CursorMode.Default)
+               if (CursorMode == CursorMode.Pointer)
                {
                   if (isInMouseLeftClickTraceActionMode ||
                        (IsPanEnabled && isPanning) ||

@@ -1,10 +1,6 @@
 using Newtonsoft.Json;
-using Keysight.BenchVue.Common.ChartControl.ColorComparisonRules;
-using Keysight.BenchVue.Common.ChartControl.ExtensionMethods;
-using Keysight.BenchVue.Common.ChartControl.Legacy;
 using Keysight.BenchVue.Common.TypeSystem;
 using Keysight.BenchVue.Common.UI;
-using Keysight.BenchVue.Controls.Annotations;
 using System;
 using System.Collections.Generic;
   using System.Drawing;

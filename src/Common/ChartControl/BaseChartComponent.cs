@@ -11,30 +11,12 @@ using System.Windows.Shapes;
 using System.Threading;
 using Keysight.BenchVue.Common.TypeSystem;
 using Keysight.BenchVue.Common.ChartControl.ViewModel;
-using Keysight.BenchVue.Common.ChartControl.Messages;
-using Keysight.BenchVue.Common.VisaInstrumentControl.ViewModel;
 using System.Timers;
 using Keysight.BenchVue.Common.Services;
 using System.Runtime.InteropServices.ComTypes;
 
 namespace Keysight.BenchVue.Common.ChartControl
 {
-    /// <summary>
-    /// Cursor mode for chart.  Limited to hand/drag and default.
-    /// </summary>
-    public enum CursorMode
-    {
-        /// <summary>
-        /// Default cursor.
-        /// </summary>
-        DefaultCursor,
-
-        /// <summary>
-        /// Move/hand drag cursor.
-        /// </summary>
-        MoveCursor
-    }
-
     /// <summary>
     /// Base class for chart components.  Contains most of the functionality 
     /// needed.
@@ -1074,7 +1056,7 @@ namespace Keysight.BenchVue.Common.ChartControl
         /// <summary>
         /// Gets or sets the cursor mode.
         /// </summary>
-        public CursorMode CursorMode { get; protected set; } = CursorMode.DefaultCursor;
+        public CursorMode CursorMode { get; protected set; } = CursorMode.Pointer;
 
         /// <summary>
         /// Zoom in region start and end.

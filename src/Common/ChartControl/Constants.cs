@@ -1,5 +1,4 @@
 using Keysight.BenchVue.Common.ChartControl.ViewModel.Composite;
-using Keysight.BenchVue.Common.ChartControl.ViewModel.UtilityViewModels;
 using System;
 using System.Data.Common;
 using System.Linq;

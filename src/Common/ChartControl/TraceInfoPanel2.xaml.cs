@@ -4,7 +4,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Keysight.BenchVue.Common.ChartControl.ViewModel;
-using Trace = Keysight.BenchVue.Common.ChartControl.ViewModel.TraceViewModel;
 
 namespace Keysight.BenchVue.Common.ChartControl
 {

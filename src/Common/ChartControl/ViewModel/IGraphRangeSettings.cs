@@ -1,7 +1,5 @@
 using Keysight.BenchVue.Common.ChartControl.Model;
 using Keysight.BenchVue.Common.ChartControl.ViewModel.Composite;
-using Keysight.BenchVue.Common.ChartControl.ViewModel.UtilityViewModels;
-using Keysight.BenchVue.Common.Resources.RuntimeLocalization;
 using System.Collections.Generic;
 using System.Configuration;
 

@@ -4,7 +4,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-namespace Keysight.BenchVue.Common.ChartControl.View.ToolBar;
+namespace Keysight.BenchVue.Common.ChartControl.View.ToolBar
+{
 
 public partial class ScaleSelector3 : UserControl
 {
@@ -80,4 +81,5 @@ public partial class ScaleSelector3 : UserControl
         // Closes the list once a scale is picked. Closing an already closed popup has no effect.
         ScalesListToggledPopup.IsOpen = false;
     }
+}
 }

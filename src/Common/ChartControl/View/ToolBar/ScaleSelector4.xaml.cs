@@ -9,7 +9,8 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 
-namespace Keysight.BenchVue.Common.ChartControl.View.ToolBar;
+namespace Keysight.BenchVue.Common.ChartControl.View.ToolBar
+{
 
 public partial class ScaleSelector4 : UserControl
 {
@@ -737,4 +738,5 @@ public partial class ScaleSelector4 : UserControl
     private void ScalesListButton_MouseWheel(object sender, MouseWheelEventArgs e)
     {
     }
+}
 }

@@ -3,15 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using Keysight.BenchVue.Common.TypeSystem;
-using Keysight.BenchVue.Common.ViewModelTypes;
 using System.Collections.ObjectModel;
 using Keysight.BenchVue.Common.ChartControl.ViewModel;
-using Keysight.BenchVue.Common.Models;
-using Keysight.BenchVue.Common.SampleLibrary.WaveGeneration;
 using System.Windows;
 using System.Windows.Media;
 using System.ComponentModel;
-using Keysight.BenchVue.Common.ViewModelTypes.Linq;
 using Keysight.BenchVue.Common.Resources.Resources;
 
 namespace Keysight.BenchVue.Common.ChartControl.ViewModel.Composite
