@@ -36,7 +36,7 @@ namespace Keysight.BenchVue.Common.ChartControl
 
                         // Left-axis and right-axis objects use different data-to-canvas transforms
                         // built from the object's own vertical offset and scale.
-                        if (chartObject.YAxisType == ChartObject.AxisType.Left)
+                        if (chartObject.YAxisType == YAxisType.Left)
                         {
                             canvasPoint = this.Data2CanvasTransformPoint(
                                 dataPoint,
@@ -206,7 +206,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                     // computation throws is left with a new identity MatrixTransform rather than
                     // its previous matrix.
                     chartObject.Transform = new MatrixTransform();
-                    if (chartObject.YAxisType == ChartObject.AxisType.Left)
+                    if (chartObject.YAxisType == YAxisType.Left)
                     {
                         chartObject.Transform.Matrix = this.Data2CanvasTransformation(
                             true, chartObject.VerticalControl.Value, chartObject.VerticalScale,

@@ -1080,7 +1080,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                     if (chartObject.Type == ChartObjectType.Trace && chartObject.IsVisible)
                     {
                         // Traces are not replotted per object; a single Update follows the loop.
-                        SetVerticalScale(chartObject, chartObject.VerticalScale + zoomYChange * chartObject.VerticalScale, replotTraces:false);
+                        SetVerticalScale(chartObject, chartObject.VerticalScale + zoomYChange * chartObject.VerticalScale);
 
                         if (panYChange != 0)
                         {

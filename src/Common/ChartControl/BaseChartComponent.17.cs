@@ -619,7 +619,7 @@ namespace Keysight.BenchVue.Common.ChartControl
             if (anotation.Trace != null)
             {
                 ChartObject tr = anotation.Trace;
-                if (tr.YAxisType == ChartObjectYAxisType.Left)
+                if (tr.YAxisType == YAxisType.Left)
                 {
                     transVertical = Data2CanvasTransformation(false, tr.VerticalControl.Value, tr.VerticalScale);
                 }
@@ -913,7 +913,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                                 // data below uses the sample's X, so the flag snaps to that
                                 // sample.
                                 Point intermediate = new Point(pm.XValue, yData[index]);
-                                if (tr.YAxisType == ChartObjectYAxisType.Left)
+                                if (tr.YAxisType == YAxisType.Left)
                                     clawz = Data2CanvasTransformPoint(intermediate, false, tr.VerticalControl.Value, tr.VerticalScale);
                                 else
                                     clawz = DataRight2CanvasTransformPoint(intermediate, false, tr.VerticalControl.Value, tr.VerticalScale);
@@ -932,7 +932,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                             if (index >= 0)
                             {
                                 Point intermediate = new Point(pm.Trace.Data.DataPoints[index].X, pm.Trace.Data.DataPoints[index].Y);
-                                if (tr.YAxisType == ChartObjectYAxisType.Left)
+                                if (tr.YAxisType == YAxisType.Left)
                                     clawz = Data2CanvasTransformPoint(intermediate, false, tr.VerticalControl.Value, tr.VerticalScale);
                                 else
                                     clawz = DataRight2CanvasTransformPoint(intermediate, false, tr.VerticalControl.Value, tr.VerticalScale);

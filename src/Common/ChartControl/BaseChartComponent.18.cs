@@ -64,7 +64,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                         int index;
                         // Right-axis traces need their own mapping, otherwise the marker lands at
                         // the left-axis height for the same value.
-                        if (trace.YAxisType == YAxisChoice.Left)
+                        if (trace.YAxisType == YAxisType.Left)
                         {
                             matrix = Data2CanvasTransformation(false, trace.VerticalControl.Value, trace.VerticalScale, null, null);
                         }

@@ -211,7 +211,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                            {
                               // Only visible, fully opaque traces of type Double get a tooltip.
                               // Other traces keep whatever tooltip state they had.
-                              if (chartObject.IsVisible && !chartObject.IsPartiallyOpaque && chartObject.Type == ChartObject_Type.Double)
+                              if (chartObject.IsVisible && !chartObject.IsPartiallyOpaque && chartObject.Type == ChartObjectType.Analog)
                               {
                                  // Reset per trace so one trace's hit does not mark the next as
                                  // selected.
@@ -596,7 +596,7 @@ namespace Keysight.BenchVue.Common.ChartControl
 
                               // Unlike the position-line path, this one needs at least two points
                               // and does not read reduced Avg/Min/Max data.
-                              if (chartObject.DataPoints != null && chartObject.DataPoints.Count > 1 && chartObject.Type == ChartObject_Type.Double)
+                              if (chartObject.DataPoints != null && chartObject.DataPoints.Count > 1 && chartObject.Type == ChartObjectType.Analog)
                               {
                                  Point mouseMovedPosition = this.Canvas2DataTransformPoint(new Point(mc.X, 0), isDPIScaled: true);
                                  Point valDataPoint = new Point();

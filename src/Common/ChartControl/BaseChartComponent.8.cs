@@ -116,7 +116,7 @@ namespace Keysight.BenchVue.Common.ChartControl
         var grabPath = item.ChartGrabPath;
         // Vertical and horizontal markers show if any of their enable flags is set. Limit markers
         // only show when horizontal and when limit markers are enabled.
-        if (item.Visibility == MarkerVisibility.Visible 
+        if (item.Visibility == Visibility.Visible 
           && 
           ((
             (this.AreVerticalMarkersEnabled || this.IsVerticalMarker1Enabled || this.IsVerticalMarker2Enabled)
@@ -899,7 +899,7 @@ namespace Keysight.BenchVue.Common.ChartControl
         if(item.IsVisible)
         {
           Matrix t;
-          if (item.YAxisType == YAxisTypeEnum.Left)
+          if (item.YAxisType == YAxisType.Left)
           {
             t = this.Data2CanvasTransformation(true);
           }
@@ -917,7 +917,7 @@ namespace Keysight.BenchVue.Common.ChartControl
         if (item.IsVisible)
         {
           Matrix t;
-          if (item.YAxisType == YAxisTypeEnum.Left)
+          if (item.YAxisType == YAxisType.Left)
           {
             t = this.Data2CanvasTransformation(true);
           }

@@ -228,7 +228,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                 if (trackingPoint.IsVisible)
                 {
                     Matrix matrix;
-                    if (trackingPoint.YAxisType == ChartControlAxisEnum.Left)
+                    if (trackingPoint.YAxisType == YAxisType.Left)
                     {
                         matrix = Data2CanvasTransformation(true, 0.0, 1.0);
                     }
@@ -245,7 +245,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                 if (trackingPoint.IsVisible)
                 {
                     Matrix matrix;
-                    if (trackingPoint.YAxisType == ChartControlAxisEnum.Left)
+                    if (trackingPoint.YAxisType == YAxisType.Left)
                     {
                         matrix = Data2CanvasTransformation(true, 0.0, 1.0);
                     }

@@ -476,11 +476,11 @@ namespace Keysight.BenchVue.Common.ChartControl
         public virtual double FindNextSelectableSpan(AxisType eAxis, double existingSpan, double newSpan)
         {
             // Initialize
-            int numberOfGridLines = ((eAxis == AxisType.Horizontal) ? this.gridBase.NumberXGrid + 1 : this.gridBase.NumberYGrid + 1);
+            int numberOfGridLines = ((eAxis == AxisType.X) ? this.gridBase.NumberXGrid + 1 : this.gridBase.NumberYGrid + 1);
             // Both scale tables are read as if sorted from largest to smallest: First() is treated
             // as the upper limit and Last() as the lower one. They must also be non-empty, because
             // First() throws on an empty array and these calls sit outside the try below.
-            double[] scales = (eAxis == AxisType.Horizontal) ? this.HorizontalScales : this.VerticalScales;
+            double[] scales = (eAxis == AxisType.X) ? this.HorizontalScales : this.VerticalScales;
 
             // MaxSpan, MinSpan
             double span_new = newSpan / numberOfGridLines;

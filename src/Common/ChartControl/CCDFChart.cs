@@ -899,7 +899,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                                 }
 
                                 // MinX flags sit 5 pixels right of the point.
-                                if (lpointMarkerFlag.Type == PointMarkerType.MinX)
+                                if (lpointMarkerFlag.Type == enumPointMarkerType.MinX)
                                 {
                                     Canvas.SetLeft(lpointMarkerFlag, currentCanvasCoordinate.X - (lpointMarkerFlag.Width / 2) + 5);
                                     Canvas.SetTop(lpointMarkerFlag, currentCanvasCoordinate.Y - (lpointMarkerFlag.Height / 2) + 0);
@@ -932,7 +932,7 @@ namespace Keysight.BenchVue.Common.ChartControl
 
                     if (!isPlaced && IsRealNumber(currentCanvasCoordinate.Y) && IsRealNumber(currentCanvasCoordinate.X))
                     {
-                        if (lpointMarkerFlag.Type == PointMarkerType.MinX)
+                        if (lpointMarkerFlag.Type == enumPointMarkerType.MinX)
                         {
                             Canvas.SetLeft(lpointMarkerFlag, currentCanvasCoordinate.X - (lpointMarkerFlag.Width / 2) + 5);
                             Canvas.SetTop(lpointMarkerFlag, currentCanvasCoordinate.Y - (lpointMarkerFlag.Height / 2) + 0);

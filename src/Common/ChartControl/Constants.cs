@@ -56,12 +56,15 @@ namespace Keysight.BenchVue.Common.ChartControl
         XY = 0,
         Histogram,  // To support histograms
         CCDF,       // Complementary Cumulative Distribution Function
-        Line
+        Line,
+        Single,
+        Scope
     }
     public enum ChartVerticalScaleChangeBehavior
     {
         ExpandAboutCenter = 0,
-        ExpandAboutGround
+        ExpandAboutGround,
+        Tiered
     }
 
     public enum AxisType
@@ -102,7 +105,8 @@ namespace Keysight.BenchVue.Common.ChartControl
         /// </summary>
         Analog = 0,
         Digital = 1,
-        Bus = 2
+        Bus = 2,
+        Trace = 3
     }
 
     /// <summary>
@@ -134,6 +138,7 @@ namespace Keysight.BenchVue.Common.ChartControl
         /// draw 2 point lines - min, and max.
         /// </summary>
         DrawMinMax,
+        DrawRealDataPoints,
     }
 
     public enum EnableMarkerType
@@ -175,7 +180,10 @@ namespace Keysight.BenchVue.Common.ChartControl
         Circle1,
         Plus,
         Cross,
-        Random
+        Random,
+        DataTrack,
+        eMyMisses,
+        MinX
     };
 
     public enum MarkerOrientation
@@ -239,7 +247,10 @@ namespace Keysight.BenchVue.Common.ChartControl
     public enum RenderMode
     {
         Software = 0,
-        Hardware = 1
+        Hardware = 1,
+        Automatic,
+        Direct3d,
+        ManagedWpf
     }
 
     public enum ChannelID
@@ -267,7 +278,13 @@ namespace Keysight.BenchVue.Common.ChartControl
     public enum XAxisDataType
     {
         Double = 0,
-        Long
+        Long,
+        TimeSpan,
+        Point,
+        FrequencyHz,
+        Time,
+        Normal,
+        FixedWidth
     };
 
     public enum XAxisLabelType
@@ -276,14 +293,17 @@ namespace Keysight.BenchVue.Common.ChartControl
         DateTime,
         DateTimeUTC,
         FirstDateTime,
-        Long
+        Long,
+        ScientificNotation,
+        Value
     };
 
     public enum XAxisLabelDrawBehavior
     {
         DrawEveryOther = 0, // Draw every other label (used to widen graphs using same domain with different ranges in order to get more 
         //                      visible space for labels.
-        DrawFirstMiddleLast // Draw Labels for the first, middle and Last points
+        DrawFirstMiddleLast, // Draw Labels for the first, middle and Last points
+        LabelEveryOtherAndFirstLast
     }
     public enum XAxisLabelFormat
     {

@@ -6,6 +6,7 @@ namespace Keysight.BenchVue.Common.ChartControl.ViewModel.Composite
     public enum ChannelScaleOffsetInteractionMode
     {
         ToChart = 0,
-        ToInstrument
+        ToInstrument,
+        Manipulative
     }
 }
