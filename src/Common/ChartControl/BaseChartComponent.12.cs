@@ -466,7 +466,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                         // width, at most 10. A 60-wide label gets Left -10 and a 20-wide label
                         // gets Left -5. The last label is pushed right past the opposite edge in
                         // the same way.
-                        info.Left = 0.0 - Math.Min<double>(10.0, info.Width / 4);
+                        info.Left = 0.0 - Math.Min(10.0, info.Width / 4);
                         if (info.Width + widthSoFar <= mainCanvasWidth)
                             info.IsVisible = true;
                     }
@@ -525,7 +525,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                 {
                     if (index == firstIndex)
                     {
-                        info.Left = 0.0 - Math.Min<double>(10.0, info.Width / 4);
+                        info.Left = 0.0 - Math.Min(10.0, info.Width / 4);
                         if (info.Width + widthSoFar <= mainCanvasWidth)
                             info.IsVisible = true;
                     }

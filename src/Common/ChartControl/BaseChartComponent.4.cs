@@ -591,7 +591,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                         // DetectClickHit reports a trace under it.
                         if (IsPointWithinUIControlBounds(e.GetPosition(mainCanvas), mainCanvas))
                         {
-                           if (DetectClickHit(mc, out ChartObject chartObject))
+                           if (DetectClickHit(mc, out ChartObject chartObject, false))
                            {
 
                               // Unlike the position-line path, this one needs at least two points

@@ -4,6 +4,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using Keysight.BenchVue.Common.TypeSystem;
 using System.Windows.Shapes;
 using Keysight.BenchVue.Common.ChartControl.ViewModel.Composite;
 

@@ -1300,6 +1300,24 @@ namespace Keysight.BenchVue.Common.ChartControl
                 }
             }
         }
+
+        /// <summary>
+        /// The pixels drawn so far as an image of the bitmap's size, coloured by the palette.
+        /// Null when there is nothing to render.
+        /// </summary>
+        public WriteableBitmap GetBoundedBitmap()
+        {
+            if (!IsAbleToRender || PixelData == null || PixelCount == 0)
+            {
+                return null;
+            }
+            lock (PixelDataLock)
+            {
+                WriteableBitmap bitmap = new WriteableBitmap(BitmapWidth, BitmapHeight, DpiX, DpiY, PixelFormats.Indexed8, Palette);
+                bitmap.WritePixels(new Int32Rect(0, 0, BitmapWidth, BitmapHeight), PixelData, BitmapWidth, 0);
+                return bitmap;
+            }
+        }
         #endregion
     }
 }
