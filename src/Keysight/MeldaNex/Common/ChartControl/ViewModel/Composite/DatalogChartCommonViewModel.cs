@@ -2737,6 +2737,21 @@ namespace Keysight.BenchVue.Common.ChartControl.ViewModel.Composite
         }
 
         /// <summary>
+        /// Shows the graph settings of the chart in a modal dialog owned by the main window.
+        /// </summary>
+        public virtual void HandleOpenGraphSettingsCommand()
+        {
+            if (this.GraphSettings == null)
+            {
+                return;
+            }
+            this._graphSettingDialog = new GraphSettingsDlg(this.GraphSettings);
+            this._graphSettingDialog.Owner = Application.Current?.MainWindow;
+            this._graphSettingDialog.ShowDialog();
+            this._graphSettingDialog = null;
+        }
+
+        /// <summary>
         /// Values in list order, for handing the selector list back to the chart.
         /// </summary>
         protected double[] ConvertScalesToChartFormat(List<ScaleViewModel> scales)
