@@ -246,7 +246,7 @@ namespace Keysight.BenchVue.Common.ChartControl
 
             BitmapImage bi = new BitmapImage();
             bi.BeginInit();
-            bi.UriSource = new Uri("pack://application:,,,/Keysight.BenchVue.Common;component/ChartComponent/Resources/GreyDelete-icon.png");
+            bi.UriSource = new Uri("pack://application:,,,/Keysight.BenchVue.Common;component/Common/ChartControl/Resources/GreyDelete-icon.png");
                bi.EndInit();
 
             Image imgIcon = new Image();
@@ -282,7 +282,7 @@ namespace Keysight.BenchVue.Common.ChartControl
 
             BitmapImage bi = new BitmapImage();
             bi.BeginInit();
-            bi.UriSource = new Uri("pack://application:,,,/Keysight.BenchVue.Common;component/ChartComponent/Resources/GreyDelete-icon.png", UriKind.RelativeOrAbsolute);
+            bi.UriSource = new Uri("pack://application:,,,/Keysight.BenchVue.Common;component/Common/ChartControl/Resources/GreyDelete-icon.png", UriKind.RelativeOrAbsolute);
             bi.EndInit();
 
             Image imgIcon = new Image();
