@@ -9,7 +9,6 @@ using Keysight.BenchVue.Common;
 using Keysight.CommunicationsFabric.Protocol;
 using Keysight.CommunicationsFabric;
 using Keysight.BenchVue.Common.TypeSystem;
-using Keysight.BenchVue.Common.Resources.RuntimeLocalization;
 using Keysight.BenchVue.DataManagerShared;
 using Keysight.BenchVue.Common.Resources;
 
@@ -122,7 +121,7 @@ public enum AutomationViewMode
         /// Keyed by language. The Dictionary indexer throws KeyNotFoundException for a language
         /// with no entry, so read it with TryGetValue.
         /// </summary>
-        Dictionary<BenchVue.Common.Resources.enumLanguages, string> DefaultTitle { get; set; }
+        Dictionary<Keysight.BenchVue.Common.Resources.enumLanguages, string> DefaultTitle { get; set; }
         string UserComment { get; set; }
 
         BenchVueAutomationPropertyOperations DefaultView { get; set; }
@@ -157,10 +156,10 @@ public enum AutomationViewMode
 
     public interface IImageBenchVueAutomationProperty : IBenchVueAutomationProperty, INotifyPropertyChanged
     {
-        Dictionary<BenchVue.Common.Resources.enumLanguages, string> DefaultSaveDialogTitle { get; set; }
-        Dictionary<BenchVue.Common.Resources.enumLanguages, string> DefaultSaveTitle { get; set; }
-        Dictionary<BenchVue.Common.Resources.enumLanguages, string> DefaultSaveTemporalTitle { get; set; } 
-        Dictionary<BenchVue.Common.Resources.enumLanguages, string> DefaultSaveAllTitle { get; set; }    
+        Dictionary<Keysight.BenchVue.Common.Resources.enumLanguages, string> DefaultSaveDialogTitle { get; set; }
+        Dictionary<Keysight.BenchVue.Common.Resources.enumLanguages, string> DefaultSaveTitle { get; set; }
+        Dictionary<Keysight.BenchVue.Common.Resources.enumLanguages, string> DefaultSaveTemporalTitle { get; set; } 
+        Dictionary<Keysight.BenchVue.Common.Resources.enumLanguages, string> DefaultSaveAllTitle { get; set; }    
         string DefaultFullyQualifiedSaveFileName { get; set; } // For design time mode 
         string ImageDataFileExtension { get; set; }  //For Save dialog box file filter
         bool showOptionToAutoOpen { get; set; } //Hide or show the Auto open combo box on Save As dialog box
@@ -179,8 +178,8 @@ public enum AutomationViewMode
         string TrueMask { get; }
 
         // Support localization of true/false text in single and multi sequence steps:
-        Dictionary<BenchVue.Common.Resources.enumLanguages, string> TrueMaskTitles { get; set; }
-        Dictionary<BenchVue.Common.Resources.enumLanguages, string> FalseMaskTitles { get; set; }
+        Dictionary<Keysight.BenchVue.Common.Resources.enumLanguages, string> TrueMaskTitles { get; set; }
+        Dictionary<Keysight.BenchVue.Common.Resources.enumLanguages, string> FalseMaskTitles { get; set; }
     }
 
     public interface ICommandBenchVueAutomationProperty : IBenchVueAutomationProperty, INotifyPropertyChanged
@@ -194,7 +193,7 @@ public enum AutomationViewMode
         /// An int, matching the int keys of the inner enumDescriptions dictionaries.
         /// </summary>
         int CurrentValue { get; set; }
-        Dictionary<BenchVue.Common.Resources.enumLanguages, Dictionary<int, string>> enumDescriptions { get; set; }
+        Dictionary<Keysight.BenchVue.Common.Resources.enumLanguages, Dictionary<int, string>> enumDescriptions { get; set; }
 
         /// <summary>
         /// Use enumDescriptions, which holds index-to-text per language, instead of this
@@ -216,7 +215,7 @@ public enum AutomationViewMode
         string LastStatePath { get; set; }
         string BinaryDataFileNameFilter { get; set; }
         string BinaryDataFileExtension { get; set; }
-        Dictionary<BenchVue.Common.Resources.enumLanguages, string> DefaultFileOpenToolTip { get; set; }
+        Dictionary<Keysight.BenchVue.Common.Resources.enumLanguages, string> DefaultFileOpenToolTip { get; set; }
     }
 
     /// <summary>
