@@ -6,21 +6,6 @@ using System.Windows.Media.Animation;
 namespace Keysight.BenchVue.Common.UI.Controls
 {
     /// <summary>
-    /// None is the default selection. Applying it leaves every button's checked state untouched.
-    /// </summary>
-    public enum DataVisualizationOptions
-    {
-        None,
-        Chart,
-        Histogram,
-        Table,
-        Meter,
-        Wrench,
-        Sequence,
-        Settings
-    }
-
-    /// <summary>
     /// All options default to hidden. The flags are read only when the whole object is assigned to
     /// OptionsVisibility, so changing a field afterwards does not update the buttons.
     /// </summary>
