@@ -21,7 +21,7 @@ namespace Keysight.BenchVue.Common.UI.Controls.DrawingTools
         /// With no message given, the text comes from the application settings value.
         /// </summary>
         public DrawingCanvasException()
-            : base(Settings.Default.UnknownException)
+            : base(Properties.Settings.Default.UnknownException)
         {
         }
 

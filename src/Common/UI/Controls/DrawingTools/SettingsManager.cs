@@ -5,8 +5,6 @@ namespace Keysight.BenchVue.Common.UI.Controls.DrawingTools
     using System.Xml.Serialization;
     using System.Diagnostics;
     using System.Reflection;
-    using BenchVue.Common;
-    using BenchVue.Common.TypeSystem;
 
     public static class SettingsManager
     {
