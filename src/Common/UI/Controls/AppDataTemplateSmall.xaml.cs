@@ -1,4 +1,3 @@
-using Keysight.BenchVue.Common.Extensions;
 using Keysight.BenchVue.Common.Resources;
 using System;
 using System.ComponentModel;

@@ -1,5 +1,3 @@
-using Keysight.BenchVue.Common.Controllers;
-using Keysight.BenchVue.Common.Extensions;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;

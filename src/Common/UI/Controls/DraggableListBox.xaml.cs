@@ -15,7 +15,6 @@ using System.Windows;
 using System.ComponentModel;
 using System.Threading;
 using System.Collections;
-using Keysight.BenchVue.Common.TypeSystem.Extensions;
 using System.Collections.Specialized;
 using System.Timers;
 

@@ -1,4 +1,3 @@
-using Keysight.BenchVue.Common.UI.Constants;
 using System;
 using System.Windows.Automation;
 using System.Windows.Input;

@@ -1,4 +1,3 @@
-using Keysight.BenchVue.Common.Controllers;
 using Keysight.BenchVue.Common.TypeSystem;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Keysight.BenchVue.Common.TypeSystem;
-using Keysight.BenchVue.Common.UI.ViewModel;
 using Point = System.Windows.Point;
 
 namespace Keysight.BenchVue.Common.UI.Controls

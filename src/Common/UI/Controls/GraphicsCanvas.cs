@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
-using Keysight.BenchVue.Common.Controls;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Keysight.BenchVue.Common.TypeSystem;
-using Keysight.BenchVue.Common.UI.Conversions;
 
 namespace Keysight.BenchVue.Common.UI.Controls
 {

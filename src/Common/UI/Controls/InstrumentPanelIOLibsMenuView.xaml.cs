@@ -1,4 +1,3 @@
-using Keysight.BenchVue.Common.ViewModel;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,5 +1,4 @@
 using Keysight.BenchVue.Common.TypeSystem;
-using Keysight.BenchVue.Common.UI.ViewModel;
 using System;
 using System.Runtime.CompilerServices;
 using System.Windows;

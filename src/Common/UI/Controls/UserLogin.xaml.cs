@@ -1,6 +1,5 @@
 using Keysight.BenchVue.Common.Services.MidasServices;
 using Keysight.BenchVue.Common.TypeSystem;
-using Keysight.BenchVue.Common.UI.Conversions;
 using Keysight.BenchVue.Common.UI.ErrorManager;
 using System;
 using System.Windows;

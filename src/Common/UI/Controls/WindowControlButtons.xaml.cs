@@ -1,6 +1,5 @@
 using Keysight.BenchVue.Common.Services.MidasServices;
 using Keysight.BenchVue.Common.TypeSystem;
-using Keysight.BenchVue.Common.UI.Constants;
 using Keysight.BenchVue.Common.UI.ErrorManager;
 using Keysight.BenchVue.Common.Resources;
 using Keysight.BenchVue.Common.Util.Application;

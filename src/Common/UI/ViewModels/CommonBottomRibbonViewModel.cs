@@ -1,5 +1,4 @@
 using Keysight.BenchVue.Common.Automation;
-using Keysight.BenchVue.Common.NativeInterop;
 using Keysight.BenchVue.Common.Resources;
 using Keysight.BenchVue.Common.UI.Controls;
 using Keysight.BenchVue.Common.UI.ErrorManager;
@@ -14,7 +13,6 @@ using Keysight.BenchVue.Common.Resources.Resources;
 using System.Collections.ObjectModel;
 using Keysight.Ccl.Wsl;
 using System.Runtime.Remoting.Contexts;
-using Keysight.BenchVue.Common.Runtime;
 
 namespace Keysight.BenchVue.Common.UI.ViewModels
 {

@@ -9,7 +9,6 @@ using System.Windows;
 using System.Linq;
 using System.Windows.Input;
 using Keysight.BenchVue.Common.TypeSystem.Interop.BenchInterop2;
-using Keysight.BenchVue.Common.ISServiceProxies.Constants;
 using Keysight.BenchVue.Common.ISServiceProxies.Interfaces;
 
 namespace Keysight.BenchVue.Common.UI.ViewModels
