@@ -1416,7 +1416,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
 
         protected override AutomationPeer OnCreateAutomationPeer()
         {
-            return new EnhancedTabControlAutomationPeer(this);
+            return new GenericAutomationPeer(this);
         }
 
         public object HiddenHeaderObject

@@ -1246,7 +1246,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
                         case BenchInteropExportTargets.Word:
                             if (_oExportContext.ExportPreferences.ExportOption == BenchInteropExportOptions.Data)
                                 strTitle = _rm.GetString("LBL_ExportToWord");
-                            else if (_oExportContext.ExportPreferences.ExportOption == BenchInteropExportOptions.Screen)
+                            else if (_oExportContext.ExportPreferences.ExportOption == BenchInteropExportOptions.Screenshot)
                                 strTitle = _rm.GetString("LBL_Export_ScreenShotToWord");
                             
                             break;

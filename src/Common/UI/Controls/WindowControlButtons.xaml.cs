@@ -2,7 +2,6 @@ using Keysight.BenchVue.Common.Services.MidasServices;
 using Keysight.BenchVue.Common.TypeSystem;
 using Keysight.BenchVue.Common.UI.ErrorManager;
 using Keysight.BenchVue.Common.Resources;
-using Keysight.BenchVue.Common.Util.Application;
 using System;
 using System.Collections;
 using System.Collections.ObjectModel;
