@@ -1,0 +1,5 @@
+using System.Windows;
+
+// The default styles of this assembly's controls (BenchVueWindow, BenchVueDialogWindow) are in
+// Themes/Generic.xaml.
+[assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
