@@ -135,10 +135,10 @@ namespace Keysight.BenchVue.Common.UI.Controls
         #endregion Events
 
         #region Properties
-        public string SendDeviceClearString { get { return CommonStringProvider.Instance.AppStringProvider.GetString(CommonStrings.CommonUISendDeviceClear); } }
-        public string WebInterfaceString { get { return CommonStringProvider.Instance.AppStringProvider.GetString(CommonStrings.CommonUIWebInterface); } }
-        public string ProductWebpageString { get { return CommonStringProvider.Instance.AppStringProvider.GetString(CommonStrings.CommonUIProductWebpage); } }
-        public string RefreshInstrumentString { get { return CommonStringProvider.Instance.AppStringProvider.GetString(CommonStrings.CommonUIRefreshInstrument); } }
+        public string SendDeviceClearString { get { return CommonStringProvider.Instance.AppStringProvider.GetString("CommonUISendDeviceClear"); } }
+        public string WebInterfaceString { get { return CommonStringProvider.Instance.AppStringProvider.GetString("CommonUIWebInterface"); } }
+        public string ProductWebpageString { get { return CommonStringProvider.Instance.AppStringProvider.GetString("CommonUIProductWebpage"); } }
+        public string RefreshInstrumentString { get { return CommonStringProvider.Instance.AppStringProvider.GetString("CommonUIRefreshInstrument"); } }
         #endregion Properties
 
         #region Constructor

@@ -145,10 +145,10 @@ namespace Keysight.BenchVue.Common.UI.Controls
                 RaiseChanged(() => SimulationMode);
             }
         }
-        public string ConnectHintText { get { return CommonStringProvider.Instance.AppStringProvider.GetString(CommonStrings.CommonConnectionSelectHint); } }
+        public string ConnectHintText { get { return CommonStringProvider.Instance.AppStringProvider.GetString("CommonConnectionSelectHint"); } }
 
-        public string NoInstrumentsHint { get { return CommonStringProvider.Instance.AppStringProvider.GetString(CommonStrings.CommonConnectionNoInstruments); } }
-        public string CloseTileText { get { return CommonStringProvider.Instance.AppStringProvider.GetString(CommonStrings.CommonUIRefreshInstrument); } }
+        public string NoInstrumentsHint { get { return CommonStringProvider.Instance.AppStringProvider.GetString("CommonConnectionNoInstruments"); } }
+        public string CloseTileText { get { return CommonStringProvider.Instance.AppStringProvider.GetString("CommonUIRefreshInstrument"); } }
   
         #endregion properties
 
@@ -356,7 +356,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
 
         #region Properties
 
-        public string ConnectString { get { return CommonStringProvider.Instance.AppStringProvider.GetString(CommonStrings.LBL_Connect); } }
+        public string ConnectString { get { return CommonStringProvider.Instance.AppStringProvider.GetString("LBL_Connect"); } }
 
         public ICommand ConnectCommand
         {

@@ -886,7 +886,7 @@ namespace Keysight.BenchVue.Common.UI.ViewModels
                             {
                                 if (IsIOLibraryKeysight17Installed)
                                 {
-                                    if (lib.Vendor == IOLibraryVendor.Agilent)
+                                    if (lib.Vendor == IOLibraryVendor.Keysight)
                                     {
                                         // Later matches replace earlier ones, so the last matching
                                         // entry becomes primary and sets PrimaryVendor.
@@ -942,7 +942,7 @@ namespace Keysight.BenchVue.Common.UI.ViewModels
                             // A Keysight primary shows the Keysight icon. NI and Other show the
                             // generic icon with their own tooltip. Any other vendor hides both
                             // icons and keeps the previous tooltip.
-                            if (primaryLib.Vendor == IOLibraryVendor.Agilent)
+                            if (primaryLib.Vendor == IOLibraryVendor.Keysight)
                             {
                                 this.ShowKeysightIOIcon = true;
                                 this.ShowGenericIOIcon = false;
