@@ -1,8 +1,5 @@
-using Csp.Well_Known_ArgMap_field_definitions;
 using HDF5DotNet;
-using Keysight.CCL.Wsl;
 using Keysight.CommunicationsFabric.Protocol;
-using Keysight.Licensing.FeatureLicense;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -178,7 +175,7 @@ namespace Keysight.BenchVue.DataManagerShared
                 {
                     // Every Metadata subclass in this assembly is checked for each link. One link
                     // can yield several items if several keys match it.
-                    foreach (Type type in Assembly.GetAssembly(typeof(Metadata)).GetTypes().Where(type => type.IsSubclassOf(typeof(Metadata))))
+                    foreach (Type type in Assembly.GetAssembly(typeof(Metadata)).GetLoadableTypes().Where(type => type.IsSubclassOf(typeof(Metadata))))
                     {
                         if (ArgMapKeyForClass(type) == currentObjName)
                         {
@@ -283,7 +280,7 @@ namespace Keysight.BenchVue.DataManagerShared
         static void BuildCustomMetadataList()
         {
 
-            foreach (Type type in Assembly.GetAssembly(typeof(Metadata)).GetTypes().Where(type => type.IsSubclassOf(typeof(Metadata))))
+            foreach (Type type in Assembly.GetAssembly(typeof(Metadata)).GetLoadableTypes().Where(type => type.IsSubclassOf(typeof(Metadata))))
             {
                 if (IsCustomMetadataType(type))
                 {
