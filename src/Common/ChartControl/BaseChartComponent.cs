@@ -12,7 +12,6 @@ using System.Threading;
 using Keysight.BenchVue.Common.TypeSystem;
 using Keysight.BenchVue.Common.ChartControl.ViewModel;
 using System.Timers;
-using Keysight.BenchVue.Common.Services;
 using System.Runtime.InteropServices.ComTypes;
 
 namespace Keysight.BenchVue.Common.ChartControl
