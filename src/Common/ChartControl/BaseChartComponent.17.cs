@@ -1,3 +1,4 @@
+using Keysight.BenchVue.Common.TypeSystem;
 using Keysight.BenchVue.Common.ChartControl.Model;
 using System;
 using System.Collections.Generic;

@@ -9,6 +9,7 @@ namespace Keysight.BenchVue.Common.ChartControl
     using System.Windows.Media.Imaging;
     using System.Windows.Markup;
     using Keysight.BenchVue.Common.ChartControl.Model;
+    using Keysight.BenchVue.Common.TypeSystem;
     using System.Windows.Shapes;
     using System.Diagnostics;
 
