@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
 using Keysight.BenchVue.Common.TypeSystem;
 using System.Windows.Shapes;
@@ -32,6 +33,8 @@ namespace Keysight.BenchVue.Common.ChartControl
             AdditionalXAxes = new List<AxisScale>();
             AdditionalXAxesLong = new List<AxisScaleLong>();
             IsHitDetectionEnabled = true;
+            traceHitCursor = Cursors.Hand;
+            rightClickWaitCursor = Cursors.Wait;
 
             resizeDoneEvent = new ManualResetEvent(true);
             resizeTimer = new System.Timers.Timer(100) { AutoReset = false };

@@ -15,6 +15,7 @@ namespace Keysight.BenchVue.Common.UI
             ViewModel = new DatalogChartCommonViewModel();
             ViewModel.ChartReference = Chart;
             ViewModel.SetupChart();
+            ViewModel.ChartLargeContent = Chart;
             DataContext = ViewModel;
         }
 
