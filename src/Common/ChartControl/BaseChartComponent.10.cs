@@ -426,7 +426,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                     }
                     // if we are rendering real points, then render them
                     // if they don't exist, fake them based off the first max/min
-                    if (this.ReducedPointsDrawMode == ReducedPointsDrawMode.DrawRealDataPoints)
+                    if (this.ReducedPointsDrawMode == ReducedPointsDrawMode.ConnectMinMax)
                     {
                         if (data.DoubleDataConstantSamplePeriodPoints.Min != null && data.DoubleDataConstantSamplePeriodPoints.Max != null)   // if there's a min/max
                         {

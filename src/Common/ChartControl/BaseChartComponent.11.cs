@@ -41,7 +41,7 @@ namespace Keysight.BenchVue.Common.ChartControl
             // construct  the lines
             for (int i = startIndex; i < count; i++)
             {
-                if (XAxisDataType == XAxisDataType.TimeSpan)
+                if (XAxisDataType == XAxisDataType.Double)
                 {
                     try
                     {
@@ -309,7 +309,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                 }
 
 
-                if (XAxisDataType == XAxisDataType.TimeSpan)
+                if (XAxisDataType == XAxisDataType.Double)
                 {
                     highPoint = points[i];
                 }
@@ -663,7 +663,7 @@ namespace Keysight.BenchVue.Common.ChartControl
             // construct  the lines
             for (int i = startIndex; i < startIndex + count; i++)
             {
-                if (XAxisDataType == XAxisDataType.TimeSpan)
+                if (XAxisDataType == XAxisDataType.Double)
                 {
                     // In time mode x is rebuilt from the range start. Example: startTime 2, period
                     // 0.5 and i = startIndex + 4 give x = 4.
@@ -787,7 +787,7 @@ namespace Keysight.BenchVue.Common.ChartControl
             {
                 Point lastPoint;
                 Point destPoint;
-                if (XAxisDataType == XAxisDataType.TimeSpan)
+                if (XAxisDataType == XAxisDataType.Double)
                 {
                     lastPoint = new Point(startTime + period * (i - startIndex), points[i]);
                     destPoint = transformMatrix.Transform(lastPoint);
@@ -856,7 +856,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                             value = max[i];
                         }
 
-                        if (XAxisDataType == XAxisDataType.TimeSpan)
+                        if (XAxisDataType == XAxisDataType.Double)
                         {
                             lastPoint = new Point(startTime + period * (i - startIndex), value);
                             destPoint = transformMatrix.Transform(lastPoint);
@@ -885,7 +885,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                     // 如果跟前一个点不一样，需要画一个垂直线图示
                     if (i > startIndex && avg[i - 1] != avg[i])
                     {
-                        if (XAxisDataType == XAxisDataType.TimeSpan)
+                        if (XAxisDataType == XAxisDataType.Double)
                         {
                             lastPoint = new Point(startTime + period * (i - startIndex), avg[i - 1]);
                             destPoint = transformMatrix.Transform(lastPoint);
@@ -906,7 +906,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                     }
 
                     // 实际数据点
-                    if (XAxisDataType == XAxisDataType.TimeSpan)
+                    if (XAxisDataType == XAxisDataType.Double)
                     {
                         lastPoint = new Point(startTime + period * (i - startIndex), avg[i]);
                         destPoint = transformMatrix.Transform(lastPoint);
@@ -1014,7 +1014,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                     }
 
                     // one loop quickly rendering
-                    if (XAxisDataType == XAxisDataType.TimeSpan)
+                    if (XAxisDataType == XAxisDataType.Double)
                     {
                         lastPoint = new Point(startTime + period * (i - startIndex), lastValue);
                         destPoint = transformMatrix.Transform(lastPoint);
@@ -1038,7 +1038,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                     if (twoToFour)
                     {
                         // two threshold types
-                        if (XAxisDataType == XAxisDataType.TimeSpan)
+                        if (XAxisDataType == XAxisDataType.Double)
                         {
                             lastPoint = new Point(startTime + period * (i - startIndex), currentValue);
                             destPoint = transformMatrix.Transform(lastPoint);
@@ -1068,7 +1068,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                     // 如果跟前一个点不一样，需要画一个垂直线图示
                     if (i > startIndex && avg[i - 1] != avg[i])
                     {
-                        if (XAxisDataType == XAxisDataType.TimeSpan)
+                        if (XAxisDataType == XAxisDataType.Double)
                         {
                             lastPoint = new Point(startTime + period * (i - startIndex), avg[i - 1]);
                             destPoint = transformMatrix.Transform(lastPoint);
@@ -1089,7 +1089,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                     }
 
                     // 实际数据点
-                    if (XAxisDataType == XAxisDataType.TimeSpan)
+                    if (XAxisDataType == XAxisDataType.Double)
                     {
                         lastPoint = new Point(startTime + period * (i - startIndex), avg[i]);
                         destPoint = transformMatrix.Transform(lastPoint);

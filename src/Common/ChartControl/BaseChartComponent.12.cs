@@ -340,7 +340,7 @@ namespace Keysight.BenchVue.Common.ChartControl
             distributedLabelIndexes.Add(lastIndex);
             // add first label and last label
             // Also will try to put a label in every even slot if there's room
-            if (XAxisLabelDrawBehavior == XAxisLabelDrawBehavior.LabelEveryOtherAndFirstLast)
+            if (XAxisLabelDrawBehavior == XAxisLabelDrawBehavior.DrawEveryOther)
             {
                 for (int i = 2; i < gridBase.XLabels.Count - 1; i += 2)
                 {
@@ -458,7 +458,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                 // the canvas width and the accumulated widthSoFar.
                 info.Width = ft.Width + spacing * 2.0;
                 info.WidthText = ft.Width;
-                if (XAxisLabelDrawBehavior == XAxisLabelDrawBehavior.LabelEveryOtherAndFirstLast)
+                if (XAxisLabelDrawBehavior == XAxisLabelDrawBehavior.DrawEveryOther)
                 {
                     if (index == firstIndex)
                     {

@@ -559,7 +559,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                                     }
 
 
-                                    if (this.XAxisDataType == XAxisDataType.Point)
+                                    if (this.XAxisDataType == XAxisDataType.Double)
                                     {
                                         if (chartObject.HorizontalAxisScale == null)
                                         {
@@ -821,7 +821,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                             // An additional axis that no trace mapped to still holds its crossed
                             // sentinels, so it is skipped. A zero-width range is skipped too, and
                             // that axis keeps its old Start and Span.
-                            if (this.XAxisDataType == XAxisDataType.Point && ienumerableChartObjectsByXAxisStartAndEnd.Count > 0)
+                            if (this.XAxisDataType == XAxisDataType.Double && ienumerableChartObjectsByXAxisStartAndEnd.Count > 0)
                             {
                                 foreach (KeyValuePair<AxisScale, MinMax> entry in ienumerableChartObjectsByXAxisStartAndEnd)
                                 {

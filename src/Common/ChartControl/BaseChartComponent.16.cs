@@ -489,7 +489,7 @@ namespace Keysight.BenchVue.Common.ChartControl
 
                         foreach (ChartObject chartObject in chartObjects)
                         {
-                            if (chartObject.Type == ChartObjectType.Trace && !chartObject.IsReadOnly)
+                            if (chartObject.Type == ChartObjectType.Analog && !chartObject.IsReadOnly)
                             {
                                 // Converts the trace's vertical offset into grid units.
                                 vo = chartObject.VerticalControl.Value / chartObject.VerticalScale * gridBase.verticalScale;
@@ -1077,7 +1077,7 @@ namespace Keysight.BenchVue.Common.ChartControl
             {
                 if (!atLeastOneChartObjectIsSelected || chartObject.IsSelected == true)
                 {
-                    if (chartObject.Type == ChartObjectType.Trace && chartObject.IsVisible)
+                    if (chartObject.Type == ChartObjectType.Analog && chartObject.IsVisible)
                     {
                         // Traces are not replotted per object; a single Update follows the loop.
                         SetVerticalScale(chartObject, chartObject.VerticalScale + zoomYChange * chartObject.VerticalScale);

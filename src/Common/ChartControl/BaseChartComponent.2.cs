@@ -606,7 +606,7 @@ namespace Keysight.BenchVue.Common.ChartControl
         {
             // The mode follows availability both ways: Direct3D when rendering becomes possible
             // again, software when it is lost.
-            currentRenderMode = direct3Drender.IsAbleToRender ? RenderMode.Direct3d : RenderMode.Software;
+            currentRenderMode = direct3Drender.IsAbleToRender ? RenderMode.Hardware : RenderMode.Software;
             Update();
         }
 

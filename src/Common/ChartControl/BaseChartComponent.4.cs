@@ -618,7 +618,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                                     // measured text. A value X-axis needs less room (100) than
                                     // other label types (145), and the label row adds 20 to the 50
                                     // px height.
-                                    float valTextWidth = (XAxisLabelType == XAxisLabelType.Value ? 100 : 145);
+                                    float valTextWidth = (XAxisLabelType == XAxisLabelType.Double ? 100 : 145);
                                     if ((left + valTextWidth) > mainCanvas.ActualWidth)
                                     {
                                        left = mainCanvas.ActualWidth - valTextWidth;

@@ -84,7 +84,7 @@ namespace Keysight.BenchVue.Common.ChartControl
             verticalControl.RelatedChartObject = chartObject;
             verticalControl.Width = 35;
             // The ground indicator is shown only for traces.
-            verticalControl.GroundVisibility = chartObject.Type == ChartObjectType.Trace ? Visibility.Visible : Visibility.Collapsed;
+            verticalControl.GroundVisibility = chartObject.Type == ChartObjectType.Analog ? Visibility.Visible : Visibility.Collapsed;
 
             leftCanvas.Children.Add(verticalControl);
             verticalControl.ValueChangeStarted += verticalControl_ValueChangeStarted;

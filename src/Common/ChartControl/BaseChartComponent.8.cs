@@ -564,7 +564,7 @@ namespace Keysight.BenchVue.Common.ChartControl
       List<List<Point>> lines, traceReductionLines, traceReductionMinMaxLines, drawPointLines, limitReductionMinMaxLines;
 
       // The grid is drawn first so traces painted afterwards cover it.
-      if (this.ChartType == ChartType.Single || this.ChartType == ChartType.Histogram || this.ChartType == ChartType.Line)
+      if (this.ChartType == ChartType.XY || this.ChartType == ChartType.Histogram || this.ChartType == ChartType.Line)
       {
         lines = this.BuildLinesInsideGrid();
         colorIndex = this.chartBitmapSourceCreator.GetColorIndex(this.GetBrushColor(this.GridMajorBrush));
@@ -597,7 +597,7 @@ namespace Keysight.BenchVue.Common.ChartControl
       s.Start();
 
       // Only draw what's visible
-      if (this.ChartType == ChartType.Single)
+      if (this.ChartType == ChartType.XY)
       {
         var sortedChartObjects = SortChartObjectByZIndex();
         // Objects are drawn in the order SortChartObjectByZIndex returns, so later ones paint over

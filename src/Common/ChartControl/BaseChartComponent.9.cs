@@ -69,7 +69,7 @@ namespace Keysight.BenchVue.Common.ChartControl
             Stopwatch stopwatch = new Stopwatch();
             stopwatch.Start();
 
-            if (this.ChartType == Common.ChartControl.ChartType.Scope)
+            if (this.ChartType == Common.ChartControl.ChartType.XY)
             {
                 // Objects are queued in ascending ZIndex, so higher ZIndex traces are added after
                 // lower ones. OrderBy is stable, so equal ZIndex values keep their collection

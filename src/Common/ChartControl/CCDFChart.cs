@@ -336,7 +336,7 @@ namespace Keysight.BenchVue.Common.ChartControl
 
                 // Only the Normal X data type is supported; any other type throws
                 // NotImplementedException.
-                if (XAxisDataType == XAxisDataType.Normal)
+                if (XAxisDataType == XAxisDataType.Double)
                 {
                     try
                     {

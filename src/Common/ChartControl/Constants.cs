@@ -56,9 +56,7 @@ namespace Keysight.BenchVue.Common.ChartControl
         XY = 0,
         Histogram,  // To support histograms
         CCDF,       // Complementary Cumulative Distribution Function
-        Line,
-        Single,
-        Scope
+        Line
     }
     public enum ChartVerticalScaleChangeBehavior
     {
@@ -105,8 +103,7 @@ namespace Keysight.BenchVue.Common.ChartControl
         /// </summary>
         Analog = 0,
         Digital = 1,
-        Bus = 2,
-        Trace = 3
+        Bus = 2
     }
 
     /// <summary>
@@ -138,7 +135,6 @@ namespace Keysight.BenchVue.Common.ChartControl
         /// draw 2 point lines - min, and max.
         /// </summary>
         DrawMinMax,
-        DrawRealDataPoints,
     }
 
     public enum EnableMarkerType
@@ -249,7 +245,6 @@ namespace Keysight.BenchVue.Common.ChartControl
         Software = 0,
         Hardware = 1,
         Automatic,
-        Direct3d,
         ManagedWpf
     }
 
@@ -279,11 +274,7 @@ namespace Keysight.BenchVue.Common.ChartControl
     {
         Double = 0,
         Long,
-        TimeSpan,
-        Point,
         FrequencyHz,
-        Time,
-        Normal,
         FixedWidth
     };
 
@@ -294,16 +285,14 @@ namespace Keysight.BenchVue.Common.ChartControl
         DateTimeUTC,
         FirstDateTime,
         Long,
-        ScientificNotation,
-        Value
+        ScientificNotation
     };
 
     public enum XAxisLabelDrawBehavior
     {
         DrawEveryOther = 0, // Draw every other label (used to widen graphs using same domain with different ranges in order to get more 
         //                      visible space for labels.
-        DrawFirstMiddleLast, // Draw Labels for the first, middle and Last points
-        LabelEveryOtherAndFirstLast
+        DrawFirstMiddleLast // Draw Labels for the first, middle and Last points
     }
     public enum XAxisLabelFormat
     {

@@ -444,7 +444,7 @@ namespace Keysight.BenchVue.Common.ChartControl
             if (isThereData)
             {
                 // render time bar
-                if (this.XAxisDataType == XAxisDataType.Time)
+                if (this.XAxisDataType == XAxisDataType.Double)
                 {
                     {
                         // Only Render refreshes minX and spanMinMaxX. Mouse handlers convert
