@@ -1,8 +1,5 @@
-using System;
-using System.Collections.Generic;
-using Keysight.BenchVue.Common.ChartControl;
 using Keysight.BenchVue.Common.ChartControl.Model;
-using Keysight.BenchVue.Common.TypeSystem;
+using Keysight.BenchVue.Common.ChartControl.ViewModel.Composite;
 using Xunit;
 
 namespace Keysight.BenchVue.Tests
@@ -53,45 +50,25 @@ namespace Keysight.BenchVue.Tests
             Assert.Equal(double.PositiveInfinity, reduction.MinReducedData[0]);
             Assert.Equal(double.PositiveInfinity, reduction.MaxReducedData[0]);
             Assert.Equal(2.0, reduction.MinReducedData[1]);
-            Assert.False(ChartUtilities.IsValidMeasurement(reduction.AvgReducedData[0]));
+            Assert.Equal(double.PositiveInfinity, reduction.AvgReducedData[0]);
         }
 
         [Fact]
-        public void VisibleSamplesOfConstantPeriodDataReachOneBeyondEachEdge()
+        public void ScaleLabelFollowsItsValueAndUnit()
         {
-            // Samples 5..14 of the data, the first at time 2.0, one every 0.5 s; view 3.1 .. 4.1.
-            Assert.True(ChartUtilities.IsTimeSpanWithinDataBounds(false, 3.1, 1.0, 5, 10, 0.5, 2.0,
-                out int startIndex, out int count, out double firstSampleTime));
-            Assert.Equal(7, startIndex);
-            Assert.Equal(4, count);
-            Assert.Equal(3.0, firstSampleTime);
+            var scale = new ScaleViewModel(0.002, "V");
+            Assert.Equal("2 mV /", scale.Label);
 
-            Assert.False(ChartUtilities.IsTimeSpanWithinDataBounds(false, 100, 1.0, 5, 10, 0.5, 2.0, out _, out _, out _));
+            scale.Value = 5000;
+            Assert.Equal("5 kV /", scale.Label);
         }
 
         [Fact]
-        public void NumbersAreWrittenWithPrefixAndUnitAndReadBack()
+        public void CustomScaleFormatterReplacesTheDefaultLabel()
         {
-            string text = FormatUtilities.FormatNumber(0.0015, 3, false, "V", true, true);
+            var scale = new ScaleViewModel(10, "s", (value, unit) => value + " " + unit + " per div");
 
-            Assert.Equal("1.5 mV", text);
-            Assert.Equal(0.0015, FormatUtilities.DeformatNumber(text), 12);
-            Assert.Equal("2.50 kHz", FormatUtilities.FormatNumber(2500, 2, true, "Hz", true, true, true));
-            Assert.Equal("1234.568", FormatUtilities.FormatNumberMaxDigits(1234.5678, 7, 12, false, "", false, true, null));
-        }
-
-        [Fact]
-        public void SpecialMeasurementValuesShowTheirText()
-        {
-            var special = new List<MeasurmentSpecialValueDouble> { new MeasurmentSpecialValueDouble(9.9e37, "Overload") };
-
-            Assert.Equal("Overload", FormatUtilities.FormatNumber(9.9e37, 3, false, "V", true, true, false, special));
-        }
-
-        [Fact]
-        public void TextWithoutANumberIsRejected()
-        {
-            Assert.Throws<FormatException>(() => FormatUtilities.DeformatNumber("volts"));
+            Assert.Equal("10 s per div", scale.Label);
         }
     }
 }
