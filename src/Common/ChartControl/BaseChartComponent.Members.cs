@@ -25,6 +25,8 @@ namespace Keysight.BenchVue.Common.ChartControl
             previousClickedChartObjects = new List<ChartObject>();
             previousSelectedChartObjects = new List<ChartObject>();
             Annotations = new AnnotationCollection();
+            // Inserted annotations take category 0 (AnnotationType.Callout), so it must exist.
+            Annotations.AddNoneCategory();
             PointMarkers = new PointMarkerCollection();
             ennotationMarkers = new Dictionary<Annotation, AnnotationMarker>();
             mapPointMarker2PMFlag = new Dictionary<PointMarker, PointMarkerFlag>();
