@@ -35,6 +35,9 @@ namespace Keysight.BenchVue.Common.ChartControl
             AdditionalXAxes = new List<AxisScale>();
             AdditionalXAxesLong = new List<AxisScaleLong>();
             IsHitDetectionEnabled = true;
+            HorizontalScales = ScaleSteps(-9, 5);
+            VerticalScales = ScaleSteps(-9, 6);
+            DigitalVerticalScales = ScaleSteps(-9, 6);
             traceHitCursor = Cursors.Hand;
             rightClickWaitCursor = Cursors.Wait;
 
@@ -125,14 +128,14 @@ namespace Keysight.BenchVue.Common.ChartControl
         public bool AutoScaleXUsePredefinedScale { get; set; }
         public bool AutoScaleYUsePredefinedScale { get; set; }
         public bool ChangeLineChartThicknessOnSelection { get; set; }
-        public int DecimalPlacesX { get; set; } = -1;
-        public int DecimalPlacesY { get; set; } = -1;
+        public int DecimalPlacesX { get; set; } = 2;
+        public int DecimalPlacesY { get; set; } = 2;
         public DigitalValueFormat DigitalValueFormat { get; set; } = DigitalValueFormat.Hex;
         public double VerticalScaleMin { get; set; } = double.MinValue;
         public double VerticalScaleMax { get; set; } = double.MaxValue;
-        public double[] HorizontalScales { get; set; } = new double[0];
-        public double[] VerticalScales { get; set; } = new double[0];
-        public double[] DigitalVerticalScales { get; set; } = new double[0];
+        public double[] HorizontalScales { get; set; }
+        public double[] VerticalScales { get; set; }
+        public double[] DigitalVerticalScales { get; set; }
         public string FileSaveInitialDirectory { get; set; } = string.Empty;
         public string FileSaveInitialName { get; set; } = string.Empty;
         public string XAxisHorizontalLabelText { get; set; } = string.Empty;
@@ -290,6 +293,23 @@ namespace Keysight.BenchVue.Common.ChartControl
             return Grid2CanvasTransformPoint(p, false);
         }
         #endregion
+
+        /// <summary>
+        /// Scales per division in 1-2-5 steps from 10^fromExponent to 5 * 10^toExponent, largest
+        /// first, the order the scale look-ups read them in.
+        /// </summary>
+        protected static double[] ScaleSteps(int fromExponent, int toExponent)
+        {
+            List<double> steps = new List<double>();
+            for (int exponent = toExponent; exponent >= fromExponent; exponent--)
+            {
+                foreach (string mantissa in new[] { "5", "2", "1" })
+                {
+                    steps.Add(double.Parse(mantissa + "e" + exponent, System.Globalization.CultureInfo.InvariantCulture));
+                }
+            }
+            return steps.ToArray();
+        }
 
         /// <summary>
         /// The Y of the data point at index in the chart object's data.
