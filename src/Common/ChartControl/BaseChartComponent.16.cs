@@ -7,12 +7,9 @@ using System.Windows.Shapes;
 using System.Windows.Media;
 using System.Windows.Ink;
 using System.Linq;
-using Keysight.BenchVue.Common.Imaging;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
 using Keysight.BenchVue.Common.Resources;
-using Keysight.BenchVue.Common.Dlls;
-using Keysight.BenchVue.Common.Logging;
 using CommonStrings = Keysight.BenchVue.Common.Resources.Resources.CommonStrings;
 
 namespace Keysight.BenchVue.Common.ChartControl
@@ -492,7 +489,7 @@ namespace Keysight.BenchVue.Common.ChartControl
 
                         foreach (ChartObject chartObject in chartObjects)
                         {
-                            if (chartObject.Type == ChartObjectType.Trace && !chartObject.IsReadOnly)
+                            if (chartObject.Type == ChartObjectType.Analog && !chartObject.IsReadOnly)
                             {
                                 // Converts the trace's vertical offset into grid units.
                                 vo = chartObject.VerticalControl.Value / chartObject.VerticalScale * gridBase.verticalScale;
@@ -1080,10 +1077,10 @@ namespace Keysight.BenchVue.Common.ChartControl
             {
                 if (!atLeastOneChartObjectIsSelected || chartObject.IsSelected == true)
                 {
-                    if (chartObject.Type == ChartObjectType.Trace && chartObject.IsVisible)
+                    if (chartObject.Type == ChartObjectType.Analog && chartObject.IsVisible)
                     {
                         // Traces are not replotted per object; a single Update follows the loop.
-                        SetVerticalScale(chartObject, chartObject.VerticalScale + zoomYChange * chartObject.VerticalScale, replotTraces:false);
+                        SetVerticalScale(chartObject, chartObject.VerticalScale + zoomYChange * chartObject.VerticalScale);
 
                         if (panYChange != 0)
                         {

@@ -47,7 +47,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                MouseCursorTraceValueGrid.Visibility = Visibility.Collapsed;
                MouseCursorTraceCircle.Visibility = Visibility.Collapsed;
 
-               if (CursorMode == CursorMode.Default)
+               if (CursorMode == CursorMode.Pointer)
                {
                   if (isInMouseLeftClickTraceActionMode ||
                        (IsPanEnabled && isPanning) ||
@@ -211,7 +211,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                            {
                               // Only visible, fully opaque traces of type Double get a tooltip.
                               // Other traces keep whatever tooltip state they had.
-                              if (chartObject.IsVisible && !chartObject.IsPartiallyOpaque && chartObject.Type == ChartObject_Type.Double)
+                              if (chartObject.IsVisible && !chartObject.IsPartiallyOpaque && chartObject.Type == ChartObjectType.Analog)
                               {
                                  // Reset per trace so one trace's hit does not mark the next as
                                  // selected.
@@ -591,12 +591,12 @@ namespace Keysight.BenchVue.Common.ChartControl
                         // DetectClickHit reports a trace under it.
                         if (IsPointWithinUIControlBounds(e.GetPosition(mainCanvas), mainCanvas))
                         {
-                           if (DetectClickHit(mc, out ChartObject chartObject))
+                           if (DetectClickHit(mc, out ChartObject chartObject, false))
                            {
 
                               // Unlike the position-line path, this one needs at least two points
                               // and does not read reduced Avg/Min/Max data.
-                              if (chartObject.DataPoints != null && chartObject.DataPoints.Count > 1 && chartObject.Type == ChartObject_Type.Double)
+                              if (chartObject.DataPoints != null && chartObject.DataPoints.Count > 1 && chartObject.Type == ChartObjectType.Analog)
                               {
                                  Point mouseMovedPosition = this.Canvas2DataTransformPoint(new Point(mc.X, 0), isDPIScaled: true);
                                  Point valDataPoint = new Point();
@@ -618,7 +618,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                                     // measured text. A value X-axis needs less room (100) than
                                     // other label types (145), and the label row adds 20 to the 50
                                     // px height.
-                                    float valTextWidth = (XAxisLabelType == XAxisLabelType.Value ? 100 : 145);
+                                    float valTextWidth = (XAxisLabelType == XAxisLabelType.Double ? 100 : 145);
                                     if ((left + valTextWidth) > mainCanvas.ActualWidth)
                                     {
                                        left = mainCanvas.ActualWidth - valTextWidth;

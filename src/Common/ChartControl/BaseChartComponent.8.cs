@@ -1,10 +1,6 @@
 using Newtonsoft.Json;
-using Keysight.BenchVue.Common.ChartControl.ColorComparisonRules;
-using Keysight.BenchVue.Common.ChartControl.ExtensionMethods;
-using Keysight.BenchVue.Common.ChartControl.Legacy;
 using Keysight.BenchVue.Common.TypeSystem;
 using Keysight.BenchVue.Common.UI;
-using Keysight.BenchVue.Controls.Annotations;
 using System;
 using System.Collections.Generic;
   using System.Drawing;
@@ -120,7 +116,7 @@ namespace Keysight.BenchVue.Common.ChartControl
         var grabPath = item.ChartGrabPath;
         // Vertical and horizontal markers show if any of their enable flags is set. Limit markers
         // only show when horizontal and when limit markers are enabled.
-        if (item.Visibility == MarkerVisibility.Visible 
+        if (item.Visibility == Visibility.Visible 
           && 
           ((
             (this.AreVerticalMarkersEnabled || this.IsVerticalMarker1Enabled || this.IsVerticalMarker2Enabled)
@@ -568,7 +564,7 @@ namespace Keysight.BenchVue.Common.ChartControl
       List<List<Point>> lines, traceReductionLines, traceReductionMinMaxLines, drawPointLines, limitReductionMinMaxLines;
 
       // The grid is drawn first so traces painted afterwards cover it.
-      if (this.ChartType == ChartType.Single || this.ChartType == ChartType.Histogram || this.ChartType == ChartType.Line)
+      if (this.ChartType == ChartType.XY || this.ChartType == ChartType.Histogram || this.ChartType == ChartType.Line)
       {
         lines = this.BuildLinesInsideGrid();
         colorIndex = this.chartBitmapSourceCreator.GetColorIndex(this.GetBrushColor(this.GridMajorBrush));
@@ -601,7 +597,7 @@ namespace Keysight.BenchVue.Common.ChartControl
       s.Start();
 
       // Only draw what's visible
-      if (this.ChartType == ChartType.Single)
+      if (this.ChartType == ChartType.XY)
       {
         var sortedChartObjects = SortChartObjectByZIndex();
         // Objects are drawn in the order SortChartObjectByZIndex returns, so later ones paint over
@@ -903,7 +899,7 @@ namespace Keysight.BenchVue.Common.ChartControl
         if(item.IsVisible)
         {
           Matrix t;
-          if (item.YAxisType == YAxisTypeEnum.Left)
+          if (item.YAxisType == YAxisType.Left)
           {
             t = this.Data2CanvasTransformation(true);
           }
@@ -921,7 +917,7 @@ namespace Keysight.BenchVue.Common.ChartControl
         if (item.IsVisible)
         {
           Matrix t;
-          if (item.YAxisType == YAxisTypeEnum.Left)
+          if (item.YAxisType == YAxisType.Left)
           {
             t = this.Data2CanvasTransformation(true);
           }

@@ -11,30 +11,11 @@ using System.Windows.Shapes;
 using System.Threading;
 using Keysight.BenchVue.Common.TypeSystem;
 using Keysight.BenchVue.Common.ChartControl.ViewModel;
-using Keysight.BenchVue.Common.ChartControl.Messages;
-using Keysight.BenchVue.Common.VisaInstrumentControl.ViewModel;
 using System.Timers;
-using Keysight.BenchVue.Common.Services;
 using System.Runtime.InteropServices.ComTypes;
 
 namespace Keysight.BenchVue.Common.ChartControl
 {
-    /// <summary>
-    /// Cursor mode for chart.  Limited to hand/drag and default.
-    /// </summary>
-    public enum CursorMode
-    {
-        /// <summary>
-        /// Default cursor.
-        /// </summary>
-        DefaultCursor,
-
-        /// <summary>
-        /// Move/hand drag cursor.
-        /// </summary>
-        MoveCursor
-    }
-
     /// <summary>
     /// Base class for chart components.  Contains most of the functionality 
     /// needed.
@@ -494,11 +475,11 @@ namespace Keysight.BenchVue.Common.ChartControl
         public virtual double FindNextSelectableSpan(AxisType eAxis, double existingSpan, double newSpan)
         {
             // Initialize
-            int numberOfGridLines = ((eAxis == AxisType.Horizontal) ? this.gridBase.NumberXGrid + 1 : this.gridBase.NumberYGrid + 1);
+            int numberOfGridLines = ((eAxis == AxisType.X) ? this.gridBase.NumberXGrid + 1 : this.gridBase.NumberYGrid + 1);
             // Both scale tables are read as if sorted from largest to smallest: First() is treated
             // as the upper limit and Last() as the lower one. They must also be non-empty, because
             // First() throws on an empty array and these calls sit outside the try below.
-            double[] scales = (eAxis == AxisType.Horizontal) ? this.HorizontalScales : this.VerticalScales;
+            double[] scales = (eAxis == AxisType.X) ? this.HorizontalScales : this.VerticalScales;
 
             // MaxSpan, MinSpan
             double span_new = newSpan / numberOfGridLines;
@@ -1074,7 +1055,7 @@ namespace Keysight.BenchVue.Common.ChartControl
         /// <summary>
         /// Gets or sets the cursor mode.
         /// </summary>
-        public CursorMode CursorMode { get; protected set; } = CursorMode.DefaultCursor;
+        public CursorMode CursorMode { get; protected set; } = CursorMode.Pointer;
 
         /// <summary>
         /// Zoom in region start and end.
