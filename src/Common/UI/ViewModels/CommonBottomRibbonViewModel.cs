@@ -11,7 +11,6 @@ using System.Windows;
 using System.Windows.Input;
 using Keysight.BenchVue.Common.Resources.Resources;
 using System.Collections.ObjectModel;
-using Keysight.Ccl.Wsl;
 using System.Runtime.Remoting.Contexts;
 
 namespace Keysight.BenchVue.Common.UI.ViewModels
