@@ -151,9 +151,10 @@ namespace HDF5DotNet
         public enum H5TClass { NO_CLASS = -1, INTEGER = 0, FLOAT = 1, TIME = 2, STRING = 3, BITFIELD = 4, OPAQUE = 5, COMPOUND = 6, REFERENCE = 7, ENUM = 8, VLEN = 9, ARRAY = 10 }
         public enum Order { LE = 0, BE = 1, VAX = 2, MIXED = 3, NONE = 4 }
         /// <summary>The predefined types; each is the library's global H5T_&lt;name&gt;_g.</summary>
+        /// <summary>BVComplexArray names the double element type by its number, 28.</summary>
         public enum H5Type
         {
-            NATIVE_CHAR, NATIVE_SCHAR, NATIVE_UCHAR, NATIVE_SHORT, NATIVE_INT, NATIVE_LONG, NATIVE_LLONG, NATIVE_FLOAT, NATIVE_DOUBLE,
+            NATIVE_CHAR, NATIVE_SCHAR, NATIVE_UCHAR, NATIVE_SHORT, NATIVE_INT, NATIVE_LONG, NATIVE_LLONG, NATIVE_FLOAT, NATIVE_DOUBLE = 28,
             NATIVE_INT8, NATIVE_INT32, NATIVE_INT64, NATIVE_UINT64, NATIVE_B8, IEEE_F64LE, STD_I64LE, STD_REF_OBJ, C_S1
         }
         internal static long Global(H5Type t) => N.Global("H5T_" + (t == H5Type.NATIVE_CHAR ? "NATIVE_SCHAR" : t.ToString()) + "_g"); // char is signed on this platform
