@@ -72,7 +72,7 @@ namespace Keysight.BenchVue.DataManager.Expressions
 				List<String> fcns = new List<string>();
 				// Every class deriving from Function in this assembly is callable by its type
 				// name. Lookups use plain string equality, so names are case-sensitive.
-				foreach (var type in (from type in Assembly.GetAssembly(typeof(Functions.Function)).GetTypes() where type.IsSubclassOf(typeof(Functions.Function)) select type))
+				foreach (var type in (from type in Assembly.GetAssembly(typeof(Function)).GetTypes() where type.IsSubclassOf(typeof(Function)) select type))
 				{
 					if(type.IsClass)
 						fcns.Add(type.Name);
@@ -85,7 +85,7 @@ namespace Keysight.BenchVue.DataManager.Expressions
 				List<String> c = new List<string>();
 				// Constants are found the same way, from Constant subclasses in the assembly that
 				// holds Function.
-				foreach (var type in (from type in Assembly.GetAssembly(typeof(Functions.Function)).GetTypes() where type.IsSubclassOf(typeof(Constants.Constant)) select type))
+				foreach (var type in (from type in Assembly.GetAssembly(typeof(Function)).GetTypes() where type.IsSubclassOf(typeof(Constant)) select type))
 				{
 					if (type.IsClass)
 						c.Add(type.Name);
@@ -130,7 +130,7 @@ namespace Keysight.BenchVue.DataManager.Expressions
 
 		private static ExpressionTreeItem CreateConstantOperation(string name)
 		{
-			Constants.Constant temp = (Constants.Constant)Activator.CreateInstance(Type.GetType(typeof(ExpressionTreeItem).Namespace + ".Constants." + name));
+			Constant temp = (Constant)Activator.CreateInstance(Type.GetType(typeof(ExpressionTreeItem).Namespace + ".Constants." + name));
 			// The tree gets the constant's Value item, not the Constant object itself.
 			return temp.Value;
 		}

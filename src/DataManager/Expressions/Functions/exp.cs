@@ -1,7 +1,6 @@
 using System;
 using Keysight.BenchVue.DataManagerShared;
 using System.Numerics;
-using Keysight.BenchVue.DataManager.RowData;
 using System.Reflection;
 
 namespace Keysight.BenchVue.DataManager.Expressions.Functions

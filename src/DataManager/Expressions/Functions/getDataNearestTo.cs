@@ -1,7 +1,6 @@
 using Keysight.BenchVue.DataManagerShared;
 using System.Linq;
 using System.Reflection;
-using Keysight.BenchVue.DataManager.Interpreter;
 
 namespace Keysight.BenchVue.DataManager.Expressions.Functions
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Keysight.BenchVue.DataManagerShared;
-using Keysight.BenchVue.DataManager.UI;
 using System.Reflection;
 
 namespace Keysight.BenchVue.DataManager.Expressions.Functions

@@ -1,5 +1,4 @@
 using System.Linq;
-using Keysight.BenchVue.DataManager.Expressions.Filters;
 using Keysight.BenchVue.DataManagerShared;
 using System.Reflection;
 

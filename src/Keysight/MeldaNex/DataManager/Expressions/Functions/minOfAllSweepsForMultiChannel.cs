@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Keysight.BenchVue.DataManager.Expressions.Filters;
 using Keysight.BenchVue.DataManagerShared;
 using System.Reflection;
 
