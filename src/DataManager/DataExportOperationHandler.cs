@@ -5,14 +5,11 @@ using System.Threading.Tasks;
 using System.Threading;
 using System.IO;
 
-using Keysight.CommunicationsFabric.Configuration;
 using Keysight.CommunicationsFabric.Protocol;
 using Keysight.CommunicationsFabric.IO;
 
 using Keysight.BenchVue.DataManagerShared;
 using Keysight.BenchVue.Common.Resources;
-using Keysight.BenchVue.DataManager.Interfaces;
-using Keysight.BenchVue.Events;
 using Keysight.BenchVue.Common.TypeSystem;
 
 namespace Keysight.BenchVue.DataManager
@@ -129,12 +126,12 @@ namespace Keysight.BenchVue.DataManager
             _cancellationTokenSource = new CancellationTokenSource();
             _cancellationToken = _cancellationTokenSource.Token;
 
+            // This is set before the task starts, so an Abort that arrives before the task runs
+            // still cancels the token.
+            _running = true;
+
             Task.Factory.StartNew(() =>
             {
-                // This is set inside the task, so an Abort that arrives before the task runs is
-                // ignored and cannot cancel the token.
-                _running = true;
-
                 // hold on to your socks make sure BusManager is initialized.
                 CommunicationManager cm = CommunicationManager.Instance;
 

@@ -209,10 +209,8 @@ namespace Keysight.BenchVue.DataManager
                     Microsoft.Office.Interop.Excel.Workbook oExcelWorkBook = null;
                     try
                     {
-                        // Same class id as Initialize; the created object is cast to the Excel
-                        // Application interface.
-                        Type t = Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046"));
-                        oExcelApp = (Microsoft.Office.Interop.Excel.Application)Activator.CreateInstance(t);
+                        // Same class as Initialize (the Excel Application coclass).
+                        oExcelApp = new Microsoft.Office.Interop.Excel.Application();
                         //Made excel file visible to help security issue
                         oExcelApp.Visible = true;
                         oExcelWorkBook = (Microsoft.Office.Interop.Excel.Workbook)oExcelApp.Workbooks.Open(_filePathWithExt, 0, false, missingValue, missingValue, missingValue,
@@ -3062,8 +3060,7 @@ namespace Keysight.BenchVue.DataManager
         /// </summary>
         private void Initialize()
         {
-            Type t = Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046"));
-            _xlsApplication = (Microsoft.Office.Interop.Excel.Application)Activator.CreateInstance(t);
+            _xlsApplication = new Microsoft.Office.Interop.Excel.Application();
             _xlsWorkBook = _xlsApplication.Workbooks.Add(missingValue);
             _xlsWorkSheet = _xlsWorkBook.Worksheets[1];
         }

@@ -67,7 +67,7 @@ namespace Keysight.BenchVue.DataManager
         }
         /// <summary>
         /// Builds the filter for the document's export type, each with its own ExportDocumentData.
-        /// Any other type returns null, which callers must handle.
+        /// Any other type returns null.
         /// </summary>
         static public ExportFilter CreateExportFilter(DataManager oDataManager, BVDocument oDocFormat)
         {
@@ -112,6 +112,11 @@ namespace Keysight.BenchVue.DataManager
                     {
                         ExportDocumentData dEmptySheet = new ExportDocumentData(oDataManager, oDocFormat, oDocFormat.ExportFileType);
                         filter = new MatlabExportFilter(oDataManager, dEmptySheet);
+                    } break;
+                case FileExportTypeEnum.IVI:
+                    {
+                        ExportDocumentData dEmptySheet = new ExportDocumentData(oDataManager, oDocFormat, oDocFormat.ExportFileType);
+                        filter = new IviFileExport(oDataManager, dEmptySheet);
                     } break;
                 default:
                     break;

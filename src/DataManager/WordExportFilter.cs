@@ -48,6 +48,81 @@ namespace Keysight.BenchVue.DataManager
         }
 
         /// <summary>
+        /// Runs one export end to end: starts a hidden Word instance, places the document's
+        /// unmasked elements with CompileLayoutPosition, writes them, and saves unless cancelled.
+        /// Failures are reported through HandleWordException; Word is closed in any case.
+        /// </summary>
+        public override void Export(System.Threading.CancellationToken oCancellationToken)
+        {
+            this._Token = oCancellationToken;
+            var oLayout = this._Data.layoutElement as BVDocument;
+            object saveChanges = false;
+            try
+            {
+                _WordApplication = new WordApp.Application();
+                _WordApplication.Visible = false;
+                _WordVersion = System.Convert.ToDouble(_WordApplication.Version, System.Globalization.CultureInfo.InvariantCulture);
+                // Word 2007 (12) and later save .docx; the extension is appended when it differs.
+                var pathExtension = _WordVersion >= 12 ? ".docx" : ".doc";
+                _FilePathWithExt = oLayout.ExportFilePath;
+                if (string.Compare(Path.GetExtension(_FilePathWithExt), pathExtension, true) != 0)
+                {
+                    _FilePathWithExt = oLayout.ExportFilePath + pathExtension;
+                }
+                if (File.Exists(_FilePathWithExt) && !oLayout.OverWriteExisting)
+                {
+                    throw new DataManagerException(DataManagerException.ErrorNumberEnum.EFileAlreadyExists, "Can not export data as file already exist");
+                }
+                _WordDocument = _WordApplication.Documents.Add(ref misValue, ref misValue, ref misValue, ref misValue);
+                _docRange = _WordDocument.Bookmarks.get_Item(ref oEndOfDoc).Range;
+                _TotalElements = TotalLayoutElements(_Data);
+                _ElementSerialized = 0;
+                CompileLayoutPosition(_Data, _docRange);
+                foreach (var onelayoutdata in _Data.LayoutElementData)
+                {
+                    if (onelayoutdata.layoutElement.IsTargetMasked(FileExportTypeEnum.Word) == true)
+                    {
+                        continue;
+                    }
+                    SerializeLayout(onelayoutdata, _Layout2Range[onelayoutdata.GetHashCode()]);
+                    if (this._Token.IsCancellationRequested == true)
+                    {
+                        this._ExportCancelled = true;
+                    }
+                    if (this._ExportCancelled)
+                    {
+                        break;
+                    }
+                }
+                if (!this._ExportCancelled)
+                {
+                    RaiseExportStatusNotification(oLayout, CommonStringProvider.Instance.AppStringProvider.GetString("SavingExportDocument"));
+                    object fileName = _FilePathWithExt;
+                    _WordDocument.SaveAs(ref fileName, ref misValue);
+                }
+            }
+            catch (System.Exception ex)
+            {
+                HandleWordException(oLayout, null, ex);
+            }
+            finally
+            {
+                if (_WordDocument != null)
+                {
+                    _WordDocument.Close(ref saveChanges, ref misValue, ref misValue);
+                    ReleaseComObjects(_WordDocument);
+                    _WordDocument = null;
+                }
+                if (_WordApplication != null)
+                {
+                    _WordApplication.Quit(ref saveChanges, ref misValue, ref misValue);
+                    ReleaseComObjects(_WordApplication);
+                    _WordApplication = null;
+                }
+            }
+        }
+
+        /// <summary>
         /// Always marks ErrorOccurred. A notification is raised only when the message differs from
         /// the previous one, so a repeating failure is reported once. The caller passes the
         /// returned exception back as LastException.
@@ -137,7 +212,7 @@ namespace Keysight.BenchVue.DataManager
             {
                 bTable = 1;
             }
-            if (oGroupLayout.layoutElement.Orientation == LayoutOrientationType.Horizontal)
+            if (oGroupLayout.layoutElement.Orientation == LayoutOrientationEnum.horizontal)
             {
                 // Horizontal: elements run across one row. With a label and 3 elements, the table
                 // is 2x3 and the elements sit in row 2, columns 1–3.
@@ -166,7 +241,7 @@ namespace Keysight.BenchVue.DataManager
                     continue;
                 }
                 WordApp.Range oLayoutRange = null;
-                if (oGroupLayout.layoutElement.Orientation == LayoutOrientationType.Horizontal)
+                if (oGroupLayout.layoutElement.Orientation == LayoutOrientationEnum.horizontal)
                 {
                     oLayoutRange = oLayoutTable.Cell(1 + bTable, nCount).Range;
                 }
@@ -306,7 +381,7 @@ namespace Keysight.BenchVue.DataManager
                 bLabel = 1;
             }
             var keyValueCount = keyValueCollection.Count();
-            if (kvLayout.Orientation == LayoutOrientationType.Horizontal)
+            if (kvLayout.Orientation == LayoutOrientationEnum.horizontal)
             {
                 oNewTable = CreateTable(oRange, 2 + bLabel, keyValueCount);
             }
@@ -324,7 +399,7 @@ namespace Keysight.BenchVue.DataManager
             {
                 WordApp.Range oKeyRange = null;
                 WordApp.Range oValueRange = null;
-                if (kvLayout.Orientation == LayoutOrientationType.Horizontal)
+                if (kvLayout.Orientation == LayoutOrientationEnum.horizontal)
                 {
                     oKeyRange = oNewTable.Cell(1 + bLabel, nCount).Range;
                     oValueRange = oNewTable.Cell(2 + bLabel, nCount).Range;
@@ -374,7 +449,7 @@ namespace Keysight.BenchVue.DataManager
             }
             var metadataCount = metaDataCollecton.Count();
             WordApp.Table oNewTable = null;
-            if (metaDataLayout.Orientation == LayoutOrientationType.Horizontal)
+            if (metaDataLayout.Orientation == LayoutOrientationEnum.horizontal)
             {
                 oNewTable = CreateTable(oRange, 2 + bLabel, metadataCount);
             }
@@ -392,7 +467,7 @@ namespace Keysight.BenchVue.DataManager
                 var oneMetaData = metaDataCollecton[i - 1];
                 WordApp.Range oKeyRange = null;
                 WordApp.Range oValueRange = null;
-                if (metaDataLayout.Orientation == LayoutOrientationType.Horizontal)
+                if (metaDataLayout.Orientation == LayoutOrientationEnum.horizontal)
                 {
                     oKeyRange = oNewTable.Cell(1 + bLabel, i).Range;
                     oValueRange = oNewTable.Cell(2 + bLabel, i).Range;
@@ -516,7 +591,7 @@ namespace Keysight.BenchVue.DataManager
                 bLabel = 1;
             }
             WordApp.Table oNewTable = null;
-            if (textLayout.Orientation == LayoutOrientationType.Horizontal)
+            if (textLayout.Orientation == LayoutOrientationEnum.horizontal)
             {
                 oNewTable = CreateTable(oRange, 1, 1 + bLabel);
             }
@@ -530,7 +605,7 @@ namespace Keysight.BenchVue.DataManager
                 SetTableTitle(textLayout, oNewTable, false);
             }
             WordApp.Range oNewRange = null;
-            if (textLayout.Orientation == LayoutOrientationType.Horizontal)
+            if (textLayout.Orientation == LayoutOrientationEnum.horizontal)
             {
                 oNewRange = oNewTable.Cell(1, 1 + bLabel).Range;
                 SetBorder(oNewRange, false, false, false, false);

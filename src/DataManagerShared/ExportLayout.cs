@@ -1018,9 +1018,9 @@ namespace Keysight.BenchVue.DataManagerShared
         {
             _type = type;
 
-            // DisplayStrings is indexed by the enum value, so a value outside 0 to 4 throws
-            // IndexOutOfRangeException.
-            int index = (int)type; //! this is the same as the enum value
+            // DisplayStrings follows the enum's declaration order; the enum values are flags
+            // (1, 2, 4, 8, 16), so the index is the value's position among them.
+            int index = Array.IndexOf(Enum.GetValues(typeof(FileExportTypeEnum)), type);
             _displayString = DisplayStrings[index];
         }
 

@@ -43,7 +43,7 @@ namespace Keysight.BenchVue.DataManagerShared
     /// </summary>
     public enum LayoutOrientationEnum : Int16
     {
-        Horizontal,
+        horizontal,
         vertical
     }
     public enum ScreenDumpType : Int16

@@ -28,7 +28,7 @@ namespace Keysight.BenchVue.DataManager.FileExport
                 System.Diagnostics.Debug.WriteLine("Starting IVI Export");
 
                 String name = System.IO.Path.GetFullPath(path);
-                if (!System.IO.Path.GetExtension(name).Equals("ivif", StringComparison.OrdinalIgnoreCase))
+                if (!System.IO.Path.GetExtension(name).Equals(".ivif", StringComparison.OrdinalIgnoreCase))
                     name = name + ".ivif";
                 // ACC_TRUNC overwrites any existing file at this path.
                 _file = H5F.create(name, H5F.CreateMode.ACC_TRUNC);
@@ -99,6 +99,44 @@ namespace Keysight.BenchVue.DataManager.FileExport
         public override void Close()
         {
             CloseEverything();
+            if (_Data != null)
+            {
+                _Data.Dispose();
+                _Data = null;
+            }
+        }
+
+        private ExportDocumentData _Data;
+        private DataManager _dataManager;
+
+        /// <summary>
+        /// Export filter for a document: Export(CancellationToken) writes every variable of its
+        /// variable layouts as one trace group named after the variable.
+        /// </summary>
+        public IviFileExport(DataManager oDataManager, ExportDocumentData oData)
+            : this((oData.layoutElement as BVDocument).ExportFilePath)
+        {
+            _dataManager = oDataManager;
+            _Data = oData;
+        }
+
+        public override void Export(System.Threading.CancellationToken oCancellationToken)
+        {
+            ExportGroup(_Data, oCancellationToken);
+        }
+
+        private void ExportGroup(GroupLayoutData oGroup, System.Threading.CancellationToken oCancellationToken)
+        {
+            foreach (LayoutData ldData in oGroup.LayoutElementData)
+            {
+                if (oCancellationToken.IsCancellationRequested || ldData.layoutElement.IsTargetMasked(FileExportTypeEnum.IVI))
+                    continue;
+                if (ldData is GroupLayoutData)
+                    ExportGroup(ldData as GroupLayoutData, oCancellationToken);
+                else if (ldData is VariableLayoutData)
+                    foreach (VariableLayoutEntity item in (ldData.layoutElement as VariableLayout).VariableEntries)
+                        Export(item.ExportVariable.Name, _dataManager.GetDatasetFromHandle(item.ExportVariable.Dataset).GetVarFromHandle(item.ExportVariable).GetData(false, false));
+            }
         }
 
         /// <summary>
@@ -144,10 +182,10 @@ namespace Keysight.BenchVue.DataManager.FileExport
                 // Ticks are 100 ns units counted from 1900-01-01.
                 Int64 time_ticks = given_time.Ticks - epoch.Ticks;
 
-                // Example: time_ticks 123456 gives sec 12 and fractions 3456. For times at or
-                // after 1900, fractions stays in 0..9999.
-                Int64 sec = time_ticks / 10000;
-                UInt64 fractions = (UInt64)(time_ticks % 10000);
+                // Example: time_ticks 123456789 gives sec 12 and fractions 3456789 (100 ns
+                // units). For times at or after 1900, fractions stays in 0..9999999.
+                Int64 sec = time_ticks / TimeSpan.TicksPerSecond;
+                UInt64 fractions = (UInt64)(time_ticks % TimeSpan.TicksPerSecond);
 
                 timestamp_struct stimestamp = new timestamp_struct(sec, fractions);
 

@@ -1,6 +1,5 @@
 using System;
 using Keysight.BenchVue.DataManagerShared;
-using Keysight.BenchVue.DataManagerShared.Metadata;
 using System.Linq;
 
 namespace Keysight.BenchVue.DataManager.FileExport

@@ -1,5 +1,5 @@
 using Keysight.BenchVue.DataManagerShared;
-using Keysight.BenchVue.DataManagerShared.ContentType;
+using static Keysight.BenchVue.DataManagerShared.ContentType;
 using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
@@ -83,7 +83,7 @@ namespace Keysight.BenchVue.DataManager.FileExport
 					{
 						bool isCustom = false;
 
-						foreach (CustomMetadataTypesAndKeys entry in Metadata.Metadata.CustomMetadataTypesAndKeysList)
+						foreach (CustomMetadataTypesAndKeys entry in Metadata.CustomMetadataTypesAndKeysList)
 						{
 							if (bundleKey.StartsWith(entry.ArgMapKey))
 							{
@@ -117,9 +117,9 @@ namespace Keysight.BenchVue.DataManager.FileExport
 						_nullValues[baseVarHandle.Name] = new HashSet<int>(new int[] { });
 					}
 
-					if (filteredBundle.ContainsMetadata<Metadata.ContentType>())
+					if (filteredBundle.ContainsMetadata<ContentType>())
 					{
-						ContentTypeEnum content = filteredBundle.Get<Metadata.ContentType>().Value;
+						ContentTypeEnum content = filteredBundle.Get<ContentType>().Value;
 						_contentType[baseVarHandle.Name] = content;
 					}
 					else
