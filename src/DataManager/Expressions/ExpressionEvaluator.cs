@@ -439,7 +439,7 @@ namespace Keysight.BenchVue.DataManager.Expressions
 			#region param lists, grouping, functions, vectors
 
 			// Binding order is set by the sequence of passes below: groups in (), index brackets,
-			// function calls, unary minus, then *, /, +, -, the range colon, and commas last. Each
+			// function calls, unary minus, then * and /, + and -, the range colon, and commas last. Each
 			// pass reduces its operands to single tree items before the next pass runs.
 			for (int i = 0; i < tree.Count; i++)
 			{
@@ -606,9 +606,8 @@ namespace Keysight.BenchVue.DataManager.Expressions
 				}
 			}
 
-			// Every * is folded before any / is looked at, and every + before any -. So a/b*c
-			// groups as a/(b*c) and a-b+c as a-(b+c). Within one operator, folding runs left to
-			// right: a-b-c is (a-b)-c.
+			// * and / are folded together, then + and -, each pass left to right. So a/b*c
+			// groups as (a/b)*c and a-b+c as (a-b)+c.
 			for (int j = 0; j < tree.Count; j++)
 			{
 				if (tree[j] is ExpressionTreeItem)
@@ -616,9 +615,10 @@ namespace Keysight.BenchVue.DataManager.Expressions
 					continue;
 				}
 
-				if ((String)tree[j] == "*")
+				if ((String)tree[j] == "*" || (String)tree[j] == "/")
 				{
-					ExpressionTreeItem o = new Multiply((ExpressionTreeItem)tree[j - 1], (ExpressionTreeItem)tree[j + 1]);
+					ExpressionTreeItem o = ((String)tree[j] == "*") ? (ExpressionTreeItem)new Multiply((ExpressionTreeItem)tree[j - 1], (ExpressionTreeItem)tree[j + 1])
+						: new Divide((ExpressionTreeItem)tree[j - 1], (ExpressionTreeItem)tree[j + 1]);
 					tree[j - 1] = o;
 					tree.RemoveRange(j, 2);
 					// The folded item now sits at j-1. Stepping back keeps the scan on the element
@@ -634,46 +634,16 @@ namespace Keysight.BenchVue.DataManager.Expressions
 					continue;
 				}
 
-				if ((String)tree[j] == "/")
+				if ((String)tree[j] == "+" || (String)tree[j] == "-")
 				{
-					ExpressionTreeItem o = new Divide((ExpressionTreeItem)tree[j - 1], (ExpressionTreeItem)tree[j + 1]);
+					ExpressionTreeItem o = ((String)tree[j] == "+") ? (ExpressionTreeItem)new Add((ExpressionTreeItem)tree[j - 1], (ExpressionTreeItem)tree[j + 1])
+						: new Subtract((ExpressionTreeItem)tree[j - 1], (ExpressionTreeItem)tree[j + 1]);
 					tree[j - 1] = o;
 					tree.RemoveRange(j, 2);
 					j--;
 				}
 			}
 
-			for (int j = 0; j < tree.Count; j++)
-			{
-				if (tree[j] is ExpressionTreeItem)
-				{
-					continue;
-				}
-
-				if ((String)tree[j] == "+")
-				{
-					ExpressionTreeItem o = new Add((ExpressionTreeItem)tree[j - 1], (ExpressionTreeItem)tree[j + 1]);
-					tree[j - 1] = o;
-					tree.RemoveRange(j, 2);
-					j--;
-				}
-			}
-
-			for (int j = 0; j < tree.Count; j++)
-			{
-				if (tree[j] is ExpressionTreeItem)
-				{
-					continue;
-				}
-
-				if ((String)tree[j] == "-")
-				{
-					ExpressionTreeItem o = new Subtract((ExpressionTreeItem)tree[j - 1], (ExpressionTreeItem)tree[j + 1]);
-					tree[j - 1] = o;
-					tree.RemoveRange(j, 2);
-					j--;
-				}
-			}
 			#endregion math
 
 			#region index range
