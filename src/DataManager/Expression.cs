@@ -87,8 +87,19 @@ namespace Keysight.BenchVue.DataManager
             }
         }
 
+        /// <summary>
+        /// Evaluates in the background; readers wait for it in WaitForEvaluationToFinish, and an
+        /// invalid formula is left for them to evaluate again and report.
+        /// </summary>
         private void StartEvaluationThread()
         {
+            lock (_evaluation_thread_kill_lock)
+            {
+                var t = new Thread(() => { try { Evaluate(); } catch (Exception) { } });
+                t.IsBackground = true;
+                _evaluation_thread = t;
+                t.Start();
+            }
         }
 
         public override void WaitForEvaluationToFinish()
