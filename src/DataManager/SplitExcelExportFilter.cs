@@ -1940,7 +1940,7 @@ namespace Keysight.BenchVue.DataManager
                 LayoutElementFormator dataFormator = oLayoutData.layoutElement.Formator;
                 if (dataFormator != null)
                 {
-                    ChartFont dataFont = dataFormator.ItemFont;
+                    System.Drawing.Font dataFont = dataFormator.ItemFont;
                     if (dataFont != null)
                     {
                         dataRange.Cells.Font.Name = dataFont.Name;
