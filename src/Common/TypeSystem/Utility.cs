@@ -151,13 +151,13 @@ namespace Keysight.BenchVue.Common.TypeSystem
             return ret.Length == 0 ? defaultName : ret;
         }
 
-        public static bool IsDiskFullMessage(string message)
+        public static bool IsDiskFullMessage(this string message)
         {
             return message != null && (message.IndexOf("not enough space", StringComparison.OrdinalIgnoreCase) >= 0
                 || message.IndexOf("disk is full", StringComparison.OrdinalIgnoreCase) >= 0);
         }
 
-        public static bool IsLicenseExpiredMessage(string message)
+        public static bool IsLicenseExpiredMessage(this string message)
         {
             return message != null && message.IndexOf("licens", StringComparison.OrdinalIgnoreCase) >= 0
                 && (message.IndexOf("expired", StringComparison.OrdinalIgnoreCase) >= 0 || message.IndexOf("activat", StringComparison.OrdinalIgnoreCase) >= 0);
