@@ -1,6 +1,7 @@
 using Keysight.BenchVue.Common;
 using Keysight.BenchVue.Common.TypeSystem;
 using Keysight.BenchVue.DataManagerShared;
+using TraceType = Keysight.BenchVue.DataManagerShared.TraceType;
 using System;
 using System.IO;
 using System.Text;

@@ -3,6 +3,7 @@ using Keysight.BenchVue.Common.Resources;
 using Keysight.BenchVue.Common.TypeSystem;
 using Keysight.BenchVue.DataManager.FileExport;
 using Keysight.BenchVue.DataManagerShared;
+using TraceType = Keysight.BenchVue.DataManagerShared.TraceType;
 using Microsoft.Office.Interop.Excel;
 using System;
 using System.Collections.Generic;
@@ -1353,6 +1354,50 @@ namespace Keysight.BenchVue.DataManager
             else
             {
                 WriteBVDataItem(oDataItem, nullValues, nRow, nCol, nMaxDataCount, Orientation, oFormat);
+            }
+        }
+
+        /// <summary>
+        /// Writes time values one cell each from (nRow, nCol), down for vertical and across for
+        /// horizontal: seconds from the first point when UseRelativeTime is set, otherwise the date
+        /// and time. The cap and the sheet's edge apply as in SerializeSpoolData.
+        /// </summary>
+        private void SerializeSpoolTimeData<X>(ISpoolableDataArray<X> oRawData, long nRow, long nCol, long nMaxDataCount,
+                LayoutOrientationEnum Orientation, TimeFormat timeFormat, LayoutElementFormator oFormat = null, bool UseRelativeTime = false)
+            where X : struct
+        {
+            long count = oRawData.LongLength;
+            if ((count > nMaxDataCount) && (nMaxDataCount > 0))
+            {
+                count = nMaxDataCount;
+            }
+            if (count <= 0)
+            {
+                return;
+            }
+            Func<X, DateTime> toTime = v => (timeFormat == TimeFormat.eWindowFileTime) ? DateTime.FromFileTime(Convert.ToInt64(v))
+                : (timeFormat == TimeFormat.eOleBinaryTime) ? DateTime.FromBinary(Convert.ToInt64(v)) : DateTime.FromOADate(Convert.ToDouble(v));
+            X[] rawData = oRawData.GetDataAt(0, count - 1);
+            for (long i = 0; i < rawData.LongLength; i++)
+            {
+                long row = (Orientation == LayoutOrientationEnum.vertical) ? nRow + i : nRow;
+                long col = (Orientation == LayoutOrientationEnum.vertical) ? nCol : nCol + i;
+                if (row > _nExcelRowsLimit || col > _nExcelColLimit)
+                {
+                    break;
+                }
+                Microsoft.Office.Interop.Excel.Range oCell = _xlsWorkSheet.Cells[row, col];
+                if (UseRelativeTime)
+                {
+                    oCell.Value = (toTime(rawData[i]) - toTime(rawData[0])).TotalSeconds;
+                }
+                else
+                {
+                    oCell.NumberFormat = "yyyy-MM-dd HH:mm:ss.000";
+                    oCell.Value = toTime(rawData[i]);
+                }
+                ReleaseComObjects(oCell);
+                _dataPointsExported++;
             }
         }
 

@@ -409,7 +409,7 @@ namespace Keysight.BenchVue.DataManager
             }
         }
 
-        public override BVMultidimensionalDataReadOnly GetData(bool data_only, bool force_copy)
+        public override BVMultidimensionalDataReadOnly GetData(bool data_only, bool force_copy = false)
         {
             WaitForEvaluationToFinish();
             lock (_lock_object)

@@ -7,6 +7,7 @@ using System.Threading;
 using Keysight.BenchVue.Common.TypeSystem;
 using Keysight.BenchVue.DataManager.FileExport;
 using Keysight.BenchVue.DataManagerShared;
+using TraceType = Keysight.BenchVue.DataManagerShared.TraceType;
 using csmatio.io;
 using csmatio.types;
 using System.IO;

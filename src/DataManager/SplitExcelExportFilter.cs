@@ -16,6 +16,7 @@ namespace Keysight.BenchVue.DataManager
     using Keysight.BenchVue.DataManager.FileExport;
 
     using Excel = Microsoft.Office.Interop.Excel;
+    using TraceType = Keysight.BenchVue.DataManagerShared.TraceType;
     
     /// <summary>
     /// It exports documents into excel file.
@@ -1039,7 +1040,7 @@ namespace Keysight.BenchVue.DataManager
                     double relEpochTime = (indTime - indTimePrev) / 10000000.0;
                     itemValue = relEpochTime.ToString("E");
                 }
-                else if (timeFormat == TimeFormat.eOleTime)
+                else if (timeFormat == TimeFormat.eOleDateTime)
                 {
                     if (dataItem.TypeOfOneElement != typeof(double))
                         throw new DataManagerException(DataManagerException.ErrorNumberEnum.DataAccessError, "For Ole Date Time, Independent data types should be double.");
@@ -1071,7 +1072,7 @@ namespace Keysight.BenchVue.DataManager
 
                     dtindex = DateTime.FromBinary(dataItem.GetItemAsLong(index));
                 }
-                else if (timeFormat == TimeFormat.eOleTime)
+                else if (timeFormat == TimeFormat.eOleDateTime)
                 {
                     if (dataItem.TypeOfOneElement != typeof(double))
                         throw new DataManagerException(DataManagerException.ErrorNumberEnum.DataAccessError, "For Ole Date Time, Independent data types should be double.");

@@ -101,14 +101,14 @@ namespace Keysight.BenchVue.DataManager
         }
 
         // used from a BVDataset creation, so no shared memory check necessary
-        internal Variable(Data dependent, Data independent) : this (null, 0, null)
+        internal Variable(Data dependent, Data independent = null) : this (null, 0, null)
         {
             _independent_data = independent;
             _dependent_data = dependent;
         }
 
         // used from a BVDataset creation, so no shared memory check necessary
-        internal Variable(BVDataItem dependent, BVDataItem independent) : this(null, 0, null)
+        internal Variable(BVDataItem dependent, BVDataItem independent = null) : this(null, 0, null)
         {
             BVDataBundle i = new BVDataBundle();
             BVDataBundle d = new BVDataBundle();

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Keysight.BenchVue.DataManagerShared;
+using TraceType = Keysight.BenchVue.DataManagerShared.TraceType;
 using WordApp = Microsoft.Office.Interop.Word;
 using Keysight.BenchVue.Common.TypeSystem;
 using Keysight.BenchVue.Common.Resources;

@@ -68,7 +68,7 @@ namespace Keysight.BenchVue.DataManagerShared
                 FileExportTypeEnum exportType = (FileExportTypeEnum)values.GetValue(i);
                 if (p.ContainsKey(exportType.ToString()))
                 {
-                    BVDocument doc = LayoutElement.CreateInstance(p.GetArgMap(exportType.ToString()));
+                    BVDocument doc = (BVDocument)LayoutElement.CreateInstance(p.GetArgMap(exportType.ToString()));
                     _documentLayouts.Add(new ExportTypeToExportLayoutTuple(exportType, doc));
                 }
             }

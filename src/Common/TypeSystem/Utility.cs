@@ -142,7 +142,7 @@ namespace Keysight.BenchVue.Common.TypeSystem
         }
 
         /// <summary>Replaces characters a file name cannot hold; an empty result gives defaultName.</summary>
-        public static string EnsureValidFilename(string name, string defaultName)
+        public static string EnsureValidFilename(this string name, string defaultName)
         {
             if (string.IsNullOrWhiteSpace(name))
                 return defaultName;

@@ -327,7 +327,7 @@ namespace Keysight.BenchVue.DataManager.Expressions
 		/// This is the time-consuming expression-tokenizing step.  We'll store the resulting tree
 		/// in this object as a private memeber for faster repeated queries
 		/// </summary>
-		public ExpressionTreeItem Evaluate(bool data_was_just_appended)
+		public Atomic Evaluate(bool data_was_just_appended)
 		{
 			// The tree is built on first use and kept; later calls only refresh the data it reads.
 			if (_operationTree == null)
@@ -340,7 +340,7 @@ namespace Keysight.BenchVue.DataManager.Expressions
 			{
 				_operationTree.GetShallowDataCopies(data_was_just_appended);
 			}
-			var ret = _operationTree.Evaluate();
+			var ret = (Atomic)_operationTree.Evaluate();
 			_operationTree.ReleaseShallowDataCopies();
 
 			return ret;

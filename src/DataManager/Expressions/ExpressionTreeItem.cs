@@ -52,7 +52,7 @@ namespace Keysight.BenchVue.DataManager.Expressions
 		/// Arithmetic delegates see only dependent data; function delegates also get each
 		/// argument's independent data.
 		/// </summary>
-		protected static Atomic ExecuteArithmetic(ArithmeticDelegate fctn, Atomic[] p)
+		protected static Atomic ExecuteArithmetic(ArithmeticDelegate fctn, params Atomic[] p)
 		{
 			return ExecuteExpression(fctn, null, p);
 		}

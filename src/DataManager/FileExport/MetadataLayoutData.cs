@@ -1,5 +1,6 @@
 using System;
 using Keysight.BenchVue.DataManagerShared;
+using static Keysight.BenchVue.DataManagerShared.Metadata;
 using System.Linq;
 
 namespace Keysight.BenchVue.DataManager.FileExport

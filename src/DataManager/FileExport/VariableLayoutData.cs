@@ -1,4 +1,5 @@
 using Keysight.BenchVue.DataManagerShared;
+using static Keysight.BenchVue.DataManagerShared.Metadata;
 using static Keysight.BenchVue.DataManagerShared.ContentType;
 using System.Collections.Generic;
 using System.Linq;
