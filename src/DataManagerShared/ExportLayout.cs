@@ -1018,8 +1018,9 @@ namespace Keysight.BenchVue.DataManagerShared
         {
             _type = type;
 
-            // DisplayStrings follows the enum's declaration order; the enum values are flags
-            // (1, 2, 4, 8, 16), so the index is the value's position among them.
+            // DisplayStrings follows the enum's order. The enum values are flags (1, 2, 4, 8, 16),
+            // so the index is the value's position in that order; any other value throws
+            // IndexOutOfRangeException.
             int index = Array.IndexOf(Enum.GetValues(typeof(FileExportTypeEnum)), type);
             _displayString = DisplayStrings[index];
         }
