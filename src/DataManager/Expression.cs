@@ -558,7 +558,7 @@ namespace Keysight.BenchVue.DataManager
 
                 StartEvaluationThread();
 
-                BVDataBundle metobj = Metadata.ReadAllMetadataItemsFromHDF5(group);
+                BVDataBundle metobj = DataManagerShared.Metadata.ReadAllMetadataItemsFromHDF5(group);
                 this.AddMetadata(metobj, false);
             }
             // Freshly loaded content matches the file, so it is marked saved.
