@@ -62,6 +62,16 @@ namespace Keysight.BenchVue.DataManager.Expressions
 		}
 
 		/// <summary>
+		/// The types of the assembly that holds Function. On a host that lacks some referenced
+		/// assemblies (no WPF), GetTypes fails as a whole, and the types that did load are used.
+		/// </summary>
+		private static Type[] LoadableTypes()
+		{
+			try { return Assembly.GetAssembly(typeof(Function)).GetTypes(); }
+			catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }
+		}
+
+		/// <summary>
 		/// Function names called from expression, must match EXACTLY to class names in Expressions.Functions
 		/// Because of this, do not add extraneous non-Function classes to Expressions.Functions namespace
 		/// </summary>
@@ -72,7 +82,7 @@ namespace Keysight.BenchVue.DataManager.Expressions
 				List<String> fcns = new List<string>();
 				// Every class deriving from Function in this assembly is callable by its type
 				// name. Lookups use plain string equality, so names are case-sensitive.
-				foreach (var type in (from type in Assembly.GetAssembly(typeof(Function)).GetTypes() where type.IsSubclassOf(typeof(Function)) select type))
+				foreach (var type in (from type in LoadableTypes() where type.IsSubclassOf(typeof(Function)) select type))
 				{
 					if(type.IsClass)
 						fcns.Add(type.Name);
@@ -85,7 +95,7 @@ namespace Keysight.BenchVue.DataManager.Expressions
 				List<String> c = new List<string>();
 				// Constants are found the same way, from Constant subclasses in the assembly that
 				// holds Function.
-				foreach (var type in (from type in Assembly.GetAssembly(typeof(Function)).GetTypes() where type.IsSubclassOf(typeof(Constant)) select type))
+				foreach (var type in (from type in LoadableTypes() where type.IsSubclassOf(typeof(Constant)) select type))
 				{
 					if (type.IsClass)
 						c.Add(type.Name);

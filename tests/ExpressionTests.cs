@@ -1,0 +1,105 @@
+using System;
+using System.IO;
+using System.Linq;
+using Keysight.BenchVue.DataManagerShared;
+using Xunit;
+using DM = Keysight.BenchVue.DataManager.DataManager;
+using Proxy = Keysight.BenchVue.DataManagerClientInterface.DataManagerClientProxy;
+
+/// <summary>
+/// Expressions over a dataset's variables, evaluated by the data manager through the client proxy:
+/// a = [1,2,3,4], b = [2,4,6,8], both over x = [0,1,2,3].
+/// </summary>
+public class ExpressionTests : IDisposable
+{
+    static readonly DM Master = new DM(true);
+    readonly DM _local;
+    readonly string _dir = Path.Combine(Path.GetTempPath(), "extest" + Guid.NewGuid().ToString("N"));
+    readonly DatasetHandle _ds;
+
+    public ExpressionTests()
+    {
+        GC.KeepAlive(Master);
+        Directory.CreateDirectory(_dir);
+        _local = new DM(false);
+        Proxy.Init(_local);
+        _ds = Proxy.CreateDataset(_dir, "run");
+        DataHandle x = Proxy.CreateData(_ds, "x", Bundle(0, 1, 2, 3));
+        Proxy.CreateVariable(_ds, "a", x, Proxy.CreateData(_ds, "ya", Bundle(1, 2, 3, 4)));
+        Proxy.CreateVariable(_ds, "b", x, Proxy.CreateData(_ds, "yb", Bundle(2, 4, 6, 8)));
+    }
+
+    public void Dispose()
+    {
+        Proxy.DeleteDataset(_ds);
+        Proxy.Close();
+        Directory.Delete(_dir, true);
+    }
+
+    static BVDataBundle Bundle(params double[] values)
+    {
+        var b = new BVDataBundle();
+        b.Add((BVDoubleArray)values);
+        return b;
+    }
+
+    static double[] Values(BVDataBundle b)
+    {
+        BVDataItem d = b.GetData();
+        return Enumerable.Range(0, (int)d.NumElements).Select(i => Math.Round(d.GetItemAsDouble(i), 6)).ToArray();
+    }
+
+    double[] Calc(string expression)
+    {
+        return Values(Proxy.CalculateExpression(_ds, expression).DependentData);
+    }
+
+    [Theory]
+    [InlineData("a+b", new double[] { 3, 6, 9, 12 })]
+    [InlineData("b-a", new double[] { 1, 2, 3, 4 })]
+    [InlineData("a*b", new double[] { 2, 8, 18, 32 })]
+    [InlineData("b/a", new double[] { 2, 2, 2, 2 })]
+    [InlineData("b-a+a", new double[] { 2, 4, 6, 8 })]
+    [InlineData("b/a*a", new double[] { 2, 4, 6, 8 })]
+    [InlineData("-a*2+(a+b)*15e-1", new double[] { 2.5, 5, 7.5, 10 })]
+    [InlineData("a[1:2]", new double[] { 2, 3 })]
+    public void OperatorsFollowArithmeticRules(string expression, double[] expected)
+    {
+        Assert.Equal(expected, Calc(expression));
+    }
+
+    [Theory]
+    [InlineData("abs(a-b)", new double[] { 1, 2, 3, 4 })]
+    [InlineData("sqrt(a*a*4)", new double[] { 2, 4, 6, 8 })]
+    [InlineData("average(a)", new double[] { 2.5 })]
+    [InlineData("max(b)", new double[] { 8 })]
+    [InlineData("averageOfNSweeps(a,2)", new double[] { 1, 1.5, 2.5, 3.5 })]
+    [InlineData("dataInIndexRange(b,1,2)", new double[] { 4, 6 })]
+    [InlineData("histogram(a,3,0,6)", new double[] { 0, 1, 2, 1, 0 })]
+    public void FunctionsOfEachFamilyGiveTheirValues(string expression, double[] expected)
+    {
+        Assert.Equal(expected, Calc(expression));
+    }
+
+    [Fact]
+    public void ExpressionVariableFollowsItsEquation()
+    {
+        VarHandle e = Proxy.CreateExpression(_ds, "e", "a*2");
+        Assert.Equal(new double[] { 2, 4, 6, 8 }, Values(Proxy.GetVariableData(e, false).DependentData));
+        Proxy.ChangeExpression(e, "b-a+PI-PI");
+        Assert.Equal(new double[] { 1, 2, 3, 4 }, Values(Proxy.GetVariableData(e, false).DependentData));
+    }
+
+    [Theory]
+    [InlineData("nosuch(a)")]
+    [InlineData("a+c")]
+    [InlineData("(a+b")]
+    [InlineData("a[1")]
+    [InlineData("a*+b")]
+    [InlineData("'a")]
+    [InlineData("sin(a,b)")]
+    public void ParserRefusesBadExpressions(string expression)
+    {
+        Assert.ThrowsAny<DataManagerException>(() => Proxy.CalculateExpression(_ds, expression));
+    }
+}
