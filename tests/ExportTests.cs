@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Keysight.BenchVue.DataManager;
 using Keysight.BenchVue.DataManagerClientInterface;
 using Keysight.BenchVue.DataManagerShared;
 using Xunit;
@@ -62,12 +63,84 @@ public class ExportTests : IDisposable
         return op;
     }
 
-    [Fact]
-    public void CsvHoldsTheValuesInColumns()
+    static bool Holds(byte[] file, byte[] part)
     {
-        DataExportOperation op = Export(Document(FileExportTypeEnum.CSV, "out"));
+        for (int i = 0; i + part.Length <= file.Length; i++)
+            if (part.SequenceEqual(file.Skip(i).Take(part.Length)))
+                return true;
+        return false;
+    }
+
+    static byte[] Doubles(params double[] values)
+    {
+        return values.SelectMany(BitConverter.GetBytes).ToArray();
+    }
+
+    [Theory]
+    [InlineData(FileExportTypeEnum.CSV, "out.CSV", "a,1.5,2.5,3.5\r\nb,10,20,30")]
+    [InlineData(FileExportTypeEnum.Excel, "out.xls", "a\t1.5\t2.5\t3.5\r\nb\t10\t20\t30")]
+    [InlineData(FileExportTypeEnum.Matlab, "out.MAT", "MATLAB 5.0 MAT-file")]
+    [InlineData(FileExportTypeEnum.IVI, "out.ivif", "HDF")]
+    public void EachFileTypeHoldsTheValues(FileExportTypeEnum type, string file, string text)
+    {
+        DataExportOperation op = Export(Document(type, "out"));
         Assert.Null(op.ErrorMessage);
-        string text = File.ReadAllText(Path.Combine(_dir, "out.CSV"));
-        Console.WriteLine(text);
+        byte[] bytes = File.ReadAllBytes(Path.Combine(_dir, file));
+        Assert.True(Holds(bytes, System.Text.Encoding.ASCII.GetBytes(text)));
+        if (type == FileExportTypeEnum.Matlab || type == FileExportTypeEnum.IVI)
+            Assert.True(Holds(bytes, Doubles(1.5, 2.5, 3.5)) && Holds(bytes, Doubles(10, 20, 30)));
+    }
+
+    [Fact]
+    public void WordHoldsTheMetadataAndText()
+    {
+        Proxy.AddMetadata(_ds, Description.CreateInstance("first run"));
+        var doc = new BVDocument("", Path.Combine(_dir, "out"), FileExportTypeEnum.Word, true);
+        var md = new MetadataLayout("Run");
+        md.AddMetadata<Description>(_ds, "Description");
+        doc.Add(md);
+        doc.Add(new TextLayout("Note", "two variables") { Orientation = LayoutOrientationEnum.vertical });
+        DataExportOperation op = Export(doc);
+        Assert.Null(op.ErrorMessage);
+        Assert.Equal("\t\r\nRun\r\nDescription\r\nfirst run\r\nNote\r\ntwo variables\r\n", File.ReadAllText(Path.Combine(_dir, "out.docx")));
+    }
+
+    [Fact]
+    public void VariablesExportedToAnIviFileHoldTheirValues()
+    {
+        Proxy.ExportVariablesToFile(new[] { _a, _b }, FileExportTypeEnum.IVI, Path.Combine(_dir, "vars"));
+        byte[] bytes = File.ReadAllBytes(Path.Combine(_dir, "vars.ivif"));
+        Assert.True(Holds(bytes, Doubles(1.5, 2.5, 3.5)) && Holds(bytes, Doubles(10, 20, 30)));
+    }
+
+    [Fact]
+    public void ExportRequestWritesTheFile()
+    {
+        Proxy.Export(Document(FileExportTypeEnum.CSV, "req"));
+        string f = Path.Combine(_dir, "req.CSV");
+        Assert.True(System.Threading.SpinWait.SpinUntil(() => File.Exists(f) && File.ReadAllText(f).Contains("b,10,20,30"), 20000));
+    }
+
+    [Fact]
+    public void CancelledExportSavesNothing()
+    {
+        var cts = new System.Threading.CancellationTokenSource();
+        cts.Cancel();
+        ExportFilter filter = ExportFilter.CreateExportFilter(_local, Document(FileExportTypeEnum.Excel, "out"));
+        filter.Export(cts.Token);
+        filter.Close();
+        Assert.False(File.Exists(Path.Combine(_dir, "out.xls")));
+    }
+
+    [Fact]
+    public void ExportToAMissingFolderOrOntoAKeptFileGivesTheError()
+    {
+        BVDocument doc = Document(FileExportTypeEnum.CSV, Path.Combine("nofolder", "out"));
+        Assert.NotNull(Export(doc).ErrorMessage);
+        File.WriteAllText(Path.Combine(_dir, "kept.CSV"), "old");
+        doc = new BVDocument("", Path.Combine(_dir, "kept"), FileExportTypeEnum.CSV, false);
+        doc.Add(new TextLayout("Note", "text"));
+        Assert.Contains("already exist", Export(doc).ErrorMessage);
+        Assert.Equal("old", File.ReadAllText(Path.Combine(_dir, "kept.CSV")));
     }
 }

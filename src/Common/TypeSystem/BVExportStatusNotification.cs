@@ -212,17 +212,25 @@ namespace Keysight.BenchVue.Common.TypeSystem
             // Failures are only logged, so a notification problem never aborts the export itself.
             try
             {
-                // A new proxy is created for every notification.
-                BenchAppServiceProxy benchappIterface = new BenchAppServiceProxy(CallingbenchAppPluginid);
-
-                benchappIterface.RaiseDataExportNotification(oStatus);
-
-
+                SendToPlugin(CallingbenchAppPluginid, oStatus);
             }
             catch (Exception e)
             {
                 BenchVueLogger.Instance.Log("[exception in RaiseExportStatusNotification ] Failed to communicate  via BenchInteropClientProxy" + e.Message);
             }
+        }
+
+        /// <summary>
+        /// A new proxy is created for every notification. Kept apart so that a host without WPF,
+        /// which cannot load the proxy, fails here, inside the caller's try, and not when the
+        /// caller itself is compiled.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        static void SendToPlugin(string CallingbenchAppPluginid, BVExportStatusNotification oStatus)
+        {
+            BenchAppServiceProxy benchappIterface = new BenchAppServiceProxy(CallingbenchAppPluginid);
+
+            benchappIterface.RaiseDataExportNotification(oStatus);
         }
 
         public override string ToString()

@@ -120,9 +120,20 @@ namespace Keysight.BenchVue.DataManager.FileExport
             _Data = oData;
         }
 
+        /// <summary>
+        /// The file is closed here, as the other filters close theirs, since the outcome is
+        /// reported before the filter's Close.
+        /// </summary>
         public override void Export(System.Threading.CancellationToken oCancellationToken)
         {
-            ExportGroup(_Data, oCancellationToken);
+            try
+            {
+                ExportGroup(_Data, oCancellationToken);
+            }
+            finally
+            {
+                CloseEverything();
+            }
         }
 
         private void ExportGroup(GroupLayoutData oGroup, System.Threading.CancellationToken oCancellationToken)
