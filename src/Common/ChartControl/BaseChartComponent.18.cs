@@ -1,7 +1,5 @@
 namespace Keysight.BenchVue.Common.ChartControl
 {
-    using Keysight.BenchVue.Common.GuiReporting;
-    using Keysight.BenchVue.Common.IO;
     using Keysight.BenchVue.Common.Resources;
     using System;
     using System.Collections.Generic;
@@ -66,7 +64,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                         int index;
                         // Right-axis traces need their own mapping, otherwise the marker lands at
                         // the left-axis height for the same value.
-                        if (trace.YAxisType == YAxisChoice.Left)
+                        if (trace.YAxisType == YAxisType.Left)
                         {
                             matrix = Data2CanvasTransformation(false, trace.VerticalControl.Value, trace.VerticalScale, null, null);
                         }
@@ -248,7 +246,7 @@ namespace Keysight.BenchVue.Common.ChartControl
 
             BitmapImage bi = new BitmapImage();
             bi.BeginInit();
-            bi.UriSource = new Uri("pack://application:,,,/Keysight.BenchVue.Common;component/ChartComponent/Resources/GreyDelete-icon.png");
+            bi.UriSource = new Uri("pack://application:,,,/Keysight.BenchVue.Common;component/Common/ChartControl/Resources/GreyDelete-icon.png");
                bi.EndInit();
 
             Image imgIcon = new Image();
@@ -284,7 +282,7 @@ namespace Keysight.BenchVue.Common.ChartControl
 
             BitmapImage bi = new BitmapImage();
             bi.BeginInit();
-            bi.UriSource = new Uri("pack://application:,,,/Keysight.BenchVue.Common;component/ChartComponent/Resources/GreyDelete-icon.png", UriKind.RelativeOrAbsolute);
+            bi.UriSource = new Uri("pack://application:,,,/Keysight.BenchVue.Common;component/Common/ChartControl/Resources/GreyDelete-icon.png", UriKind.RelativeOrAbsolute);
             bi.EndInit();
 
             Image imgIcon = new Image();

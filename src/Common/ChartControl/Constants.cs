@@ -1,5 +1,4 @@
 using Keysight.BenchVue.Common.ChartControl.ViewModel.Composite;
-using Keysight.BenchVue.Common.ChartControl.ViewModel.UtilityViewModels;
 using System;
 using System.Data.Common;
 using System.Linq;
@@ -62,7 +61,8 @@ namespace Keysight.BenchVue.Common.ChartControl
     public enum ChartVerticalScaleChangeBehavior
     {
         ExpandAboutCenter = 0,
-        ExpandAboutGround
+        ExpandAboutGround,
+        Tiered
     }
 
     public enum AxisType
@@ -176,7 +176,10 @@ namespace Keysight.BenchVue.Common.ChartControl
         Circle1,
         Plus,
         Cross,
-        Random
+        Random,
+        DataTrack,
+        eMyMisses,
+        MinX
     };
 
     public enum MarkerOrientation
@@ -240,7 +243,9 @@ namespace Keysight.BenchVue.Common.ChartControl
     public enum RenderMode
     {
         Software = 0,
-        Hardware = 1
+        Hardware = 1,
+        Automatic,
+        ManagedWpf
     }
 
     public enum ChannelID
@@ -268,7 +273,9 @@ namespace Keysight.BenchVue.Common.ChartControl
     public enum XAxisDataType
     {
         Double = 0,
-        Long
+        Long,
+        FrequencyHz,
+        FixedWidth
     };
 
     public enum XAxisLabelType
@@ -277,7 +284,8 @@ namespace Keysight.BenchVue.Common.ChartControl
         DateTime,
         DateTimeUTC,
         FirstDateTime,
-        Long
+        Long,
+        ScientificNotation
     };
 
     public enum XAxisLabelDrawBehavior
