@@ -99,10 +99,10 @@ public class ExportTests : IDisposable
         var md = new MetadataLayout("Run");
         md.AddMetadata<Description>(_ds, "Description");
         doc.Add(md);
-        doc.Add(new TextLayout("Note", "two variables") { Orientation = LayoutOrientationEnum.vertical });
+        doc.Add(new TextLayout("Note", "two variables"));
         DataExportOperation op = Export(doc);
         Assert.Null(op.ErrorMessage);
-        Assert.Equal("\t\r\nRun\r\nDescription\r\nfirst run\r\nNote\r\ntwo variables\r\n", File.ReadAllText(Path.Combine(_dir, "out.docx")));
+        Assert.Equal("\t\r\nRun\r\nDescription\r\nfirst run\r\nNote\ttwo variables\r\n", File.ReadAllText(Path.Combine(_dir, "out.docx")));
     }
 
     [Fact]

@@ -603,7 +603,8 @@ namespace Keysight.BenchVue.DataManager
 
             if (bLabel > 0)
             {
-                SetTableTitle(textLayout, oNewTable, false);
+                // A horizontal title shares its row with the text, so that row is not merged.
+                SetTableTitle(textLayout, oNewTable, false, textLayout.Orientation != LayoutOrientationEnum.horizontal);
             }
             WordApp.Range oNewRange = null;
             if (textLayout.Orientation == LayoutOrientationEnum.horizontal)
@@ -711,11 +712,11 @@ namespace Keysight.BenchVue.DataManager
         /// Each merge of (1,1) with (1,2) removes one cell, so columnCount - 1 merges join the
         /// whole first row. A 3-column table needs 2 merges.
         /// </summary>
-        private void SetTableTitle(LayoutElement oLayout, WordApp.Table oTable, bool BackGroundTitle = true)
+        private void SetTableTitle(LayoutElement oLayout, WordApp.Table oTable, bool BackGroundTitle = true, bool MergeTitleRow = true)
         {
             var formator = oLayout.Formator;
             var columnCount = oTable.Columns.Count;
-            for (var i = 1; i < columnCount; i++)
+            for (var i = 1; MergeTitleRow && i < columnCount; i++)
             {
                 oTable.Cell(1, 1).Merge(oTable.Cell(1, 2));
             }
