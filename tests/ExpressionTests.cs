@@ -62,6 +62,7 @@ public class ExpressionTests : IDisposable
     [InlineData("b-a+a", new double[] { 2, 4, 6, 8 })]
     [InlineData("b/a*a", new double[] { 2, 4, 6, 8 })]
     [InlineData("-a*2+(a+b)*15e-1", new double[] { 2.5, 5, 7.5, 10 })]
+    [InlineData("a*2+PI/PI", new double[] { 3, 5, 7, 9 })]
     [InlineData("a[1:2]", new double[] { 2, 3 })]
     public void OperatorsFollowArithmeticRules(string expression, double[] expected)
     {

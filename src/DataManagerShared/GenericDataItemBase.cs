@@ -86,7 +86,7 @@ namespace Keysight.BenchVue.DataManagerShared
 
         public override Type TypeOfOneElement { get { return typeof(T); } }
         public override long NumElements { get { return _is_snapshot ? _snapshot_num_elements : _theData.NumElements; } }
-        public override bool IsArray { get { return true; } }
+        public override bool IsArray { get { return NumElements > 1; } } // as BVVariantArray and BVAutoIndex: one element is a scalar
         internal override bool IsCalculatedData { get { return false; } }
         internal override bool AllDataHasBeenSpooledToDisk { get { return _theData.AllDataHasBeenSpooledToDisk; } }
 
