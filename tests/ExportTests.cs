@@ -83,7 +83,10 @@ public class ExportTests : IDisposable
     [InlineData(FileExportTypeEnum.IVI, "out.ivif", "HDF")]
     public void EachFileTypeHoldsTheValues(FileExportTypeEnum type, string file, string text)
     {
-        DataExportOperation op = Export(Document(type, "out"));
+        // The dataset holds the layout (its ExportLayout metadata); the export names only type and file.
+        Proxy.AddMetadata(_ds, ExportLayout.CreateInstance(type, Document(type, "ignored")));
+        DataExportOperation op = Proxy.ExportUsingInBuiltLayout(_ds, type, Path.Combine(_dir, "out"), false);
+        Assert.True(op.WaitUntilFinished(TimeSpan.FromSeconds(60)));
         Assert.Null(op.ErrorMessage);
         byte[] bytes = File.ReadAllBytes(Path.Combine(_dir, file));
         Assert.True(Holds(bytes, System.Text.Encoding.ASCII.GetBytes(text)));
