@@ -87,8 +87,19 @@ namespace Keysight.BenchVue.DataManager
             }
         }
 
+        /// <summary>
+        /// Evaluates in the background; readers wait for it in WaitForEvaluationToFinish, and an
+        /// invalid formula is left for them to evaluate again and report.
+        /// </summary>
         private void StartEvaluationThread()
         {
+            lock (_evaluation_thread_kill_lock)
+            {
+                var t = new Thread(() => { try { Evaluate(); } catch (Exception) { } });
+                t.IsBackground = true;
+                _evaluation_thread = t;
+                t.Start();
+            }
         }
 
         public override void WaitForEvaluationToFinish()
@@ -398,7 +409,7 @@ namespace Keysight.BenchVue.DataManager
             }
         }
 
-        public override BVMultidimensionalDataReadOnly GetData(bool data_only, bool force_copy)
+        public override BVMultidimensionalDataReadOnly GetData(bool data_only, bool force_copy = false)
         {
             WaitForEvaluationToFinish();
             lock (_lock_object)
@@ -547,7 +558,7 @@ namespace Keysight.BenchVue.DataManager
 
                 StartEvaluationThread();
 
-                BVDataBundle metobj = Metadata.ReadAllMetadataItemsFromHDF5(group);
+                BVDataBundle metobj = DataManagerShared.Metadata.ReadAllMetadataItemsFromHDF5(group);
                 this.AddMetadata(metobj, false);
             }
             // Freshly loaded content matches the file, so it is marked saved.
