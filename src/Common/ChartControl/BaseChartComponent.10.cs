@@ -1,4 +1,3 @@
-using Keysight.BenchVue.Common.Toolkit.Controls;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,7 +36,7 @@ namespace Keysight.BenchVue.Common.ChartControl
 
                         // Left-axis and right-axis objects use different data-to-canvas transforms
                         // built from the object's own vertical offset and scale.
-                        if (chartObject.YAxisType == ChartObject.AxisType.Left)
+                        if (chartObject.YAxisType == YAxisType.Left)
                         {
                             canvasPoint = this.Data2CanvasTransformPoint(
                                 dataPoint,
@@ -207,7 +206,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                     // computation throws is left with a new identity MatrixTransform rather than
                     // its previous matrix.
                     chartObject.Transform = new MatrixTransform();
-                    if (chartObject.YAxisType == ChartObject.AxisType.Left)
+                    if (chartObject.YAxisType == YAxisType.Left)
                     {
                         chartObject.Transform.Matrix = this.Data2CanvasTransformation(
                             true, chartObject.VerticalControl.Value, chartObject.VerticalScale,
@@ -427,7 +426,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                     }
                     // if we are rendering real points, then render them
                     // if they don't exist, fake them based off the first max/min
-                    if (this.ReducedPointsDrawMode == ReducedPointsDrawMode.DrawRealDataPoints)
+                    if (this.ReducedPointsDrawMode == ReducedPointsDrawMode.ConnectMinMax)
                     {
                         if (data.DoubleDataConstantSamplePeriodPoints.Min != null && data.DoubleDataConstantSamplePeriodPoints.Max != null)   // if there's a min/max
                         {

@@ -340,7 +340,7 @@ namespace Keysight.BenchVue.Common.ChartControl
             distributedLabelIndexes.Add(lastIndex);
             // add first label and last label
             // Also will try to put a label in every even slot if there's room
-            if (XAxisLabelDrawBehavior == XAxisLabelDrawBehavior.LabelEveryOtherAndFirstLast)
+            if (XAxisLabelDrawBehavior == XAxisLabelDrawBehavior.DrawEveryOther)
             {
                 for (int i = 2; i < gridBase.XLabels.Count - 1; i += 2)
                 {
@@ -458,7 +458,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                 // the canvas width and the accumulated widthSoFar.
                 info.Width = ft.Width + spacing * 2.0;
                 info.WidthText = ft.Width;
-                if (XAxisLabelDrawBehavior == XAxisLabelDrawBehavior.LabelEveryOtherAndFirstLast)
+                if (XAxisLabelDrawBehavior == XAxisLabelDrawBehavior.DrawEveryOther)
                 {
                     if (index == firstIndex)
                     {
@@ -466,7 +466,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                         // width, at most 10. A 60-wide label gets Left -10 and a 20-wide label
                         // gets Left -5. The last label is pushed right past the opposite edge in
                         // the same way.
-                        info.Left = 0.0 - Math.Min<double>(10.0, info.Width / 4);
+                        info.Left = 0.0 - Math.Min(10.0, info.Width / 4);
                         if (info.Width + widthSoFar <= mainCanvasWidth)
                             info.IsVisible = true;
                     }
@@ -525,7 +525,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                 {
                     if (index == firstIndex)
                     {
-                        info.Left = 0.0 - Math.Min<double>(10.0, info.Width / 4);
+                        info.Left = 0.0 - Math.Min(10.0, info.Width / 4);
                         if (info.Width + widthSoFar <= mainCanvasWidth)
                             info.IsVisible = true;
                     }

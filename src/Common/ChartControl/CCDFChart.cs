@@ -9,6 +9,7 @@ namespace Keysight.BenchVue.Common.ChartControl
     using System.Windows.Media.Imaging;
     using System.Windows.Markup;
     using Keysight.BenchVue.Common.ChartControl.Model;
+    using Keysight.BenchVue.Common.TypeSystem;
     using System.Windows.Shapes;
     using System.Diagnostics;
 
@@ -335,7 +336,7 @@ namespace Keysight.BenchVue.Common.ChartControl
 
                 // Only the Normal X data type is supported; any other type throws
                 // NotImplementedException.
-                if (XAxisDataType == XAxisDataType.Normal)
+                if (XAxisDataType == XAxisDataType.Double)
                 {
                     try
                     {
@@ -899,7 +900,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                                 }
 
                                 // MinX flags sit 5 pixels right of the point.
-                                if (lpointMarkerFlag.Type == PointMarkerType.MinX)
+                                if (lpointMarkerFlag.Type == enumPointMarkerType.MinX)
                                 {
                                     Canvas.SetLeft(lpointMarkerFlag, currentCanvasCoordinate.X - (lpointMarkerFlag.Width / 2) + 5);
                                     Canvas.SetTop(lpointMarkerFlag, currentCanvasCoordinate.Y - (lpointMarkerFlag.Height / 2) + 0);
@@ -932,7 +933,7 @@ namespace Keysight.BenchVue.Common.ChartControl
 
                     if (!isPlaced && IsRealNumber(currentCanvasCoordinate.Y) && IsRealNumber(currentCanvasCoordinate.X))
                     {
-                        if (lpointMarkerFlag.Type == PointMarkerType.MinX)
+                        if (lpointMarkerFlag.Type == enumPointMarkerType.MinX)
                         {
                             Canvas.SetLeft(lpointMarkerFlag, currentCanvasCoordinate.X - (lpointMarkerFlag.Width / 2) + 5);
                             Canvas.SetTop(lpointMarkerFlag, currentCanvasCoordinate.Y - (lpointMarkerFlag.Height / 2) + 0);

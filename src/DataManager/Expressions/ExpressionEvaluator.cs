@@ -62,6 +62,16 @@ namespace Keysight.BenchVue.DataManager.Expressions
 		}
 
 		/// <summary>
+		/// The types of the assembly that holds Function. On a host that lacks some referenced
+		/// assemblies (no WPF), GetTypes fails as a whole, and the types that did load are used.
+		/// </summary>
+		private static Type[] LoadableTypes()
+		{
+			try { return Assembly.GetAssembly(typeof(Function)).GetTypes(); }
+			catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }
+		}
+
+		/// <summary>
 		/// Function names called from expression, must match EXACTLY to class names in Expressions.Functions
 		/// Because of this, do not add extraneous non-Function classes to Expressions.Functions namespace
 		/// </summary>
@@ -72,7 +82,7 @@ namespace Keysight.BenchVue.DataManager.Expressions
 				List<String> fcns = new List<string>();
 				// Every class deriving from Function in this assembly is callable by its type
 				// name. Lookups use plain string equality, so names are case-sensitive.
-				foreach (var type in (from type in Assembly.GetAssembly(typeof(Functions.Function)).GetTypes() where type.IsSubclassOf(typeof(Functions.Function)) select type))
+				foreach (var type in (from type in LoadableTypes() where type.IsSubclassOf(typeof(Function)) select type))
 				{
 					if(type.IsClass)
 						fcns.Add(type.Name);
@@ -85,7 +95,7 @@ namespace Keysight.BenchVue.DataManager.Expressions
 				List<String> c = new List<string>();
 				// Constants are found the same way, from Constant subclasses in the assembly that
 				// holds Function.
-				foreach (var type in (from type in Assembly.GetAssembly(typeof(Functions.Function)).GetTypes() where type.IsSubclassOf(typeof(Constants.Constant)) select type))
+				foreach (var type in (from type in LoadableTypes() where type.IsSubclassOf(typeof(Constant)) select type))
 				{
 					if (type.IsClass)
 						c.Add(type.Name);
@@ -130,7 +140,7 @@ namespace Keysight.BenchVue.DataManager.Expressions
 
 		private static ExpressionTreeItem CreateConstantOperation(string name)
 		{
-			Constants.Constant temp = (Constants.Constant)Activator.CreateInstance(Type.GetType(typeof(ExpressionTreeItem).Namespace + ".Constants." + name));
+			Constant temp = (Constant)Activator.CreateInstance(Type.GetType(typeof(ExpressionTreeItem).Namespace + ".Constants." + name));
 			// The tree gets the constant's Value item, not the Constant object itself.
 			return temp.Value;
 		}
@@ -327,7 +337,7 @@ namespace Keysight.BenchVue.DataManager.Expressions
 		/// This is the time-consuming expression-tokenizing step.  We'll store the resulting tree
 		/// in this object as a private memeber for faster repeated queries
 		/// </summary>
-		public ExpressionTreeItem Evaluate(bool data_was_just_appended)
+		public Atomic Evaluate(bool data_was_just_appended)
 		{
 			// The tree is built on first use and kept; later calls only refresh the data it reads.
 			if (_operationTree == null)
@@ -340,7 +350,7 @@ namespace Keysight.BenchVue.DataManager.Expressions
 			{
 				_operationTree.GetShallowDataCopies(data_was_just_appended);
 			}
-			var ret = _operationTree.Evaluate();
+			var ret = (Atomic)_operationTree.Evaluate();
 			_operationTree.ReleaseShallowDataCopies();
 
 			return ret;
@@ -439,7 +449,7 @@ namespace Keysight.BenchVue.DataManager.Expressions
 			#region param lists, grouping, functions, vectors
 
 			// Binding order is set by the sequence of passes below: groups in (), index brackets,
-			// function calls, unary minus, then *, /, +, -, the range colon, and commas last. Each
+			// function calls, unary minus, then * and /, + and -, the range colon, and commas last. Each
 			// pass reduces its operands to single tree items before the next pass runs.
 			for (int i = 0; i < tree.Count; i++)
 			{
@@ -606,9 +616,8 @@ namespace Keysight.BenchVue.DataManager.Expressions
 				}
 			}
 
-			// Every * is folded before any / is looked at, and every + before any -. So a/b*c
-			// groups as a/(b*c) and a-b+c as a-(b+c). Within one operator, folding runs left to
-			// right: a-b-c is (a-b)-c.
+			// * and / are folded together, then + and -, each pass left to right. So a/b*c
+			// groups as (a/b)*c and a-b+c as (a-b)+c.
 			for (int j = 0; j < tree.Count; j++)
 			{
 				if (tree[j] is ExpressionTreeItem)
@@ -616,9 +625,10 @@ namespace Keysight.BenchVue.DataManager.Expressions
 					continue;
 				}
 
-				if ((String)tree[j] == "*")
+				if ((String)tree[j] == "*" || (String)tree[j] == "/")
 				{
-					ExpressionTreeItem o = new Multiply((ExpressionTreeItem)tree[j - 1], (ExpressionTreeItem)tree[j + 1]);
+					ExpressionTreeItem o = ((String)tree[j] == "*") ? (ExpressionTreeItem)new Multiply((ExpressionTreeItem)tree[j - 1], (ExpressionTreeItem)tree[j + 1])
+						: new Divide((ExpressionTreeItem)tree[j - 1], (ExpressionTreeItem)tree[j + 1]);
 					tree[j - 1] = o;
 					tree.RemoveRange(j, 2);
 					// The folded item now sits at j-1. Stepping back keeps the scan on the element
@@ -634,46 +644,16 @@ namespace Keysight.BenchVue.DataManager.Expressions
 					continue;
 				}
 
-				if ((String)tree[j] == "/")
+				if ((String)tree[j] == "+" || (String)tree[j] == "-")
 				{
-					ExpressionTreeItem o = new Divide((ExpressionTreeItem)tree[j - 1], (ExpressionTreeItem)tree[j + 1]);
+					ExpressionTreeItem o = ((String)tree[j] == "+") ? (ExpressionTreeItem)new Add((ExpressionTreeItem)tree[j - 1], (ExpressionTreeItem)tree[j + 1])
+						: new Subtract((ExpressionTreeItem)tree[j - 1], (ExpressionTreeItem)tree[j + 1]);
 					tree[j - 1] = o;
 					tree.RemoveRange(j, 2);
 					j--;
 				}
 			}
 
-			for (int j = 0; j < tree.Count; j++)
-			{
-				if (tree[j] is ExpressionTreeItem)
-				{
-					continue;
-				}
-
-				if ((String)tree[j] == "+")
-				{
-					ExpressionTreeItem o = new Add((ExpressionTreeItem)tree[j - 1], (ExpressionTreeItem)tree[j + 1]);
-					tree[j - 1] = o;
-					tree.RemoveRange(j, 2);
-					j--;
-				}
-			}
-
-			for (int j = 0; j < tree.Count; j++)
-			{
-				if (tree[j] is ExpressionTreeItem)
-				{
-					continue;
-				}
-
-				if ((String)tree[j] == "-")
-				{
-					ExpressionTreeItem o = new Subtract((ExpressionTreeItem)tree[j - 1], (ExpressionTreeItem)tree[j + 1]);
-					tree[j - 1] = o;
-					tree.RemoveRange(j, 2);
-					j--;
-				}
-			}
 			#endregion math
 
 			#region index range

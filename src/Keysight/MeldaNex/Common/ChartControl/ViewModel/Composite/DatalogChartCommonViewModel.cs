@@ -11,12 +11,9 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Keysight.BenchVue.Common.ChartControl.Model;
 using Keysight.BenchVue.Common.ChartControl.ViewModel.Composite;
-using Keysight.BenchVue.Common.ChartControl.ViewModel.Primitive;
-using Keysight.BenchVue.Common.ChartControl.View.ChartComponent;
 using Keysight.BenchVue.Common.ChartControl.View.ToolBar;
 using Keysight.BenchVue.Common.Resources.Resources;
 using Keysight.BenchVue.Common.TypeSystem;
-using Keysight.BenchVue.Common.Extensions;
 using Keysight.BenchVue.Common.UI;
 using Keysight.CommunicationsFabric.Protocol;
 using System.Text;
@@ -2737,6 +2734,21 @@ namespace Keysight.BenchVue.Common.ChartControl.ViewModel.Composite
 
                 return this._openGraphSettingsCommand;
             }
+        }
+
+        /// <summary>
+        /// Shows the graph settings of the chart in a modal dialog owned by the main window.
+        /// </summary>
+        public virtual void HandleOpenGraphSettingsCommand()
+        {
+            if (this.GraphSettings == null)
+            {
+                return;
+            }
+            this._graphSettingDialog = new GraphSettingsDlg(this.GraphSettings);
+            this._graphSettingDialog.Owner = Application.Current?.MainWindow;
+            this._graphSettingDialog.ShowDialog();
+            this._graphSettingDialog = null;
         }
 
         /// <summary>
