@@ -102,6 +102,7 @@ public class DataManagerTests : IDisposable
 
         Assert.Equal(new double[] { 5, 6, 7 }, Values(Proxy.GetVariableData(v, true).DependentData));
         Assert.Equal(3, Proxy.GetVariablePreview(v).data.NoOfDataPoints);
+        Assert.Equal(new[] { "v" }, Proxy.GetDatasetContents(ds).VariableNames);
         Proxy.SetUserVisibility(v, false);
         Assert.Empty(Proxy.GetAllVariableHandles(ds, true));
     }
