@@ -162,11 +162,13 @@ public class DataManagerTests : IDisposable
     {
         DatasetHandle ds = Proxy.CreateDataset(_dir, "run1");
         MakeVariable(ds, 1.5, 2.5);
+        Proxy.GetVariableData(Proxy.CreateExpression(ds, "twice", "v*2"), true);
         Proxy.AddMetadata(ds, Description.CreateInstance("saved"));
         Proxy.SaveDataset(ds);
 
         DatasetHandle again = Restore(ds);
         Assert.Equal(new double[] { 1.5, 2.5 }, Values(Proxy.GetVariableData(Proxy.GetVariableByName(again, "v"), true).DependentData));
+        Assert.Equal(new double[] { 3, 5 }, Values(Proxy.GetVariableData(Proxy.GetVariableByName(again, "twice"), true).DependentData));
         Assert.Equal("saved", Proxy.GetMetadata<Description>(again).Value);
     }
 
