@@ -184,6 +184,23 @@ namespace Keysight.BenchVue.DataManagerShared
         }
 
         /// <summary>
+        /// The runtime's memory gate; a runtime that has none (Mono throws NotImplementedException)
+        /// lets the operation go ahead unchecked.
+        /// </summary>
+        private sealed class MemoryFailPoint : IDisposable
+        {
+            private readonly System.Runtime.MemoryFailPoint _gate;
+
+            public MemoryFailPoint(int sizeInMegabytes)
+            {
+                try { _gate = new System.Runtime.MemoryFailPoint(sizeInMegabytes); }
+                catch (NotImplementedException) { }
+            }
+
+            public void Dispose() { _gate?.Dispose(); }
+        }
+
+        /// <summary>
         /// Detects modification only by a change in element count; an element overwritten in place
         /// is not noticed. Each Current goes through the locking indexer.
         /// </summary>
