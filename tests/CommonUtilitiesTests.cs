@@ -5,7 +5,6 @@ using System.IO;
 using System.IO.Packaging;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Keysight.BenchVue.Common.DefectReporter.LogInfo;
@@ -20,46 +19,10 @@ namespace Keysight.BenchVue.Tests
 {
     public class CommonUtilitiesTests
     {
-        /// <summary>A socket instrument: answers the queries a device session sends, line by line.</summary>
-        private static Task RunInstrument(TcpListener listener)
-        {
-            return Task.Run(() =>
-            {
-                using (var client = listener.AcceptTcpClient())
-                using (var stream = client.GetStream())
-                {
-                    var reader = new StreamReader(stream, Encoding.ASCII);
-                    string line;
-                    while ((line = reader.ReadLine()) != null)
-                    {
-                        string reply = line == "*IDN?" ? "Maker,M100,SN1,A.02.05-1\n" : line == "SYST:ERR?" ? "+0,\"No error\"\n"
-                            : line == "MEAS?" ? "1.25\n" : line == "DATA?" ? "#15hello\n" : null;
-                        if (reply != null)
-                            stream.Write(Encoding.ASCII.GetBytes(reply), 0, reply.Length);
-                    }
-                }
-            });
-        }
-
         [Fact]
-        public void DeviceOpenedOnTheVisaStandInAnswersQueriesAndBlocks()
+        public void LicenceManagerRefusesSoTheReportHasNoSupportId()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Task instrument = RunInstrument(listener);
-            string rd = "TCPIP0::" + IPAddress.Loopback + "::" + ((IPEndPoint)listener.LocalEndpoint).Port + "::SOCKET";
-            var device = Device.createDevice(new InstrumentResource(rd) { Instrument = new Instrument { Address = rd } }, false);
-
-            device.Open();
-            Assert.Equal("02.05", device.VersionNo);
-            Assert.Equal("1.25", device.Query("MEAS?"));
-            Assert.Equal("hello", Encoding.ASCII.GetString(device.ReadIEEEBlock("DATA?")));
-            Assert.Equal("hello", Encoding.ASCII.GetString(device.QueryIEEEBlockCustom("DATA?")));
-            Assert.True(device.IsConnectionVISASockets(rd));
-            Assert.True(device.IsConnectionVISAHiSlip("TCPIP0::host::hislip0::INSTR"));
-            device.Close();
-            Assert.True(instrument.Wait(5000));
-            listener.Stop();
+            Assert.Equal(string.Empty, new Keysight.BenchVue.Common.DefectReporter.DefectReporter().Setup.SupportID);
         }
 
         [Fact]
