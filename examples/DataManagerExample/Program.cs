@@ -47,7 +47,8 @@ static class Program
             Console.WriteLine("result = {0}: {1}", args[1], string.Join(", ", Enumerable.Range(0, (int)values.NumElements).Select(i => values.GetItemAsDouble(i).ToString(CultureInfo.InvariantCulture))));
 
             FileExportTypeEnum type;
-            Enum.TryParse(args[2], true, out type);
+            if (!Enum.TryParse(args[2], true, out type))
+                type = (FileExportTypeEnum)(-1);    // not a type: the service refuses it
             Proxy.ExportVariablesToFile(new[] { result }, type, Path.GetFullPath(args[3]));
             Console.WriteLine("Exported result as {0} to {1}", type, Path.GetFullPath(args[3]));
             return 0;
