@@ -205,4 +205,14 @@ public class DataManagerTests : IDisposable
         DatasetHandle ds = Proxy.CreateDataset(_dir, "run1");
         Assert.Throws<DataManagerException>(() => Proxy.RestoreDataset(ds));
     }
+
+    [Fact]
+    public void DatasetIsSavedRightAfterAnExpressionIsCreated()
+    {
+        DatasetHandle ds = Proxy.CreateDataset(_dir, "run1");
+        MakeVariable(ds, 1.5, 2.5);
+        Proxy.CreateExpression(ds, "twice", "v*2");
+        Proxy.SaveDataset(ds);
+        Assert.Equal(new double[] { 3, 5 }, Values(Proxy.GetVariableData(Proxy.GetVariableByName(Restore(ds), "twice"), true).DependentData));
+    }
 }

@@ -323,7 +323,9 @@ namespace Keysight.BenchVue.DataManager
             // _dataset_contents_lock_obj. Any code that takes both must take them in this order,
             // or two threads can deadlock. The contents lock is shared by every Dataset and by
             // GetDatasetContentsFromDisk, so a snapshot of any dataset waits for an on-disk
-            // contents scan that is already running.
+            // contents scan that is already running. A background evaluation takes SnapshotLock
+            // too, so expressions are waited for before it is held.
+            foreach (var v in VarDict.Values) v.WaitForEvaluationToFinish();
             lock (DataManager.SnapshotLock)
             {
                 Dataset snapshot = null;
