@@ -125,13 +125,20 @@ public class ExportTests : IDisposable
     }
 
     [Fact]
-    public void CancelledExportSavesNothing()
+    public void ExportAbortedThroughTheClientSavesNothing()
     {
-        var cts = new System.Threading.CancellationTokenSource();
-        cts.Cancel();
-        ExportFilter filter = ExportFilter.CreateExportFilter(_local, Document(FileExportTypeEnum.Excel, "out"));
-        filter.Export(cts.Token);
-        filter.Close();
+        // Abort works between the started callback and completion; a long variable keeps the export that long.
+        BVDocument doc = Document(FileExportTypeEnum.Excel, "out");
+        DataHandle x = Proxy.CreateData(_ds, "xc", Bundle(Enumerable.Range(0, 100000).Select(i => (double)i).ToArray()));
+        var layout = new VariableLayout();
+        layout.AddVariable(Proxy.CreateVariable(_ds, "c", x, x), "xc", new[] { "c" });
+        doc.Add(layout);
+        DataExportOperation op = Proxy.ExportUsingInBuiltLayout(_ds, false, doc);
+        Assert.True(System.Threading.SpinWait.SpinUntil(() => op.IsExportStarted, 20000));
+        var abort = new System.Threading.Thread(op.Abort);
+        abort.Start();
+        Assert.True(abort.Join(30000));
+        Assert.True(op.Aborted && !op.IsComplete);
         Assert.False(File.Exists(Path.Combine(_dir, "out.xls")));
     }
 
