@@ -30,13 +30,6 @@ public class DataManagerTests : IDisposable
         Directory.Delete(_dir, true);
     }
 
-    static BVDataBundle Bundle(params double[] values)
-    {
-        var b = new BVDataBundle();
-        b.Add((BVDoubleArray)values);
-        return b;
-    }
-
     static double[] Values(BVDataBundle b)
     {
         BVDataItem d = b.GetData();
@@ -45,8 +38,8 @@ public class DataManagerTests : IDisposable
 
     VarHandle MakeVariable(DatasetHandle ds, params double[] y)
     {
-        DataHandle x = Proxy.CreateData(ds, "x", Bundle(Enumerable.Range(0, y.Length).Select(i => (double)i).ToArray()));
-        return Proxy.CreateVariable(ds, "v", x, Proxy.CreateData(ds, "y", Bundle(y)));
+        DataHandle x = Proxy.CreateData(ds, "x", TestData.Bundle(Enumerable.Range(0, y.Length).Select(i => (double)i).ToArray()));
+        return Proxy.CreateVariable(ds, "v", x, Proxy.CreateData(ds, "y", TestData.Bundle(y)));
     }
 
     [Fact]
@@ -82,13 +75,13 @@ public class DataManagerTests : IDisposable
     public void DataIsCreatedAppendedReplacedAndMovedInLongTransfers()
     {
         DatasetHandle ds = Proxy.CreateDataset(_dir, "run1");
-        DataHandle d = Proxy.CreateData(ds, "y", Bundle(1, 2));
-        Proxy.AppendData(d, Bundle(3));
+        DataHandle d = Proxy.CreateData(ds, "y", TestData.Bundle(1, 2));
+        Proxy.AppendData(d, TestData.Bundle(3));
         Assert.Equal(new double[] { 1, 2, 3 }, Values(Proxy.GetData(d)));
-        Proxy.ReplaceData(d, Bundle(7));
+        Proxy.ReplaceData(d, TestData.Bundle(7));
         Assert.Equal(new double[] { 7 }, Values(Proxy.GetData(d)));
 
-        Proxy.SendLargeDataArray(d, true, Bundle(8, 9)).WaitUntilFinished();
+        Proxy.SendLargeDataArray(d, true, TestData.Bundle(8, 9)).WaitUntilFinished();
         LargeDataBufferGet get = Proxy.GetLargeDataArray(d, true);
         get.WaitUntilFinished();
         Assert.Equal(new double[] { 7, 8, 9 }, Values(get.Data));
@@ -120,8 +113,8 @@ public class DataManagerTests : IDisposable
         {
             Proxy.PublishVariableUpdates(v, true);
             Proxy.BeginUpdate(new[] { x, y });
-            Proxy.AppendData(x, Bundle(1));
-            Proxy.AppendData(y, Bundle(2));
+            Proxy.AppendData(x, TestData.Bundle(1));
+            Proxy.AppendData(y, TestData.Bundle(2));
             Assert.Equal(new double[] { 1 }, Values(Proxy.GetData(y)));
             Proxy.EndUpdate(new[] { x, y });
             Assert.Equal(new double[] { 1, 2 }, Values(Proxy.GetData(y)));
@@ -178,8 +171,8 @@ public class DataManagerTests : IDisposable
         DatasetHandle ds = Proxy.CreateDataset(_dir, "run1");
         MakeVariable(ds, 1);
         Proxy.SaveDataset(ds);
-        Proxy.AppendData(Proxy.GetDataByName(ds, "x"), Bundle(1));
-        Proxy.AppendData(Proxy.GetDataByName(ds, "y"), Bundle(2));
+        Proxy.AppendData(Proxy.GetDataByName(ds, "x"), TestData.Bundle(1));
+        Proxy.AppendData(Proxy.GetDataByName(ds, "y"), TestData.Bundle(2));
         Proxy.AppendToSavedDataset(ds);
 
         DatasetHandle again = Restore(ds);

@@ -27,9 +27,9 @@ public class ExportTests : IDisposable
         _local = new DM(false);
         Proxy.Init(_local);
         _ds = Proxy.CreateDataset(_dir, "run");
-        DataHandle x = Proxy.CreateData(_ds, "x", Bundle(0, 1, 2));
-        _a = Proxy.CreateVariable(_ds, "a", x, Proxy.CreateData(_ds, "ya", Bundle(1.5, 2.5, 3.5)));
-        _b = Proxy.CreateVariable(_ds, "b", x, Proxy.CreateData(_ds, "yb", Bundle(10, 20, 30)));
+        DataHandle x = Proxy.CreateData(_ds, "x", TestData.Bundle(0, 1, 2));
+        _a = Proxy.CreateVariable(_ds, "a", x, Proxy.CreateData(_ds, "ya", TestData.Bundle(1.5, 2.5, 3.5)));
+        _b = Proxy.CreateVariable(_ds, "b", x, Proxy.CreateData(_ds, "yb", TestData.Bundle(10, 20, 30)));
     }
 
     public void Dispose()
@@ -37,13 +37,6 @@ public class ExportTests : IDisposable
         Proxy.DeleteDataset(_ds);
         Proxy.Close();
         Directory.Delete(_dir, true);
-    }
-
-    static BVDataBundle Bundle(params double[] values)
-    {
-        var b = new BVDataBundle();
-        b.Add((BVDoubleArray)values);
-        return b;
     }
 
     BVDocument Document(FileExportTypeEnum type, string file)
@@ -129,7 +122,7 @@ public class ExportTests : IDisposable
     {
         // Abort works between the started callback and completion; a long variable keeps the export that long.
         BVDocument doc = Document(FileExportTypeEnum.Excel, "out");
-        DataHandle x = Proxy.CreateData(_ds, "xc", Bundle(Enumerable.Range(0, 100000).Select(i => (double)i).ToArray()));
+        DataHandle x = Proxy.CreateData(_ds, "xc", TestData.Bundle(Enumerable.Range(0, 100000).Select(i => (double)i).ToArray()));
         var layout = new VariableLayout();
         layout.AddVariable(Proxy.CreateVariable(_ds, "c", x, x), "xc", new[] { "c" });
         doc.Add(layout);

@@ -24,9 +24,9 @@ public class ExpressionTests : IDisposable
         _local = new DM(false);
         Proxy.Init(_local);
         _ds = Proxy.CreateDataset(_dir, "run");
-        DataHandle x = Proxy.CreateData(_ds, "x", Bundle(0, 1, 2, 3));
-        Proxy.CreateVariable(_ds, "a", x, Proxy.CreateData(_ds, "ya", Bundle(1, 2, 3, 4)));
-        Proxy.CreateVariable(_ds, "b", x, Proxy.CreateData(_ds, "yb", Bundle(2, 4, 6, 8)));
+        DataHandle x = Proxy.CreateData(_ds, "x", TestData.Bundle(0, 1, 2, 3));
+        Proxy.CreateVariable(_ds, "a", x, Proxy.CreateData(_ds, "ya", TestData.Bundle(1, 2, 3, 4)));
+        Proxy.CreateVariable(_ds, "b", x, Proxy.CreateData(_ds, "yb", TestData.Bundle(2, 4, 6, 8)));
     }
 
     public void Dispose()
@@ -34,13 +34,6 @@ public class ExpressionTests : IDisposable
         Proxy.DeleteDataset(_ds);
         Proxy.Close();
         Directory.Delete(_dir, true);
-    }
-
-    static BVDataBundle Bundle(params double[] values)
-    {
-        var b = new BVDataBundle();
-        b.Add((BVDoubleArray)values);
-        return b;
     }
 
     static double[] Values(BVDataBundle b)
