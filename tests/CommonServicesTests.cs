@@ -94,6 +94,27 @@ namespace Keysight.BenchVue.Tests
         }
 
         [Fact]
+        public void InstrumentRegistryRoundTripsThroughTheBackend()
+        {
+            const string visa = "TCPIP0::10.0.0.7::inst0::INSTR";
+            App.RegisterInstrument(visa);
+            Assert.Equal(new[] { visa }, App.GetRegisteredInstruments());
+            using (var interops = new ApplicationInteropServiceProxy())
+            {
+                Assert.Equal(new[] { visa }, interops.GetAppInstrumentMapping()[App.PluginName]);
+                Assert.Equal(App.PluginName, interops.GetInteropService(InteropsServiceType.AppAutomationClient, visa).PluginName);
+                Assert.True(BenchVueAppServiceBase.IsApplicationRunning("DemoApp"));
+                Assert.True(interops.IsApplicationRunning("DemoApp", visa));
+                Assert.False(interops.IsApplicationRunning("NoSuchApp"));
+
+                App.DeregisterInstrument(visa);
+                Assert.DoesNotContain(visa, interops.GetAppInstrumentMapping().SelectMany(m => m.Value));
+                Assert.Null(interops.GetInteropService(InteropsServiceType.AppAutomationClient, visa));
+                Assert.False(interops.IsApplicationRunning("DemoApp", visa));
+            }
+        }
+
+        [Fact]
         public void CancellingAllAutomationStopsARequestInProgress()
         {
             var app = new BenchVueAutomationApplication();

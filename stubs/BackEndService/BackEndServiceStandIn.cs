@@ -1,6 +1,7 @@
 // Stands in for the backend service program (another process in the real product) that the
 // service proxies reach under one fabric name. It serves the application interop registry from what
-// apps send it: registered apps, their interop services and availability, titles. Other operations
+// apps send it: registered apps, their interop services and availability, titles, the instruments
+// each app registers. Other operations (launching a default provider, which starts another program)
 // are answered with an error naming them.
 using System;
 using System.Collections.Generic;
@@ -72,6 +73,28 @@ namespace BackEndService
                         if (provider != null)
                             reply[ReturnValue] = provider;
                         break;
+                    case "GetInteropServiceForResourceDes":
+                        provider = _apps.FirstOrDefault(a => Offers(a, (int)payload["InteropsServiceType"], true) && ((ArgList)a["Instruments"]).Contains(payload["ResourceDescriptor"]));
+                        if (provider != null)
+                            reply[ReturnValue] = provider;
+                        break;
+                    case "IsApplicationRunning":
+                        string descriptor = (string)payload["ResourceDescriptor"];
+                        reply[ReturnValue] = _apps.Any(a => (string)a["AppId"] == (string)payload["ApplicationId"] && (string.IsNullOrEmpty(descriptor) || ((ArgList)a["Instruments"]).Contains(descriptor)));
+                        break;
+                    case "RegisterInstrument":
+                        if (!((ArgList)app["Instruments"]).Contains(payload["ResourceDescriptor"]))
+                            ((ArgList)app["Instruments"]).Add(payload["ResourceDescriptor"]);
+                        break;
+                    case "DeregisterInstrument":
+                        ((ArgList)app["Instruments"]).Remove(payload["ResourceDescriptor"]);
+                        break;
+                    case "GetAppInstrumentMapping":
+                        var mapping = new ArgMap();
+                        foreach (ArgMap a in _apps)
+                            mapping[(string)a["PluginName"]] = a["Instruments"];
+                        reply[ReturnValue] = mapping;
+                        break;
                     default:
                         reply["ErrorCode"] = -1;
                         reply["ErrorDescription"] = "The backend stand-in does not serve " + operationId;
@@ -104,6 +127,7 @@ namespace BackEndService
                 ["BenchIndex"] = 0,
                 ["Services"] = services,
                 ["Availability"] = availability,
+                ["Instruments"] = new ArgList(),
             };
         }
 
