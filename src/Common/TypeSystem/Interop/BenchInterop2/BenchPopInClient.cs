@@ -276,6 +276,7 @@ namespace Keysight.BenchVue.Common.TypeSystem.Interop.BenchInterop2
             this._SupportedOperations.Add(BenchAppServiceConstants.BenchInteropHostRequestAppVisible, HandleHostAppVisible);
             this._SupportedOperations.Add(BenchAppServiceConstants.BenchInteropHostRequestPopIn, HandleHostRequestPopIn);
             this._SupportedOperations.Add(BenchAppServiceConstants.BenchInteropHostRequestPopOut, HandleHostRequestPopOut);
+            this._SupportedOperations.Add(BenchAppServiceConstants.BenchInteropHostRequestIsAppPoppedIn, parms => new ArgMap { { "IsPoppedIn", HandleIsAppPoppedIn() } });
         }
 
         private ArgMap HandleWindowMoved(ServiceParameters parms)

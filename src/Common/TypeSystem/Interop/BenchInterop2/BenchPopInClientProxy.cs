@@ -58,7 +58,7 @@ namespace Keysight.BenchVue.Common.TypeSystem.Interop.BenchInterop2
         {
             if (IsServiceAvailable)
             {
-                Call("BenchInteropHostRequestWindowMoved", null, null, null, 30000L);
+                Call("BenchInteropHostRequestWindowActivate", null, null, null, 30000L);
             }
         }
 
@@ -86,7 +86,7 @@ namespace Keysight.BenchVue.Common.TypeSystem.Interop.BenchInterop2
             {
                 // The reply must contain the key "IsPoppedIn" as a boxed bool. The method returns
                 // false whenever the service is unavailable.
-                return (bool)base.CallWait("BenchInteropHostRequestAppVisible", null, null)["IsPoppedIn"];
+                return (bool)base.CallWait("BenchInteropHostRequestIsAppPoppedIn", null, null)["IsPoppedIn"];
             }
             return false;
         }
