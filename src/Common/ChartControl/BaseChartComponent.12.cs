@@ -288,11 +288,11 @@ namespace Keysight.BenchVue.Common.ChartControl
         protected virtual void RenderXGridLabels(GridBase gridBase)
         {
             double labelWidths1;
-            if (XAxisDataType == XAxisDataType.FixedWidth)
+            if (XAxisDataType == XAxisDataType.Double)
             {
                 // This is the X distance between adjacent labels. With SpanX 10 and 6 labels it is
-                // 2, so label 3 sits at StartX + 6. For any other data type it is 0, and every
-                // label computes StartX.
+                // 2, so label 3 sits at StartX + 6. A Long axis labels from StartXLong and
+                // SpanXLong instead.
                 labelWidths1 = SpanX / (gridBase.XLabels.Count - 1);
             }
             else
@@ -304,14 +304,14 @@ namespace Keysight.BenchVue.Common.ChartControl
             string savedPrefix = null;
             if (XAxisUnitsBehavior == XAxisUnitsBehavior.ForcePrefix)
             {
-                // Entries are filled only for ScientificNotation labels. For other label types the
+                // Entries are filled only for Double labels. For other label types the
                 // array stays all null and findBestPrefix returns null.
                 string[] prefixes = new string[gridBase.XLabels.Count];
 
                 foreach (TextBlock textBlock in gridBase.XLabels)
                 {
                     int index = gridBase.XLabels.IndexOf(textBlock);
-                    if (XAxisLabelType == XAxisLabelType.ScientificNotation)
+                    if (XAxisLabelType == XAxisLabelType.Double)
                     {
                         double denormalizedPosition = StartX + (index * labelWidths1);
                         string[] splitString = XLabelRound(denormalizedPosition, null).Split(' ');
@@ -390,7 +390,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                 TextBlock label = gridBase.XLabels[index];
 
                 {
-                    if (XAxisLabelType == XAxisLabelType.ScientificNotation)
+                    if (XAxisLabelType == XAxisLabelType.Double)
                     {
                         double denormalizedPosition = StartX + (index * labelWidths1);
                         // Values within 1% of one label step from zero are snapped to 0. This
@@ -663,7 +663,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                 this.OnFormatXValueRequest(args1);
                 return args1.String;
             }
-            if (XAxisLabelType == XAxisLabelType.ScientificNotation)
+            if (XAxisLabelType == XAxisLabelType.Double)
             {
                 formatedLabel = XLabelRound(time, null);
             }

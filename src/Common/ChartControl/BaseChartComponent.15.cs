@@ -60,13 +60,13 @@ namespace Keysight.BenchVue.Common.ChartControl
                     selectedChartObjects.Clear();
                 }
 
-                // On the managed path nothing in this method adds to clickedChartObjects. The hit
+                // On the software path nothing in this method adds to clickedChartObjects. The hit
                 // list depends on Update() running while isHitDetectionInProgress is set and
                 // pointClicked holds the click point. Both must be assigned before Update(), and
                 // the flag is cleared only after the lists have been read.
                 isHitDetectionInProgress = true;
                 pointClicked = mainCanvasPoint;
-                if (currentRenderMode == RenderMode.ManagedWpf)
+                if (currentRenderMode == RenderMode.Software)
                 {
                     Update();
                 }

@@ -17,9 +17,9 @@ namespace Keysight.BenchVue.Common.ChartControl
     {
         private void LocationBar_TimeLabelRequest(object sender, LocationBarTimeLabelRequest e)
         {
-            // Only frequency-axis charts supply this label. Otherwise the overlay text is left
+            // Only a Double X axis supplies this label. Otherwise the overlay text is left
             // unchanged.
-            if (XAxisDataType == XAxisDataType.FrequencyHz)
+            if (XAxisDataType == XAxisDataType.Double)
             {
                 double time = e.Time;
                 string timeText = FormatXValue(time);
@@ -230,10 +230,10 @@ namespace Keysight.BenchVue.Common.ChartControl
             var oldScale = scale;
             scale = BoundCoerceVerticalScale(chartObject, scale);
 
-            // With tiered behaviour on an analog trace only the scale changes and the vertical
+            // Expanding about the centre, an analog trace changes only its scale and the vertical
             // offset is left as it is. Every other case rescales the offset as well, unless the
             // caller opts out.
-            bool scaleAffected = VerticalScaleBehavior == ChartVerticalScaleChangeBehavior.Tiered && chartObject.Type == ChartObjectType.Analog;
+            bool scaleAffected = VerticalScaleBehavior == ChartVerticalScaleChangeBehavior.ExpandAboutCenter && chartObject.Type == ChartObjectType.Analog;
             // Compare against the old scale before it is assigned, so the event is raised only on
             // a real change. Each coupled trace raises its own event through the recursive call.
             bool scaleChanged = chartObject.VerticalScale != scale;
@@ -385,11 +385,11 @@ namespace Keysight.BenchVue.Common.ChartControl
             PointMarkerFlag movingPMFlag = (PointMarkerFlag)sender;
             double _mouseXDelta = e.Offset;
 
-            // Only frequency-axis charts move the flag here. For other axis types the drag only
+            // Only a Double X axis moves the flag here. For other axis types the drag only
             // triggers a redraw.
-            if (XAxisDataType == XAxisDataType.FrequencyHz)
+            if (XAxisDataType == XAxisDataType.Double)
             {
-                // traces hosted on frequency axis, point markers are restricted to Y0 primary (left)
+                // traces hosted on a Double X axis, point markers are restricted to Y0 primary (left)
                 Point ValueAtMouseDownTransformedToChart = Data2CanvasTransformPoint(new Point(movingPMFlag.ValueAtMouseDown, 0), false, 0, 1);
                 // The drag offset is in canvas pixels. Convert the mouse-down value to canvas X,
                 // add the pixel delta, and convert back to a data value.

@@ -2244,12 +2244,12 @@ namespace Keysight.BenchVue.Common.ChartControl
         /// <summary>
         /// Render mode.
         /// </summary>
-        protected RenderMode currentRenderMode = RenderMode.Automatic;
+        protected RenderMode currentRenderMode = RenderMode.Hardware;
 
         /// <summary>
         /// The render mode.
         /// </summary>
-        public RenderMode RenderMode = RenderMode.Automatic;
+        public RenderMode RenderMode = RenderMode.Hardware;
 
         /// <summary>
         /// Whether line trace mode is enabled.

@@ -61,8 +61,7 @@ namespace Keysight.BenchVue.Common.ChartControl
     public enum ChartVerticalScaleChangeBehavior
     {
         ExpandAboutCenter = 0,
-        ExpandAboutGround,
-        Tiered
+        ExpandAboutGround
     }
 
     public enum AxisType
@@ -243,9 +242,7 @@ namespace Keysight.BenchVue.Common.ChartControl
     public enum RenderMode
     {
         Software = 0,
-        Hardware = 1,
-        Automatic,
-        ManagedWpf
+        Hardware = 1
     }
 
     public enum ChannelID
@@ -273,9 +270,7 @@ namespace Keysight.BenchVue.Common.ChartControl
     public enum XAxisDataType
     {
         Double = 0,
-        Long,
-        FrequencyHz,
-        FixedWidth
+        Long
     };
 
     public enum XAxisLabelType
@@ -284,8 +279,7 @@ namespace Keysight.BenchVue.Common.ChartControl
         DateTime,
         DateTimeUTC,
         FirstDateTime,
-        Long,
-        ScientificNotation
+        Long
     };
 
     public enum XAxisLabelDrawBehavior
