@@ -1,3 +1,7 @@
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
+using Keysight.BenchVue.Common.ChartControl;
 using Keysight.BenchVue.Common.ChartControl.Model;
 using Keysight.BenchVue.Common.ChartControl.ViewModel.Composite;
 using Xunit;
@@ -70,5 +74,18 @@ namespace Keysight.BenchVue.Tests
 
             Assert.Equal("10 s per div", scale.Label);
         }
+
+        [Fact]
+        public void ChartStringTableHoldsTheTextsItsDesignerDocuments()
+        {
+            string designer = File.ReadAllText(Path.Combine(Path.GetDirectoryName(SourceFile()), "../src/Common/ChartControl/Resources/Strings/Strings.Designer.cs"));
+            MatchCollection documented = Regex.Matches(designer, @"similar to (.*)\.\r?\n\s*/// </summary>\s*internal static string (\w+)");
+
+            Assert.NotEmpty(documented);
+            foreach (Match text in documented)
+                Assert.Equal(text.Groups[1].Value, CommonUIStringProvider.Instance.AppStringProvider.GetString(text.Groups[2].Value));
+        }
+
+        private static string SourceFile([CallerFilePath] string path = "") => path;
     }
 }
