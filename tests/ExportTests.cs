@@ -146,4 +146,22 @@ public class ExportTests : IDisposable
         Assert.Contains("already exist", Export(doc).ErrorMessage);
         Assert.Equal("old", File.ReadAllText(Path.Combine(_dir, "kept.CSV")));
     }
+
+    [Theory]
+    [InlineData(FileExportTypeEnum.CSV, LayoutOrientationEnum.horizontal, "Info,,x,a|k,,0,1.5|v,,1,2.5|,,2,3.5|")]
+    [InlineData(FileExportTypeEnum.Excel, LayoutOrientationEnum.horizontal, "Info\t\tx\ta|k\t\t0\t1.5|v\t\t1\t2.5|\t\t2\t3.5|")]
+    [InlineData(FileExportTypeEnum.CSV, LayoutOrientationEnum.vertical, "Info,|k,|v,|x,a|0,1.5|1,2.5|2,3.5|")]
+    [InlineData(FileExportTypeEnum.Excel, LayoutOrientationEnum.vertical, "Info\t|k\t|v\t|x\ta|0\t1.5|1\t2.5|2\t3.5|")]
+    public void GroupedElementsKeepTheirColumns(FileExportTypeEnum type, LayoutOrientationEnum orientation, string rows)
+    {
+        var doc = new BVDocument("", Path.Combine(_dir, "grp"), type, true) { Orientation = orientation };
+        var table = new KeyValueTableLayout("Info");
+        table.AddTableEntry(new KeyValueTableLayoutEntity("k", "v"));
+        doc.Add(table);
+        var layout = new VariableLayout { Orientation = LayoutOrientationEnum.vertical };
+        layout.AddVariable(_a, "x", new[] { "a" });
+        doc.Add(layout);
+        Assert.Null(Export(doc).ErrorMessage);
+        Assert.Equal(rows.Replace("|", "\r\n"), File.ReadAllText(Directory.GetFiles(_dir, "grp.*").Single()));
+    }
 }

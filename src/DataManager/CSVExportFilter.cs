@@ -1059,16 +1059,6 @@ namespace Keysight.BenchVue.DataManager
                         else
                             lineValue += _document.ColumnSeperator + GetDataAtRow(childLayoutData, nLine);
                     }
-                    else if (nLine > childLayoutData.DataEndRow)
-                    {
-                        // A child that has already ended contributes empty cells for its full
-                        // span.
-                        string nullvalue = "";
-                        if (string.IsNullOrEmpty(lineValue))
-                            lineValue = AppendRequireCSVSeperator(nullvalue, childLayoutData.ColumnSpan);
-                        else
-                            lineValue += _document.ColumnSeperator + AppendRequireCSVSeperator(nullvalue, childLayoutData.ColumnSpan);
-                    }
                 }
             }
             else //Horizontal
@@ -1089,7 +1079,7 @@ namespace Keysight.BenchVue.DataManager
                         else
                             lineValue += _document.ColumnSeperator + GetDataAtRow(childLayoutData, nLine);
                     }
-                    else if ((nLine > childLayoutData.DataEndRow) && (layoutData.layoutElement.Orientation == LayoutOrientationEnum.vertical))
+                    else if (nLine > childLayoutData.DataEndRow)
                     {
                         string nullvalue = "";
                         if (String.IsNullOrEmpty(lineValue))

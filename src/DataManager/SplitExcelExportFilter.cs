@@ -1238,17 +1238,11 @@ namespace Keysight.BenchVue.DataManager
                     if (gLayoutData.layoutElement.IsTargetMasked(FileExportTypeEnum.Excel))
                         continue;
 
-                    // Children are placed side by side; each contributes its own cells for the
-                    // rows it spans.
+                    // Children are stacked; each contributes its own cells for the rows it
+                    // spans.
                     if ((nLine >= gLayoutData.DataStartRow) && (nLine <= gLayoutData.DataEndRow))
                     {
                         lineValues.AddRange(GetDataAtRow(gLayoutData, nLine));
-                    }
-                    else if (nLine > gLayoutData.DataEndRow)
-                    {
-                        List<object> oDummyLineValues = new List<object>();
-                        AppendNullCellValues(oDummyLineValues, gLayoutData.ColumnSpan);
-                        lineValues.AddRange(oDummyLineValues);
                     }
                 }
             }
@@ -1268,7 +1262,7 @@ namespace Keysight.BenchVue.DataManager
                     {
                         lineValues.AddRange(GetDataAtRow(gLayoutData, nLine));
                     }
-                    else if ((nLine > gLayoutData.DataEndRow) && (layoutData.layoutElement.Orientation == LayoutOrientationEnum.vertical))
+                    else if (nLine > gLayoutData.DataEndRow)
                     {
                         List<object> oDummyLineValues = new List<object>();
                         AppendNullCellValues(oDummyLineValues, gLayoutData.ColumnSpan);

@@ -88,7 +88,7 @@ namespace Microsoft.Office.Interop.Excel
                     {
                         object v;
                         CellValues.TryGetValue(Tuple.Create(r, c), out v);
-                        line[c - 1] = v is IFormattable ? ((IFormattable)v).ToString(null, CultureInfo.InvariantCulture) : Convert.ToString(v);
+                        line[c - 1] = v is IFormattable ? ((IFormattable)v).ToString(null, CultureInfo.InvariantCulture) : v is System.Reflection.Missing ? "" : Convert.ToString(v);
                     }
                     sb.Append(string.Join("\t", line)).Append("\r\n");
                 }
