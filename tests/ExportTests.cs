@@ -136,15 +136,30 @@ public class ExportTests : IDisposable
     }
 
     [Fact]
-    public void ExportToAMissingFolderOrOntoAKeptFileGivesTheError()
+    public void ExportToAMissingFolderGivesTheError()
     {
-        BVDocument doc = Document(FileExportTypeEnum.CSV, Path.Combine("nofolder", "out"));
-        Assert.NotNull(Export(doc).ErrorMessage);
-        File.WriteAllText(Path.Combine(_dir, "kept.CSV"), "old");
-        doc = new BVDocument("", Path.Combine(_dir, "kept"), FileExportTypeEnum.CSV, false);
-        doc.Add(new TextLayout("Note", "text"));
-        Assert.Contains("already exist", Export(doc).ErrorMessage);
-        Assert.Equal("old", File.ReadAllText(Path.Combine(_dir, "kept.CSV")));
+        Assert.NotNull(Export(Document(FileExportTypeEnum.CSV, Path.Combine("nofolder", "out"))).ErrorMessage);
+    }
+
+    [Fact]
+    public void EveryFilterRefusesAKeptFileWithTheCause()
+    {
+        // All five run at once, so the aborted status following each refusal has time to arrive.
+        string[] ext = { ".CSV", ".MAT", ".xls", ".docx", ".ivif" };
+        FileExportTypeEnum[] types = { FileExportTypeEnum.CSV, FileExportTypeEnum.Matlab, FileExportTypeEnum.Excel, FileExportTypeEnum.Word, FileExportTypeEnum.IVI };
+        DataExportOperation[] ops = types.Select((t, i) =>
+        {
+            File.WriteAllText(Path.Combine(_dir, "kept" + ext[i]), "old");
+            var doc = new BVDocument("", Path.Combine(_dir, "kept"), t, false);
+            doc.Add(new TextLayout("Note", "text"));
+            return Proxy.ExportUsingInBuiltLayout(_ds, false, doc);
+        }).ToArray();
+        for (int i = 0; i < ops.Length; i++)
+        {
+            Assert.True(ops[i].WaitUntilFinished(TimeSpan.FromSeconds(60)));
+            Assert.Equal("old", File.ReadAllText(Path.Combine(_dir, "kept" + ext[i])));
+            Assert.Contains("already exist", ops[i].ErrorMessage);
+        }
     }
 
     [Theory]

@@ -275,7 +275,7 @@ namespace Keysight.BenchVue.DataManagerClientInterface
             // manager gets an error reply instead of a status acknowledgement.
             if (_aborted)
             {
-                throw new DataManagerException(DataManagerException.ErrorNumberEnum.UNABLE_TO_COMPLETE, _error_message = "Data export was aborted.");
+                throw new DataManagerException(DataManagerException.ErrorNumberEnum.UNABLE_TO_COMPLETE, _error_message = _error_message ?? "Data export was aborted.");
             }
 
             switch (opId)

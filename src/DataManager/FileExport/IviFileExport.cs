@@ -20,7 +20,7 @@ namespace Keysight.BenchVue.DataManager.FileExport
         private Int32 _data_group_index = 0;
         private Int32 _cell_group_index = 0;
 
-        public IviFileExport(String path)
+        public IviFileExport(String path, bool overWrite)
         {
             try
             {
@@ -30,6 +30,8 @@ namespace Keysight.BenchVue.DataManager.FileExport
                 String name = System.IO.Path.GetFullPath(path);
                 if (!System.IO.Path.GetExtension(name).Equals(".ivif", StringComparison.OrdinalIgnoreCase))
                     name = name + ".ivif";
+                if (!overWrite && System.IO.File.Exists(name))
+                    throw new DataManagerException(DataManagerException.ErrorNumberEnum.EFileAlreadyExists, "Can not export data as file already exist");
                 // ACC_TRUNC overwrites any existing file at this path.
                 _file = H5F.create(name, H5F.CreateMode.ACC_TRUNC);
 
@@ -114,7 +116,7 @@ namespace Keysight.BenchVue.DataManager.FileExport
         /// variable layouts as one trace group named after the variable.
         /// </summary>
         public IviFileExport(DataManager oDataManager, ExportDocumentData oData)
-            : this((oData.layoutElement as BVDocument).ExportFilePath)
+            : this((oData.layoutElement as BVDocument).ExportFilePath, (oData.layoutElement as BVDocument).OverWriteExisting)
         {
             _dataManager = oDataManager;
             _Data = oData;
