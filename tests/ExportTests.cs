@@ -136,9 +136,11 @@ public class ExportTests : IDisposable
     }
 
     [Fact]
-    public void ExportToAMissingFolderGivesTheError()
+    public void ExportToAMissingFolderOrOfAnUnknownTypeGivesTheError()
     {
         Assert.NotNull(Export(Document(FileExportTypeEnum.CSV, Path.Combine("nofolder", "out"))).ErrorMessage);
+        var e = Assert.Throws<DataManagerException>(() => Proxy.ExportVariablesToFile(new[] { _a }, (FileExportTypeEnum)3, Path.Combine(_dir, "vars")));
+        Assert.Equal(DataManagerException.ErrorNumberEnum.INSUFFICIENT_EXPORT_INFO, e.ErrorNumber);
     }
 
     [Fact]

@@ -51,6 +51,8 @@ namespace Keysight.BenchVue.DataManager
             document.Add(layout);
 
             ExportFilter filter = ExportFilter.CreateExportFilter(this, document);
+            if (filter == null)
+                throw new DataManagerException(DataManagerException.ErrorNumberEnum.INSUFFICIENT_EXPORT_INFO, "Tried to export data but don't have enough information.");
             try
             {
                 filter.Export(CancellationToken.None);
