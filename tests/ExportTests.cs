@@ -136,14 +136,49 @@ public class ExportTests : IDisposable
     }
 
     [Fact]
-    public void ExportToAMissingFolderOrOntoAKeptFileGivesTheError()
+    public void ExportToAMissingFolderOrOfAnUnknownTypeGivesTheError()
     {
-        BVDocument doc = Document(FileExportTypeEnum.CSV, Path.Combine("nofolder", "out"));
-        Assert.NotNull(Export(doc).ErrorMessage);
-        File.WriteAllText(Path.Combine(_dir, "kept.CSV"), "old");
-        doc = new BVDocument("", Path.Combine(_dir, "kept"), FileExportTypeEnum.CSV, false);
-        doc.Add(new TextLayout("Note", "text"));
-        Assert.Contains("already exist", Export(doc).ErrorMessage);
-        Assert.Equal("old", File.ReadAllText(Path.Combine(_dir, "kept.CSV")));
+        Assert.NotNull(Export(Document(FileExportTypeEnum.CSV, Path.Combine("nofolder", "out"))).ErrorMessage);
+        var e = Assert.Throws<DataManagerException>(() => Proxy.ExportVariablesToFile(new[] { _a }, (FileExportTypeEnum)3, Path.Combine(_dir, "vars")));
+        Assert.Equal(DataManagerException.ErrorNumberEnum.INSUFFICIENT_EXPORT_INFO, e.ErrorNumber);
+    }
+
+    [Fact]
+    public void EveryFilterRefusesAKeptFileWithTheCause()
+    {
+        // All five run at once, so the aborted status following each refusal has time to arrive.
+        string[] ext = { ".CSV", ".MAT", ".xls", ".docx", ".ivif" };
+        FileExportTypeEnum[] types = { FileExportTypeEnum.CSV, FileExportTypeEnum.Matlab, FileExportTypeEnum.Excel, FileExportTypeEnum.Word, FileExportTypeEnum.IVI };
+        DataExportOperation[] ops = types.Select((t, i) =>
+        {
+            File.WriteAllText(Path.Combine(_dir, "kept" + ext[i]), "old");
+            var doc = new BVDocument("", Path.Combine(_dir, "kept"), t, false);
+            doc.Add(new TextLayout("Note", "text"));
+            return Proxy.ExportUsingInBuiltLayout(_ds, false, doc);
+        }).ToArray();
+        for (int i = 0; i < ops.Length; i++)
+        {
+            Assert.True(ops[i].WaitUntilFinished(TimeSpan.FromSeconds(60)));
+            Assert.Equal("old", File.ReadAllText(Path.Combine(_dir, "kept" + ext[i])));
+            Assert.Contains("already exist", ops[i].ErrorMessage);
+        }
+    }
+
+    [Theory]
+    [InlineData(FileExportTypeEnum.CSV, LayoutOrientationEnum.horizontal, "Info,,x,a|k,,0,1.5|v,,1,2.5|,,2,3.5|")]
+    [InlineData(FileExportTypeEnum.Excel, LayoutOrientationEnum.horizontal, "Info\t\tx\ta|k\t\t0\t1.5|v\t\t1\t2.5|\t\t2\t3.5|")]
+    [InlineData(FileExportTypeEnum.CSV, LayoutOrientationEnum.vertical, "Info,|k,|v,|x,a|0,1.5|1,2.5|2,3.5|")]
+    [InlineData(FileExportTypeEnum.Excel, LayoutOrientationEnum.vertical, "Info\t|k\t|v\t|x\ta|0\t1.5|1\t2.5|2\t3.5|")]
+    public void GroupedElementsKeepTheirColumns(FileExportTypeEnum type, LayoutOrientationEnum orientation, string rows)
+    {
+        var doc = new BVDocument("", Path.Combine(_dir, "grp"), type, true) { Orientation = orientation };
+        var table = new KeyValueTableLayout("Info");
+        table.AddTableEntry(new KeyValueTableLayoutEntity("k", "v"));
+        doc.Add(table);
+        var layout = new VariableLayout { Orientation = LayoutOrientationEnum.vertical };
+        layout.AddVariable(_a, "x", new[] { "a" });
+        doc.Add(layout);
+        Assert.Null(Export(doc).ErrorMessage);
+        Assert.Equal(rows.Replace("|", "\r\n"), File.ReadAllText(Directory.GetFiles(_dir, "grp.*").Single()));
     }
 }
