@@ -294,9 +294,9 @@ namespace Keysight.BenchVue.DataManager
                     return;
             }
             ArgMap argmap = new ArgMap();
-            CommunicationManager.Instance.Call(CommunicationManager.Instance.ServiceNode, _serviceName, "FinishLongRetrieval", argmap);
             _finished_normally = true;
             this.TransferCompleteEvent.Set();
+            CommunicationManager.Instance.Call(CommunicationManager.Instance.ServiceNode, _serviceName, "FinishLongRetrieval", argmap);
         }
         /// <summary>
         /// This does nothing if Start never ran, the transfer already finished, or an abort is

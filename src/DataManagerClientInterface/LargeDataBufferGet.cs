@@ -432,6 +432,7 @@ namespace Keysight.BenchVue.DataManagerClientInterface
                     break;
 
                 case "AbortLongRetrieval":
+                    if (_is_all_done) break; // a completed transfer keeps its result
                     _aborted = true;
 
                     _theData = null;

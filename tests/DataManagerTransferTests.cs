@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Keysight.BenchVue.DataManagerClientInterface;
+using Keysight.BenchVue.DataManagerShared;
+using Xunit;
+using DM = Keysight.BenchVue.DataManager.DataManager;
+using Proxy = Keysight.BenchVue.DataManagerClientInterface.DataManagerClientProxy;
+
+/// <summary>
+/// Long transfers, their use by RectifyData, and appends and evaluations that run at once, through
+/// the client proxy with the data manager hosted in-process.
+/// </summary>
+public class DataManagerTransferTests : IDisposable
+{
+    readonly string _dir = Path.Combine(Path.GetTempPath(), "dmxfer" + Guid.NewGuid().ToString("N"));
+    readonly DatasetHandle _ds;
+    static readonly double[] Big = Enumerable.Range(0, 200000).Select(i => (double)i).ToArray();
+
+    public DataManagerTransferTests()
+    {
+        Directory.CreateDirectory(_dir);
+        Proxy.Init(new DM(true));
+        _ds = Proxy.CreateDataset(_dir, "run1");
+    }
+
+    public void Dispose()
+    {
+        Proxy.Close();
+        Directory.Delete(_dir, true);
+    }
+
+    [Fact]
+    public void RepeatedLongGetsKeepTheirFinishedResults()
+    {
+        DataHandle d = Proxy.CreateData(_ds, "y", TestData.Bundle(7, 8));
+        var gets = new List<LargeDataBufferGet>();
+        Parallel.For(0, 3000, new ParallelOptions { MaxDegreeOfParallelism = 8 }, i =>
+        {
+            LargeDataBufferGet get = Proxy.GetLargeDataArray(d, true);
+            Assert.True(get.WaitUntilFinished(TimeSpan.FromSeconds(30)));
+            lock (gets) gets.Add(get);
+        });
+        // An abort that wiped a finished get arrives after it finished, so all are checked at the end.
+        Assert.All(gets, g => Assert.Equal(new double[] { 7, 8 }, TestData.Values(g.Data)));
+        Assert.All(gets, g => Assert.Equal(100, g.PercentFinished));
+        gets.ForEach(g => g.Dispose());
+    }
+}
