@@ -33,6 +33,19 @@ public class DataManagerTransferTests : IDisposable
     }
 
     [Fact]
+    public void RectifyDataCutsTheLongerArrayOfASavedVariable()
+    {
+        Proxy.CreateVariable(_ds, "v", Proxy.CreateData(_ds, "x", TestData.Bundle(0, 1, 2)), Proxy.CreateData(_ds, "y", TestData.Bundle(5, 6, 7, 8, 9)));
+        Proxy.SaveDataset(_ds);
+        Proxy.DeleteDataset(_ds);
+
+        Assert.Equal(RectifyStatus.RectifiedSuccessfully, Proxy.RectifyData(_dir, "run1"));
+        DatasetHandle again = Proxy.CreateDataset(_dir, "run1");
+        Proxy.RestoreDataset(again);
+        Assert.Equal(new double[] { 5, 6, 7 }, TestData.Values(Proxy.GetData(Proxy.GetDataByName(again, "y"))));
+    }
+
+    [Fact]
     public void RepeatedLongGetsKeepTheirFinishedResults()
     {
         DataHandle d = Proxy.CreateData(_ds, "y", TestData.Bundle(7, 8));

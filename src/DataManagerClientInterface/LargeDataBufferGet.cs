@@ -176,8 +176,9 @@ namespace Keysight.BenchVue.DataManagerClientInterface
         /// Registers the callback service the data manager will push chunks to. Passing wait as
         /// false skips waiting for that service to become ready.
         /// </summary>
-        internal LargeDataBufferGet(bool wait)
+        internal LargeDataBufferGet(bool wait, DataHandle dh = null)
         {
+            _dh = dh;
             _cm = CommunicationManager.Instance;
             var map = new ArgMap();
 

@@ -260,7 +260,7 @@ namespace Keysight.BenchVue.DataManagerClientInterface
                 case "StartIndependentDataTransfer":
                     try
                     {
-                        _independentDataGet = new LargeDataBufferGet(false);
+                        _independentDataGet = new LargeDataBufferGet(false, payload.Count == 0 ? null : payload.GetDataHandle());
                         retvalargs.AddNewServiceName(_independentDataGet.ServiceName);
                     }
                     catch (Exception e)
@@ -271,7 +271,7 @@ namespace Keysight.BenchVue.DataManagerClientInterface
                 case "StartDependentDataTransfer":
                     try
                     {
-                        _dependentDataGet = new LargeDataBufferGet(false);
+                        _dependentDataGet = new LargeDataBufferGet(false, payload.Count == 0 ? null : payload.GetDataHandle());
                         retvalargs.AddNewServiceName(_dependentDataGet.ServiceName);
                     }
                     catch (Exception e)
