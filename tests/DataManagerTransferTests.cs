@@ -61,4 +61,16 @@ public class DataManagerTransferTests : IDisposable
         Assert.All(gets, g => Assert.Equal(100, g.PercentFinished));
         gets.ForEach(g => g.Dispose());
     }
+
+    [Fact]
+    public void AppendsToDataAnExpressionReadsDoNotDeadlockWithItsEvaluation()
+    {
+        DataHandle y = Proxy.CreateData(_ds, "y", TestData.Bundle(Big));
+        Proxy.CreateVariable(_ds, "v", Proxy.CreateData(_ds, "x", TestData.Bundle(Big)), y);
+        VarHandle e = Proxy.CreateExpression(_ds, "e", "v*2");
+
+        Task appends = Task.Run(() => { for (int i = 0; i < 40; i++) Proxy.AppendData(y, TestData.Bundle(1)); });
+        Assert.True(appends.Wait(TimeSpan.FromSeconds(20)), "appends deadlocked");
+        Assert.Equal(200040, Proxy.GetVariableData(e, true).DependentData.GetData().NumElements);
+    }
 }

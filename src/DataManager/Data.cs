@@ -441,6 +441,7 @@ namespace Keysight.BenchVue.DataManager
 
         public void AppendData(BVDataBundle data)
         {
+            lock (DataManager.SnapshotLock)
             lock (_lock_object)
             {
                 if (_data_transfer_in_progress)
