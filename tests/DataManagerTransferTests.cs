@@ -73,4 +73,14 @@ public class DataManagerTransferTests : IDisposable
         Assert.True(appends.Wait(TimeSpan.FromSeconds(20)), "appends deadlocked");
         Assert.Equal(200040, Proxy.GetVariableData(e, true).DependentData.GetData().NumElements);
     }
+
+    [Fact]
+    public void ExpressionOverAnExpressionStillBeingEvaluatedIsEvaluated()
+    {
+        Proxy.CreateVariable(_ds, "v", Proxy.CreateData(_ds, "x", TestData.Bundle(0, 1)), Proxy.CreateData(_ds, "y", TestData.Bundle(1, 2)));
+        // A long equation keeps the inner expression's own evaluation going while the outer one starts.
+        Proxy.CreateExpression(_ds, "a", string.Join("+", Enumerable.Repeat("v", 300)));
+        VarHandle b = Proxy.CreateExpression(_ds, "b", "a+1");
+        Assert.Equal(new double[] { 301, 601 }, TestData.Values(Proxy.GetVariableData(b, true).DependentData));
+    }
 }

@@ -345,7 +345,9 @@ namespace Keysight.BenchVue.DataManager.Expressions
 				MakeOperationTree();
 			}
 			// Data copies are taken while holding the snapshot lock. Evaluation runs after the
-			// lock is released, and the copies are released once the result exists.
+			// lock is released, and the copies are released once the result exists. An expression
+			// read here evaluates under that lock too, so it is waited for before the lock is held.
+			foreach (Variable v in _operationTree.GetListOfVariableDependencies()) v.WaitForEvaluationToFinish();
 			lock (DataManager.SnapshotLock)
 			{
 				_operationTree.GetShallowDataCopies(data_was_just_appended);
