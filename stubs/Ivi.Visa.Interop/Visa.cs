@@ -47,8 +47,8 @@ namespace Ivi.Visa.Interop
 
     public class ResourceManager : IResourceManager
     {
-        /// <summary>VISA's "resource not found" status as a COM error code.</summary>
-        public const int VI_ERROR_RSRC_NFOUND = unchecked((int)0xBFFF0011);
+        /// <summary>VISA's "resource not found" as the COM error code the program checks for.</summary>
+        public const int VI_ERROR_RSRC_NFOUND = unchecked((int)0x80040011);
 
         public IVisaSession Open(string ResourceName, AccessMode mode = AccessMode.NO_LOCK, int openTimeout = 2000, string OptionString = "")
         {
@@ -68,8 +68,10 @@ namespace Ivi.Visa.Interop
 
     internal class SocketSession : IMessage
     {
-        /// <summary>VISA's "timeout expired" status as a COM error code.</summary>
-        public const int VI_ERROR_TMO = unchecked((int)0xBFFF0015);
+        /// <summary>VISA's "timeout expired" as the COM error code the program checks for.</summary>
+        public const int VI_ERROR_TMO = unchecked((int)0x80040015);
+        /// <summary>VISA's "resource locked" as the COM error code the program checks for.</summary>
+        public const int VI_ERROR_RSRC_LOCKED = unchecked((int)0x8004000F);
         private static readonly Dictionary<string, SemaphoreSlim> _locks = new Dictionary<string, SemaphoreSlim>();
         private readonly string _resource;
         private TcpClient _client;
@@ -140,7 +142,7 @@ namespace Ivi.Visa.Interop
                     _locks[_resource] = sem = new SemaphoreSlim(1, 1);
             }
             if (!sem.Wait(lockTimeout))
-                throw new COMException("Resource locked: " + _resource, VI_ERROR_TMO);
+                throw new COMException("Resource locked: " + _resource, VI_ERROR_RSRC_LOCKED);
             _locked = true;
         }
 
