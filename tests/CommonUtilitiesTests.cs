@@ -5,6 +5,8 @@ using System.IO;
 using System.IO.Packaging;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Tasks;
 using Keysight.BenchVue.Common.DefectReporter.LogInfo;
@@ -14,15 +16,81 @@ using Keysight.BenchVue.Common.GenericProxy.XMLProxy;
 using Keysight.BenchVue.Common.Resources;
 using Keysight.BenchVue.Common.TypeSystem;
 using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
+
+[assembly: TestFramework("Keysight.BenchVue.Tests.InstrumentResourceFirst", "Keysight.BenchVue.Tests")]
 
 namespace Keysight.BenchVue.Tests
 {
+    /// <summary>
+    /// Under Mono, InstrumentResource can't load once anything in the process has loaded InstrumentIcon (it holds a WPF
+    /// image), as the data types' scans of their assembly do; so it is loaded before any test runs.
+    /// </summary>
+    public class InstrumentResourceFirst : XunitTestFramework
+    {
+        public InstrumentResourceFirst(IMessageSink sink) : base(sink)
+        {
+            RuntimeHelpers.RunClassConstructor(typeof(InstrumentResource).TypeHandle);
+        }
+    }
+
     public class CommonUtilitiesTests
     {
+        /// <summary>A socket instrument: answers the queries a device session sends, line by line.</summary>
+        private static Task RunInstrument(TcpListener listener)
+        {
+            return Task.Run(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                using (var stream = client.GetStream())
+                {
+                    var reader = new StreamReader(stream, Encoding.ASCII);
+                    string line, error = null;
+                    while ((line = reader.ReadLine()) != null)
+                    {
+                        if (line == "BAD")
+                            error = "-113,\"Undefined header\"\n";
+                        string reply = line == "*IDN?" ? "Maker,M100,SN1,A.02.05-1\n" : line == "SYST:ERR?" ? error ?? "+0,\"No error\"\n"
+                            : line == "MEAS?" ? "1.25\n" : line == "DATA?" ? "#15hello\n" : line == "BLK?" ? "#15hello" : null;
+                        error = line == "SYST:ERR?" ? null : error;
+                        if (reply != null)
+                            stream.Write(Encoding.ASCII.GetBytes(reply), 0, reply.Length);
+                    }
+                }
+            });
+        }
+
         [Fact]
         public void LicenceManagerRefusesSoTheReportHasNoSupportId()
         {
             Assert.Equal(string.Empty, new Keysight.BenchVue.Common.DefectReporter.DefectReporter().Setup.SupportID);
+        }
+
+        [Fact]
+        public void DeviceAnswersQueriesBlocksCommandErrorsAndTimeouts()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task instrument = RunInstrument(listener);
+            string rd = "TCPIP0::" + IPAddress.Loopback + "::" + ((IPEndPoint)listener.LocalEndpoint).Port + "::SOCKET";
+            var device = Device.createDevice(new InstrumentResource(rd) { Instrument = new Instrument { Address = rd } }, false);
+
+            device.Open();
+            Assert.Equal("02.05", device.VersionNo);
+            Assert.Equal("1.25", device.Query("MEAS?"));
+            Assert.Equal("hello", Encoding.ASCII.GetString(device.ReadIEEEBlock("DATA?")));
+            Assert.Equal("hello", Encoding.ASCII.GetString(device.QueryIEEEBlockCustom("DATA?")));
+            Assert.True(device.IsConnectionVISASockets(rd));
+            Assert.True(device.IsConnectionVISAHiSlip("TCPIP0::host::hislip0::INSTR"));
+            device.Command("CONF");
+            Assert.Equal(-113, Assert.Throws<BenchVueException>(() => device.Command("BAD")).ErrorCode);
+            device.TimeoutMilliseconds = 200;
+            Assert.Equal(CommonErrorCode.VI_ERROR_TMO, Assert.Throws<BenchVueException>(() => device.ReadFloatData("WAIT?")).ErrorCode);
+            Assert.Contains("after 3 retries", Assert.Throws<Exception>(() => device.QueryIEEEBlockCustom("BLK?")).Message);
+            device.Close();
+            Assert.True(instrument.Wait(5000));
+            listener.Stop();
         }
 
         [Fact]
