@@ -9,7 +9,6 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Text;
-using System.Threading;
 
 namespace Ivi.Visa.Interop
 {
@@ -57,10 +56,7 @@ namespace Ivi.Visa.Interop
             if (parts.Length == 4 && parts[0].StartsWith("TCPIP", StringComparison.OrdinalIgnoreCase)
                 && parts[3].Equals("SOCKET", StringComparison.OrdinalIgnoreCase) && int.TryParse(parts[2], out port))
             {
-                var session = new SocketSession(ResourceName, parts[1], port, openTimeout);
-                if (mode != AccessMode.NO_LOCK)
-                    session.LockRsrc(mode, openTimeout);
-                return session;
+                return new SocketSession(ResourceName, parts[1], port, openTimeout);
             }
             throw new COMException("Resource not found: " + ResourceName, VI_ERROR_RSRC_NFOUND);
         }
@@ -70,17 +66,11 @@ namespace Ivi.Visa.Interop
     {
         /// <summary>VISA's "timeout expired" as the COM error code the program checks for.</summary>
         public const int VI_ERROR_TMO = unchecked((int)0x80040015);
-        /// <summary>VISA's "resource locked" as the COM error code the program checks for.</summary>
-        public const int VI_ERROR_RSRC_LOCKED = unchecked((int)0x8004000F);
-        private static readonly Dictionary<string, SemaphoreSlim> _locks = new Dictionary<string, SemaphoreSlim>();
-        private readonly string _resource;
         private TcpClient _client;
         private NetworkStream _stream;
-        private bool _locked;
 
         public SocketSession(string resource, string host, int port, int openTimeout)
         {
-            _resource = resource;
             _client = new TcpClient();
             if (!_client.ConnectAsync(host, port).Wait(openTimeout))
                 throw new COMException("Open timed out: " + resource, VI_ERROR_TMO);
@@ -133,31 +123,13 @@ namespace Ivi.Visa.Interop
             return short.Parse(reply.Trim(), CultureInfo.InvariantCulture);
         }
 
-        public void LockRsrc(AccessMode type = AccessMode.EXCLUSIVE_LOCK, int lockTimeout = 2000, string requestedKey = "")
-        {
-            SemaphoreSlim sem;
-            lock (_locks)
-            {
-                if (!_locks.TryGetValue(_resource, out sem))
-                    _locks[_resource] = sem = new SemaphoreSlim(1, 1);
-            }
-            if (!sem.Wait(lockTimeout))
-                throw new COMException("Resource locked: " + _resource, VI_ERROR_RSRC_LOCKED);
-            _locked = true;
-        }
+        /// <summary>Locks are not kept: the program opens without one and never takes one, so it is granted at once.</summary>
+        public void LockRsrc(AccessMode type = AccessMode.EXCLUSIVE_LOCK, int lockTimeout = 2000, string requestedKey = "") { }
 
-        public void UnlockRsrc()
-        {
-            if (!_locked)
-                return;
-            _locked = false;
-            lock (_locks)
-                _locks[_resource].Release();
-        }
+        public void UnlockRsrc() { }
 
         public void Close()
         {
-            UnlockRsrc();
             _client.Close();
         }
     }
