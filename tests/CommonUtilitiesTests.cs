@@ -8,6 +8,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Keysight.BenchVue.Common.DefectReporter.LogInfo;
 using Keysight.BenchVue.Common.DefectReporter.Resources;
@@ -38,9 +39,9 @@ namespace Keysight.BenchVue.Tests
     public class CommonUtilitiesTests
     {
         /// <summary>A socket instrument: answers the queries a device session sends, line by line.</summary>
-        private static Task RunInstrument(TcpListener listener)
+        private static Thread RunInstrument(TcpListener listener)
         {
-            return Task.Run(() =>
+            var thread = new Thread(() =>
             {
                 using (var client = listener.AcceptTcpClient())
                 using (var stream = client.GetStream())
@@ -59,6 +60,8 @@ namespace Keysight.BenchVue.Tests
                     }
                 }
             });
+            thread.Start();
+            return thread;
         }
 
         [Fact]
@@ -72,7 +75,7 @@ namespace Keysight.BenchVue.Tests
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            Task instrument = RunInstrument(listener);
+            Thread instrument = RunInstrument(listener);
             string rd = "TCPIP0::" + IPAddress.Loopback + "::" + ((IPEndPoint)listener.LocalEndpoint).Port + "::SOCKET";
             var device = Device.createDevice(new InstrumentResource(rd) { Instrument = new Instrument { Address = rd } }, false);
 
@@ -89,7 +92,7 @@ namespace Keysight.BenchVue.Tests
             Assert.Equal(CommonErrorCode.VI_ERROR_TMO, Assert.Throws<BenchVueException>(() => device.ReadFloatData("WAIT?")).ErrorCode);
             Assert.Contains("after 3 retries", Assert.Throws<Exception>(() => device.QueryIEEEBlockCustom("BLK?")).Message);
             device.Close();
-            Assert.True(instrument.Wait(5000));
+            Assert.True(instrument.Join(5000));
             listener.Stop();
         }
 

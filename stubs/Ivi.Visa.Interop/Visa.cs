@@ -56,7 +56,7 @@ namespace Ivi.Visa.Interop
             if (parts.Length == 4 && parts[0].StartsWith("TCPIP", StringComparison.OrdinalIgnoreCase)
                 && parts[3].Equals("SOCKET", StringComparison.OrdinalIgnoreCase) && int.TryParse(parts[2], out port))
             {
-                return new SocketSession(ResourceName, parts[1], port, openTimeout);
+                return new SocketSession(parts[1], port);
             }
             throw new COMException("Resource not found: " + ResourceName, VI_ERROR_RSRC_NFOUND);
         }
@@ -69,11 +69,10 @@ namespace Ivi.Visa.Interop
         private TcpClient _client;
         private NetworkStream _stream;
 
-        public SocketSession(string resource, string host, int port, int openTimeout)
+        /// <summary>Connects on the calling thread; openTimeout is VISA's wait for a lock, and none is taken.</summary>
+        public SocketSession(string host, int port)
         {
-            _client = new TcpClient();
-            if (!_client.ConnectAsync(host, port).Wait(openTimeout))
-                throw new COMException("Open timed out: " + resource, VI_ERROR_TMO);
+            _client = new TcpClient(host, port);
             _stream = _client.GetStream();
             Timeout = 2000;
         }
