@@ -25,8 +25,8 @@ using Xunit.Sdk;
 namespace Keysight.BenchVue.Tests
 {
     /// <summary>
-    /// Under Mono, InstrumentResource can't load once anything in the process has loaded InstrumentIcon (it holds a WPF
-    /// image), as the data types' scans of their assembly do; so it is loaded before any test runs.
+    /// Under Mono, InstrumentResource can't load once InstrumentIcon (it holds a WPF image) has failed to, as it does when
+    /// the data types' scans of their assembly test each type; so InstrumentResource is loaded before any test runs.
     /// </summary>
     public class InstrumentResourceFirst : XunitTestFramework
     {
@@ -59,7 +59,7 @@ namespace Keysight.BenchVue.Tests
                             stream.Write(Encoding.ASCII.GetBytes(reply), 0, reply.Length);
                     }
                 }
-            });
+            }) { IsBackground = true };
             thread.Start();
             return thread;
         }
