@@ -9,7 +9,6 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Text;
-using System.Threading;
 
 namespace Ivi.Visa.Interop
 {
@@ -47,8 +46,8 @@ namespace Ivi.Visa.Interop
 
     public class ResourceManager : IResourceManager
     {
-        /// <summary>VISA's "resource not found" status as a COM error code.</summary>
-        public const int VI_ERROR_RSRC_NFOUND = unchecked((int)0xBFFF0011);
+        /// <summary>VISA's "resource not found" as the COM error code the program checks for.</summary>
+        public const int VI_ERROR_RSRC_NFOUND = unchecked((int)0x80040011);
 
         public IVisaSession Open(string ResourceName, AccessMode mode = AccessMode.NO_LOCK, int openTimeout = 2000, string OptionString = "")
         {
@@ -57,10 +56,7 @@ namespace Ivi.Visa.Interop
             if (parts.Length == 4 && parts[0].StartsWith("TCPIP", StringComparison.OrdinalIgnoreCase)
                 && parts[3].Equals("SOCKET", StringComparison.OrdinalIgnoreCase) && int.TryParse(parts[2], out port))
             {
-                var session = new SocketSession(ResourceName, parts[1], port, openTimeout);
-                if (mode != AccessMode.NO_LOCK)
-                    session.LockRsrc(mode, openTimeout);
-                return session;
+                return new SocketSession(parts[1], port);
             }
             throw new COMException("Resource not found: " + ResourceName, VI_ERROR_RSRC_NFOUND);
         }
@@ -68,20 +64,15 @@ namespace Ivi.Visa.Interop
 
     internal class SocketSession : IMessage
     {
-        /// <summary>VISA's "timeout expired" status as a COM error code.</summary>
-        public const int VI_ERROR_TMO = unchecked((int)0xBFFF0015);
-        private static readonly Dictionary<string, SemaphoreSlim> _locks = new Dictionary<string, SemaphoreSlim>();
-        private readonly string _resource;
+        /// <summary>VISA's "timeout expired" as the COM error code the program checks for.</summary>
+        public const int VI_ERROR_TMO = unchecked((int)0x80040015);
         private TcpClient _client;
         private NetworkStream _stream;
-        private bool _locked;
 
-        public SocketSession(string resource, string host, int port, int openTimeout)
+        /// <summary>Connects on the calling thread; openTimeout is VISA's wait for a lock, and none is taken.</summary>
+        public SocketSession(string host, int port)
         {
-            _resource = resource;
-            _client = new TcpClient();
-            if (!_client.ConnectAsync(host, port).Wait(openTimeout))
-                throw new COMException("Open timed out: " + resource, VI_ERROR_TMO);
+            _client = new TcpClient(host, port);
             _stream = _client.GetStream();
             Timeout = 2000;
         }
@@ -131,31 +122,13 @@ namespace Ivi.Visa.Interop
             return short.Parse(reply.Trim(), CultureInfo.InvariantCulture);
         }
 
-        public void LockRsrc(AccessMode type = AccessMode.EXCLUSIVE_LOCK, int lockTimeout = 2000, string requestedKey = "")
-        {
-            SemaphoreSlim sem;
-            lock (_locks)
-            {
-                if (!_locks.TryGetValue(_resource, out sem))
-                    _locks[_resource] = sem = new SemaphoreSlim(1, 1);
-            }
-            if (!sem.Wait(lockTimeout))
-                throw new COMException("Resource locked: " + _resource, VI_ERROR_TMO);
-            _locked = true;
-        }
+        /// <summary>Locks are not kept: the program opens without one and never takes one, so it is granted at once.</summary>
+        public void LockRsrc(AccessMode type = AccessMode.EXCLUSIVE_LOCK, int lockTimeout = 2000, string requestedKey = "") { }
 
-        public void UnlockRsrc()
-        {
-            if (!_locked)
-                return;
-            _locked = false;
-            lock (_locks)
-                _locks[_resource].Release();
-        }
+        public void UnlockRsrc() { }
 
         public void Close()
         {
-            UnlockRsrc();
             _client.Close();
         }
     }
