@@ -101,6 +101,34 @@ public class DataManagerTests : IDisposable
     }
 
     [Fact]
+    public void DeletedVariableIsGoneAndNotified()
+    {
+        DatasetHandle ds = Proxy.CreateDataset(_dir, "run1");
+        VarHandle v = MakeVariable(ds, 1);
+        var notified = new ManualResetEvent(false);
+        Proxy.VarUpdateDelegate cb = a => { if (a.Cast<VarHandle>().Contains(v)) notified.Set(); };
+        Proxy.AddDataUpdateCallback(cb);
+        try
+        {
+            Proxy.PublishVariableUpdates(v, true);
+            Proxy.DeleteVariable(v);
+            Assert.Empty(Proxy.GetAllVariableHandles(ds, false));
+            Assert.True(notified.WaitOne(5000));
+        }
+        finally
+        {
+            Proxy.RemoveDataUpdateCallback(cb);
+        }
+    }
+
+    [Fact]
+    public void SupportedFileExportTypesAreListed()
+    {
+        Assert.Equal(new[] { "Microsoft Word®", "Microsoft Excel®", "Matlab®", "CSV", "IVI" },
+            Proxy.GetSupportedFileExportTypes().Select(t => t.DisplayString));
+    }
+
+    [Fact]
     public void EndUpdateCommitsTheDataAndNotifiesTheClient()
     {
         DatasetHandle ds = Proxy.CreateDataset(_dir, "run1");

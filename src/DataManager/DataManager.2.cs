@@ -2193,7 +2193,7 @@ namespace Keysight.BenchVue.DataManager
                             if (v.HasWriteAccess(payload.GetProcessId()))
                             {
                                 ds.DeleteVariable(vh);
-                                PublishUpdateForDeletedVariable(vh);
+                                PublishUpdateForDeletedVariable(vh, v);
                             }
                             else
                             {

@@ -218,9 +218,9 @@ namespace Keysight.BenchVue.DataManager
             }
 
         }
-        private void PublishUpdateForDeletedVariable(VarHandle v)
+        private void PublishUpdateForDeletedVariable(VarHandle v, Variable deleted)
         {
-            if (GetDatasetFromHandle(v.Dataset).GetVarFromHandle(v).AllowDataUpdatesToBePublished == false)
+            if (deleted.AllowDataUpdatesToBePublished == false)
             {
                 return;
             }

@@ -986,7 +986,7 @@ namespace Keysight.BenchVue.DataManagerShared
             #endregion
 
             #region Add to list
-            var q = new List<ArgMap>(names.Length);
+            var q = new ArgList(names.Length);
             for (int i = 0; i < names.Length; i++)
             {
                 var t = new ArgMap();
