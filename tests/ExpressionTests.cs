@@ -78,10 +78,43 @@ public class ExpressionTests : IDisposable
     [Fact]
     public void ExpressionVariableFollowsItsEquation()
     {
-        VarHandle e = Proxy.CreateExpression(_ds, "e", "a*2");
-        Assert.Equal(new double[] { 2, 4, 6, 8 }, Values(Proxy.GetVariableData(e, false).DependentData));
+        VarHandle e = Proxy.CreateExpression(_ds, "e", "a*2"), f = Proxy.CreateExpression(_ds, "f", "e+1"), g = Proxy.CreateExpression(_ds, "g", "f*2");
+        Assert.Equal(new double[] { 6, 10, 14, 18 }, Values(Proxy.GetVariableData(g, false).DependentData));
         Proxy.ChangeExpression(e, "b-a+PI-PI");
         Assert.Equal(new double[] { 1, 2, 3, 4 }, Values(Proxy.GetVariableData(e, false).DependentData));
+        Assert.Equal(new double[] { 4, 6, 8, 10 }, Values(Proxy.GetVariableData(g, false).DependentData));
+    }
+
+    [Fact]
+    public void EvaluatedExpressionIsListedAndCopiedIntoANamespace()
+    {
+        Proxy.GetVariableData(Proxy.CreateExpression(_ds, "e", "a*2"), false);
+        Assert.Equal("a*2", Proxy.GetAllExpressionInfo(_ds).Single(i => i.Name == "e").Equation);
+        DatasetHandle dst = Proxy.CreateDataset(_dir, "dst"), ns = Proxy.CreateDatasetNamespace(dst, "copy");
+        var op = Proxy.CopyDatasetToNamespace(_ds, dst, "copy");
+        Assert.True(op.WaitUntilFinished(TimeSpan.FromSeconds(30)));
+        Assert.False(op.Aborted, op.ErrorMessage);
+        Assert.Equal(new double[] { 2, 4, 6, 8 }, Values(Proxy.GetVariableData(Proxy.GetVariableByName(ns, "e"), false).DependentData));
+        Proxy.DeleteDataset(dst);
+    }
+
+    [Fact]
+    public void ExpressionThatDoesNotParseLeavesAppendsWorking()
+    {
+        VarHandle e = Proxy.CreateExpression(_ds, "e", "a*2");
+        Proxy.GetVariableData(e, false);
+        Proxy.CreateExpression(_ds, "bad", "(a+b");
+        Proxy.AppendData(Proxy.GetDataByName(_ds, "ya"), TestData.Bundle(5));
+        Assert.Equal(new double[] { 2, 4, 6, 8, 10 }, Values(Proxy.GetVariableData(e, false).DependentData));
+    }
+
+    [Fact]
+    public void OneOfTwoExpressionsThatDoNotParseIsDeleted()
+    {
+        VarHandle bad = Proxy.CreateExpression(_ds, "bad", "(a+b");
+        Proxy.CreateExpression(_ds, "bad2", "a*+b");
+        Proxy.DeleteVariable(bad);
+        Assert.Equal(new[] { "bad2" }, Proxy.GetExpressionList(_ds));
     }
 
     [Theory]

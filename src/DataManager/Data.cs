@@ -221,7 +221,7 @@ namespace Keysight.BenchVue.DataManager
 
         public DataHandle GetHandle()
         {
-            return new DataHandle(_name, _owning_process_id, _owning_dataset.GetHandle(), DataManager.GetDMServiceName);
+            return _owning_dataset == null ? null : new DataHandle(_name, _owning_process_id, _owning_dataset.GetHandle(), DataManager.GetDMServiceName);
         }
         #endregion
 

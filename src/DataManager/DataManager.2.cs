@@ -2661,6 +2661,10 @@ namespace Keysight.BenchVue.DataManager
                             }
                             ((Expression)v).Equation = equation;
                             QueueUpdate(vh, false);
+                            var changed = new List<Variable> { v };
+                            for (int i = 0; i < changed.Count; i++)
+                                foreach (Variable dependent in GetDatasetFromHandle(vh.Dataset).GetVarList(true))
+                                    if (dependent.DependsOn(changed[i]) && !changed.Contains(dependent)) { changed.Add(dependent); QueueUpdate(dependent.GetHandle(), false); }
 
                         }
                         catch (Exception ex)

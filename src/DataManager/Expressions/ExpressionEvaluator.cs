@@ -33,7 +33,8 @@ namespace Keysight.BenchVue.DataManager.Expressions
 		{
 			if (_operationTree == null)
 			{
-				MakeOperationTree();
+				try { MakeOperationTree(); }
+				catch (InvalidExpressionException) { return false; } // an expression that doesn't parse depends on nothing
 			}
 
 			return _operationTree.DependsOn(d);
@@ -55,9 +56,11 @@ namespace Keysight.BenchVue.DataManager.Expressions
 
 		internal List<Variable> GetListOfVariableDependencies()
         {
-			// This reads _operationTree without building it. A call that builds the tree
-			// (Evaluate, DependsOn, CanCalculateIncrementally or GetListOfDataDependencies) must
-			// come first.
+			if (_operationTree == null)
+			{
+				try { MakeOperationTree(); }
+				catch (InvalidExpressionException) { return new List<Variable>(); }
+			}
 			return _operationTree.GetListOfVariableDependencies();
 		}
 
