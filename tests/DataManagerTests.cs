@@ -5,6 +5,7 @@ using System.Threading;
 using Keysight.BenchVue.DataManagerClientInterface;
 using Keysight.BenchVue.DataManagerShared;
 using Xunit;
+using static TestData;
 using DM = Keysight.BenchVue.DataManager.DataManager;
 using Proxy = Keysight.BenchVue.DataManagerClientInterface.DataManagerClientProxy;
 
@@ -28,12 +29,6 @@ public class DataManagerTests : IDisposable
     {
         Proxy.Close();
         Directory.Delete(_dir, true);
-    }
-
-    static double[] Values(BVDataBundle b)
-    {
-        BVDataItem d = b.GetData();
-        return Enumerable.Range(0, (int)d.NumElements).Select(i => d.GetItemAsDouble(i)).ToArray();
     }
 
     VarHandle MakeVariable(DatasetHandle ds, params double[] y)

@@ -32,7 +32,6 @@ namespace Keysight.BenchVue.DataManager
         
         public bool dataTransferInProgress { get { return _data_transfer_in_progress; } }
         public string Name { get { return _name; } }
-        internal bool HasHandle { get { return _owning_dataset != null; } } // expression results belong to no dataset
 
 		static Data()
 		{

@@ -190,7 +190,7 @@ namespace Keysight.BenchVue.DataManager
                 if (_outgoing_indep_data != null)
                 {
                     p = new ArgMap();
-                    if (_theVarObject.IndependentData.HasHandle) p.AddDataHandle(_theVarObject.IndependentData.GetHandle());
+                    _theVarObject.IndependentData.GetHandle()?.AddToArgMap(p); // expression results have no handle
                     p = _cm.CallWait(_cm.ServiceNode, _serviceName, "StartIndependentDataTransfer", p);
                     // Each part switches to the service name returned by the receiver. Its own
                     // Start then waits for that service to be ready.
@@ -205,7 +205,7 @@ namespace Keysight.BenchVue.DataManager
                 if (_outgoing_dep_data != null)
                 {
                     p = new ArgMap();
-                    if (_theVarObject.DependentData.HasHandle) p.AddDataHandle(_theVarObject.DependentData.GetHandle());
+                    _theVarObject.DependentData.GetHandle()?.AddToArgMap(p);
                     p = _cm.CallWait(_cm.ServiceNode, _serviceName, "StartDependentDataTransfer", p);
                     _outgoing_dep_data._serviceName = p.GetNewServiceName();
                     _outgoing_dep_data.Start();
