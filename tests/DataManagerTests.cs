@@ -13,21 +13,19 @@ using Proxy = Keysight.BenchVue.DataManagerClientInterface.DataManagerClientProx
 /// The data manager hosted in-process through Init(IDataManager) and called as a client calls it,
 /// through DataManagerClientProxy.
 /// </summary>
-public class DataManagerTests : IDisposable
+public class DataManagerTests : IClassFixture<LocalDataManager>, IDisposable
 {
     readonly DM _local;
     readonly string _dir = Path.Combine(Path.GetTempPath(), "dmtest" + Guid.NewGuid().ToString("N"));
 
-    public DataManagerTests()
+    public DataManagerTests(LocalDataManager dataManager)
     {
         Directory.CreateDirectory(_dir);
-        _local = new DM(true);
-        Proxy.Init(_local);
+        _local = dataManager.Local;
     }
 
     public void Dispose()
     {
-        Proxy.Close();
         Directory.Delete(_dir, true);
     }
 

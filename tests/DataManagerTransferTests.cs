@@ -6,14 +6,13 @@ using System.Threading.Tasks;
 using Keysight.BenchVue.DataManagerClientInterface;
 using Keysight.BenchVue.DataManagerShared;
 using Xunit;
-using DM = Keysight.BenchVue.DataManager.DataManager;
 using Proxy = Keysight.BenchVue.DataManagerClientInterface.DataManagerClientProxy;
 
 /// <summary>
 /// Long transfers, their use by RectifyData, and appends and evaluations that run at once, through
 /// the client proxy with the data manager hosted in-process.
 /// </summary>
-public class DataManagerTransferTests : IDisposable
+public class DataManagerTransferTests : IClassFixture<LocalDataManager>, IDisposable
 {
     readonly string _dir = Path.Combine(Path.GetTempPath(), "dmxfer" + Guid.NewGuid().ToString("N"));
     readonly DatasetHandle _ds;
@@ -22,13 +21,12 @@ public class DataManagerTransferTests : IDisposable
     public DataManagerTransferTests()
     {
         Directory.CreateDirectory(_dir);
-        Proxy.Init(new DM(true));
         _ds = Proxy.CreateDataset(_dir, "run1");
     }
 
     public void Dispose()
     {
-        Proxy.Close();
+        Proxy.DeleteDataset(_ds);
         Directory.Delete(_dir, true);
     }
 

@@ -5,27 +5,21 @@ using Keysight.BenchVue.DataManager;
 using Keysight.BenchVue.DataManagerClientInterface;
 using Keysight.BenchVue.DataManagerShared;
 using Xunit;
-using DM = Keysight.BenchVue.DataManager.DataManager;
 using Proxy = Keysight.BenchVue.DataManagerClientInterface.DataManagerClientProxy;
 
 /// <summary>
 /// A dataset of two variables, a = [1.5,2.5,3.5] and b = [10,20,30] over x = [0,1,2], exported
 /// through the client proxy to each file type.
 /// </summary>
-public class ExportTests : IDisposable
+public class ExportTests : IClassFixture<LocalBesideGlobalDataManager>, IDisposable
 {
-    static readonly DM Master = new DM(true);
-    readonly DM _local;
     readonly string _dir = Path.Combine(Path.GetTempPath(), "exptest" + Guid.NewGuid().ToString("N"));
     readonly DatasetHandle _ds;
     readonly VarHandle _a, _b;
 
     public ExportTests()
     {
-        GC.KeepAlive(Master);
         Directory.CreateDirectory(_dir);
-        _local = new DM(false);
-        Proxy.Init(_local);
         _ds = Proxy.CreateDataset(_dir, "run");
         DataHandle x = Proxy.CreateData(_ds, "x", TestData.Bundle(0, 1, 2));
         _a = Proxy.CreateVariable(_ds, "a", x, Proxy.CreateData(_ds, "ya", TestData.Bundle(1.5, 2.5, 3.5)));
@@ -35,7 +29,6 @@ public class ExportTests : IDisposable
     public void Dispose()
     {
         Proxy.DeleteDataset(_ds);
-        Proxy.Close();
         Directory.Delete(_dir, true);
     }
 

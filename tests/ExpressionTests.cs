@@ -3,26 +3,20 @@ using System.IO;
 using System.Linq;
 using Keysight.BenchVue.DataManagerShared;
 using Xunit;
-using DM = Keysight.BenchVue.DataManager.DataManager;
 using Proxy = Keysight.BenchVue.DataManagerClientInterface.DataManagerClientProxy;
 
 /// <summary>
 /// Expressions over a dataset's variables, evaluated by the data manager through the client proxy:
 /// a = [1,2,3,4], b = [2,4,6,8], both over x = [0,1,2,3].
 /// </summary>
-public class ExpressionTests : IDisposable
+public class ExpressionTests : IClassFixture<LocalBesideGlobalDataManager>, IDisposable
 {
-    static readonly DM Master = new DM(true);
-    readonly DM _local;
     readonly string _dir = Path.Combine(Path.GetTempPath(), "extest" + Guid.NewGuid().ToString("N"));
     readonly DatasetHandle _ds;
 
     public ExpressionTests()
     {
-        GC.KeepAlive(Master);
         Directory.CreateDirectory(_dir);
-        _local = new DM(false);
-        Proxy.Init(_local);
         _ds = Proxy.CreateDataset(_dir, "run");
         DataHandle x = Proxy.CreateData(_ds, "x", TestData.Bundle(0, 1, 2, 3));
         Proxy.CreateVariable(_ds, "a", x, Proxy.CreateData(_ds, "ya", TestData.Bundle(1, 2, 3, 4)));
@@ -32,7 +26,6 @@ public class ExpressionTests : IDisposable
     public void Dispose()
     {
         Proxy.DeleteDataset(_ds);
-        Proxy.Close();
         Directory.Delete(_dir, true);
     }
 

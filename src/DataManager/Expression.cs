@@ -29,6 +29,9 @@ namespace Keysight.BenchVue.DataManager
         private string _error_message = null;
         private volatile bool _last_data_change_was_just_append = false;
         private volatile Thread _evaluation_thread = null;
+        // Mono ends the whole process when the priority of a thread that has just ended is set (.NET throws a
+        // ThreadStateException, which the callers catch); the priority only hurries the thread, so Mono leaves it.
+        private static readonly bool CanSetPriority = Type.GetType("Mono.Runtime") == null;
         public string Equation
         {
             get
@@ -63,13 +66,14 @@ namespace Keysight.BenchVue.DataManager
                     {
                         try
                         {
-                            _evaluation_thread.Priority = ThreadPriority.Normal;
+                            if (CanSetPriority)
+                                _evaluation_thread.Priority = ThreadPriority.Normal;
                             // Evaluate's finally block on the aborted thread sets
                             // _evaluation_thread to null. The field can therefore become null
                             // between these steps, which is why it is checked again before each
                             // use.
                             _evaluation_thread.Abort();
-                            if (_evaluation_thread != null)
+                            if (_evaluation_thread != null && CanSetPriority)
                             {
                                 // Raising the priority lets the aborted thread finish its catch
                                 // and finally blocks sooner while this thread waits in Join.
@@ -110,7 +114,8 @@ namespace Keysight.BenchVue.DataManager
                 {
                     try
                     {
-                        _evaluation_thread.Priority = ThreadPriority.Normal;
+                        if (CanSetPriority)
+                            _evaluation_thread.Priority = ThreadPriority.Normal;
                         // On the master, waiting is capped at 29000 ms (29 s) and then an
                         // exception is thrown. Other processes wait without a limit.
                         if (DataManager.IsMaster)
