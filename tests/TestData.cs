@@ -48,15 +48,10 @@ public class LocalDataManager : IDisposable
 /// <summary>The global data manager, and a local one beside it.</summary>
 public sealed class LocalBesideGlobalDataManager : LocalDataManager
 {
-    static DM _master;
+    // Field initializers run before the base constructor, so the global data manager starts first.
+    readonly DM _master = new DM(true);
 
-    public LocalBesideGlobalDataManager() : base(StartGlobal())
+    public LocalBesideGlobalDataManager() : base(new DM(false))
     {
-    }
-
-    static DM StartGlobal()
-    {
-        _master = new DM(true);
-        return new DM(false);
     }
 }
