@@ -377,6 +377,10 @@ namespace Keysight.BenchVue.Common.Automation
         /// </summary>
         private void HandleStatusCheckResult(ApplicationCommunicationSessionStatus status)
         {
+            // An end state stops the poller before it is recorded, so a poll that was under way
+            // can't put Ok back over it.
+            if (status != ApplicationCommunicationSessionStatus.Ok)
+                StopSessionStatusWorker();
             ApplicationStatus = status;
 
             switch (status)
