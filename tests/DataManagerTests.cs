@@ -229,4 +229,27 @@ public class DataManagerTests : IClassFixture<LocalDataManager>, IDisposable
         Proxy.SaveDataset(ds);
         Assert.Equal(new double[] { 3, 5 }, Values(Proxy.GetVariableData(Proxy.GetVariableByName(Restore(ds), "twice"), true).DependentData));
     }
+
+    [Theory]
+    [InlineData(2, false)]
+    [InlineData(10, true)]
+    public void ExpressionsOverExpressionsEndOnAppendedData(double k, bool change_first)
+    {
+        for (int run = 0; run < 10; run++)
+        {
+            DatasetHandle ds = Proxy.CreateDataset(_dir, "chain" + run);
+            MakeVariable(ds, 1, 2, 3);
+            VarHandle[] a = { Proxy.CreateExpression(ds, "a1", "v*2"), Proxy.CreateExpression(ds, "a2", "a1+1"), Proxy.CreateExpression(ds, "a3", "a1*a1"), Proxy.CreateExpression(ds, "a4", "a2-v") };
+            foreach (VarHandle h in a) Proxy.GetVariableData(h, true);
+            if (change_first) Proxy.ChangeExpression(a[0], "v*10");
+            Proxy.AppendData(Proxy.GetDataByName(ds, "y"), Bundle(4));
+            Proxy.AppendData(Proxy.GetDataByName(ds, "x"), Bundle(3));
+            double[] y = { 1, 2, 3, 4 };
+            Assert.Equal(y.Select(v => k * v), Values(Proxy.GetVariableData(a[0], true).DependentData));
+            Assert.Equal(y.Select(v => k * v + 1), Values(Proxy.GetVariableData(a[1], true).DependentData));
+            Assert.Equal(y.Select(v => k * v * k * v), Values(Proxy.GetVariableData(a[2], true).DependentData));
+            Assert.Equal(y.Select(v => k * v + 1 - v), Values(Proxy.GetVariableData(a[3], true).DependentData));
+            Proxy.DeleteDataset(ds);
+        }
+    }
 }

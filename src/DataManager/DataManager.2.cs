@@ -2660,11 +2660,11 @@ namespace Keysight.BenchVue.DataManager
                                     "Tried to set an expression on a variable that you don't have write access to.");
                             }
                             ((Expression)v).Equation = equation;
-                            QueueUpdate(vh, false);
                             var changed = new List<Variable> { v };
                             for (int i = 0; i < changed.Count; i++)
                                 foreach (Variable dependent in GetDatasetFromHandle(vh.Dataset).GetVarList(true))
-                                    if (dependent.DependsOn(changed[i]) && !changed.Contains(dependent)) { changed.Add(dependent); QueueUpdate(dependent.GetHandle(), false); }
+                                    if (dependent.DependsOn(changed[i]) && !changed.Contains(dependent)) { changed.Add(dependent); dependent.KillBackgroundEvaluationBecauseNewDataWillArriveSoon(); }
+                            foreach (Variable c in changed) QueueUpdate(c.GetHandle(), false);
 
                         }
                         catch (Exception ex)

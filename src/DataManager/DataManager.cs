@@ -75,6 +75,7 @@ namespace Keysight.BenchVue.DataManager
         private void QueueUpdate(DataHandle d, bool data_was_appended_only)
         {
             var data_obj = GetDatasetFromHandle(d.Dataset).GetDataFromHandle(d);
+            KillBackgroundEvaluationThreads(new[] { d }); // every dependent is due before any starts again
 
             foreach (var dd in Datasets)
             {

@@ -31,6 +31,8 @@ namespace Keysight.BenchVue.DataManager
         private volatile Thread _evaluation_thread = null;
         // Mono ends the whole process when the priority of a thread that has just ended is set (.NET throws a
         // ThreadStateException, which the callers catch); the priority only hurries the thread, so Mono leaves it.
+        // An abort that Mono delivers between an allocation and its constructor leaves an object whose finalizer
+        // ends the process, so under Mono a running evaluation is interrupted at its next wait instead.
         private static readonly bool CanSetPriority = Type.GetType("Mono.Runtime") == null;
         public string Equation
         {
@@ -62,7 +64,7 @@ namespace Keysight.BenchVue.DataManager
             {
                 if (_evaluation_thread != null)
                 {
-                    if (_evaluation_thread.IsAlive == true)
+                    if (_evaluation_thread?.IsAlive == true)
                     {
                         try
                         {
@@ -72,7 +74,7 @@ namespace Keysight.BenchVue.DataManager
                             // _evaluation_thread to null. The field can therefore become null
                             // between these steps, which is why it is checked again before each
                             // use.
-                            _evaluation_thread.Abort();
+                            if (CanSetPriority) _evaluation_thread.Abort(); else _evaluation_thread.Interrupt();
                             if (_evaluation_thread != null && CanSetPriority)
                             {
                                 // Raising the priority lets the aborted thread finish its catch
@@ -108,6 +110,9 @@ namespace Keysight.BenchVue.DataManager
 
         public override void WaitForEvaluationToFinish()
         {
+            // Under SnapshotLock nothing waits for an evaluation, which may itself need that lock: an evaluation
+            // copying this one checks IsEvaluationPending around its copies instead.
+            if (Monitor.IsEntered(DataManager.SnapshotLock)) return;
             lock (_evaluation_thread_kill_lock)
             {
                 if (_evaluation_thread != null)
@@ -279,8 +284,11 @@ namespace Keysight.BenchVue.DataManager
             base.Dispose(disposing);
         }
 
+        internal override bool IsEvaluationPending { get { return _dirty || _evaluation_thread != null; } }
+
         private void Evaluate()
         {
+            if (Monitor.IsEntered(DataManager.SnapshotLock)) return; // see WaitForEvaluationToFinish
             lock (_evaluation_thread_lock)
             {
                 try
@@ -504,6 +512,7 @@ namespace Keysight.BenchVue.DataManager
         public override void KillBackgroundEvaluationBecauseNewDataWillArriveSoon()
         {
             KillEvaluationThread();
+            _dirty = true; // an expression reading this one waits for its new result
         }
 
         public Expression(HDF5DotNet.H5GroupId group, Dataset ds, string name, int owning_process) : base(name, owning_process, ds)

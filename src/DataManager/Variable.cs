@@ -255,6 +255,8 @@ namespace Keysight.BenchVue.DataManager
         public virtual void WaitForEvaluationToFinish()
         {
         }
+        /// <summary>True while an evaluation of this variable is running or due.</summary>
+        internal virtual bool IsEvaluationPending { get { return false; } }
 
         ~Variable()
         {

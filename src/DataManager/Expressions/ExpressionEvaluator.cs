@@ -349,11 +349,19 @@ namespace Keysight.BenchVue.DataManager.Expressions
 			}
 			// Data copies are taken while holding the snapshot lock. Evaluation runs after the
 			// lock is released, and the copies are released once the result exists. An expression
-			// read here evaluates under that lock too, so it is waited for before the lock is held.
-			foreach (Variable v in _operationTree.GetListOfVariableDependencies()) v.WaitForEvaluationToFinish();
-			lock (DataManager.SnapshotLock)
+			// read here evaluates under that lock too, so it is waited for before the lock is held,
+			// and the copies are taken again if it was due or started again around them.
+			var dependencies = _operationTree.GetListOfVariableDependencies();
+			for (;;)
 			{
-				_operationTree.GetShallowDataCopies(data_was_just_appended);
+				foreach (Variable v in dependencies) v.WaitForEvaluationToFinish();
+				lock (DataManager.SnapshotLock)
+				{
+					if (dependencies.Any(v => v.IsEvaluationPending)) continue;
+					_operationTree.GetShallowDataCopies(data_was_just_appended);
+					if (!dependencies.Any(v => v.IsEvaluationPending)) break;
+					_operationTree.ReleaseShallowDataCopies();
+				}
 			}
 			var ret = (Atomic)_operationTree.Evaluate();
 			_operationTree.ReleaseShallowDataCopies();
