@@ -75,7 +75,7 @@ namespace Keysight.BenchVue.DataManager
         private void QueueUpdate(DataHandle d, bool data_was_appended_only)
         {
             var data_obj = GetDatasetFromHandle(d.Dataset).GetDataFromHandle(d);
-            KillBackgroundEvaluationThreads(new[] { d }); // every dependent is due before any starts again
+            var dependents = new List<Variable>();
 
             foreach (var dd in Datasets)
             {
@@ -83,10 +83,12 @@ namespace Keysight.BenchVue.DataManager
                 {
                     if (var.DependsOn(data_obj))
                     {
-                        QueueUpdate(var.GetHandle(), data_was_appended_only);
+                        var.KillBackgroundEvaluationBecauseNewDataWillArriveSoon(); // every dependent is due before any starts again
+                        dependents.Add(var);
                     }
                 }
             }
+            foreach (var var in dependents) QueueUpdate(var.GetHandle(), data_was_appended_only);
         }
 
         private void QueueUpdate(DataHandle[] data_objs, bool data_was_appended_only)
