@@ -33,7 +33,7 @@ namespace Keysight.BenchVue.DataManager
         // ThreadStateException, which the callers catch); the priority only hurries the thread, so Mono leaves it.
         // An abort that Mono delivers between an allocation and its constructor leaves an object whose finalizer
         // ends the process, so under Mono a running evaluation is interrupted at its next wait instead.
-        private static readonly bool CanSetPriority = Type.GetType("Mono.Runtime") == null;
+        private static readonly bool AbortAndPriorityAreSafe = Type.GetType("Mono.Runtime") == null;
         public string Equation
         {
             get
@@ -68,14 +68,14 @@ namespace Keysight.BenchVue.DataManager
                     {
                         try
                         {
-                            if (CanSetPriority)
+                            if (AbortAndPriorityAreSafe)
                                 _evaluation_thread.Priority = ThreadPriority.Normal;
                             // Evaluate's finally block on the aborted thread sets
                             // _evaluation_thread to null. The field can therefore become null
                             // between these steps, which is why it is checked again before each
                             // use.
-                            if (CanSetPriority) _evaluation_thread.Abort(); else _evaluation_thread.Interrupt();
-                            if (_evaluation_thread != null && CanSetPriority)
+                            if (AbortAndPriorityAreSafe) _evaluation_thread.Abort(); else _evaluation_thread.Interrupt();
+                            if (_evaluation_thread != null && AbortAndPriorityAreSafe)
                             {
                                 // Raising the priority lets the aborted thread finish its catch
                                 // and finally blocks sooner while this thread waits in Join.
@@ -119,7 +119,7 @@ namespace Keysight.BenchVue.DataManager
                 {
                     try
                     {
-                        if (CanSetPriority)
+                        if (AbortAndPriorityAreSafe)
                             _evaluation_thread.Priority = ThreadPriority.Normal;
                         // On the master, waiting is capped at 29000 ms (29 s) and then an
                         // exception is thrown. Other processes wait without a limit.
