@@ -595,7 +595,10 @@ namespace Keysight.BenchVue.Common.Automation
         public ArgMap MakeReturnArgmap(BenchVueAutomationProperty property, int automationReturnCode = 0, string automationMessage = null, BenchVueException exp = null)
         {
             ArgMap argMap = new ArgMap();
-            argMap["Property"] = property.ToArgMap();
+            if (property != null)
+            {
+                argMap["Property"] = property.ToArgMap();
+            }
             argMap["ReturnCode"] = automationReturnCode;
             argMap["ReturnMessage"] = automationMessage;
             if (exp != null)
@@ -739,6 +742,18 @@ namespace Keysight.BenchVue.Common.Automation
             }
         }
 
+        private bool OwnsGetOperation(string propertyID)
+        {
+            return this._SupportedGetOperations.ContainsKey(propertyID) ||
+                (this._slaveServers != null && this._slaveServers.Values.Any(s => s.OwnsGetOperation(propertyID)));
+        }
+
+        private bool OwnsSetOperation(string propertyID)
+        {
+            return this._SupportedSetOperations.ContainsKey(propertyID) ||
+                (this._slaveServers != null && this._slaveServers.Values.Any(s => s.OwnsSetOperation(propertyID)));
+        }
+
         /// <summary>
         /// On failure the error is only logged, and the reply is an empty map with no RootGroup
         /// key.
@@ -866,7 +881,11 @@ namespace Keysight.BenchVue.Common.Automation
                 {
                     foreach (string key in this._slaveServers.Keys)
                     {
-                        getResult = this._slaveServers[key].GetProperty(property, designTime);
+                        if (this._slaveServers[key].OwnsGetOperation(property.PropertyID))
+                        {
+                            getResult = this._slaveServers[key].GetProperty(property, designTime);
+                            break;
+                        }
                     }
                 }
 
@@ -921,7 +940,11 @@ namespace Keysight.BenchVue.Common.Automation
                 {
                     foreach (string key in this._slaveServers.Keys)
                     {
-                        setResult = this._slaveServers[key].SetProperty(property, designTime);
+                        if (this._slaveServers[key].OwnsSetOperation(property.PropertyID))
+                        {
+                            setResult = this._slaveServers[key].SetProperty(property, designTime);
+                            break;
+                        }
                     }
                 }
                 return setResult;
@@ -1546,6 +1569,7 @@ namespace Keysight.BenchVue.Common.Automation
                 using (var proxy = new AppEventsClient(prop.BenchApplication.AppPluginID))
                 {
                     var topic = proxy.GetEventUniqueID(prop.PropertyID);
+                    ManualResetEvent waiter;
                     // The waiter is registered before the listener is subscribed, so an event
                     // delivered right after subscription already finds an entry to signal.
                     lock (this._AppEvents)
@@ -1561,19 +1585,27 @@ namespace Keysight.BenchVue.Common.Automation
                         // starts unsignalled.
                         this._AppEvents[topic] = new ManualResetEvent(true);
                         this._AppEvents[topic].Reset();
+                        waiter = this._AppEvents[topic];
                     }
 
                     proxy.SubscribeEventListener(prop.PropertyID, this.ListenAppEventsHandler);
 
                     // WaitTime is in milliseconds. Zero or below waits with no limit, and the
                     // request default is -1. For example, 2500 gives up after 2.5 seconds.
-                    if (prop.WaitTime > 0)
+                    try
                     {
-                        this._AppEvents[topic].WaitOne(TimeSpan.FromMilliseconds(prop.WaitTime));
+                        if (prop.WaitTime > 0)
+                        {
+                            waiter.WaitOne(TimeSpan.FromMilliseconds(prop.WaitTime));
+                        }
+                        else
+                        {
+                            waiter.WaitOne();
+                        }
                     }
-                    else
+                    catch (ObjectDisposedException)
                     {
-                        this._AppEvents[topic].WaitOne();
+                        // The entry is always signalled before it is disposed, so the wait is over.
                     }
 
                     // The listener is unsubscribed before the entry is dropped. The entry may
