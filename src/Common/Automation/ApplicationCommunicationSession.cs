@@ -130,6 +130,7 @@ namespace Keysight.BenchVue.Common.Automation
             // Marks the session busy. GetSession will not hand it out again until the run ends.
             ReadyForWork = false;
             WasCancelled = false;
+            Result = null;
 
             // The session id is the service name, which is what
             // ApplicationCommunicationSessionProxy connects to.
