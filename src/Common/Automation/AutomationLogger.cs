@@ -120,7 +120,7 @@ namespace Keysight.BenchVue.Common.Automation
         /// </summary>
         private void StartLogCollationThread()
         {
-            // Called only from log while MessageQueueLock is held, so two callers cannot both see
+            // Called only while MessageQueueLock is held, so two callers cannot both see
             // false and start two workers.
             if (!this.LogThreadAlive)
             {
@@ -159,7 +159,14 @@ namespace Keysight.BenchVue.Common.Automation
                     // Arguments are applied here, after log added the prefix. For example,
                     // log("x={0}", 5) is queued as "<time> [   pid]| x={0}" and written as "<time>
                     // [   pid]| x=5". Without args the text is written as-is, braces included.
-                    formattedMessage = string.Format(message.Message, message.Args);
+                    try
+                    {
+                        formattedMessage = string.Format(message.Message, message.Args);
+                    }
+                    catch (FormatException)
+                    {
+                        formattedMessage = message.Message;
+                    }
                 }
                 else
                 {
@@ -195,8 +202,15 @@ namespace Keysight.BenchVue.Common.Automation
                 formattedMessage = null;
             }
 
-            this.LogThreadAlive = false;
-            logThreads--;
+            lock (MessageQueueLock)
+            {
+                this.LogThreadAlive = false;
+                logThreads--;
+                if (MessageQueue.Count > 0)
+                {
+                    this.StartLogCollationThread();
+                }
+            }
         }
 
         /// <summary>
