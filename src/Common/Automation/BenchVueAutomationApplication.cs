@@ -158,6 +158,7 @@ namespace Keysight.BenchVue.Common.Automation
                 ["Instrument"] = this.Instrument.ToArgArray(),
                 ["ApplicationVersion"] = this.ApplicationVersion.ToString(),
                 ["SupportsSCPI"] = this.SupportsSCPI,
+                ["GrpcServerPort"] = this.GrpcServerPort,
             };
 
             return map;
