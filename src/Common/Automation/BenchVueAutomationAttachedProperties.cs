@@ -915,6 +915,18 @@ namespace Keysight.BenchVue.Common.Automation
                         catch (Exception ex)
                         {
                             BenchVueLogger.Instance.Log("[BenchVueAutomationAttachedProperties.PreviewMouseMove] Exception doing the drag {0} {1}", ex.Message, ex.StackTrace);
+
+                            _IsDragInProgress = false;
+                            ((FrameworkElement)sender).QueryContinueDrag -= BenchVueAutomationWrapper_QueryContinueDrag;
+                            if (_DragWindow != null)
+                            {
+                                _DragWindow.Close();
+                                _DragWindow = null;
+                            }
+                            ((UIElement)sender).Opacity = previousOpacity;
+                            adorner.Opacity = 1;
+                            _DragStartPoint = DragDropUtilities.DragNullPoint;
+                            ((UIElement)sender).IsHitTestVisible = true;
                         }
                     }));
         }
