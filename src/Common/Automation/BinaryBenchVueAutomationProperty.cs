@@ -58,6 +58,10 @@ namespace Keysight.BenchVue.Common.Automation
                 {
                     // A non-null value gets a new array sized to its length, so the held data
                     // matches the passed bytes exactly.
+                    if (_binaryData != null)
+                    {
+                        _binaryData.Dispose();
+                    }
                     _binaryData = SpoolableArrayFactory<byte>.CreateWithCapacity(value.Length);
                     _binaryData.Append(value);
                 }
