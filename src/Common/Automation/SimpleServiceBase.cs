@@ -105,7 +105,18 @@ namespace Keysight.BenchVue.Common.Automation
                 }
                 catch (Exception e)
                 {
-                    throw new Exception(string.Format("Keysight BenchVue encountered exception {0} handling request {1}. Stacktrace: " + e.StackTrace, e.Message, svcParms.OperationId));
+                    OnServiceExceptionOccurred(new Exception(string.Format("Keysight BenchVue encountered exception {0} handling request {1}. Stacktrace: " + e.StackTrace, e.Message, svcParms.OperationId), e));
+                    try
+                    {
+                        if (RemoteConnection.IsConnected())
+                        {
+                            svcParms.ResponseCallback(null, null);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        OnServiceExceptionOccurred(ex);
+                    }
                 }
             });
 
