@@ -213,6 +213,7 @@ namespace Keysight.BenchVue.Common.ChartControl
             bw.Write(blockSize);
 
             // Write number of annotations
+            MaxAnnotationCount = Math.Max(MaxAnnotationCount, Annotations.Count);
             bw.Write(MaxAnnotationCount);
             // The valid count comes first, then all MaxAnnotationCount slots are written, so the
             // reader must walk every slot to reach the categories.
@@ -368,6 +369,7 @@ namespace Keysight.BenchVue.Common.ChartControl
 
                 if (k < numAnnos)
                 {
+                    CategoryIDCounter = Math.Max(CategoryIDCounter, c.ID + 1);
                     Categories.Add(c);
                 }
             }
