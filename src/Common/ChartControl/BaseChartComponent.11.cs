@@ -63,9 +63,9 @@ namespace Keysight.BenchVue.Common.ChartControl
                     throw new NotImplementedException();
                 }
                 
-                // Seeds the baseline only when the range begins at index 0. A run of invalid
-                // points opening the trace is then drawn at the screen y of data 0.
-                if (i == 0)
+                // Seeds the baseline at the first index of the range. A run of invalid
+                // points opening the range is then drawn at the screen y of data 0.
+                if (i == startIndex)
                 {
                     lastValidPoint = new Point(destPoint.X, center.Y);
                 }
@@ -330,10 +330,10 @@ namespace Keysight.BenchVue.Common.ChartControl
 
                 // Example: values 5,5,5,7 starting at i = 0 give nextValueFirstShowIndex = 3, and
                 // the jump at the end of the body makes the next iteration i = 3.
-                for (int pointInfoIndex = i + 1; pointInfoIndex < count; pointInfoIndex++)
+                for (int pointInfoIndex = i + 1; pointInfoIndex < startIndex + count && pointInfoIndex < yLongValues.Count && pointInfoIndex < points.Count; pointInfoIndex++)
                 {
                     //find the first different value(not the first data point)
-                    // if make the second parameter 'count + startIndex', each segment will only show once
+                    // with the bound 'count + startIndex', each segment will only show once
                     if (yLongValues[pointInfoIndex] != currentValue)
                     {
                         hasInterval = true;
@@ -353,7 +353,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                 //judge if it should hide the vertical line and value text
                 if (i > startIndex && (lastPointIndex >= 0))
                 {
-                    double lastPointValidDestX = points[lastPointIndex].X;
+                    double lastPointValidDestX = XAxisDataType == XAxisDataType.Long ? xLongValues[lastPointIndex] : points[lastPointIndex].X;
 
                     Point lastPointWithYAxisMax = transformMatrix.Transform(new Point(lastPointValidDestX, 1.0)); // 1.0 == HighThreshold
 
@@ -375,9 +375,9 @@ namespace Keysight.BenchVue.Common.ChartControl
                 }
 
                 // At the last index there is no next change, so the right slant is kept.
-                if ((i < (count - 1)) && hasInterval)
+                if ((i < (startIndex + count - 1)) && hasInterval)
                 {
-                    double nextPointDestX = points[nextValueFirstShowIndex].X;
+                    double nextPointDestX = XAxisDataType == XAxisDataType.Long ? xLongValues[nextValueFirstShowIndex] : points[nextValueFirstShowIndex].X;
                     Point nextPointWithYAxisMax = transformMatrix.Transform(new Point(nextPointDestX, 1.0));
 
                     if ((nextPointWithYAxisMax.X - highPoint.X) < segmentWidth * 2)
@@ -531,9 +531,9 @@ namespace Keysight.BenchVue.Common.ChartControl
                 else
                 {
                     // quit the for loop
-                    if (i != count - 1)
+                    if (i != startIndex + count - 1)
                     {
-                        i = count - 1 - 1;
+                        i = startIndex + count - 1 - 1;
                     }
                 }
             }
