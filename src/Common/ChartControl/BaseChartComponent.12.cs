@@ -866,12 +866,11 @@ namespace Keysight.BenchVue.Common.ChartControl
                     }
                     textSize = GetTextSize(gridBase.YLabels[0]);
                     double archSpaceBtwLabels = textSize.Y;
-                    int totalVisibleLabels = (int)(mainCanvas.ActualHeight / archSpaceBtwLabels);
-                    // This is integer division done before the conversion to double. With 11 grid
-                    // lines and room for 4 labels it gives 10 / 4 = 2. When not even one label
-                    // height fits, totalVisibleLabels is 0 and the division throws
-                    // DivideByZeroException.
-                    double labelInterval = (gridBase.YDataLines.Count - 1) / totalVisibleLabels;
+                    int totalVisibleLabels = Math.Max(1, (int)(mainCanvas.ActualHeight / archSpaceBtwLabels));
+                    // This is floating-point division. With 11 grid lines and room for 4 labels it
+                    // gives 10 / 4 = 2.5. When not even one label height fits, room for one label
+                    // is assumed.
+                    double labelInterval = (double)(gridBase.YDataLines.Count - 1) / totalVisibleLabels;
                     double workingInterval = 0;
 
                     double lableWidth = 36;
