@@ -358,6 +358,10 @@ namespace Keysight.BenchVue.Common.ChartControl
                 else
                 {
                     // the user then has full control over this label
+                    if (XGridLabelCustomContentPresenter != null)
+                    {
+                        bottomCanvas.Children.Remove(XGridLabelCustomContentPresenter);
+                    }
                     XGridLabelCustomContentPresenter = new ContentPresenter();
                     if (XGridLabelCustomContent != null)
                     {
@@ -429,6 +433,10 @@ namespace Keysight.BenchVue.Common.ChartControl
                 {
                     // the user then has full control over this label
                     // will ignore YAxisText
+                    if (YGridLabelCustomContentPresenter != null)
+                    {
+                        leftCanvas.Children.Remove(YGridLabelCustomContentPresenter);
+                    }
                     YGridLabelCustomContentPresenter = new ContentPresenter();
                     if (YGridLabelCustomContent != null)
                     {
