@@ -547,8 +547,8 @@ namespace Keysight.BenchVue.Common.ChartControl
                                 }
                                 else
                                     if (chartObject.Data != null &&
-                                    (chartObject.DataPoints != null && chartObject.DataPoints.Count > 0)
-                                    || (chartObject.Data.XLongValues != null && chartObject.Data.XLongValues.Count > 0)
+                                    ((chartObject.DataPoints != null && chartObject.DataPoints.Count > 0)
+                                    || (chartObject.Data.XLongValues != null && chartObject.Data.XLongValues.Count > 0))
                                     )
                                 {
                                     // This branch can also be entered through XLongValues alone,
