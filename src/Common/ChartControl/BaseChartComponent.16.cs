@@ -362,7 +362,7 @@ namespace Keysight.BenchVue.Common.ChartControl
             double newHeight = mainCanvas.ActualHeight * xZoomFactor;
             double dY = mainCanvas.ActualHeight - newHeight;
 
-            Rect newCanvasRegion = new Rect(new Point(dX / 2.0, dY /2.0), new Point(newWidth, newHeight));
+            Rect newCanvasRegion = new Rect(new Point(dX / 2.0, dY /2.0), new Size(newWidth, newHeight));
             ZoomInRegion(newCanvasRegion);
 
             OnViewWindowChanged();
@@ -386,7 +386,7 @@ namespace Keysight.BenchVue.Common.ChartControl
             double newHeight = mainCanvas.ActualHeight * xZoomFactor;
             double dY = newHeight - mainCanvas.ActualHeight;
 
-            Rect newCanvasRegion = new Rect(new Point(-dX / 2.0, -dY / 2.0), new Point(newWidth, newHeight));
+            Rect newCanvasRegion = new Rect(new Point(-dX / 2.0, -dY / 2.0), new Size(newWidth, newHeight));
             ZoomInRegion(newCanvasRegion);
 
             OnViewWindowChanged();
@@ -695,7 +695,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                                 }
 
                                 if (zoomLimit == 0)
-                                    zoomLimit = double.MinValue;
+                                    zoomLimit = double.Epsilon;
 
                                 // A positive drag shrinks the span: a drag of 0.1 window widths
                                 // leaves 90% of it. The result is coerced before the lower-bound
@@ -738,7 +738,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                                 }
 
                                 if (zoomLimit == 0)
-                                    zoomLimit = double.MinValue;
+                                    zoomLimit = double.Epsilon;
 
                                 var newSpanXLong = (long)(SpanXLong - SpanXLong * zoomChangeX);
                                 SpanXLong = BoundCoerceHorizontalSpanLong(newSpanXLong);
@@ -799,7 +799,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                                 }
 
                                 if (zoomLimit == 0)
-                                    zoomLimit = double.MinValue;
+                                    zoomLimit = double.Epsilon;
 
                                 SpanRightY = BoundCoerceVerticalSpan(null, SpanRightY + (SpanRightY * zoomChangeY));
                                 StartRightY = zoomCenter.Y - SpanRightY * zoomLimit;
