@@ -436,7 +436,7 @@ namespace Keysight.BenchVue.Common.ChartControl
 
                 // Re-read Y from the data sample found for the new X. A negative index leaves Y at
                 // its previous value.
-                int idx = DataUtilities.Instance.GetDataPointsIndexforPM(movingPMFlag.RelatedPointMarker.Trace.Data.DataPoints, movingPMFlag.XValue);
+                int idx = movingPMFlag.RelatedPointMarker.Trace != null ? DataUtilities.Instance.GetDataPointsIndexforPM(movingPMFlag.RelatedPointMarker.Trace.Data.DataPoints, movingPMFlag.XValue) : -1;
                 if (idx >= 0)
                 {
                     double yValue = movingPMFlag.RelatedPointMarker.Trace.Data.DataPoints[idx].Y;
@@ -860,7 +860,7 @@ namespace Keysight.BenchVue.Common.ChartControl
             if (!av.Result & isNew)
             {
                 Annotation a = av.Annotation;
-                this.Annotations.RemoveAnnotation(a.ID);
+                this.RemoveAnnotation(a);
             }
 
             this.Update();
