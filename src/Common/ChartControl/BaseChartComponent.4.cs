@@ -217,7 +217,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                                  // selected.
                                  isSelected = false;
 
-                                 Point mouseMovedPosition = Canvas2DataTransformPoint(new Point(mc.X, 0), isDPIScaled: false);
+                                 Point mouseMovedPosition = Canvas2DataTransformPoint(new Point(mc.X, 0), isDPIScaled: true);
                                  Point valDataPoint = new Point();
                                  Point valDataMaxPoint = new Point();
                                  string valMaxString = null;
@@ -746,13 +746,14 @@ namespace Keysight.BenchVue.Common.ChartControl
                {
                   // The span grows from selectTimeInitialClick. Dragging right keeps the start and
                   // sets the span; dragging left moves the start back. Example: click at 10, mouse
-                  // at 7 gives start 7, span 3. For a positive delta the start is not set here.
+                  // at 7 gives start 7, span 3. For a positive delta the start is reset to the click.
                   if (isInSelectTimeSizeMode)
                   {
                      Matrix chartPositionConvert = Canvas2DataTransformation(isDPIScaled: true);
                      double deltaTime = chartPositionConvert.Transform(mc).X - selectTimeInitialClick;
                      if (deltaTime > 0)
                      {
+                        selectTimeStart = selectTimeInitialClick;
                         selectTimeSpan = deltaTime;
                      }
                      else
