@@ -828,7 +828,7 @@ namespace Keysight.BenchVue.Common.ChartControl
           if (chartObject.IsVisible)
           {
             ChartObjectData data = chartObject.Data;
-            if ((chartObject.IsVisible && data.DataPoints != null && data.DataPoints.Count > 0))
+            if ((chartObject.IsVisible && data != null && data.DataPoints != null && data.DataPoints.Count > 0))
             {
               Rect histRect;
               BuildHistogramLines(data, chartObject.Transform, out lines, out histRect);
