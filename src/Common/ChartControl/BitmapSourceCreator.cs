@@ -242,7 +242,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                 {
                     // This overload truncates toward zero, while the checkHit overload uses
                     // Math.Floor. They differ for negatives: -0.5 becomes 0 here and -1 there.
-                    DrawLine((int) points[i - 1].X, (int) points[i - 1].Y, (int) points[i].X, (int) points[i].Y, 1u, colorIndex, 1);
+                    DrawLine((int) points[i - 1].X, (int) points[i - 1].Y, (int) points[i].X, (int) points[i].Y, 0xFFFFFFFFu, colorIndex, 1);
                 }
             
         }
