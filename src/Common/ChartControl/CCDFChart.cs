@@ -280,8 +280,7 @@ namespace Keysight.BenchVue.Common.ChartControl
         }
 
         /// <summary>
-        /// Only data.DataPoints feeds the lines. It must be non-null, because points.Count is read
-        /// below.
+        /// Only data.DataPoints feeds the lines. When it is null, no lines are built.
         /// </summary>
         protected override void BuildLinesTrace(ChartObject chartObject, ChartObjectData data, MatrixTransform transformMatrix, out List<List<Point>> validLines,
             out List<List<Point>> reductionValidLines, out List<List<Point>> invalidLines, out List<List<Point>> highlightedLines, out List<List<Point>> limitInValidLines
@@ -312,7 +311,10 @@ namespace Keysight.BenchVue.Common.ChartControl
             }
 
             // count is passed as points.Count with a start of 0, so every point is processed.
-            BuildPoints(chartObject, data.DataPoints, data.XLongValues, 0, points.Count, transformMatrix, validLines, invalidLines, highlightedLines, limitInValidLines);
+            if (points != null)
+            {
+                BuildPoints(chartObject, data.DataPoints, data.XLongValues, 0, points.Count, transformMatrix, validLines, invalidLines, highlightedLines, limitInValidLines);
+            }
         }
 
         /// <summary>
@@ -831,7 +833,8 @@ namespace Keysight.BenchVue.Common.ChartControl
             {
                 lpointMarkerFlag = mapPointMarker2PMFlag[lPointMarker];
 
-                if (!lPointMarker.Trace.IsVisible || lPointMarker.Trace.Data.DataPoints.Count <= 1)
+                if (lPointMarker.Trace != null && (!lPointMarker.Trace.IsVisible ||
+                    (lPointMarker.Trace.Data.DataPoints == null ? lPointMarker.Trace.Data.DoubleDataConstantSamplePeriodPoints == null : lPointMarker.Trace.Data.DataPoints.Count <= 1)))
                 {
                     lpointMarkerFlag.Visibility = Visibility.Hidden;
                     continue;
