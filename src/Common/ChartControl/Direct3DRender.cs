@@ -157,7 +157,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                 {
                     if (!isDoingInitializeStep)
                     {
-                        this.UnableToCreateDirect3dSurface(this, EventArgs.Empty);
+                        this.UnableToCreateDirect3dSurface?.Invoke(this, EventArgs.Empty);
                     }
                     return false;
                 }
@@ -222,6 +222,8 @@ namespace Keysight.BenchVue.Common.ChartControl
                     IsAbleToRender = CreateRenderingScene(false);
                 }
             }
+
+            this.IsInRenderThread = false;
         }
 
         private void renderWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
