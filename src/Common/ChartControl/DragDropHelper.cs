@@ -134,8 +134,14 @@ namespace Keysight.BenchVue.Common.ChartControl
                 {
                     return;
                 }
-                dragdropWindow.Left = w32Mouse.X;
-                dragdropWindow.Top = w32Mouse.Y;
+                System.Windows.Point position = new System.Windows.Point(w32Mouse.X, w32Mouse.Y);
+                PresentationSource source = PresentationSource.FromVisual(dragdropWindow);
+                if (source != null && source.CompositionTarget != null)
+                {
+                    position = source.CompositionTarget.TransformFromDevice.Transform(position);
+                }
+                dragdropWindow.Left = position.X;
+                dragdropWindow.Top = position.Y;
             }
         }
 
@@ -183,6 +189,10 @@ namespace Keysight.BenchVue.Common.ChartControl
                     }
 
                     chartObjectsData.Add(chartObjectData);
+                }
+                else
+                {
+                    chartObjectsData.Add(new List<System.Windows.Point>());
                 }
             }
             // The longest series sets both the row count and maxPoints, which is its X span plus
