@@ -316,11 +316,19 @@ namespace Keysight.BenchVue.Common.ChartControl
             }
             else
             {
-                // Same transitions as above, but OriginalText is not recaptured, and UpdateColors
-                // keeps the normal look.
+                // Same transitions as above, and UpdateColors keeps the normal look.
                 if (setToEditMode == true && IsReadOnly == false && IsInEditMode == false)
                 {
                     IsInEditMode = true;
+
+                    if (IsValueModeEnabled)
+                    {
+                        OriginalText = TextLabel;
+                    }
+                    else
+                    {
+                        OriginalText = Text;
+                    }
 
                     UpdateTextBinding();
 
