@@ -638,8 +638,8 @@ namespace Keysight.BenchVue.Common.ChartControl.Model
                 var destinationStart = CompleteReductionBucketCount;
                 for (var i = startIndex; i < startIndex + length; i += 2)
                 {
-                    MinReducedData[destinationStart+i/2] = minMaxInput[i];
-                    MaxReducedData[destinationStart + i / 2] = minMaxInput[i + 1];
+                    MinReducedData[destinationStart + (i - startIndex) / 2] = minMaxInput[i];
+                    MaxReducedData[destinationStart + (i - startIndex) / 2] = minMaxInput[i + 1];
                 }
                 if (rawPointCounts != null)
                 {
@@ -647,14 +647,14 @@ namespace Keysight.BenchVue.Common.ChartControl.Model
                 }
                 else
                 {
-                    for (var i = (Int32)destinationStart; i < length; i++)
+                    for (var i = (Int32)destinationStart; i < destinationStart + length / 2; i++)
                     {
                         RawPointCounts[i] = 1;
                     }
                 }
 
                 // Account for using all the input samples
-                CompleteReductionBucketCount += length;
+                CompleteReductionBucketCount += length / 2;
                 Count = CompleteReductionBucketCount;
 
                 // Account for all the input samples used
@@ -684,6 +684,7 @@ namespace Keysight.BenchVue.Common.ChartControl.Model
                     {
                         Double valueMin = minMaxInput[arrayIndex];
                         Double valueMax = minMaxInput[arrayIndex+1];
+                        value = (valueMin + valueMax) / 2;
 
                         // Detect if at the last valid point
                         reductionIndex = GetReductionIndex((arrayIndex - startIndex) / 2+ TotalInputOffset);
@@ -744,7 +745,7 @@ namespace Keysight.BenchVue.Common.ChartControl.Model
                                 if (lastReductionIndex < Length)
                                 {
                                     RawPointCounts[lastReductionIndex] += (rawPointCounts != null)
-                                        ? rawPointCounts[arrayIndex]
+                                        ? rawPointCounts[arrayIndex / 2]
                                         : 1;
                                 }
                             }
