@@ -74,7 +74,7 @@ namespace Keysight.BenchVue.Common.ChartControl
         /// </summary>
         public void ResetPointMarkerIDCounter()
         {
-            PointMarkerIDCounter = 0;
+            PointMarkerIDCounter = PointMarkers.Count > 0 ? PointMarkers.Max(p => p.ID) + 1 : 1;
         }
 
         /// <summary>
