@@ -425,7 +425,7 @@ namespace Keysight.BenchVue.Common.ChartControl
         }
         protected virtual void OnOffsetChanged(PMOffsetChangedEventArgs e)
         {
-            OffsetChanged(this, e);
+            RaiseGenericEventSafely(OffsetChanged, e);
         }
 
         /// <summary>
