@@ -13,6 +13,7 @@ namespace Keysight.BenchVue.Common.ChartControl.Resources
         /// </summary>
         public MyStyles()
         {
+            InitializeComponent();
         }
     }
 }
