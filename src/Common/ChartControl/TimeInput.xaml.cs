@@ -197,14 +197,14 @@ namespace Keysight.BenchVue.Common.ChartControl
             // h, 2 min, 5 s and 500 ms, formatted as 001:02:05.500, or -001:02:05.500 when
             // negative.
             neg = System.Math.Sign(time) < 0;
-            time = System.Math.Abs(time);
-            hrs = (int)(time / (3600));
-            time -= hrs * 3600;
-            min = (int)(time / 60);
-            time -= min * 60;
-            sec = (int)time;
-            time -= sec;
-            ms = (int)(time * 1000);
+            decimal dtime = (decimal)System.Math.Abs(time);
+            hrs = (int)(dtime / (3600));
+            dtime -= hrs * 3600;
+            min = (int)(dtime / 60);
+            dtime -= min * 60;
+            sec = (int)dtime;
+            dtime -= sec;
+            ms = (int)(dtime * 1000);
 
             string tf_skeleton;
             if (IsMillisecondsEnabled)
@@ -267,7 +267,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                         // Only the first character of the composition is used.
                         string input = e.Text[0].ToString();
 
-                        if (SupportsNegativeTime && currentIdx == 0 && input == "-")
+                        if (SupportsNegativeTime && currentIdx == 0 && input == "-" && !oldText.Contains("-"))
                         {
                             // The sign is inserted, not overwritten, so the text becomes one
                             // character longer.
