@@ -32,7 +32,7 @@ namespace Keysight.BenchVue.Common.ChartControl
 
         public string TraceName
         {
-            get { return GetValue(TraceNameProperty).ToString(); }
+            get { return (string)GetValue(TraceNameProperty); }
             set { SetValue(TraceNameProperty, value); }
         }
 
