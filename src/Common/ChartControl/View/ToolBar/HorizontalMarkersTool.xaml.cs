@@ -27,14 +27,22 @@ namespace Keysight.BenchVue.Common.ChartControl.View.ToolBar
             // Must run before AddErrorAnchor, which registers under this tag.
             GenerateErrorTag();
             CommonUIErrorManager.Instance.AddErrorAnchor(_errorAnchorTag, this);
-            // Pairs with the registration above. The anchor is removed when the control unloads,
-            // but it is registered only once, here in the constructor.
+            // Pairs with the registration above. The anchor is removed when the control unloads
+            // and registered again when it loads after that.
             this.Unloaded += HorizontalMarkerToolControl_Unloaded;
         }
 
         private void HorizontalMarkerToolControl_Unloaded(object sender, RoutedEventArgs e)
         {
             CommonUIErrorManager.Instance.RemoveAnchor(_errorAnchorTag);
+            this.Loaded -= HorizontalMarkerToolControl_Loaded;
+            this.Loaded += HorizontalMarkerToolControl_Loaded;
+        }
+
+        private void HorizontalMarkerToolControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            this.Loaded -= HorizontalMarkerToolControl_Loaded;
+            CommonUIErrorManager.Instance.AddErrorAnchor(_errorAnchorTag, this);
         }
         #endregion
 
@@ -140,10 +148,14 @@ namespace Keysight.BenchVue.Common.ChartControl.View.ToolBar
 
         private void SetGrayedUOutState(bool IsChecked)
         {
-            // Only true switches the visual state. False leaves the current state as it is.
+            // True switches to the grayed-out state. False restores the state for the current IsChecked.
             if (IsChecked)
             {
                 VisualStateManager.GoToState(this, "grayedOutState", true);
+            }
+            else
+            {
+                SetOn(this.IsChecked);
             }
         }
         #endregion
