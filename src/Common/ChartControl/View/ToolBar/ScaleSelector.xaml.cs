@@ -611,11 +611,11 @@ namespace Keysight.BenchVue.Common.ChartControl.View.ToolBar
         /// </param>
         private void ToggledPopup_Opened(object sender, EventArgs e)
         {
-            // SelectedScale must be set before the popup opens. The edit text is refreshed from
-            // the current scale on every opening, so text left over from an earlier opening is
-            // discarded. ToString uses the current culture, so 0.5 shows as "0,5" where the comma
-            // is the decimal separator.
-            EditValue = SelectedScale.Value.ToString();
+            // If SelectedScale is not set, the text comes from SelectedScaleValue. The edit text is
+            // refreshed from the current scale on every opening, so text left over from an earlier
+            // opening is discarded. ToString uses the current culture, so 0.5 shows as "0,5" where
+            // the comma is the decimal separator.
+            EditValue = SelectedScale != null ? SelectedScale.Value.ToString() : SelectedScaleValue.ToString();
         }
 
         /// <summary>
