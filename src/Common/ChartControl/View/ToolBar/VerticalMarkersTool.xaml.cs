@@ -150,6 +150,10 @@ namespace Keysight.BenchVue.Common.ChartControl.View.ToolBar
             {
                 VisualStateManager.GoToState(this, "grayedOutState", true);
             }
+            else
+            {
+                this.SetOn(this.IsChecked);
+            }
         }
 
         /// <summary>
