@@ -138,9 +138,11 @@ namespace Keysight.BenchVue.Common.ChartControl.ViewModel.Composite
         protected void SetIsOnToViewModel(Boolean value)
         {
             // IsOnChanged runs before _IsOn is stored, so handlers still read the previous IsOn.
-            // It is invoked without a null check, so a handler must be attached before IsOn is
-            // set.
-            IsOnChanged(this, new IsOnChangedEventArgs(value));
+            // It is raised only when a handler is attached.
+            if (this.IsOnChanged != null)
+            {
+                this.IsOnChanged(this, new IsOnChangedEventArgs(value));
+            }
             _IsOn = value;
             RaiseChanged(() => IsOn);
             RaiseChanged(() => IsOnToolTip);
