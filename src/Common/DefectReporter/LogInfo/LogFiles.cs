@@ -214,7 +214,7 @@ namespace Keysight.BenchVue.Common.DefectReporter.LogInfo
             string dest = benchVueLogs;
 
             DirectoryInfo dirInfo = new DirectoryInfo(eventsLogs);
-            FileInfo[] files = dirInfo.GetFiles("*.evtx", SearchOption.TopDirectoryOnly);
+            FileInfo[] files = dirInfo.Exists ? dirInfo.GetFiles("*.evtx", SearchOption.TopDirectoryOnly) : null;
             if ((files != null) && (files.Count() > 0))
             {
                 string source = dirInfo.FullName;
