@@ -35,9 +35,8 @@ namespace Keysight.BenchVue.Common.DefectReporter.LogInfo
             {
                 _zippedFile = destZipfullPath;
             }
-            // OpenOrCreate keeps an existing archive, so parts from an earlier call stay and a
-            // file with the same part name cannot be added again.
-            Package zip = System.IO.Packaging.Package.Open(_zippedFile, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+            // Create replaces an existing archive, so parts from an earlier call do not stay.
+            Package zip = System.IO.Packaging.Package.Open(_zippedFile, FileMode.Create, FileAccess.ReadWrite);
 
             try
             {
