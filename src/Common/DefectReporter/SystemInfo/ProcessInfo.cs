@@ -22,7 +22,7 @@ namespace Keysight.BenchVue.Common.DefectReporter.SystemInfo
 
         /// <summary>
         /// Static and shared by every caller. Each inner list is one process row of WMI property
-        /// name/value pairs, and rows accumulate until disposal clears them.
+        /// name/value pairs, and each build starts from a new, empty list.
         /// </summary>
         private static List<List<KeyValuePair<string, string>>> myList = new List<List<KeyValuePair<string, string>>>();
 
@@ -31,6 +31,8 @@ namespace Keysight.BenchVue.Common.DefectReporter.SystemInfo
         /// </summary>
         public static void BuildProcessInfoLog()
         {
+            myList = new List<List<KeyValuePair<string, string>>>();
+
             // Opening and closing a writer creates or truncates the file, so each build starts
             // from an empty file before rows are appended.
             var sWriter = new StreamWriter(logPath);
