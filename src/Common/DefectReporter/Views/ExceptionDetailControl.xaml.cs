@@ -118,6 +118,10 @@ namespace Keysight.BenchVue.Common.DefectReporter.Views
         {
             Exception ex = this.TheException;
             ExceptionInfoModel selected = (ExceptionInfoModel)(sender as ListView).SelectedItem;
+            if (selected == null)
+            {
+                return;
+            }
             // Follows one InnerException for each row before the selected one. Picking ID 2 steps
             // from the root twice.
             foreach (ExceptionInfoModel eim in lstExceptionItems)
