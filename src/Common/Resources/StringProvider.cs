@@ -42,7 +42,8 @@ namespace Keysight.BenchVue.Common.Resources
         {
             // resourceName is used both as a type name to find the assembly and as the resource
             // base name, so that type must live in the assembly holding the resources.
-            Type Ctype = System.Type.GetType(resourceName);
+            Type Ctype = System.Type.GetType(resourceName)
+                ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(resourceName)).FirstOrDefault(t => t != null);
             ResourceManager rm = new ResourceManager(resourceName, System.Reflection.Assembly.GetAssembly(Ctype));
 
             resourceManagers.Add(rm);
