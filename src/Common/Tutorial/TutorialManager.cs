@@ -288,7 +288,7 @@ namespace Keysight.BenchVue.Common.Tutorial
                 // Once the tag mapping is gone, a later ShowTutorialTag for this tag finds no info
                 // and starts the open checker.
                 _TagToInfo.Remove(info.Tag);
-                info.Content.Dispose();
+                if (info.Content != null) info.Content.Dispose();
               }
               _ElementToInfo.Remove(element);
             }
@@ -366,7 +366,7 @@ namespace Keysight.BenchVue.Common.Tutorial
               {
                   _ElementToInfo.Remove(info.TargetElement);
               }
-              info.Content.Dispose();
+              if (info.Content != null) info.Content.Dispose();
             }
           }
         }
