@@ -375,7 +375,7 @@ namespace Keysight.BenchVue.Common.TypeSystem
 						}
 						catch (Exception) //Backwards compatibility and to prevent issues with CLI arguments with image tools
 						{
-							retObj.DefaultCommandLineArguments = (string)metaData["DefaultCommandLineArguments"];
+							retObj.DefaultCommandLineArguments = metaData["DefaultCommandLineArguments"] as string;
 						}
 					}
 					else
@@ -415,6 +415,8 @@ namespace Keysight.BenchVue.Common.TypeSystem
 					retObj.SupportFreeVersion = metaData.GetBool("SupportFreeVersion");
 				if (metaData.ContainsKey("SupportEmail"))
 					retObj.SupportEmail = metaData.GetString("SupportEmail");
+				else if (oArgMap.ContainsKey("SupportEmail"))
+					retObj.SupportEmail = oArgMap.GetString("SupportEmail");
 				if (metaData.ContainsKey("SupportInstrumentInDemo"))
 					retObj.SupportInstrumentInDemo = metaData.GetBool("SupportInstrumentInDemo");
 				else
