@@ -34,8 +34,8 @@ namespace Keysight.BenchVue.Common.TypeSystem
             get
             {
                 // A null code, which the ArgMap constructor stores when ErrorCode is absent,
-                // throws on this unboxing cast.
-                return (int)this.KingfisherObject["ErrorCode"];
+                // reads as -1.
+                return (int?)this.KingfisherObject["ErrorCode"] ?? -1;
 
             }
         }
