@@ -291,8 +291,7 @@ namespace Keysight.BenchVue.Common.TypeSystem
                             // Read object size
                             int length = Reader.ReadInt32();
 
-                            var bytes = new byte[length];
-                            Reader.Read(bytes, 0, length);
+                            var bytes = Reader.ReadBytes(length);
                             o = bytes;
                         }
                         break;
