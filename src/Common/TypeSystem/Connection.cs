@@ -268,9 +268,8 @@ namespace Keysight.BenchVue.Common.TypeSystem
             dest.ChassisNumber = ChassisNumber;
             dest.SlotNumber = SlotNumber;
             // The destination gets its own alias collection, so later edits to either connection
-            // never show up in the other. Aliases must not be null here, because the
-            // ObservableCollection constructor rejects null.
-            dest.Aliases = new ObservableCollection<string>(this.Aliases);
+            // never show up in the other. A null Aliases is copied as null.
+            dest.Aliases = this.Aliases == null ? null : new ObservableCollection<string>(this.Aliases);
         }
 
 
@@ -289,9 +288,9 @@ namespace Keysight.BenchVue.Common.TypeSystem
             IsPxi = source.IsPxi;
             ChassisNumber = source.ChassisNumber;
             SlotNumber = source.SlotNumber;
-            // The copy is a new collection, not the source's own, and source.Aliases must not be
-            // null.
-            Aliases = new ObservableCollection<string>(source.Aliases);
+            // The copy is a new collection, not the source's own; a null source.Aliases is copied
+            // as null.
+            Aliases = source.Aliases == null ? null : new ObservableCollection<string>(source.Aliases);
 
         }
 
