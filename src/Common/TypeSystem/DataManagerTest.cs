@@ -488,20 +488,22 @@ namespace Keysight.BenchVue.Common.TypeSystem
         /// <returns>any string</returns>
         public string InsertString()
         {
-            if (this.TestName.Contains("'"))
+            string testName = this.TestName;
+            string primaryFile = this.PrimaryFile;
+            if (testName.Contains("'"))
             {
-                this.TestName = this.TestName.Replace("'", "''"); //handle characters such as "ref'2_gfe"
+                testName = testName.Replace("'", "''"); //handle characters such as "ref'2_gfe"
             }
 
-            if (this.PrimaryFile.Contains("'"))
+            if (primaryFile.Contains("'"))
             {
-                this.PrimaryFile = this.PrimaryFile.Replace("'", "''");
+                primaryFile = primaryFile.Replace("'", "''");
             }
             string retVal = string.Format(
                 CultureInfo.InvariantCulture,
                 "INSERT INTO Tests (TestName, PrimaryFile, FileContentDesc, AppModel, Instruments, DateCreated , DateEnd ) VALUES ('{0}', '{1}', '{2}', '{3}', '{4}', '{5}', {6} );",
-                this.TestName,
-                this.PrimaryFile,
+                testName,
+                primaryFile,
                 EscapeSql(this.TestDescription),
                 EscapeSql(this.AppModel),
                 EscapeSql(this.SerializeInstruments()),
@@ -517,25 +519,27 @@ namespace Keysight.BenchVue.Common.TypeSystem
         /// <returns>any string</returns>
         public string UpdateString()
         {
-            if (this.TestName.Contains("'"))
+            string testName = this.TestName;
+            string primaryFile = this.PrimaryFile;
+            if (testName.Contains("'"))
             {
-                this.TestName = this.TestName.Replace("'", "''");
+                testName = testName.Replace("'", "''");
             }
 
-            if (this.PrimaryFile.Contains("'"))
+            if (primaryFile.Contains("'"))
             {
-                this.PrimaryFile = this.PrimaryFile.Replace("'", "''");
+                primaryFile = primaryFile.Replace("'", "''");
             }
             string retVal = string.Format(
                 CultureInfo.InvariantCulture,
                 "UPDATE  Tests SET  PrimaryFile='{0}', FileContentDesc='{1}', AppModel='{2}', Instruments='{3}', DateCreated={4} , DateEnd={5} WHERE TestName='{6}';",
-                this.PrimaryFile,
+                primaryFile,
                 EscapeSql(this.TestDescription),
                 EscapeSql(this.AppModel),
                 EscapeSql(this.SerializeInstruments()),
                 SerializeDateTime(this._DateCreated),
                 SerializeDateTime(this._DateEnd),
-                this.TestName);
+                testName);
 
             return retVal;
         }
@@ -546,16 +550,18 @@ namespace Keysight.BenchVue.Common.TypeSystem
         /// <returns>any string</returns>
         public string DeleteString()
         {
-            if (this.TestName.Contains("'"))
+            string testName = this.TestName;
+            string primaryFile = this.PrimaryFile;
+            if (testName.Contains("'"))
             {
-                this.TestName = this.TestName.Replace("'", "''");
+                testName = testName.Replace("'", "''");
             }
 
-            if (this.PrimaryFile.Contains("'"))
+            if (primaryFile.Contains("'"))
             {
-                this.PrimaryFile = this.PrimaryFile.Replace("'", "''");
+                primaryFile = primaryFile.Replace("'", "''");
             }
-            string retVal = string.Format(CultureInfo.InvariantCulture, "DELETE FROM Tests WHERE TestName like '{0}' AND PrimaryFile like '{1}';", this.TestName, this.PrimaryFile);
+            string retVal = string.Format(CultureInfo.InvariantCulture, "DELETE FROM Tests WHERE TestName like '{0}' AND PrimaryFile like '{1}';", testName, primaryFile);
 
             return retVal;
         }
@@ -683,53 +689,56 @@ namespace Keysight.BenchVue.Common.TypeSystem
             string retVal = "";
             if (!string.IsNullOrEmpty(this.SearchText) && (this.SearchText.Count() > 0))
             {
-                if (this.SearchText.Contains("'"))
+                string searchText = this.SearchText;
+                if (searchText.Contains("'"))
                 {
-                    this.SearchText = this.SearchText.Replace("'", "''");
+                    searchText = searchText.Replace("'", "''");
                 }
-                if (this.SearchText.Contains("_"))
+                if (searchText.Contains("_"))
                 {
-                    this.SearchText = this.SearchText.Replace("_", "!_");
-                    retVal += string.Format(CultureInfo.InvariantCulture, "TestName like '%{0}%' escape '!'", this.SearchText);
+                    searchText = searchText.Replace("_", "!_");
+                    retVal += string.Format(CultureInfo.InvariantCulture, "(TestName like '%{0}%' escape '!'", searchText);
                     retVal = DataManagerTest.ORHelper(retVal);
-                    retVal += string.Format(CultureInfo.InvariantCulture, "AppModel like '%{0}%' escape '!'", this.SearchText);
+                    retVal += string.Format(CultureInfo.InvariantCulture, "AppModel like '%{0}%' escape '!'", searchText);
                     retVal = DataManagerTest.ORHelper(retVal);
-                    retVal += string.Format(CultureInfo.InvariantCulture, " Instruments Like '%{0}%' escape '!'", this.SearchText);
+                    retVal += string.Format(CultureInfo.InvariantCulture, " Instruments Like '%{0}%' escape '!')", searchText);
                 }
                 else
                 {
-                    retVal += string.Format(CultureInfo.InvariantCulture, "TestName like '%{0}%'", this.SearchText);
+                    retVal += string.Format(CultureInfo.InvariantCulture, "(TestName like '%{0}%'", searchText);
                     retVal = DataManagerTest.ORHelper(retVal);
-                    retVal += string.Format(CultureInfo.InvariantCulture, "AppModel like '%{0}%'", this.SearchText);
+                    retVal += string.Format(CultureInfo.InvariantCulture, "AppModel like '%{0}%'", searchText);
                     retVal = DataManagerTest.ORHelper(retVal);
-                    retVal += string.Format(CultureInfo.InvariantCulture, " Instruments Like '%{0}%'", this.SearchText);
+                    retVal += string.Format(CultureInfo.InvariantCulture, " Instruments Like '%{0}%')", searchText);
                 }
                 retVal = DataManagerTest.AndHelper(retVal);
             }
 
             if (!string.IsNullOrEmpty(this.AppModel) && (this.AppModel.Count() > 0))
             {
-                if (this.AppModel.Contains("'"))
+                string appModel = this.AppModel;
+                if (appModel.Contains("'"))
                 {
-                    this.AppModel = this.AppModel.Replace("'", "''");
+                    appModel = appModel.Replace("'", "''");
                 }
-                if (this.AppModel.Contains("_"))
+                if (appModel.Contains("_"))
                 {
-                    this.AppModel = this.AppModel.Replace("_", "!_");
-                    retVal += string.Format(CultureInfo.InvariantCulture, "AppModel like '%{0}%' escape '!'", this.AppModel);
+                    appModel = appModel.Replace("_", "!_");
+                    retVal += string.Format(CultureInfo.InvariantCulture, "AppModel like '%{0}%' escape '!'", appModel);
                 }
                 else
                 {
-                    retVal += string.Format(CultureInfo.InvariantCulture, "AppModel like '%{0}%'", this.AppModel);
+                    retVal += string.Format(CultureInfo.InvariantCulture, "AppModel like '%{0}%'", appModel);
                 }
-                retVal = DataManagerTest.ORHelper(retVal);
+                retVal = DataManagerTest.AndHelper(retVal);
             }
 
             if ((this._Instruments != null) && ((this._Instruments.Count) > 0))
             {
+                retVal += " (";
                 for (int k = 0; k < this._Instruments.Count(); k++)
                 {
-                    retVal += " Instruments Like ( ";
+                    retVal += " ( Instruments Like ";
                     string instrumentEntry = this._Instruments[k];
                     if (instrumentEntry.Contains("'"))
                     {
@@ -748,14 +757,16 @@ namespace Keysight.BenchVue.Common.TypeSystem
                     if (k < this._Instruments.Count() - 1)
                         retVal = DataManagerTest.ORHelper(retVal);
                 }
+                retVal += ")";
                 retVal = DataManagerTest.AndHelper(retVal);
             }
 
             if ((this._AppModelListSearchCriteria != null) && ((this._AppModelListSearchCriteria.Count) > 0))
             {
+                retVal += " (";
                 for (int k = 0; k < this._AppModelListSearchCriteria.Count(); k++)
                 {
-                    retVal += " AppModel Like (";
+                    retVal += " ( AppModel Like ";
                     string appEntry = this._AppModelListSearchCriteria[k];
                     if (appEntry.Contains("'"))
                     {
@@ -775,6 +786,7 @@ namespace Keysight.BenchVue.Common.TypeSystem
                         retVal = DataManagerTest.ORHelper(retVal);
 
                 }
+                retVal += ")";
                 retVal = DataManagerTest.AndHelper(retVal);
             }
 
