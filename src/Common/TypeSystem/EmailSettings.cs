@@ -456,7 +456,8 @@ namespace Keysight.BenchVue.Common.TypeSystem
             return new EmailSettings(tmpUOut, tmpRecipient, tmpDomain, tmpUserName, tmpServer, tmpPort, tmpSSL, tmpEncPassword)
             {
                 UseNone = tmpUNone,
-                UseCustom = tmpUCust
+                UseCustom = tmpUCust,
+                _EmailClient = tmpClient
             };
         }
 
