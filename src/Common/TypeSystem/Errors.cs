@@ -326,7 +326,15 @@ namespace Keysight.BenchVue.Common.TypeSystem
         /// <returns></returns>
         public bool CheckDirectoryAccess(string directory)
         {
-            System.IO.DriveInfo drive = new System.IO.DriveInfo(directory);
+            System.IO.DriveInfo drive = null;
+            try
+            {
+                drive = new System.IO.DriveInfo(directory);
+            }
+            catch (ArgumentException)
+            {
+                // DriveInfo does not accept UNC paths. The drive object is not needed for the check.
+            }
 
             bool isPassed = false;
             // The probe is a file named "temp" inside the directory. The Replace collapses the
