@@ -127,6 +127,7 @@ namespace Keysight.BenchVue.Common.TypeSystem
             if (objs != null)
             {
                 IsEmptyRow = false;
+                IsBoldRow = bIsBoldRow;
                 foreach (object obj in objs)
                 {
                     if (obj is HeaderElement)
