@@ -976,7 +976,7 @@ namespace Keysight.BenchVue.Common.TypeSystem
         {
             if (ResourceDescriptor != null)
             {
-                return ResourceDescriptor.GetHashCode();
+                return ResourceDescriptor.Trim().ToLowerInvariant().GetHashCode();
             }
             else
             {
