@@ -971,11 +971,12 @@ namespace Keysight.BenchVue.Common.TypeSystem.Interop.BenchInterop2
             // Lazy init TileMangerProxy
             if (_TileManagerProxy == null)
             {
-                // The proxy and its TileUpdated subscription are created only on the first
-                // connect.
+                // The proxy is created only on the first connect; the TileUpdated subscription
+                // is renewed on every connect.
                 _TileManagerProxy = new TileServiceProxy();
-                _TileManagerProxy.TileUpdated += _TileManagerProxy_TileUpdateEvent;
             }
+            _TileManagerProxy.TileUpdated -= _TileManagerProxy_TileUpdateEvent;
+            _TileManagerProxy.TileUpdated += _TileManagerProxy_TileUpdateEvent;
 
             TileModel oTile = null;
             try
@@ -988,10 +989,14 @@ namespace Keysight.BenchVue.Common.TypeSystem.Interop.BenchInterop2
             {
                 // Only an error whose message contains "no tile found", compared
                 // case-insensitively, gets a single retry with the same timeout. An exception from
-                // that retry propagates, and any other exception is swallowed, leaving oTile null.
+                // that retry propagates, and any other exception is rethrown.
                 if (ex.Message.ToLowerInvariant().Contains("no tile found".ToLowerInvariant()))
                 {
                     oTile = this._TileManagerProxy.GetTileForApp(this._CommUniqueId, timeout);
+                }
+                else
+                {
+                    throw;
                 }
             }
             this._TileManagerProxy.SubscribeToTileEvents(oTile);
