@@ -3,6 +3,7 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
+using System.Threading;
 using System.Windows;
 using System.Windows.Interop;
 
@@ -27,11 +28,11 @@ namespace Keysight.BenchVue.Common.TypeSystem.Interop.BenchInterop2
 
             // The proxy is created on a background worker, so the constructor does not wait for
             // the connection. Until the worker finishes, PopInClientProxy is null, and HostPopIn,
-            // HostPopOut and SetBenchVisible need it set.
+            // HostPopOut and SetBenchVisible do nothing until it is set.
             var backgroundWorker = new BackgroundWorker();
             backgroundWorker.DoWork += (object sender, DoWorkEventArgs e) =>
             {
-                this.PopInClientProxy = new BenchPopInClientProxy(args.InteropName);
+                Volatile.Write(ref this.PopInClientProxy, new BenchPopInClientProxy(args.InteropName));
             };
             backgroundWorker.RunWorkerAsync();
         }
@@ -89,17 +90,29 @@ namespace Keysight.BenchVue.Common.TypeSystem.Interop.BenchInterop2
 
         public void HostPopIn()
         {
-            this.PopInClientProxy.HostPopIn();
+            var proxy = Volatile.Read(ref this.PopInClientProxy);
+            if (proxy != null)
+            {
+                proxy.HostPopIn();
+            }
         }
 
         public void HostPopOut()
         {
-            this.PopInClientProxy.HostPopOut();
+            var proxy = Volatile.Read(ref this.PopInClientProxy);
+            if (proxy != null)
+            {
+                proxy.HostPopOut();
+            }
         }
 
         public void SetBenchVisible(bool vis)
         {
-            this.PopInClientProxy.AppVisible(vis);
+            var proxy = Volatile.Read(ref this.PopInClientProxy);
+            if (proxy != null)
+            {
+                proxy.AppVisible(vis);
+            }
         }
     }
 
