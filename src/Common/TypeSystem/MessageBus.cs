@@ -47,7 +47,7 @@ namespace Keysight.BenchVue.Common.TypeSystem
             // Dispatch uses the compile-time type TMessage, not the runtime type of the message.
             if (_Subscribers.ContainsKey(typeof(TMessage)))
             {
-                foreach (var o in _Subscribers[typeof(TMessage)])
+                foreach (var o in _Subscribers[typeof(TMessage)].ToArray())
                 {
                     ((Action<TMessage>)o).Invoke(message);
                 }
