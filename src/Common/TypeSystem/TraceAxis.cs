@@ -229,7 +229,6 @@ namespace Keysight.BenchVue.Common.TypeSystem
             // The full type name is what the reading side compares against, so renaming or moving
             // X breaks decoding of older messages.
             argMap.Add("XType", typeof(X).FullName);
-            argMap.Add("DataIndex", _DataIndex);
             // Complex, IndexedDouble and IndexedLong are written as nested maps, matching the
             // decoding in the ArgMap constructor. Other types are stored as they are.
             if (typeof(X) == typeof(Complex))
