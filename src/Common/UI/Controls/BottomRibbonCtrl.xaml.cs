@@ -379,9 +379,11 @@ namespace Keysight.BenchVue.Common.UI.Controls
 
                 if (!Double.IsNaN(Duration))
                 {
-                    // This step is the same on every tick. For example, start 0, target 100 and
-                    // Duration 250 give 10 ticks of +10.
+                    // This step is the same on every tick, except that it never passes the target.
+                    // For example, start 0, target 100 and Duration 250 give 10 ticks of +10.
                     delta = (StartValue - TargetValue) / (Duration / 25d);
+                    if (Math.Abs(delta) > Math.Abs(CurrentValue - TargetValue))
+                        delta = CurrentValue - TargetValue;
                 }
 
                 CurrentValue = CurrentValue - delta;
