@@ -124,6 +124,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
                     }));
                 };
                 worker.RunWorkerAsync();
+                return;
 
             }
             CompleteLeap(start, locationFromScreen);
