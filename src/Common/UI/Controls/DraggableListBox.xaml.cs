@@ -193,8 +193,8 @@ namespace Keysight.BenchVue.Common.UI.Controls
 
         /// <summary>
         /// CleanList runs first so the indices of ListContent.Children line up with the indices of
-        /// Items again. The Move and Remove branches below index Children directly with the
-        /// collection's indices.
+        /// Items again. The Move branch below indexes Children directly with the collection's
+        /// indices.
         /// </summary>
         private void newList_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -246,7 +246,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
                 {
                     // The container stays in Children until its removal animation raises Dead (see
                     // toDrop_Dead). Only its map entry is dropped right away.
-                    DraggableListItemContainer toDrop = ListContent.Children[e.OldStartingIndex] as DraggableListItemContainer;
+                    DraggableListItemContainer toDrop = _ItemsToContainers[e.OldItems[0]];
 
                     toDrop.Dead += toDrop_Dead;
 
@@ -279,9 +279,20 @@ namespace Keysight.BenchVue.Common.UI.Controls
                 }
                 else if (e.Action == NotifyCollectionChangedAction.Add)
                 {
+                    int insertAt = e.NewStartingIndex;
+                    DraggableListItemContainer nextContainer;
+                    if (e.NewStartingIndex >= 0 && e.NewStartingIndex + e.NewItems.Count < Items.Count
+                        && _ItemsToContainers.TryGetValue(Items[e.NewStartingIndex + e.NewItems.Count], out nextContainer))
+                    {
+                        insertAt = ListContent.Children.IndexOf(nextContainer);
+                    }
+                    else if (e.NewStartingIndex >= 0 && e.NewStartingIndex + e.NewItems.Count >= Items.Count)
+                    {
+                        insertAt = ListContent.Children.Count;
+                    }
                     foreach (var it in e.NewItems.Cast<Object>())
                     {
-                        InsertNewItem(it, e.NewStartingIndex);
+                        InsertNewItem(it, insertAt);
                     }
                     CalculateTabGrid();
                 }
@@ -534,7 +545,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
 
             DraggableListItemContainer toDrop = (DraggableListItemContainer)e.Data.GetData(new DraggableListItemContainer().GetType());
 
-            if (toDrop.Parent != this)
+            if (!AmIParent(toDrop))
             {
                 e.Effects = DragDropEffects.None;
                 return;
@@ -1324,6 +1335,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
                         {
                             ListContent.Children.Remove(_ItemsToContainers[to_remove]);
                             _ItemsToContainers.Remove(_ItemsToContainers.Keys.ElementAt(i));
+                            i--;
                         }
                         else
                         {
