@@ -35,6 +35,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
             if ((Boolean)newValue)
             {
                 BackgroundColor.Background = System.Windows.Media.Brushes.Transparent;
+                TabBacking.Background = System.Windows.Media.Brushes.Transparent;
                 TabBacking.Margin = new Thickness(0);
             }
             else
