@@ -110,7 +110,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
             DependencyProperty.Register("Duration",
                 typeof(TimeSpan),
                 typeof(DurationInputControl),
-                new UIPropertyMetadata(TimeSpan.MinValue, DurationChanged));
+                new UIPropertyMetadata(TimeSpan.Zero, DurationChanged));
 
         /// <summary>
         /// Every actual change of Duration rewrites all five boxes. Assigning an equal value does
