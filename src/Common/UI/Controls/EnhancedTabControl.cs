@@ -1247,6 +1247,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
                     case EnhancedExpandDirection.Up:
                     case EnhancedExpandDirection.Down:
                     case EnhancedExpandDirection.Left:
+                    case EnhancedExpandDirection.Right:
                         Grid.SetColumn(tabStripHost, 1);
                         Grid.SetRowSpan(tabStripHost, 1);
                         Grid.SetRow(tabStripHost, 0);
