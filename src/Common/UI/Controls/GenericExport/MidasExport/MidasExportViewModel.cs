@@ -760,10 +760,38 @@ namespace Keysight.BenchVue.Common.UI.Controls.GenericExport.MidasExport
             var list = new List<string>();
             foreach (var meta in _Table)
             {
-                // Key and value are inserted as they stand, between the quotes.
-                list.Add("{\"key\":\"" + meta.PropertyName + "\",\"value\":\"" + meta.PropertyValue + "\"}");
+                // Key and value are inserted as JSON string content, between the quotes.
+                list.Add("{\"key\":\"" + EscapeJson(meta.PropertyName) + "\",\"value\":\"" + EscapeJson(meta.PropertyValue) + "\"}");
             }
             return list;
+        }
+
+        private static string EscapeJson(string text)
+        {
+            if (text == null)
+            {
+                return "";
+            }
+            var sb = new System.Text.StringBuilder();
+            foreach (char c in text)
+            {
+                switch (c)
+                {
+                    case '"': sb.Append("\\\""); break;
+                    case '\\': sb.Append("\\\\"); break;
+                    default:
+                        if (c < ' ')
+                        {
+                            sb.Append("\\u").Append(((int)c).ToString("x4"));
+                        }
+                        else
+                        {
+                            sb.Append(c);
+                        }
+                        break;
+                }
+            }
+            return sb.ToString();
         }
         /// <summary>
         /// Method to close the dialog window on click of remove/export button
