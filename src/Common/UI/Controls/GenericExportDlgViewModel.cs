@@ -799,7 +799,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
                 if (!string.IsNullOrEmpty(_appendToDocPath))
                 {
                     System.IO.FileInfo fileInfo = new System.IO.FileInfo(_appendToDocPath);
-                    if (fileInfo.IsReadOnly == true)
+                    if (fileInfo.Exists && fileInfo.IsReadOnly == true)
                     {
                         ReadOnlyWarning = string.Format(_rm.GetString("ReadOnlyWarning"),fileInfo.Name);
                         _appendToDocPath = null;
