@@ -146,10 +146,10 @@ namespace Keysight.BenchVue.Common.UI.Controls
         {
             // Allow the text length to go over the visible screen as long as it stays within the allowable
             // properly size.
-            if (ViewModel.FullFileName.Length + 1 > MaxTestNameLength)
+            if (ViewModel.FullFileName.Length + 1 > MaxTestNameLength && e.Key != Key.Back && e.Key != Key.Delete)
             {
-                // Once one more character would pass the limit, every key is swallowed, not only
-                // keys that add text. Example: with a limit of 259 and a 259-character
+                // Once one more character would pass the limit, every key except Backspace and
+                // Delete is swallowed. Example: with a limit of 259 and a 259-character
                 // FullFileName, 260 > 259 and the key is dropped; at 258 characters it passes.
                 e.Handled = true;
                 return;
