@@ -375,7 +375,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
 
                 // A gadget moved out of a Viewbox must be detached before it can be placed in
                 // another, because a WPF element has only one parent.
-                if (((ControlHolder)(object)Fourth.Child).UniqueKey == key)
+                if (Fourth.Child != null && ((ControlHolder)(object)Fourth.Child).UniqueKey == key)
                 {
                     Fourth.Child = null;
                     ControlHolder viewControlHolder = ((ControlHolder)(object)Third.Child);
@@ -387,7 +387,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
 
                     //74) Ensure Tool-Tip is kept inline with the newly created Gadgets
                     UpdateGadgetsList();
-                    ActiveGadget = controlHolder;
+                    ActiveGadget = viewControlHolder;
                 }
                 else if (((ControlHolder)(object)Third.Child).UniqueKey == key)
                 {
@@ -399,15 +399,18 @@ namespace Keysight.BenchVue.Common.UI.Controls
                     Third.Child = fourthGadget;
 
                     ControlHolder viewControlHolder = ((ControlHolder)(object)Third.Child);
-                    PropertiesHolder holder = mapKey2Holders[viewControlHolder.UniqueKey].PropertiesHolder;
-                    Canvas.SetLeft(holder, 0);
-                    Canvas.SetTop(holder, 0);
-                    this.PropertiesCanvas.Children.Add(holder);
+                    if (viewControlHolder != null)
+                    {
+                        PropertiesHolder holder = mapKey2Holders[viewControlHolder.UniqueKey].PropertiesHolder;
+                        Canvas.SetLeft(holder, 0);
+                        Canvas.SetTop(holder, 0);
+                        this.PropertiesCanvas.Children.Add(holder);
+                    }
                     mapKey2Holders.Remove(controlHolder.UniqueKey);
 
                     //74) Ensure Tool-Tip is kept inline with the newly created Gadgets
                     UpdateGadgetsList();
-                    ActiveGadget = controlHolder;
+                    ActiveGadget = viewControlHolder;
                 }
             }
             else
