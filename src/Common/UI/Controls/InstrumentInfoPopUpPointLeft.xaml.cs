@@ -108,7 +108,11 @@ namespace Keysight.BenchVue.Common.UI.Controls
         {
             Utility.BeginInvokeSafe(() =>
             {
-                this.AutoStartCheckbox.Focus();
+                if (!this.AutoStartCheckbox.Focus())
+                {
+                    this.Focusable = true;
+                    this.Focus();
+                }
             });
         }
         #endregion Internal Methods
