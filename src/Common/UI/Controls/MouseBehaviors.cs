@@ -28,14 +28,15 @@ namespace Keysight.BenchVue.Common.UI.Controls
         }
 
         /// <summary>
-        /// Every change of the value adds a handler. The command itself is read when the event
-        /// fires, so the latest value set is the one executed.
+        /// The handler is attached once, however often the value changes. The command itself is
+        /// read when the event fires, so the latest value set is the one executed.
         /// </summary>
         private static void MouseEnterChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
             var uiElement = obj as UIElement;
             if (uiElement != null)
             {
+                uiElement.MouseEnter -= new MouseEventHandler(uiElement_MouseEnter);
                 uiElement.MouseEnter += new MouseEventHandler(uiElement_MouseEnter);
             }
         }
@@ -46,7 +47,11 @@ namespace Keysight.BenchVue.Common.UI.Controls
             if (uiElement != null)
             {
                 // The element is passed as the command parameter.
-                GetMouseEnter(uiElement).Execute(uiElement);
+                var command = GetMouseEnter(uiElement);
+                if (command != null)
+                {
+                    command.Execute(uiElement);
+                }
             }
         }
 
@@ -75,6 +80,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
             var uiElement = obj as UIElement;
             if (uiElement != null)
             {
+                uiElement.MouseLeave -= new MouseEventHandler(uiElement_MouseLeave);
                 uiElement.MouseLeave += new MouseEventHandler(uiElement_MouseLeave);
             }
         }
@@ -85,7 +91,11 @@ namespace Keysight.BenchVue.Common.UI.Controls
             if (uiElement != null)
             {
                 // The element is passed as the command parameter, as with MouseEnter.
-                GetMouseLeave(uiElement).Execute(uiElement);
+                var command = GetMouseLeave(uiElement);
+                if (command != null)
+                {
+                    command.Execute(uiElement);
+                }
             }
         }
 
@@ -116,6 +126,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
             {
                 // MouseMove fires repeatedly while the pointer moves, so the command runs once per
                 // event.
+                uiElement.MouseMove -= new MouseEventHandler(uiElement_MouseMove);
                 uiElement.MouseMove += new MouseEventHandler(uiElement_MouseMove);
             }
         }
@@ -127,7 +138,11 @@ namespace Keysight.BenchVue.Common.UI.Controls
             {
                 // Unlike MouseEnter and MouseLeave, the parameter here is the MouseEventArgs. A
                 // command can then read the pointer position through GetPosition.
-                GetMouseMove(uiElement).Execute(e);
+                var command = GetMouseMove(uiElement);
+                if (command != null)
+                {
+                    command.Execute(e);
+                }
             }
         }
 
