@@ -113,9 +113,9 @@ namespace Keysight.BenchVue.Common.UI.Controls
             {
                 lock (_syncRoot)
                 {
-                    // Integer division rounds down, so a partial last page is not counted: 25
-                    // items at 10 per page give 2.
-                    return originalCollection.Count / _itemCountPerPage;
+                    // Division rounds up, so a partial last page is counted: 25
+                    // items at 10 per page give 3.
+                    return (originalCollection.Count + _itemCountPerPage - 1) / _itemCountPerPage;
                 }
             }
         }
@@ -185,22 +185,22 @@ namespace Keysight.BenchVue.Common.UI.Controls
                 int startIndex = _currentPageIndex * _itemCountPerPage;
                 int lastIndex = startIndex + _itemCountPerPage;
 
-                // index is in full-list space. The item is always removed from originalCollection,
-                // whatever page is shown.
-                if (index >= startIndex && index < lastIndex)
+                // index is relative to the visible page; startIndex + index is its position in
+                // originalCollection, where the item is always removed.
+                if (index >= 0 && index < Count)
                 {
                     // Remove this item from the paged collection
-                    base.RemoveItem(index - startIndex);
+                    base.RemoveItem(index);
 
                     // Show a new item from the original collection 
-                    if (Count <= _itemCountPerPage && index + 1 < originalCollection.Count)
+                    if (Count <= _itemCountPerPage && lastIndex < originalCollection.Count)
                     {
-                        base.InsertItem(lastIndex - 1, originalCollection[index + 1]);
+                        base.InsertItem(Count, originalCollection[lastIndex]);
                     }
                 }
 
                 // Remove this item from the original collection
-                originalCollection.RemoveAt(index);
+                originalCollection.RemoveAt(startIndex + index);
             }
         }
 
@@ -243,6 +243,8 @@ namespace Keysight.BenchVue.Common.UI.Controls
                 Clear();
                 int startIndex = endIndex - _itemCountPerPage; 
                 startIndex -= shift; //shifted to account for Non Seq Commands
+                if (startIndex < 0)
+                    startIndex = 0;
                 for (int i = startIndex; i < startIndex + _itemCountPerPage; i++)
                 {
                     if (originalCollection.Count > i)
