@@ -77,6 +77,10 @@ namespace Keysight.BenchVue.Common.UI.Controls
         {
             var myRating = sender as RatingControl;
             int newValue = (int)e.NewValue;
+            if (e.Property == ActualRatingProperty)
+            {
+                myRating.beforeHovering = newValue;
+            }
 
             // Assumes the control's Content is a Grid. The first newValue children are checked and
             // the rest unchecked; for example, 3 checks children 0 to 2. Children that are not
