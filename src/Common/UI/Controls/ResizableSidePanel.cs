@@ -752,8 +752,8 @@ namespace Keysight.BenchVue.Common.UI.Controls
         }
 
         /// <summary>
-        /// Without the template there is no button. This check runs only when AllowCollapse is
-        /// false.
+        /// Without the template there is no button, so its visibility is only set once the
+        /// template exists.
         /// </summary>
         private void ConfigureCollapseButton()
         {
@@ -765,6 +765,11 @@ namespace Keysight.BenchVue.Common.UI.Controls
                 }
                 CollapseButton.Visibility = Visibility.Collapsed;
                 return;
+            }
+
+            if(CheckTemplateExists())
+            {
+                CollapseButton.Visibility = Visibility.Visible;
             }
 
             // When expanded, the button state points back toward the collapsed edge, for example
