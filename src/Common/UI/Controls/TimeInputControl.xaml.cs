@@ -821,7 +821,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
                     }
                 }
 
-                SetTime((IsNegative ? -1 : 1) * (Weeks * 7 * 24 * 3600 + Days * 24 * 3600 + Hours * 3600 + Minutes * 60 + Seconds + Milliseconds / 1000.0));               
+                SetTime((IsNegative ? -1 : 1) * ((IsWeeksDaysEnabled ? Weeks * 7 * 24 * 3600 + Days * 24 * 3600 : 0) + Hours * 3600 + Minutes * 60 + Seconds + Milliseconds / 1000.0));               
             }
             catch (Exception)
             {
