@@ -336,7 +336,7 @@ namespace Keysight.BenchVue.Common.UI.ViewModels
         public void SetPauseInstrumentCommunicationGearMenuItemState(bool isPause)
         {
             isPaused = isPause;
-            if (isPause)
+            if (!isPause)
             {
                 this.PauseInstrumentCommunicationGearMenuItem.MenuItemText = CommonStringProvider.Instance.AppStringProvider.GetString("CommonUIGearIconPauseInstrumentCommunication");
                 this.PauseInstrumentCommunicationGearMenuItem.MenuItemToolTip = CommonStringProvider.Instance.AppStringProvider.GetString("CommonUIGearIconPauseInstrumentCommunicationToolTip");
