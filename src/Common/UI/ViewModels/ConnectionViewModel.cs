@@ -387,7 +387,7 @@ namespace Keysight.BenchVue.Common.UI.ViewModels
                         return CommonStrings.CommonUIInstrumentInUse;
                     }
 
-                    return Keysight.BenchVue.Common.TypeSystem.ConnectionStates.Connected.ToString();
+                    return RelatedResource.ConnectionState.ToString();
                 }
                 else
                 {
