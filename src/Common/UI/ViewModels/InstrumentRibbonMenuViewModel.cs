@@ -373,15 +373,15 @@ namespace Keysight.BenchVue.Common.UI.ViewModels
         /// </summary>
         public void HandleShowOnlyFavortiesToggleCommand()
         {
-            // The event fires before the toggle, so handlers still read the old value of
+            // The event fires after the toggle, so handlers read the new value of
             // IsShowOnlyFavoritesOn. This path passes a new EventArgs, while
             // HandleRequestRefreshCommand passes null.
+            this.IsShowOnlyFavoritesOn = !this.IsShowOnlyFavoritesOn;
+
             if (this.RefreshRequested != null)
             {
                 this.RefreshRequested(this, new EventArgs());
             }
-
-            this.IsShowOnlyFavoritesOn = !this.IsShowOnlyFavoritesOn;
         }
 
         /// <summary>
@@ -739,6 +739,7 @@ namespace Keysight.BenchVue.Common.UI.ViewModels
                     // skipped. This only syncs the view model with a value the service already
                     // holds.
                     this._IsShowOnlyFavoritesOn = showOnlyFavorites;
+                    this.RaiseChanged(() => this.IsShowOnlyFavoritesOn);
 
                     //switch tool tip
 
@@ -756,8 +757,6 @@ namespace Keysight.BenchVue.Common.UI.ViewModels
 
                 }
             );
-
-            this.RaiseChanged(() => this.IsShowOnlyFavoritesOn);
         }
 
 
@@ -881,7 +880,7 @@ namespace Keysight.BenchVue.Common.UI.ViewModels
                         {
                             //find the primary library to display as icon and tools tip.
                             IOLibraryInfo primaryLib = libs[0];
-                            IsIOLibraryKeysight17Installed = true;
+                            IsIOLibraryKeysight17Installed = libs.Any(l => l.Vendor == IOLibraryVendor.Keysight);
                             foreach (IOLibraryInfo lib in libs)
                             {
                                 if (IsIOLibraryKeysight17Installed)
