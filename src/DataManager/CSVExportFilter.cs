@@ -862,9 +862,9 @@ namespace Keysight.BenchVue.DataManager
                     double doubleReference = dataItem.GetItemAsDouble(0);
                     timeValue = DateTime.FromOADate(doubleFloatValue);
                     reference = DateTime.FromOADate(doubleReference);
-                    // Ticks is divided as a long before the cast, so sub-second parts are dropped:
-                    // samples 1.5 s apart give "1.000000E+000".
-                    indepValue = ((double)((timeValue - reference).Ticks / 10000000)).ToString("E");
+                    // Ticks are converted to seconds, keeping sub-second parts: samples 1.5 s apart
+                    // give "1.500000E+000".
+                    indepValue = ((double)(timeValue - reference).Ticks / 10000000.0).ToString("E");
                 }
             }
             else
@@ -988,11 +988,11 @@ namespace Keysight.BenchVue.DataManager
                             }
                         }
                     }
-                    else if (depIndex == (currentLineIndex + 1) && depData.TypeOfOneElement == typeof(System.Numerics.Complex))
+                    else if (depIndex == (currentLineIndex - 1) && depData.TypeOfOneElement == typeof(System.Numerics.Complex))
                     {
-                        if (depLabelIndex < depLabels.Length)
+                        if (depLabelIndex + 1 < depLabels.Length)
                         {
-                            lineValue = depLabels[depLabelIndex];
+                            lineValue = depLabels[depLabelIndex + 1];
                         }
                         for (long i = 0; i < depData.NumElements; i++)
                         {
@@ -1007,7 +1007,7 @@ namespace Keysight.BenchVue.DataManager
                             }
                         }
                     }
-                    else if (depData.TypeOfOneElement == typeof(System.Numerics.Complex))
+                    if (depData.TypeOfOneElement == typeof(System.Numerics.Complex))
                     {
                         // A complex series takes two index positions and two labels, one each for
                         // its real and imaginary rows.
@@ -1326,7 +1326,7 @@ namespace Keysight.BenchVue.DataManager
 
             if (layoutData.layoutElement.Orientation == LayoutOrientationEnum.vertical)
             {
-                int currentLineIndex = (int)(nLine - layoutData.DataStartRow)-1;
+                int currentLineIndex = (int)(nLine - layoutData.DataStartRow) - (string.IsNullOrEmpty(tableLayout.Label) ? 0 : 1);
               
                 if (currentLineIndex < entities.Count())
                 {
@@ -1346,7 +1346,7 @@ namespace Keysight.BenchVue.DataManager
             }
             else
             {
-                int currentLineIndex = (int)(nLine - layoutData.DataStartRow)-1;
+                int currentLineIndex = (int)(nLine - layoutData.DataStartRow) - (string.IsNullOrEmpty(tableLayout.Label) ? 0 : 1);
                 for (int entityIndex = 0; entityIndex < entities.Length; entityIndex++)
                 {
                     object[] value = entities[entityIndex].Value;
