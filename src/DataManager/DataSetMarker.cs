@@ -109,7 +109,7 @@ namespace Keysight.BenchVue.DataManager
                 return;
             }
 
-            _update_thread = new System.Threading.Thread(() => this.UpdatePercentComplete());
+            var update_thread = _update_thread = new System.Threading.Thread(() => this.UpdatePercentComplete());
             _update_thread.IsBackground = true;
             _update_thread.Start();
             try
@@ -137,7 +137,7 @@ namespace Keysight.BenchVue.DataManager
 
             // Returns once progress reaches 100 or a BVPercentComplete call fails. A failed call
             // sets _cancelled, and the early return skips the finalize.
-            _update_thread.Join(); //this early return here is important to guarantee only one send is sent back to the receiver!!!
+            update_thread.Join(); //this early return here is important to guarantee only one send is sent back to the receiver!!!
             if (_cancelled)
                 return;
 
