@@ -812,13 +812,15 @@ namespace Keysight.BenchVue.DataManager
                 }
             } while (didsomething == true);
 
+            var undeletable = new List<Data>();
             while (!keepgoing)
             {
                 try
                 {
-                    // First throws InvalidOperationException once no writable data item is left,
-                    // which ends this loop.
-                    KeyValuePair<string, Data> kvp = DataDict.First(target => target.Value.HasWriteAccess(process_id));
+                    // First throws InvalidOperationException once no untried writable data item is
+                    // left, which ends this loop.
+                    KeyValuePair<string, Data> kvp = DataDict.First(target => target.Value.HasWriteAccess(process_id) && !undeletable.Contains(target.Value));
+                    undeletable.Add(kvp.Value);
                     // A transfer still running into the item is aborted before the item is
                     // removed.
                     if ( kvp.Value.dataTransferInProgress )
@@ -1239,7 +1241,7 @@ namespace Keysight.BenchVue.DataManager
                     {
                         // If the file isn't a HDF5 structure, g will be invalid and attempting
                         // to close it will throw an exception, so only call close if g is valid.
-                        H5F.close(fileHandle);
+                        H5F.close(fileHandle); fileHandle = null;
                         if (g != null)
                         {
                             H5G.close(g); g = null;
@@ -1275,7 +1277,7 @@ namespace Keysight.BenchVue.DataManager
                     {
                         // If the file isn't a HDF5 structure, g will be invalid and attempting
                         // to close it will throw an exception, so only call close if g is valid.
-                        H5F.close(fileHandle);
+                        H5F.close(fileHandle); fileHandle = null;
                         if (g != null)
                         {
                             H5G.close(g);
@@ -1288,13 +1290,13 @@ namespace Keysight.BenchVue.DataManager
                     int varfileversion = HDF5InterfaceHelper.GetVersionFromHDF(g);
                     if (varfileversion == 0)
                     {
-                        H5G.close(g);
+                        H5G.close(g); g = null;
                         _dataset_contents_progress_percent = 100;
                         throw new DataManagerException(DataManagerException.ErrorNumberEnum.badFileContents, "HDF5 file did not contain a BenchVue dataset (variable group version number is missing)");
                     }
                     if (varfileversion > 2)
                     {
-                        H5G.close(g);
+                        H5G.close(g); g = null;
                         _dataset_contents_progress_percent = 100;
                         throw new DataManagerException(DataManagerException.ErrorNumberEnum.unsupportedFileVersion,
                                                  "File was saved with a newer version the BenchVue and cannot be read with this older version.");
@@ -1554,7 +1556,7 @@ namespace Keysight.BenchVue.DataManager
                     }
                     catch
                     {
-                        H5F.close(fileHandle);
+                        H5F.close(fileHandle); fileHandle = null;
                         if (g != null)
                         {
                             H5G.close(g);
@@ -2166,6 +2168,7 @@ namespace Keysight.BenchVue.DataManager
                     catch
                     {
                         H5F.close(fileHandle);
+                        fileHandle = null;
                         throw;
                     }
 
