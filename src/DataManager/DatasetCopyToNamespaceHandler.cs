@@ -219,6 +219,7 @@ namespace Keysight.BenchVue.DataManager
                 // Once this is set, a later Abort call returns at its _abort check instead of
                 // spinning and sending a second aborted event.
                 _abort = true;
+                _has_been_aborted = true;
             }
         }
 
@@ -254,8 +255,10 @@ namespace Keysight.BenchVue.DataManager
 
 
             _abort = true;
-            // Wait for the operation to check the abort flag.
-            SpinWait.SpinUntil(() => _has_been_aborted);
+            // Wait for the operation to check the abort flag or to finish normally.
+            SpinWait.SpinUntil(() => _has_been_aborted || _finished_normally);
+            if (_finished_normally)
+                return;
 
             // Releases anyone waiting on completion, and only after the worker has stopped at a
             // checkpoint.
