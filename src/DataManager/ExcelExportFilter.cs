@@ -709,7 +709,7 @@ namespace Keysight.BenchVue.DataManager
             }
             else
             {
-                oLayoutData.DataEndRow = (oLayoutData.DataStartRow + oLayoutData.RowSpan) - 1;
+                oLayoutData.DataEndRow = (oLayoutData.DataStartRow + oLayoutData.RowSpan) - 2;
                 oLayoutData.DataEndCol = (oLayoutData.DataStartCol + oLayoutData.ColumnSpan) - 2;
             }
             if (oLayoutData.DataEndRow > _nExcelRowsLimit)
