@@ -14,7 +14,7 @@ namespace Keysight.BenchVue.DataManager.Expressions
 
 		protected override int MostNumParameters
 		{
-			get { return 1; }
+			get { return 2; }
 		}
 
 		/// <summary>
