@@ -82,9 +82,18 @@ namespace Keysight.BenchVue.DataManager.Expressions
         {
             // Can't directly convert range to a BVDataItem, but we can turn it into
             // a boolean array then convert that to a data item.
-            ISpoolableDataArray<int> bools = SpoolableArrayFactory<int>.CreateWithCapacity(Value.LongLength);
-            for (long i = 0; i < Value.LongLength; i++)
-                bools[i] = Value[i] ? 1 : 0;
+            ISpoolableDataArray<int> bools;
+            ISpoolableDataArray<bool> flags = Value;
+            try
+            {
+                bools = SpoolableArrayFactory<int>.CreateWithCapacity(flags.LongLength);
+                for (long i = 0; i < flags.LongLength; i++)
+                    bools[i] = flags[i] ? 1 : 0;
+            }
+            finally
+            {
+                flags.Dispose();
+            }
 
             return BVDataItem.CreateDataItem(bools);
         }
