@@ -164,9 +164,9 @@ namespace Keysight.BenchVue.DataManager.Expressions
 					}
 					Atomic temp;
 					if(afctn == null)
-						temp = ffctn(dep, indep);
+						temp = ffctn(dep, indep, depth, index);
 					else
-						temp = afctn(dep);
+						temp = afctn(dep, depth, index);
 
 					Atomic result = temp;
 
