@@ -97,7 +97,7 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
                         DataManagerShared.DataManagerException.ErrorNumberEnum.ARRAY_TYPE_ERROR, "In the function,  Alarm value cannot be an array");
                 }
 
-                alarmValue = p[3].GetItemAsLong(0);
+                alarmValue = p[4].GetItemAsLong(0);
                 haveAlarmValue = true;
             }
 
@@ -115,15 +115,15 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
             if (haveStartingTarget)
             {
                 // now I should be good to go so find the closest element in the independent data to the starting target
-                if (p[4].TypeOfOneElement == typeof(int) || p[4].TypeOfOneElement == typeof(long))
+                if (p[3].TypeOfOneElement == typeof(int) || p[3].TypeOfOneElement == typeof(long))
                 {
                     // -1 if couldn't find
-                    startIndexOfWindow = binarySearchForClosestIndexLong(p[4], independentData);
+                    startIndexOfWindow = binarySearchForClosestIndexLong(p[3], independentData);
                 }
-                else if (p[4].TypeOfOneElement == typeof(double) || p[4].TypeOfOneElement == typeof(float))
+                else if (p[3].TypeOfOneElement == typeof(double) || p[3].TypeOfOneElement == typeof(float))
                 {
                     // -1 if couldn't find
-                    startIndexOfWindow = binarySearchForClosestIndexDouble(p[4], independentData);
+                    startIndexOfWindow = binarySearchForClosestIndexDouble(p[3], independentData);
                 }
                 else
                 {
@@ -348,12 +348,12 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
 
             if (falsegoing)
             {
-                if (theTarget >= thatPoint)
+                if (theTarget >= acrossPoint)
                 {
                     return 0;
                 }
 
-                if (theTarget <= acrossPoint)
+                if (theTarget <= thatPoint)
                 {
                     return EInd;
                 }
