@@ -74,6 +74,11 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
                     // x and y don't line up
                     throw new InvalidExpressionException(DataManagerException.ErrorNumberEnum.iMreqsEquivalentNumOfElements, "Dependent Data and Independent Data should have same number of elements for each variable");
                 }
+                if (dependent[i].NumElements < dependent[0].NumElements)
+                {
+                    // every channel is read at each index of channel 0
+                    throw new InvalidExpressionException(DataManagerException.ErrorNumberEnum.iMreqsEquivalentNumOfElements, "Each variable should have at least as many elements as the first variable");
+                }
                 // The element type of dependent[0] decides the accessor for all channels.
                 if (dependent[0].TypeOfOneElement == typeof(double) ||
                 dependent[0].TypeOfOneElement == typeof(float))
