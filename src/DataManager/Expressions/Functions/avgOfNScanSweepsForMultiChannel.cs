@@ -79,6 +79,11 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
                     // x and y don't line up
                     throw new InvalidExpressionException(DataManagerException.ErrorNumberEnum.iMreqsEquivalentNumOfElements, "Dependent Data and Independent Data should have same number of elements for each variable");
                 }
+                if (dependent[i].NumElements < dependent[0].NumElements)
+                {
+                    // every channel must cover the indexes of the first channel
+                    throw new InvalidExpressionException(DataManagerException.ErrorNumberEnum.iMreqsEquivalentNumOfElements, "Each channel should have at least as many elements as the first channel");
+                }
                 if (dependent[0].TypeOfOneElement == typeof(double) ||
                 dependent[0].TypeOfOneElement == typeof(float))
                 {
