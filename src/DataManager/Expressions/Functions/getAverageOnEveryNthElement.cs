@@ -44,6 +44,10 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
                 throw new InvalidExpressionException(DataManagerException.ErrorNumberEnum.ArgInvalid_ExprMustBeType, "NumberOfSweeps has to be an integer");
             }
             long numberOfitems = numberOfItereable.GetItemAsLong(0);
+            if (numberOfitems == 0)
+            {
+                throw new InvalidExpressionException(DataManagerException.ErrorNumberEnum.ArgInvalid_ExprMustBeType, "NumberOfSweeps has to be a non-zero integer");
+            }
             var datax = indep[0];
             // Empty input yields null rather than an empty result.
             if (datay.NumElements == 0 || datax.NumElements == 0)
