@@ -31,8 +31,8 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
             if (p.Count() > 2)
             {
                 // Only the first element of the flag is read. Any nonzero value switches the
-                // search to the independent axis, but the returned data still comes from p[0].
-                if (p[2].GetItemAsInt(0) != 0)
+                // search to the independent axis when there is one, but the returned data still comes from p[0].
+                if (p[2].GetItemAsInt(0) != 0 && indep[0] != null)
                 {
                     theData = indep[0]; //use the indep data.
                 }
