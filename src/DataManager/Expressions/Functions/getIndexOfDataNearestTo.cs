@@ -474,11 +474,11 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
             bool decreases = val1 > val2;
             if (decreases)
             {
-                if (targetItem >= val2)
+                if (targetItem >= val1)
                 {
                     return 0;
                 }
-                else if (targetItem <= val1)
+                else if (targetItem <= val2)
                 {
                     return index2;
                 }
@@ -565,11 +565,11 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
             //of the minimum and maximum values of the data.
             if (decreases)
             {
-                if (targetItem >= val2)
+                if (targetItem >= val1)
                 {
                     return 0;
                 }
-                else if (targetItem <= val1)
+                else if (targetItem <= val2)
                 {
                     return index2;
                 }
