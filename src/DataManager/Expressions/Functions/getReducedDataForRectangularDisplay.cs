@@ -158,14 +158,13 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
         {
             long num_buckets;
 
-            // Below about half an indep unit per pixel, the rounded divisor would be zero, so
-            // every integer indep value gets its own bucket. Otherwise the width is rounded to the
-            // nearest whole unit: range 0 to 1000 at 2.6 units per pixel divides by 3, giving 1 +
-            // 333 = 334 buckets.
+            // Below about half an indep unit per pixel, every integer indep value gets its own
+            // bucket. Otherwise the range is divided by the exact width: range 0 to 1000 at 2.6
+            // units per pixel gives 1 + 384 = 385 buckets.
             if (horizontal_pixel_units < 0.51)
                 num_buckets = 1 + (long)Math.Abs(end_range - start_range);
             else
-                num_buckets = 1 + (long)Math.Abs((end_range - start_range) / (long)(0.5 + horizontal_pixel_units));
+                num_buckets = 1 + (long)Math.Abs((end_range - start_range) / horizontal_pixel_units);
 
             // The missing buckets are split across both ends, with the odd one on the end side.
             // Seven buckets with a minimum of 10 give delta 3, which moves start back one bucket
@@ -198,11 +197,11 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
                     // Only the indices are reset. The value fields keep the previous bucket's
                     // numbers, so -1 in first_index is the only mark of an empty bucket.
                     bucket.first_index = bucket.last_index = bucket.max_index = bucket.min_index = -1;
-                    // Bucket i spans from start_range + i * width up to, but not including, that
-                    // plus width, truncated to whole indep units: width 10 from 0 makes bucket 3
-                    // cover 30 through 39.
+                    // Bucket i spans from start_range + i * width up to, but not including,
+                    // start_range + (i + 1) * width, truncated to whole indep units: width 10 from
+                    // 0 makes bucket 3 cover 30 through 39.
                     long start_point = start_range + (long)(i * horizontal_pixel_units);
-                    long stop_point = start_point + (long)horizontal_pixel_units;
+                    long stop_point = start_range + (long)((i + 1) * horizontal_pixel_units);
                     // The sentinels make the first sample in a bucket set both the minimum and the
                     // maximum.
                     long min_val = long.MaxValue;
@@ -558,7 +557,7 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
                 {
                     bucket.first_index = bucket.last_index = bucket.max_index = bucket.min_index = -1;
                     long start_point = start_range + (long)(i * horizontal_pixel_units);
-                    long stop_point = start_point + (long)horizontal_pixel_units;
+                    long stop_point = start_range + (long)((i + 1) * horizontal_pixel_units);
                     double min_val = double.MaxValue;
                     double max_val = double.MinValue;
                     if (current_array_index < indep_data_length)
@@ -723,8 +722,8 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
                 for (long i = 0; i < num_buckets; i++)
                 {
                     bucket.first_index = bucket.last_index = bucket.max_index = bucket.min_index = -1;
-                    double start_point = start_range + (long)(i * horizontal_pixel_units);
-                    double stop_point = start_point + (long)horizontal_pixel_units;
+                    double start_point = start_range + (i * horizontal_pixel_units);
+                    double stop_point = start_point + horizontal_pixel_units;
                     long min_val = long.MaxValue;
                     long max_val = long.MinValue;
                     if (current_array_index < indep_data_length)
