@@ -137,9 +137,9 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
                 int[] real_bins = new int[numBins];
                 for (long i=0; i<numBins; i++)
                 {
-                    // Adding 0.1 before truncating keeps an edge such as 2.9999999 from summed
-                    // steps at 3.
-                    real_bins[i] = (int)(bins[i] + 0.1);
+                    // Adding 0.1 before rounding down keeps an edge such as 2.9999999 from summed
+                    // steps at 3; edges outside the integer range are clamped to it.
+                    real_bins[i] = (int)Math.Max(int.MinValue, Math.Min(int.MaxValue, Math.Floor(bins[i] + 0.1)));
                 }
                 retval = new VariableReference(new Variable(BVDataItem.CreateDataItem(values), 
                                                             BVDataItem.CreateDataItem(real_bins)));
@@ -149,7 +149,7 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
                 long[] real_bins = new long[numBins];
                 for (long i=0; i<numBins; i++)
                 {
-                    real_bins[i] = (long)(bins[i] + 0.1);
+                    real_bins[i] = bins[i] >= long.MaxValue ? long.MaxValue : bins[i] <= long.MinValue ? long.MinValue : (long)Math.Floor(bins[i] + 0.1);
                 }
                 retval = new VariableReference(new Variable(BVDataItem.CreateDataItem(values), 
                                                             BVDataItem.CreateDataItem(real_bins)));
