@@ -49,7 +49,7 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
                 return null;
 
             Atomic retVal = null;
-            long indexOfMax = 0;
+            long indexOfMax = (lastIndexOfMax > 0 && lastIndexOfMax < d.NumElements) ? lastIndexOfMax : 0;
             if (d.TypeOfOneElement == typeof(double) || d.TypeOfOneElement == typeof(float))
             {
                 // double.MinValue is the most negative finite double, so the first sample above it
@@ -248,7 +248,10 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
 
                 retVal = Atomic.CreateFromData(res);
                 // the indexOfMax is unknown in this case... we return the whole independent array.
-                retVal = new VariableReference(new Variable(BVDataItem.CreateDataItem(res), indep[0].GetIndexRange(0, d.NumElements)));
+                if (indep[0] != null)
+                {
+                    retVal = new VariableReference(new Variable(BVDataItem.CreateDataItem(res), indep[0].GetIndexRange(0, d.NumElements - 1)));
+                }
                 
                 // Clearing the cache makes the next call rescan from the start.
                 _last_time_answers.Clear();
