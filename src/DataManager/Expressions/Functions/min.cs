@@ -51,7 +51,7 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
                 return null;
 
             Atomic retVal = null;
-            long indexOfMin = 0;
+            long indexOfMin = lastNumPoints > 0 ? lastIndexOfMin : 0;
             if (d.TypeOfOneElement == typeof(double) || d.TypeOfOneElement == typeof(float))
             {
                 // Starts at double.MaxValue, so the first sample below it replaces it.
@@ -252,7 +252,8 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
 
                 retVal = Atomic.CreateFromData(res);
                 // the indexOfMin is unknown in this case... we return the whole independent array.
-                retVal = new VariableReference(new Variable(BVDataItem.CreateDataItem(res), indep[0].GetIndexRange(0, d.NumElements)));
+                if (indep[0] != null)
+                    retVal = new VariableReference(new Variable(BVDataItem.CreateDataItem(res), indep[0].GetIndexRange(0, d.NumElements - 1)));
                 // Emptying the cache makes the size check at the top fail next time, so a full
                 // scan follows.
                 _last_time_answers.Clear();
