@@ -155,6 +155,8 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
                                    channelIndex = 0;
                                    for (int j = 1; j < dependent.Count() - 2; j++)
                                    {
+                                          if (i >= dependent[j].NumElements)
+                                                 continue;
                                           double secondChannelValue = dependent[j].GetItemAsDouble(i);
                                           if (minimumValue > secondChannelValue)
                                           {
@@ -206,6 +208,8 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
                                    channelIndex = 0;
                                    for (int j = 1; j < dependent.Count() - 2; j++)
                                    {
+                                          if (i >= dependent[j].NumElements)
+                                                 continue;
                                           double secondChannelValue = dependent[j].GetItemAsLong(i);
                                           if (minimumValue > secondChannelValue)
                                           {
