@@ -63,8 +63,8 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
             double sum = lastSum;
             double minValue = lastMinVal;
             double maxValue = lastMaxVal;
-            long indexOfMin = 0;
-            long indexOfMax = 0;
+            long indexOfMin = System.Math.Max(0, lastIndexOfMin);
+            long indexOfMax = System.Math.Max(0, lastIndexOfMax);
             // Assumes the points before lastNumPoints are unchanged since the last call.
             for(long i = lastNumPoints; i < d.NumElements;i++)
             {
