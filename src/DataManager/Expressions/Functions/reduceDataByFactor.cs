@@ -80,6 +80,10 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
                 throw new InvalidExpressionException(Keysight.BenchVue.DataManagerShared.DataManagerException.ErrorNumberEnum.FIRST_ARG_NOT_INT, "reduceDataByFactor function doesn't work for complex data.");
             }
             double factor = reductionFactor.GetItemAsDouble(0);
+            if (!(factor > 0.0))
+            {
+                throw new InvalidExpressionException(Keysight.BenchVue.DataManagerShared.DataManagerException.ErrorNumberEnum.FIRST_ARG_NOT_INT, "Reduction factor must be greater than zero.");
+            }
             return GetReducedTraceData(theData, theIndepData, factor);
         }
 
