@@ -42,8 +42,8 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
             IBVDataItemReadOnly secondDependent = p[1];
             IBVDataItemReadOnly firstIndependent = indep[0];
             IBVDataItemReadOnly secondIndependent = indep[1];
-            long x = 0;
-            long y = 0;
+            double x = 0;
+            double y = 0;
             bool firstConstant = false;
             bool secondConstant = false;
 
@@ -51,8 +51,8 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
             // y and flagged through secondConstant.
             if (firstDependent.NumElements == 1 && firstIndependent == null)
             {
-                // The value is read as a long, so a fractional constant loses its fraction.
-                y = firstDependent.GetItemAsLong(0);
+                // The value is read as a double, so a fractional constant keeps its fraction.
+                y = firstDependent.GetItemAsDouble(0);
                 secondConstant = true;
             }
 
@@ -60,7 +60,7 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
             // stored in x and flagged through firstConstant.
             if (secondDependent.NumElements == 1 && secondIndependent == null)
             {
-                x = secondDependent.GetItemAsLong(0);
+                x = secondDependent.GetItemAsDouble(0);
                 firstConstant = true;
             }
 
