@@ -51,7 +51,7 @@ namespace Keysight.BenchVue.DataManager.FileExport
 				//	The Label property determines if the caption is displayed
 				if (!String.IsNullOrEmpty(layoutElement.Label))
 				{
-					nCalculatedLength = _Entity.Length + 1;
+					nCalculatedLength = nCalculatedLength + 1;
 				}
 
 				return nCalculatedLength;
