@@ -259,6 +259,7 @@ namespace Keysight.BenchVue.DataManager
       // Rows are read in blocks of 1000 using 1-based inclusive bounds, then shifted to 0-based
       // for GetDataAt. With 2500 elements the reads are (0,999), (1000,1999) and (2000,2499).
       const int KNoOfElementsGet = 1000;
+      long firstTime = 0;
       for (long lCurRowToSet = 1; lCurRowToSet <= NumElements; lCurRowToSet += KNoOfElementsGet)
       {
         long lLastRowToSet = lCurRowToSet;
@@ -302,10 +303,13 @@ namespace Keysight.BenchVue.DataManager
           if (UseRelativeTime == true)
           {
             double[][] relativeTimeData = new double[data.Length][];
-            var firstTime = data[0];
+            if (lCurRowToSet == 1)
+            {
+              firstTime = data[0];
+            }
             for (int index = 0; index < data.Length; index++)
             {
-              // Values are offset by the first element of the chunk and divided by 10,000,000. A
+              // Values are offset by the first element of the column and divided by 10,000,000. A
               // difference of 25,000,000 is written as 2.5.
               relativeTimeData[index] = new double[1] { (data[index] - firstTime) / 10000000.0 };
             }
