@@ -159,10 +159,15 @@ namespace Keysight.BenchVue.DataManager
             }
             catch
             {
+                _has_been_aborted = true;
+                TransferCompleteEvent.Set();
                 return;
             }
             if (argmap.ContainsError())
+            {
+                _has_been_aborted = true;
                 throw new DataManagerException(DataManagerException.ErrorNumberEnum.DM_LONG_RETRIEVAL_ABORTED, argmap.GetException().Message);
+            }
             try
             {
                 ContinueLongRetrieve();
@@ -170,6 +175,8 @@ namespace Keysight.BenchVue.DataManager
             }
             catch (Exception ex)
             {
+                _has_been_aborted = true;
+                TransferCompleteEvent.Set();
                 argmap.AddException(new DataManagerException(DataManagerException.ErrorNumberEnum.DM_LONG_RETRIEVAL_ABORTED, ex.Message));
                 try
                 {
@@ -254,6 +261,9 @@ namespace Keysight.BenchVue.DataManager
             }
             catch(Exception ex)
             {
+                _abort = true;
+                _has_been_aborted = true;
+                TransferCompleteEvent.Set();
                 ArgMap argmap = new ArgMap();
                 argmap.AddException(new DataManagerException(DataManagerException.ErrorNumberEnum.DM_LONG_RETRIEVAL_ABORTED, ex.Message));
                 var cm = CommunicationManager.Instance;
@@ -278,6 +288,8 @@ namespace Keysight.BenchVue.DataManager
         private void errFunc(string errMsg)
         {
             _abort = true;
+            // This wakes a sender blocked in the flow-control wait so it can see _abort.
+            _wait_for_data_transfer_to_catch_up.Set();
             ArgMap argmap = new ArgMap();
             argmap.AddException(new DataManagerException(DataManagerException.ErrorNumberEnum.DM_LONG_RETRIEVAL_ABORTED, errMsg));
             CommunicationManager.Instance.Call(CommunicationManager.Instance.ServiceNode, _serviceName, "AbortLongRetrieval", argmap);
@@ -317,8 +329,10 @@ namespace Keysight.BenchVue.DataManager
             // This wakes a sender blocked in the flow-control wait so it can see _abort.
             _wait_for_data_transfer_to_catch_up.Set();
 
-            SpinWait.SpinUntil(() => _has_been_aborted);
+            SpinWait.SpinUntil(() => _has_been_aborted || _finished_normally);
             TransferCompleteEvent.Set();
+            if (_finished_normally)
+                return;
 
             // The remote abort runs on its own thread so this call does not also wait for the
             // service reply.
