@@ -253,6 +253,11 @@ namespace Keysight.BenchVue.DataManager
                 }
                 catch { }
             }
+            finally
+            {
+                // Start has stopped, so an Abort waiting on this flag may go on.
+                _has_been_aborted = true;
+            }
         }
         
         public void Abort()
@@ -276,8 +281,8 @@ namespace Keysight.BenchVue.DataManager
                     if (obj != null)
                         obj.Abort();
 
-            // _has_been_aborted is only set at checks that follow StartLongVariableTransfer. An
-            // Abort made earlier waits until Start reaches one.
+            // _has_been_aborted is set at checks that follow StartLongVariableTransfer and when
+            // Start returns. An Abort made earlier waits until Start reaches one.
             SpinWait.SpinUntil(() => _has_been_aborted);
 
             Thread t = new Thread(delegate (object o)
