@@ -217,7 +217,7 @@ namespace Keysight.BenchVue.DataManager
                     // lLine was already advanced, so this fires once the last row that fits in the
                     // current file has been buffered. Example: with a limit of 1000 and
                     // _fileCounter 1, the split happens when lLine becomes 1001.
-                    if (lLine > _fileCounter * _nExcelRowsLimit)
+                    if (lLine > _fileCounter * _nExcelRowsLimit && lLine <= _Data.DataEndRow)
                     {
                         // Write any data left in line buffer
                         if (lineBuffer.Count > 0)
@@ -1173,7 +1173,7 @@ namespace Keysight.BenchVue.DataManager
                             }
                         }
                     }
-                    else if (index == (zeroBasedLineNo + 1) && dataItem.TypeOfOneElement == typeof(Complex))
+                    else if (index == (zeroBasedLineNo - 1) && dataItem.TypeOfOneElement == typeof(Complex))
                     {
                         if (labelIndex < depLabelArray.Length)
                             itemValue.Add(depLabelArray[labelIndex]);
