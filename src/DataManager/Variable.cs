@@ -260,9 +260,8 @@ namespace Keysight.BenchVue.DataManager
 
         ~Variable()
         {
-            // The finalizer also passes true, so the managed cleanup above runs from the finalizer
-            // as well.
-            Dispose(true);
+            // The finalizer passes false, so the managed cleanup runs only from an explicit Dispose.
+            Dispose(false);
         }
 
         protected virtual void Dispose(bool disposing)
@@ -1401,6 +1400,12 @@ namespace Keysight.BenchVue.DataManager
                     // group keeps the one written on the first save.
                     HDF5InterfaceHelper.AddIdentifyingAttribute<Variable>(mygroup);
                 }
+
+                // These are set only after a complete save.
+                // _num_points_at_last_save is the baseline for AppendToHDF5's fast path.
+                HasNewUnsavedData = false;
+                HasBeenSavedOnce = true;
+                _num_points_at_last_save = TotalDataPoints;
             }
             finally
             {
@@ -1413,12 +1418,6 @@ namespace Keysight.BenchVue.DataManager
                 if (tid != null) H5T.close(tid);
                 if (s_id != null) H5S.close(s_id);
                 if (ds_id != null) H5D.close(ds_id);
-
-                // These are set in finally, so they run after every save attempt.
-                // _num_points_at_last_save is the baseline for AppendToHDF5's fast path.
-                HasNewUnsavedData = false;
-                HasBeenSavedOnce = true;
-                _num_points_at_last_save = TotalDataPoints;
             }
         }
 
