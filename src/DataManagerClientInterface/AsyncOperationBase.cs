@@ -116,7 +116,11 @@ namespace Keysight.BenchVue.DataManagerClientInterface
         public void WaitUntilFinished()
         {
             // No timeout: this returns only on finalize, a reported error, or Shutdown.
-            _transfer_complete_event.WaitOne();
+            try
+            {
+                _transfer_complete_event.WaitOne();
+            }
+            catch (System.ObjectDisposedException) { }
         }
 
         public bool IsAsyncOperationCancelled
@@ -188,6 +192,7 @@ namespace Keysight.BenchVue.DataManagerClientInterface
                     return;
                 })
                 { IsBackground = true, Priority = ThreadPriority.BelowNormal }.Start();
+                Shutdown();
                 return result;
             }
 
