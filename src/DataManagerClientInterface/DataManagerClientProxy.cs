@@ -2864,11 +2864,11 @@ namespace Keysight.BenchVue.DataManagerClientInterface
                 // Builds an expression-engine call. For a variable Trace1 with range 0 to 10 and
                 // sorted data it reads dataInRange('Trace1', 0, 10, TRUE); the fourth argument is
                 // added only when the data is sorted.
-                call = "dataInRange('" + var.Name + "', " + rangeStart.ToString() + ", " + rangeEnd.ToString() + ", TRUE)";
+                call = "dataInRange('" + var.Name + "', " + Convert.ToString(rangeStart, CultureInfo.InvariantCulture) + ", " + Convert.ToString(rangeEnd, CultureInfo.InvariantCulture) + ", TRUE)";
             }
             else
             {
-                call = "dataInRange('" + var.Name + "', " + rangeStart.ToString() + ", " + rangeEnd.ToString() + ")";
+                call = "dataInRange('" + var.Name + "', " + Convert.ToString(rangeStart, CultureInfo.InvariantCulture) + ", " + Convert.ToString(rangeEnd, CultureInfo.InvariantCulture) + ")";
             }
             // The selection is evaluated on the variable's dataset, and multidimensional results
             // are rejected by GetDataArraysFromBundle.
@@ -2916,11 +2916,11 @@ namespace Keysight.BenchVue.DataManagerClientInterface
                 // Wraps the range in reduceDataToNPoints. For maxPoints 500 that gives
                 // reduceDataToNPoints(dataInRange('Trace1', 0, 10, TRUE), 500). A service that
                 // cannot reduce answers with an error, which is thrown.
-                call = "reduceDataToNPoints(dataInRange('" + var.Name + "', " + rangeStart.ToString() + ", " + rangeEnd.ToString() + ", TRUE), " + maxPoints.ToString() + ")";
+                call = "reduceDataToNPoints(dataInRange('" + var.Name + "', " + Convert.ToString(rangeStart, CultureInfo.InvariantCulture) + ", " + Convert.ToString(rangeEnd, CultureInfo.InvariantCulture) + ", TRUE), " + maxPoints.ToString() + ")";
             }
             else
             {
-                call = "reduceDataToNPoints(dataInRange('" + var.Name + "', " + rangeStart.ToString() + ", " + rangeEnd.ToString() + "), " + maxPoints.ToString() + ")";
+                call = "reduceDataToNPoints(dataInRange('" + var.Name + "', " + Convert.ToString(rangeStart, CultureInfo.InvariantCulture) + ", " + Convert.ToString(rangeEnd, CultureInfo.InvariantCulture) + "), " + maxPoints.ToString() + ")";
             }
             GetDataArraysFromBundle<X, Y>(CalculateExpression(var.Dataset, call), out x, out y);
         }
