@@ -161,7 +161,7 @@ namespace Keysight.BenchVue.DataManagerClientInterface
 
         ~DatasetCopyToNamespaceOperation()
         {
-            Dispose(true);
+            Dispose(false);
         }
 
         public void Dispose()
