@@ -96,6 +96,8 @@ namespace Keysight.BenchVue.DataManagerClientInterface
             {
                 // The multiplication is done in long before the division, so the result is
                 // truncated. For example, 250 of 1000 gives 25.
+                if (_numItemsToReceive == 0)
+                    return _is_all_done ? 100 : 0;
                 return (int)(100 * _numItemsReceived / _numItemsToReceive);
             }
         }
@@ -385,7 +387,15 @@ namespace Keysight.BenchVue.DataManagerClientInterface
                 case "ContinueLongRetrieval":
                     if (_index == -1)  // if their didn't' call start first.
                     {
-                        Abort();
+                        // Stop the DM transfer from a separate thread; waiting here would block the callback thread.
+                        _aborted = true;
+                        var abortPl = new ArgMap();
+                        abortPl.AddThreadID(_server_thread_id);
+                        new Thread(delegate (object o)
+                        {
+                            DataManagerClientProxy.CallDataManager(_cm, _dh.GetHostingDataManagerService, "AbortLongRetrieval", abortPl);
+                        }).Start();
+                        TransferCompleteEvent.Set();
                         _error_message = "Got a " + opId + " command before the transfer was initialized.";
                         throw new DataManagerException(DataManagerException.ErrorNumberEnum.DATA_MANAGER_LONG_RETRIEVAL_UNINITIALIZED, _error_message);
                     }
