@@ -330,7 +330,7 @@ namespace Keysight.BenchVue.DataManagerClientInterface
             ArgMap payload = new ArgMap();
 
             // All replies must be in before "EndLongTransfer" is sent.
-            while (_packets_received < _packets_sent)
+            while (_packets_received < _packets_sent && _errMsg == null && !_aborting)
             {
                 _wait_until_transfer_catches_up.WaitOne();
             }
@@ -349,9 +349,14 @@ namespace Keysight.BenchVue.DataManagerClientInterface
                 {
                     payload.AddAppendOption(_appending);
                     payload = DataManagerClientProxy.CallDataManager(_cm, _service_name, "EndLongTransfer", payload);
+                    if (payload.ContainsError())
+                    {
+                        _errMsg = payload.GetException().Message;
+                    }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    _errMsg = ex.Message;
                 }
             }
             TransferCompleteEvent.Set();
