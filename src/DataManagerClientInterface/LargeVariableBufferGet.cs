@@ -40,6 +40,7 @@ namespace Keysight.BenchVue.DataManagerClientInterface
         long _numItemsToReceive = 1;
         int _server_thread_id;
         bool _data_only;
+        bool _serviceRemoved;
 
         private static int _serviceNum = 0;
         private static volatile object _name_lock = new object();
@@ -55,8 +56,8 @@ namespace Keysight.BenchVue.DataManagerClientInterface
 
         public void WaitUntilFinished()
         {
-            // Waits with no timeout. The event is set by a finished transfer, by an abort without
-            // an error, by Abort, or by the finalizer.
+            // Waits with no timeout. The event is set by a finished or failed transfer, by an
+            // abort, by Abort, or by the finalizer.
             TransferCompleteEvent.WaitOne();
         }
         public bool IsFinished
@@ -207,8 +208,16 @@ namespace Keysight.BenchVue.DataManagerClientInterface
         /// </summary>
         ~LargeVariableBufferGet()
         {
-            _cm.RemoveService(_serviceName, GetServiceHandler);
+            RemoveCallbackService();
             TransferCompleteEvent.Set();
+        }
+        private void RemoveCallbackService()
+        {
+            if (!_serviceRemoved)
+            {
+                _serviceRemoved = true;
+                _cm.RemoveService(_serviceName, GetServiceHandler);
+            }
         }
         public void Abort()
         {
@@ -353,9 +362,13 @@ namespace Keysight.BenchVue.DataManagerClientInterface
                         }
                         _cm.Call(_cm.ServiceNode, "BenchVueDataManager", "FinishLongVariableTransfer", args);
                         TransferCompleteEvent.Set();
+                        RemoveCallbackService();
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
+                        _error_message = e.Message;
+                        retvalargs.AddException(new DataManagerException(DataManagerException.ErrorNumberEnum.DataTransferAborted, e.Message));
+                        TransferCompleteEvent.Set();
                     }
                     break;
                 case "AbortLongVariableRetrieval":
@@ -378,6 +391,8 @@ namespace Keysight.BenchVue.DataManagerClientInterface
                         _metadataGet = null;
                         _multidimensionalDataGet = null;
                         _numItemsToReceive = 1;
+                        TransferCompleteEvent.Set();
+                        RemoveCallbackService();
                         // When the payload carries an error, the abort is passed back to the
                         // server thread and the error is thrown as DataTransferAborted.
                         if (payload.ContainsError())
@@ -387,7 +402,6 @@ namespace Keysight.BenchVue.DataManagerClientInterface
                             DataManagerClientProxy.CallDataManager(_cm, "BenchVueDataManager", "AbortLongVariableRetrieval", args);
                             throw new DataManagerException(DataManagerException.ErrorNumberEnum.DataTransferAborted, "Error reported during data retrieval: " + payload.GetException().Message);
                         }
-                        TransferCompleteEvent.Set();
                     }
                     break;
                 default:
