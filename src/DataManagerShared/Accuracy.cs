@@ -619,8 +619,8 @@ namespace Keysight.BenchVue.DataManagerShared
                 var ret = new ArgMap();
                 var data_map = new ArgMap();
 
-                var accuracy_data = new double[AccuracyValues.NumElements];
-                for (long i = 0; i < AccuracyValues.NumElements; i++)
+                var accuracy_data = new double[this.NumElements];
+                for (long i = 0; i < this.NumElements; i++)
                     accuracy_data[i] = AccuracyValues[i].a;
 
                 data_map.Add(_accuracyKey, accuracy_data);
