@@ -144,7 +144,7 @@ namespace Keysight.BenchVue.DataManagerShared
 			// The shared Trim works on a spoolable array, so the full value list is built first.
 			// The result is a stored BVLongArray, not a series.
 			ISpoolableDataArray<long> unTrimmedArray = SpoolableArrayFactory<long>.CreateWithCapacity(_num_elements);
-			for (long i = 0; i < unTrimmedArray.LongLength; i++)
+			for (long i = 0; i < _num_elements; i++)
 			{
 				unTrimmedArray[i] = _start + i*_step;
 			}
