@@ -59,8 +59,8 @@ namespace Keysight.BenchVue.DataManagerShared
 
             if (h2 != 0 && h1 != 0)
             {
-                // some other call to GetHashCode used a precomputed hash
-                return (h2 == h1);
+                // cached hashes may collide or come from another process, so compare keys
+                return _key.Equals(((BVHandle)obj)._key);
             }
 
             // something stumbled over our hash algorithm,
