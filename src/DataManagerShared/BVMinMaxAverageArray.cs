@@ -139,9 +139,8 @@ namespace Keysight.BenchVue.DataManagerShared
 
 		public override BVVariant GetItemAsVariant(long n = 0)
 		{
-			// Goes through GetItemAsLong, so the variant holds the truncated average, not the
-			// double.
-			return new BVVariant(GetItemAsLong(n));
+			// Goes through GetItemAsDouble, so the variant holds the average as a double.
+			return new BVVariant(GetItemAsDouble(n));
 		}
 
 		public override MinMaxAvgDataPoint GetItemAsMinMaxAvgDataPoint(long n = 0)
