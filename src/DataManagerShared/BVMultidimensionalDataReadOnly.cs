@@ -531,11 +531,10 @@ namespace Keysight.BenchVue.DataManagerShared
             try
             {
                 Int64 totalLinks = H5G.getInfo(group).nLinks;
-                // Two links are set aside before counting, and each data group read below takes
-                // one more. Whatever remains is taken as the number of numbered lower-dimension
-                // groups. With 6 links, an independent group and no dependent group, 6 - 2 - 1 = 3
-                // groups are read, suffixed 0 to 2.
-                Int64 numLowerDims = totalLinks - 2;
+                // Each data group read below takes one link. Whatever remains is taken as the
+                // number of numbered lower-dimension groups. With 6 links, an independent group
+                // and no dependent group, 6 - 1 = 5 groups are read, suffixed 0 to 4.
+                Int64 numLowerDims = totalLinks;
 
                 try
                 {
