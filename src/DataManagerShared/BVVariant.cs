@@ -183,7 +183,7 @@ namespace Keysight.BenchVue.DataManagerShared
                 return true;
             }
 
-            return (this._type == compValue._type && this._value == compValue._value);
+            return (this._type == compValue._type && object.Equals(this._value, compValue._value));
         }
 
         /// <summary>
@@ -774,7 +774,7 @@ namespace Keysight.BenchVue.DataManagerShared
                     break;
 
                 case BVVariantType.Byte:
-                    obj = new BVVariant((int)bytes[start]);
+                    obj = new BVVariant(BVVariantType.Byte, bytes[start]);
                     break;
 
                 case BVVariantType.Complex:
