@@ -158,9 +158,9 @@ namespace Keysight.BenchVue.DataManagerShared
         {
             try
             {
-                // The value is unboxed directly, so only a stored double succeeds. An int or long
-                // gives 0 here, whereas the Convert-based getters below convert.
-                return (Double)this[n].ContentValue;
+                // Convert accepts any IConvertible content, so an int or long converts as the
+                // getters below do. A failure returns 0 instead of throwing.
+                return Convert.ToDouble(this[n].ContentValue);
             }
             catch
             {
@@ -467,7 +467,10 @@ namespace Keysight.BenchVue.DataManagerShared
         public override BVBundleItem Clone(AllocLengthDataType num = default(AllocLengthDataType))
         {
             // The backing array is shared with this instance, and no variants are copied.
-            return new BVVariantArray(_theData);
+            return new BVVariantArray(_theData)
+            {
+                _num_elements = this._num_elements
+            };
         }
 
         /// <summary>
