@@ -161,10 +161,8 @@ namespace Keysight.BenchVue.DataManagerShared
                 {
                     var offset = 0;
                     dspace = H5D.getSpace(dset);
-                    // When appending, writing starts after the points already stored. For example,
-                    // 3 stored points and 5 elements select file positions 3 and 4.
-                    if (!was_empty)
-                        offset = (int)H5S.getSimpleExtentNPoints(dspace);
+                    // The dataset is already extended to NumElements, so all elements are written
+                    // from position 0, the new ones included.
                     if (_must_save_data_completely)
                         offset = 0; //   So we can overwrite previous data
 
