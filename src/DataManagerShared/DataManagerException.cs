@@ -231,11 +231,19 @@ namespace Keysight.BenchVue.DataManagerShared
         /// This hides Exception.StackTrace instead of overriding it. Code holding the object as
         /// System.Exception reads the base value, not this field.
         /// </summary>
-        public String StackTrace { get { return _stackTrace; } }
+        public String StackTrace { get { return _stackTrace ?? base.StackTrace; } }
+
+        protected DataManagerException(SerializationInfo info, StreamingContext context) : base(info, context)
+        {
+            _errorNumber = (ErrorNumberEnum)info.GetInt16("ErrorNumber");
+            _stackTrace = info.GetString("DataManagerStackTrace");
+        }
 
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);
+            info.AddValue("ErrorNumber", (short)_errorNumber);
+            info.AddValue("DataManagerStackTrace", _stackTrace);
         }
 
         internal DataManagerException(ErrorNumberEnum error_number, string error_message) : base(error_message)
