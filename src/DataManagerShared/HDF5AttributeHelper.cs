@@ -131,10 +131,14 @@ namespace Keysight.BenchVue.DataManagerShared
                 bool answer = false;
                 try
                 {
-                    // If this last open throws, the exception goes to the caller. The finally only
+                    // If this last open throws, the dataset is reported as missing. The finally only
                     // closes a dataset that was opened.
                     testExistanceofDataset = H5D.open(group, name);
                     answer = true;
+                }
+                catch
+                {
+                    answer = false;
                 }
                 finally
                 {
