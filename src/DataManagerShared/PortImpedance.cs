@@ -45,8 +45,8 @@ namespace Keysight.BenchVue.DataManagerShared
             double[] temp = new double[2 * (stop_index - start_index)];
             for (long i = start_index; i < start_index + 2 * (stop_index - start_index); i += 2)
             {
-                temp[i - start_index] = _value[i / 2].Real;
-                temp[i - start_index + 1] = _value[i / 2].Imaginary;
+                temp[i - start_index] = _value[start_index + (i - start_index) / 2].Real;
+                temp[i - start_index + 1] = _value[start_index + (i - start_index) / 2].Imaginary;
             }
             return temp;
         }
