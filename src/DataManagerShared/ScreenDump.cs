@@ -180,6 +180,9 @@ namespace Keysight.BenchVue.DataManagerShared
                             H5T.close(datatype);
                         if (dataset != null)
                             H5D.close(dataset);
+                        space = null;
+                        datatype = null;
+                        dataset = null;
                         return;
                     }
                 }
