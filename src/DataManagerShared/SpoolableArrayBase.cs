@@ -150,6 +150,12 @@ namespace Keysight.BenchVue.DataManagerShared
                         max_count++;
                     }
                     while ((max_count < 2 * MAX_FILES_ALLOWED_IN_ONE_DIRECTORY + 50) && !file_is_open);
+                    if (!file_is_open)
+                    {
+                        _winFileIO = null;
+                        _alternate_file_name = null;
+                        throw new IOException("No spool file could be opened in " + dir_path);
+                    }
                 }
             }
             catch (Exception ex)
