@@ -686,8 +686,11 @@ namespace Keysight.BenchVue.DataManagerShared
                         _data_in_memory_has_been_changed = true;
                     }
 
-                    if (_numElements == 0) { _first_value = data[0]; }
-                    _last_value = data[data.Length - 1];
+                    if (data.Length > 0)
+                    {
+                        if (_numElements == 0) { _first_value = data[0]; }
+                        _last_value = data[data.Length - 1];
+                    }
                     _numElements += data.Length;
                 }
             }
@@ -1055,7 +1058,21 @@ namespace Keysight.BenchVue.DataManagerShared
                         start_index += items - start_index;
                     }
 
-                    _data_in_memory_offset = theData.Length + 1;
+                    // The file now holds both arrays, so the window is reloaded from element 0
+                    // with as many elements as the combined count allows.
+                    long reload_items = Math.Min(theData.Length, NumElements + other.NumElements);
+                    _winFileIO.SetFilePointer(0L);
+                    _winFileIO.PinBuffer(_theData);
+                    try
+                    {
+                        _winFileIO.ReadBlocks((int)reload_items * SizeOfOneElement, 0);
+                    }
+                    finally
+                    {
+                        _winFileIO.UnpinBuffer();
+                    }
+                    _data_in_memory_offset = 0;
+                    _data_in_memory_has_been_changed = false;
                 }
             }
         }
@@ -1343,7 +1360,15 @@ namespace Keysight.BenchVue.DataManagerShared
             theData = new T[NumElements];
             _winFileIO.SetFilePointer(0L);
             _winFileIO.PinBuffer(_theData);
-            _winFileIO.ReadLargeBlocks(NumElements * SizeOfOneElement);
+            try
+            {
+                _winFileIO.ReadLargeBlocks(NumElements * SizeOfOneElement);
+            }
+            finally
+            {
+                _winFileIO.UnpinBuffer();
+            }
+            _data_in_memory_offset = 0;
             _data_in_memory_has_been_changed = false;
         }
 
@@ -2080,7 +2105,14 @@ namespace Keysight.BenchVue.DataManagerShared
                                 _last_value = _theData[num_to_write-1];
 
                                 _winFileIO.PinBuffer(_theData);
-                                _winFileIO.WriteLargeBlocks(num_to_write*SizeOfOneElement);
+                                try
+                                {
+                                    _winFileIO.WriteLargeBlocks(num_to_write*SizeOfOneElement);
+                                }
+                                finally
+                                {
+                                    _winFileIO.UnpinBuffer();
+                                }
                                 // The window ends up holding the last slice written, at its file
                                 // offset, and matches the file.
                                 _data_in_memory_offset = items_read;
