@@ -170,7 +170,7 @@ namespace Keysight.BenchVue.DataManagerShared
                 return false;
 
             for (long i = 0; i < _value.Length; ++i)
-                if (!o._value[i].Equals(_value[i]))
+                if (!string.Equals(o._value[i], _value[i]))
                     return false;
 
             return true;
