@@ -145,7 +145,7 @@ namespace Keysight.BenchVue.DataManagerShared
             if(s.Contains("/"))
             {
                 // Deal witht he array case
-                var vals = s.Split('/');
+                var vals = s.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
                 TimestampSingle[] val_objs = new TimestampSingle[vals.Count()];
                 for(long i=0; i<vals.Count(); i++)
                 {
@@ -662,7 +662,7 @@ namespace Keysight.BenchVue.DataManagerShared
 
                 // Call constructor of same data type
                 TimestampSingle[] _timestamps2 = new
-                    TimestampSingle[i];
+                    TimestampSingle[_timestamps.LongLength];
 
                 // Values are copied one by one, so the clone shares no storage with this object.
                 for (long j = 0; j < _timestamps.LongLength; j++)
@@ -755,7 +755,7 @@ namespace Keysight.BenchVue.DataManagerShared
             /// <returns>The serializable data object. Here we get a variable sized array of Int64s.</returns>
             internal override object GetSerializableData()
             {
-                return GetSerializableData(0, _timestamps.LongLength);
+                return GetSerializableData(0, NumElements);
             }
 
             /// <summary>
