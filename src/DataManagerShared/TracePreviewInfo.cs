@@ -403,13 +403,12 @@ namespace Keysight.BenchVue.DataManagerShared
 			ArgMap values = this[index].Item2;
 			string retVal;
 			object storageItem = null;
-			// This stays null when a language is given. A null provider makes ToString use the
-			// current culture, so numbers always follow the current culture rather than the
-			// language argument.
+			// Numbers are formatted in the culture of the language argument, or in the current
+			// culture when no language is given.
 			CultureInfo ci = null;
             if (language != null)
             {
-				CultureInfo ciCurent = CultureInfo.GetCultureInfo(language);
+				ci = CultureInfo.GetCultureInfo(language);
             }
 
 			if (language == null)
