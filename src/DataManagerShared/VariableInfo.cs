@@ -196,6 +196,7 @@ namespace Keysight.BenchVue.DataManagerShared
             Dependent_data = baseInfo.Dependent_data;
             Multidimensional_dependent_data = baseInfo.Multidimensional_dependent_data;
             Is_visible_in_dataset_contents = baseInfo.Is_visible_in_dataset_contents;
+            Metadata = baseInfo.Metadata;
         }
 
         public override ArgMap ToArgMap()
