@@ -134,9 +134,9 @@ namespace Keysight.BenchVue.Common.ChartControl.ViewModel.Composite
                 // the next scroll.
                 ChartReference.SetIsAutoScrollAutoScaleXOnAndRaise(false);
                 ChartReference.IsAutoScrollEnabled = false;
-                // The new start is applied only when it is below XAxisMinLimit. Otherwise nothing
+                // The new start is applied only when it is below XAxisMaxLimit. Otherwise nothing
                 // changes, and the change notification makes the field show StartX again.
-                if (value < XAxisMinLimit)
+                if (value < XAxisMaxLimit)
                 {
                     // SpanX must be computed before StartX moves, because XAxisRangeMax reads
                     // StartX + SpanX. Keeping the right edge fixed means StartX 0, SpanX 10, new
@@ -163,9 +163,9 @@ namespace Keysight.BenchVue.Common.ChartControl.ViewModel.Composite
             {
                 ChartReference.SetIsAutoScrollAutoScaleXOnAndRaise(false);
                 ChartReference.IsAutoScrollEnabled = false;
-                // Only a value above XAxisMaxLimit is applied. StartX stays put and only SpanX
+                // Only a value above XAxisMinLimit is applied. StartX stays put and only SpanX
                 // grows, so StartX 0 with a new max of 12 gives SpanX 12.
-                if (value > XAxisMaxLimit)
+                if (value > XAxisMinLimit)
                 {
                     ChartReference.SpanX = value - XAxisRangeMin;
                 }
@@ -345,7 +345,7 @@ namespace Keysight.BenchVue.Common.ChartControl.ViewModel.Composite
                 if (ChartReference.IsYAxisSameForAllTraces)
                 {
                     // update all y axis label at a time
-                    ChartReference.SpanY = value - ChartReference.StartY;
+                    ChartReference.SpanY = value * (ChartReference.GridBase.NumberYGrid + 1);
                     ChartReference.Update();
                 }
                 else if (IsSharedChannelSettingsChecked)
