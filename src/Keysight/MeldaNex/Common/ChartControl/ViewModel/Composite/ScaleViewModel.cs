@@ -89,7 +89,7 @@ namespace Keysight.BenchVue.Common.ChartControl.ViewModel.Composite
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Value.GetHashCode();
         }
 
         #endregion
