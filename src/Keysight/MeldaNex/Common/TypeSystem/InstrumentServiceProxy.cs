@@ -160,6 +160,11 @@ namespace Keysight.BenchVue.Common.TypeSystem
         {
             ResourceManagerCallback idnCaller = delegate (List<InstrumentResource> resources)
             {
+                if (resources == null)
+                {
+                    callback(null);
+                    return;
+                }
                 GetAllAyncIDNStep(resources, callback);
             };
             GetResourceListAsync(idnCaller);
@@ -169,6 +174,11 @@ namespace Keysight.BenchVue.Common.TypeSystem
         {
             ResourceManagerCallback iconCaller = delegate (List<InstrumentResource> rsrcs)
             {
+                if (rsrcs == null)
+                {
+                    callback(null);
+                    return;
+                }
                 GetAllIconStep(rsrcs, callback);
             };
             GetIDNInformationAsync(resources, iconCaller);
@@ -644,6 +654,9 @@ namespace Keysight.BenchVue.Common.TypeSystem
 
             if (results.ContainsKey("ErrorCode"))
                 errorCode = (int)results["ErrorCode"];
+
+            if (results.ContainsKey("ErrorCode") && errorCode != 0)
+                throw BenchVueException.GetExceptionObject(results);
         }
 
         public LockStatus GetLockStatus(string resourceid)
