@@ -130,7 +130,7 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
 						if (reverse)
 						{
 							// For descending data the comparisons are mirrored.
-							if (theIndepData.GetItemAsLong(start_index) > start.GetItemAsLong(0))
+							if (theIndepData.GetItemAsLong(start_index) > Math.Max(start.GetItemAsLong(0), stop.GetItemAsLong(0)))
 							{
 								start_index++;
 								if (start_index >= theIndepData.NumElements)
@@ -139,7 +139,7 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
 								}
 							}
 
-							if (theIndepData.GetItemAsLong(stop_index) < stop.GetItemAsLong(0))
+							if (theIndepData.GetItemAsLong(stop_index) < Math.Min(start.GetItemAsLong(0), stop.GetItemAsLong(0)))
 							{
 								stop_index--;
 								if (stop_index < 0)
@@ -183,7 +183,7 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
 
 						if (reverse)
 						{
-							if (theIndepData.GetItemAsDouble(start_index) > start.GetItemAsDouble(0))
+							if (theIndepData.GetItemAsDouble(start_index) > Math.Max(start.GetItemAsDouble(0), stop.GetItemAsDouble(0)))
 							{
 								start_index++;
 								if (start_index >= theIndepData.NumElements)
@@ -192,7 +192,7 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
 								}
 							}
 
-							if (theIndepData.GetItemAsDouble(stop_index) < stop.GetItemAsDouble(0))
+							if (theIndepData.GetItemAsDouble(stop_index) < Math.Min(start.GetItemAsDouble(0), stop.GetItemAsDouble(0)))
 							{
 								stop_index--;
 								if (stop_index < 0)
