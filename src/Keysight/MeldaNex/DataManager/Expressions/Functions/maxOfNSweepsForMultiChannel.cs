@@ -179,8 +179,8 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
                     indexOfMax = 0;
                     for (int j = 1; j < dependent.Count() - 2; j++)
                     {
-                        // Long values are compared through a double here.
-                        double currentholder = dependent[j].GetItemAsLong(i);
+                        // Long values are compared as long here.
+                        long currentholder = dependent[j].GetItemAsLong(i);
                         if (currentMax < currentholder)
                         {
                             indexOfMax = j;
