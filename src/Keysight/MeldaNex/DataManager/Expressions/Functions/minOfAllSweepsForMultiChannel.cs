@@ -47,6 +47,11 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
                     throw new InvalidExpressionException(DataManagerException.ErrorNumberEnum.TypesAreNotAllTheSame,
                         "Dependent Data and Independent Data should have same number of elements for each variable");
                 }
+                if (dependent[channelNum].NumElements < dependent[0].NumElements)
+                {
+                    throw new InvalidExpressionException(DataManagerException.ErrorNumberEnum.TypesAreNotAllTheSame,
+                        "Each variable should have at least as many elements as the first variable");
+                }
                 // The element type is taken from channel 0 only, and every channel is read with
                 // the matching getter.
                 if (dependent[0].TypeOfOneElement == typeof(double) ||
