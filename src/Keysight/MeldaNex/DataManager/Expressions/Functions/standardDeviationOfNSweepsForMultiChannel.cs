@@ -61,6 +61,11 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
                     throw new InvalidExpressionException(DataManagerException.ErrorNumberEnum.CommaInAssignmentExpression,
                                                          "Dependent Data and Independent Data should have same number of elements for each variable");
                 }
+                if (dependent[i].NumElements < dependent[0].NumElements)
+                {
+                    throw new InvalidExpressionException(DataManagerException.ErrorNumberEnum.CommaInAssignmentExpression,
+                                                         "Each variable should have at least as many elements as the first variable");
+                }
 
                 if (dependent[i].TypeOfOneElement != typeof(double) && dependent[i].TypeOfOneElement != typeof(float) && dependent[i].TypeOfOneElement != typeof(int) && dependent[i].TypeOfOneElement != typeof(long))
                 {
