@@ -126,9 +126,14 @@ namespace Keysight.BenchVue.DataManager.Expressions
             // field. The unevaluated tree is put back afterwards so the operation can be evaluated
             // again.
             _parameters = atomic_params;
-            ExpressionTreeItem ans = OperationEvaluate();
-            _parameters = old_params;
-            return ans;
+            try
+            {
+                return OperationEvaluate();
+            }
+            finally
+            {
+                _parameters = old_params;
+            }
         }
 
         public override bool DependsOn(Data d)
