@@ -8,8 +8,8 @@ namespace Keysight.BenchVue.DataManager.Expressions
     /// </summary>
     internal class Subtract : Operation
     {
-        protected override int LeastNumParameters { get { return 1; } }
-        protected override int MostNumParameters { get { return 1; } }
+        protected override int LeastNumParameters { get { return 2; } }
+        protected override int MostNumParameters { get { return 2; } }
 
         public Subtract(ExpressionTreeItem lhs, ExpressionTreeItem rhs)
         {
