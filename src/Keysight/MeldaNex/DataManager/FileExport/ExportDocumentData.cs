@@ -65,7 +65,7 @@ namespace Keysight.BenchVue.DataManager.FileExport
             {
                 // Cannot find, try if dataset dataset is available
                 string name = Path.GetFileName(datasetHandle.Name);
-                string folderName = datasetHandle.Name.Substring(0, datasetHandle.Name.IndexOf(name));
+                string folderName = datasetHandle.Name.Substring(0, datasetHandle.Name.LastIndexOf(name));
                 string save_location = Path.GetDirectoryName(folderName);
                 if (File.Exists(Path.Combine(folderName, name + ".Hdf5")))
                 {
@@ -81,7 +81,7 @@ namespace Keysight.BenchVue.DataManager.FileExport
 
                         if (datasetHandle.IsNamespace)
                         {
-                            ret = dataManager.GetDatasetFromHandle(datasetHandle).GetNamespaceHandle(datasetHandle.Namespace);
+                            ret = dataManager.GetDatasetFromHandle(ret).GetNamespaceHandle(datasetHandle.Namespace);
                         }
                     }
                 }
