@@ -550,6 +550,7 @@ namespace Keysight.BenchVue.DataManagerShared
                 // id key.
                 subMap.AddDatasetHandle(infoItem.handle);
                 subMap.Add(process_id_string, infoItem.owningProcessId);
+                subMap.AddDmProcessID(infoItem.owningDataManagerProcessId);
                 argList.Add(subMap);
             }
 
