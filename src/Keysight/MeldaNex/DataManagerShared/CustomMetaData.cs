@@ -425,11 +425,11 @@ namespace Keysight.BenchVue.DataManagerShared
         }
 
         /// <summary>
-        /// Rebuilt from the user key and Value; num is not passed on.
+        /// Copied through the copy constructor, passing num on.
         /// </summary>
         public override BVBundleItem Clone(AllocLengthDataType num = default(AllocLengthDataType))
         {
-            return new CustomDoubleMetadata(_key, Value);
+            return base.Clone(num);
         }
     }
 
