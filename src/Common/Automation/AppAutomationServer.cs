@@ -1781,15 +1781,22 @@ namespace Keysight.BenchVue.Common.Automation
                     }
                 }
 
-                if (waitTime > 0)
+                try
                 {
-                    var waitHandles = completionEvents.ToArray();
-                    WaitHandle.WaitAny(waitHandles, TimeSpan.FromMilliseconds(waitTime));
+                    if (waitTime > 0)
+                    {
+                        var waitHandles = completionEvents.ToArray();
+                        WaitHandle.WaitAny(waitHandles, TimeSpan.FromMilliseconds(waitTime));
+                    }
+                    else
+                    {
+                        var waitHandles = completionEvents.ToArray();
+                        WaitHandle.WaitAny(waitHandles);
+                    }
                 }
-                else
+                catch (ObjectDisposedException)
                 {
-                    var waitHandles = completionEvents.ToArray();
-                    WaitHandle.WaitAny(waitHandles);
+                    // A disposed entry was signalled first, so one event has already arrived.
                 }
                 foreach (AppEventBenchVueAutomationProperty prop in properties)
                 {
