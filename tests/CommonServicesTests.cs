@@ -94,6 +94,47 @@ namespace Keysight.BenchVue.Tests
         }
 
         [Fact]
+        public void GetReachesTheSlaveThatOwnsTheProperty()
+        {
+            var master = new DemoAutomationServer("Master");
+            master.ClearProperties();
+            var owner = new DemoAutomationServer("Owner") { Level = 4 };
+            var other = new DemoAutomationServer("Other");
+            other.ClearProperties();
+            master.RegisterSlaveAppAutomationServer("owner", owner);
+            master.RegisterSlaveAppAutomationServer("other", other);
+            try
+            {
+                var got = new CallResult(master.GetProperty(new NumberBenchVueAutomationProperty { PropertyID = "Level" }, false));
+                Assert.Equal(4.0, ((NumberBenchVueAutomationProperty)got.ResultProperty).CurrentValue);
+            }
+            finally
+            {
+                master.Dispose();
+            }
+        }
+
+        [Fact]
+        public void AutomationLoggerKeepsWritingAfterABadFormat()
+        {
+            var written = new ManualResetEvent(false);
+            EventHandler onLog = (s, e) => { if (((LogArgs)e).LogMessage.EndsWith("after 5")) written.Set(); };
+            AutomationLogger.Instance.LogEnabled = true;
+            AutomationLogger.Instance.NewLog += onLog;
+            try
+            {
+                AutomationLogger.Instance.log("bad {1}", 5);
+                AutomationLogger.Instance.log("after {0}", 5);
+                Assert.True(written.WaitOne(5000));
+            }
+            finally
+            {
+                AutomationLogger.Instance.NewLog -= onLog;
+                AutomationLogger.Instance.LogEnabled = false;
+            }
+        }
+
+        [Fact]
         public void InstrumentRegistryRoundTripsThroughTheBackend()
         {
             const string visa = "TCPIP0::10.0.0.7::inst0::INSTR";
