@@ -227,6 +227,15 @@ namespace Keysight.BenchVue.Tests
         }
 
         [Fact]
+        public void ARequestWhoseHandlerThrowsIsAnsweredWithAnError()
+        {
+            var cm = CommunicationManager.Instance;
+            var e = Assert.Throws<Keysight.CommunicationsFabric.IO.CommunicationIOException>(() =>
+                cm.CallWait(cm.ServiceNode, App.PluginName, AutomationInteropConstants.BenchVueAutomationToggleAutomation, null, 5000));
+            Assert.Contains(AutomationInteropConstants.BenchVueAutomationToggleAutomation, e.Message);
+        }
+
+        [Fact]
         public void OldAppsGetTheBlockingChannel()
         {
             using (var channel = ApplicationCommunicationChannelFactory.GetCommunicationChannel(App.PluginName, new Version(3, 0, 0, 0)))
