@@ -586,21 +586,13 @@ namespace Keysight.BenchVue.Common.TypeSystem
             string retVal = "";
             if ((this.TestName != null) && (this.TestName.Count() > 0))
             {
-                if (this.TestName.Contains("'"))
-                {
-                    this.TestName = this.TestName.Replace("'", "''");
-                }
-                retVal += string.Format(CultureInfo.InvariantCulture, "TestName like '{0}'", this.TestName);
+                retVal += string.Format(CultureInfo.InvariantCulture, "TestName like '{0}'", EscapeSql(this.TestName));
                 retVal = DataManagerTest.AndHelper(retVal);
             }
 
             if ((this.PrimaryFile != null) && (this.PrimaryFile.Count() > 0))
             {
-                if (this.PrimaryFile.Contains("'"))
-                {
-                    this.PrimaryFile = this.PrimaryFile.Replace("'", "''");
-                }
-                retVal += string.Format(CultureInfo.InvariantCulture, " PrimaryFile Like '{0}'", this.PrimaryFile);
+                retVal += string.Format(CultureInfo.InvariantCulture, " PrimaryFile Like '{0}'", EscapeSql(this.PrimaryFile));
                 retVal = DataManagerTest.AndHelper(retVal);
             }
 
