@@ -60,7 +60,7 @@ namespace Keysight.BenchVue.Common.TypeSystem
 
             if (_Subscribers.ContainsKey(t))
             {
-                foreach (var o in _Subscribers[t])
+                foreach (var o in _Subscribers[t].ToArray())
                 {
                     // Dispatch uses the runtime type, via reflection. Exceptions from a handler
                     // arrive wrapped in TargetInvocationException.
