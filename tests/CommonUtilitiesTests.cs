@@ -141,6 +141,27 @@ namespace Keysight.BenchVue.Tests
         }
 
         [Fact]
+        public void ConnectionWithoutAliasesCopies()
+        {
+            var copy = new Connection();
+            new Connection { VISAAddress = "USB0::1::2::INSTR" }.CopyTo(copy);
+            Assert.Equal("USB0::1::2::INSTR", copy.VISAAddress);
+        }
+
+        [Fact]
+        public void HandlerThatUnsubscribesItselfLetsTheOthersRun()
+        {
+            var bus = new Keysight.BenchVue.Common.TypeSystem.MessageBus();
+            var got = new List<string>();
+            Action<string> once = null;
+            once = m => { got.Add("once"); bus.Unsubscribe(once); };
+            bus.Subscribe(once);
+            bus.Subscribe<string>(m => got.Add(m));
+            bus.Publish("next");
+            Assert.Equal(new[] { "once", "next" }, got);
+        }
+
+        [Fact]
         public void ErrorStringsComeFromTheCommonTableThenTheApp()
         {
             Assert.StartsWith("Can not save to file", CommonStringProvider.Instance.AppErrorMsgProvider.GetString("-10003"));
