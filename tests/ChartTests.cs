@@ -58,6 +58,29 @@ namespace Keysight.BenchVue.Tests
         }
 
         [Fact]
+        public void PeakToPeakReductionKeepsEachBucketsMinAndMax()
+        {
+            var reduction = Reduction(2, 4);
+
+            reduction.AddPeakToPeak(new[] { 1.0, 3.0, 2.0, 6.0, 0.0, 4.0, 5.0, 7.0 }, null, 0, 8);
+
+            Assert.Equal(new[] { 1.0, 0.0 }, reduction.MinReducedData);
+            Assert.Equal(new[] { 6.0, 7.0 }, reduction.MaxReducedData);
+        }
+
+        [Fact]
+        public void PeakToPeakStoreKeepsOnePairPerBucketFromTheStartIndex()
+        {
+            var reduction = Reduction(1, 2);
+
+            reduction.AddPeakToPeak(new[] { 9.0, 9.0, 1.0, 3.0, 2.0, 6.0 }, null, 2, 4);
+
+            Assert.Equal(2, reduction.Count);
+            Assert.Equal(new[] { 1.0, 2.0 }, reduction.MinReducedData);
+            Assert.Equal(new[] { 3.0, 6.0 }, reduction.MaxReducedData);
+        }
+
+        [Fact]
         public void ScaleLabelFollowsItsValueAndUnit()
         {
             var scale = new ScaleViewModel(0.002, "V");
