@@ -44,7 +44,7 @@ namespace Keysight.BenchVue.Common.ChartControl
         private int CategoryIDCounter;
         /// <summary>
         /// Counters only grow, and removing an item never frees its ID. ReadAnnotationsFromFile
-        /// leaves them unchanged.
+        /// moves the category counter past the loaded category IDs.
         /// </summary>
         private int AnnotationIDCounter;
 
@@ -211,6 +211,7 @@ namespace Keysight.BenchVue.Common.ChartControl
             Br.Write(size);
 
             // ANNOTATIONS ---
+            MaxAnnotationsCount = Math.Max(MaxAnnotationsCount, Annotations.Count);
             Br.Write(MaxAnnotationsCount);
             // Count tells the reader how many leading slots are real; the remaining slots are
             // padding.
@@ -386,7 +387,10 @@ namespace Keysight.BenchVue.Common.ChartControl
                     c.Color = new string(buffer).TrimEnd('\0');
 
                     if (i < storedInTrace)
+                    {
+                        CategoryIDCounter = Math.Max(CategoryIDCounter, c.ID + 1);
                         Categories.Add(c);
+                    }
                 }
 
             return output;
