@@ -323,12 +323,12 @@ namespace Keysight.BenchVue.Common.ChartControl
             List<Point> plines = new List<Point>();
             plines.Add(new Point(p4c.X - tickSize, p4c.Y));
             plines.Add(new Point(p4c.X + tickSize, p4c.Y));
-            chartBitmapSourceCreator.DrawLines(plines, 1, colorIndex);
+            chartBitmapSourceCreator.DrawLines(plines, 0xFFFFFFFF, colorIndex);
 
             plines = new List<Point>();
             plines.Add(new Point(p4c.X, p4c.Y - tickSize));
             plines.Add(new Point(p4c.X, p4c.Y + tickSize));
-            chartBitmapSourceCreator.DrawLines(plines, 1, colorIndex);
+            chartBitmapSourceCreator.DrawLines(plines, 0xFFFFFFFF, colorIndex);
         }
 
         protected virtual void RenderHistoryPoint(Matrix matrix, Point point, Brush brush)
