@@ -51,6 +51,14 @@ namespace Keysight.BenchVue.Common.ChartControl.View.ToolBar
         private void VerticalMarkersTool_Unloaded(object sender, RoutedEventArgs e)
         {
             CommonUIErrorManager.Instance.RemoveAnchor(_errorAnchorTag);
+            this.Loaded -= VerticalMarkersTool_Loaded;
+            this.Loaded += VerticalMarkersTool_Loaded;
+        }
+
+        private void VerticalMarkersTool_Loaded(object sender, RoutedEventArgs e)
+        {
+            this.Loaded -= VerticalMarkersTool_Loaded;
+            CommonUIErrorManager.Instance.AddErrorAnchor(_errorAnchorTag, this);
         }
 
         public bool IsChecked
