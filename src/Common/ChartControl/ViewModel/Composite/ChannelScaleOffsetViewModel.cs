@@ -168,7 +168,10 @@ namespace Keysight.BenchVue.Common.ChartControl.ViewModel.Composite
         public void SetIsOnToView_ControlAndChart(Boolean value)
         {
             SetIsOnToView_Control(value);
-            IsOnChanged(this, new IsOnChangedEventArgs(value));
+            if (this.IsOnChanged != null)
+            {
+                this.IsOnChanged(this, new IsOnChangedEventArgs(value));
+            }
         }
 
         public List<ScaleViewModel> OriginalScaleItems;
