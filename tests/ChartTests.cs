@@ -99,6 +99,14 @@ namespace Keysight.BenchVue.Tests
         }
 
         [Fact]
+        public void EqualScalesAreKeptOnceInAHashSet()
+        {
+            var scales = new System.Collections.Generic.HashSet<ScaleViewModel> { new ScaleViewModel(0.5, "V"), new ScaleViewModel(0.5, "V") };
+
+            Assert.Single(scales);
+        }
+
+        [Fact]
         public void ChartStringTableHoldsTheTextsItsDesignerDocuments()
         {
             string designer = File.ReadAllText(Path.Combine(Path.GetDirectoryName(SourceFile()), "../src/Common/ChartControl/Resources/Strings/Strings.Designer.cs"));
