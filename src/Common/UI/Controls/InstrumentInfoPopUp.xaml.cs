@@ -57,7 +57,11 @@ namespace Keysight.BenchVue.Common.UI.Controls
             {
                 Utility.BeginInvokeSafe(() =>
                 {
-                    this.AutoStartCheckbox.Focus();
+                    if (!this.AutoStartCheckbox.Focus())
+                    {
+                        this.Focusable = true;
+                        this.Focus();
+                    }
                 });
             }
         }
@@ -110,7 +114,11 @@ namespace Keysight.BenchVue.Common.UI.Controls
         {
             Utility.BeginInvokeSafe(() =>
             {
-                this.AutoStartCheckbox.Focus();
+                if (!this.AutoStartCheckbox.Focus())
+                {
+                    this.Focusable = true;
+                    this.Focus();
+                }
             });
 
         }
