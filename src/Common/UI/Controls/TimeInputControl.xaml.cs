@@ -741,7 +741,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
                 }
 
                 // For "-001:02:03.500" this is -(3600 + 120 + 3 + 0.5) = -3723.5.
-                return (IsNegative ? -1 : 1) * (Weeks * 7 * 24 * 3600 + Days * 24 * 3600 + Hours * 3600 + Minutes * 60 + Seconds + Milliseconds / 1000.0);
+                return (IsNegative ? -1 : 1) * ((IsWeeksDaysEnabled ? Weeks * 7 * 24 * 3600 + Days * 24 * 3600 : 0) + Hours * 3600 + Minutes * 60 + Seconds + Milliseconds / 1000.0);
             }
             catch (Exception)
             {
