@@ -66,6 +66,29 @@ namespace Keysight.BenchVue.Tests
             Assert.True(ribbon.NotificationsAvailable);
         }
 
+        [Fact]
+        public void RemovingFromTheSecondPageRemovesThatItem()
+        {
+            var paged = new PagedObservableCollection<int>(System.Linq.Enumerable.Range(0, 25)) { PageSize = 10, CurrentPage = 1 };
+            paged.RemoveAt(0);
+            Assert.Equal(System.Linq.Enumerable.Range(11, 10), paged);
+            paged.CurrentPage = 0;
+            Assert.Equal(System.Linq.Enumerable.Range(0, 10), paged);
+        }
+
+        [Fact]
+        public void TimedAnimationStopsAtItsTarget()
+        {
+            var animator = new CodeBehindAnimator(100, 0) { Duration = 60 };
+            var done = new System.Threading.ManualResetEventSlim();
+            animator.AnimationComplete += (s, e) => done.Set();
+            animator.Start();
+            bool finished = done.Wait(2000);
+            animator.TryCancel();
+            Assert.True(finished);
+            Assert.Equal(100, animator.CurrentValue, 6);
+        }
+
         private class Ribbon : CommonBottomRibbonViewModel
         {
             public BenchInteropExportOptions Type;
