@@ -1189,7 +1189,7 @@ namespace Keysight.BenchVue.DataManager
                             itemValue.Add(oValue.Imaginary);
                         }
                     }
-                    else if (dataItem.TypeOfOneElement == typeof(Complex))
+                    if (dataItem.TypeOfOneElement == typeof(Complex))
                     {
                         // index counts the rows already used by dependent items: one per item, two
                         // per complex item. labelIndex follows the same count in the entry's label
