@@ -174,4 +174,31 @@ public class ExportTests : IClassFixture<LocalBesideGlobalDataManager>, IDisposa
         Assert.Null(Export(doc).ErrorMessage);
         Assert.Equal(rows.Replace("|", "\r\n"), File.ReadAllText(Directory.GetFiles(_dir, "grp.*").Single()));
     }
+
+    [Theory]
+    [InlineData(FileExportTypeEnum.CSV, "x,0,1,2,Info,|a,1.5,2.5,3.5,k,|b,10,20,30,v,|")]
+    [InlineData(FileExportTypeEnum.Excel, "x\t0\t1\t2\tInfo\t|a\t1.5\t2.5\t3.5\tk\t|b\t10\t20\t30\tv\t|")]
+    public void EachSweepOfAHorizontalVariableKeepsItsRow(FileExportTypeEnum type, string rows)
+    {
+        var doc = new BVDocument("", Path.Combine(_dir, "sw"), type, true) { Orientation = LayoutOrientationEnum.horizontal };
+        var layout = new VariableLayout { Orientation = LayoutOrientationEnum.horizontal };
+        layout.AddVariable(Proxy.CreateVariable(_ds, "ab", Proxy.CreateData(_ds, "xs", TestData.Bundle(0, 1, 2)), new BVVarArray(new[] { _a, _b })), "x", new[] { "a", "b" });
+        doc.Add(layout);
+        var table = new KeyValueTableLayout("Info");
+        table.AddTableEntry(new KeyValueTableLayoutEntity("k", "v"));
+        doc.Add(table);
+        Assert.Null(Export(doc).ErrorMessage);
+        Assert.Equal(rows.Replace("|", "\r\n"), File.ReadAllText(Directory.GetFiles(_dir, "sw.*").Single()));
+    }
+
+    [Fact]
+    public void ATableWithoutALabelIsExportedToCsv()
+    {
+        var doc = new BVDocument("", Path.Combine(_dir, "tab"), FileExportTypeEnum.CSV, true);
+        var table = new TableLayout("");
+        table.AddTableEntry(new TableLayoutEntity(new object[] { 1, 2 }));
+        doc.Add(table);
+        Assert.Null(Export(doc).ErrorMessage);
+        Assert.StartsWith("1,", File.ReadAllText(Path.Combine(_dir, "tab.CSV")));
+    }
 }
