@@ -51,7 +51,7 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
             //see if we have at least 3 parameters
             if (p.Count() > 2)
             {
-                if (p[2].GetItemAsInt(0) != 0)
+                if (p[2].GetItemAsInt(0) != 0 && indep[0] != null)
                 {
                     // When set, the index found refers to the independent axis instead of the
                     // data.
