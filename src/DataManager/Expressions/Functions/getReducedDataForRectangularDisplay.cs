@@ -530,7 +530,7 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
             if (horizontal_pixel_units < 0.51)
                 num_buckets = 1 + (long)Math.Abs(end_range - start_range);
             else
-                num_buckets = 1 + (long)Math.Abs((end_range - start_range) / (long)(0.5 + horizontal_pixel_units));
+                num_buckets = 1 + (long)Math.Abs((end_range - start_range) / horizontal_pixel_units);
 
             if (num_buckets < min_points)
             {
