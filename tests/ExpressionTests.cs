@@ -63,9 +63,19 @@ public class ExpressionTests : IClassFixture<LocalBesideGlobalDataManager>, IDis
     [InlineData("averageOfNSweeps(a,2)", new double[] { 1, 1.5, 2.5, 3.5 })]
     [InlineData("dataInIndexRange(b,1,2)", new double[] { 4, 6 })]
     [InlineData("histogram(a,3,0,6)", new double[] { 0, 1, 2, 1, 0 })]
+    [InlineData("xPowerY(a*a,0.5)", new double[] { 1, 2, 3, 4 })]
+    [InlineData("getDataBeforeAndAfterAlarm(a-1,b,1,2)", new double[] { 4, 6, 8 })]
     public void FunctionsOfEachFamilyGiveTheirValues(string expression, double[] expected)
     {
         Assert.Equal(expected, Calc(expression));
+    }
+
+    [Fact]
+    public void DataInRangeKeepsBothEndsOfDescendingSortedData()
+    {
+        DataHandle xd = Proxy.CreateData(_ds, "xd", TestData.Bundle(30, 25, 20, 15, 10, 5));
+        Proxy.CreateVariable(_ds, "d", xd, Proxy.CreateData(_ds, "yd", TestData.Bundle(1, 2, 3, 4, 5, 6)));
+        Assert.Equal(new double[] { 3, 4, 5 }, Calc("dataInRange(d,10,20,1)"));
     }
 
     [Fact]
