@@ -85,8 +85,8 @@ namespace Keysight.BenchVue.DataManagerShared
         /// <returns></returns>
         public override BVBundleItem Clone(AllocLengthDataType num = new AllocLengthDataType())
         {
-            // The length argument is ignored, and only the key and current value are copied.
-            return new CustomStringMetadata(_key, Value);
+            // The length argument is ignored, and the key and a copy of every value are copied.
+            return new CustomStringMetadata(_key, (string[])ArrayValue.Clone());
         }
         internal override void AddToArgMap(CommunicationsFabric.Protocol.ArgMap p)
         {
