@@ -41,6 +41,57 @@ namespace Keysight.BenchVue.Tests
         }
 
         [Fact]
+        public void SpooledArrayReadsTheRightValueAfterCopyingItAllOut()
+        {
+            double[] values = Enumerable.Range(0, 1100000).Select(i => i * 0.5).ToArray();
+            var item = (BVDoubleArray)BVDataItem.CreateDataItem(values);
+            item.SpoolAllDataToDiskImmediately();
+            Assert.Equal(values[1050000], item.GetItemAsDouble(1050000));
+
+            Assert.Equal(values, (double[])item);
+            Assert.Equal(values[1050005], item.GetItemAsDouble(1050005));
+        }
+
+        [Fact]
+        public void TraceAnnotationSurvivesTheArgMapRoundTrip()
+        {
+            var bundle = new BVDataBundle();
+            bundle.Add(TraceAnnotation.CreateInstance(1, 2, "peak", 5, new DateTime(2021, 3, 4)));
+            var request = new ArgMap();
+            request.AddDataBundle(bundle);
+
+            BVDataBundle back = LxiBinaryObjectCoder.ArgMapFromBytes(LxiBinaryObjectCoder.EncodeToBytes(request)).GetDataBundle();
+
+            Assert.Equal("peak", back.Get<TraceAnnotation>().ArrayValue[0].Note);
+        }
+
+        [Fact]
+        public void CustomStringMetadataAppendedToItsFileKeepsTheNewValues()
+        {
+            string path = System.IO.Path.GetTempFileName();
+            var file = HDF5DotNet.H5F.create(path, HDF5DotNet.H5F.CreateMode.ACC_TRUNC);
+            var root = HDF5DotNet.H5G.open(file, "/");
+            try
+            {
+                var meta = CustomStringMetadata.CreateCustomMetadata("operator", new[] { "a", "b" });
+                meta.SaveToHDF5Group(root, true);
+                meta.Append(CustomStringMetadata.CreateCustomMetadata("operator", new[] { "c" }));
+                meta.SaveToHDF5Group(root, true);
+
+                var dataset = HDF5DotNet.H5D.open(root, "___BV___CUSTOM_STRING_METADATA__operator");
+                var back = new CustomStringMetadata(dataset);
+                HDF5DotNet.H5D.close(dataset);
+                Assert.Equal(new[] { "a", "b", "c" }, back.ArrayValue);
+            }
+            finally
+            {
+                HDF5DotNet.H5G.close(root);
+                HDF5DotNet.H5F.close(file);
+                System.IO.File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void StringArrayKeepsItsValuesInItsDiskFile()
         {
             using (var item = BVDataItem.CreateDataItem<string>(new[] { "a", null, "ü-longer text" }))
