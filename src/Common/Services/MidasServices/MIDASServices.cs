@@ -281,14 +281,9 @@ namespace Keysight.BenchVue.Common.Services.MidasServices
 
                 if (metaData.Count() != 0)
                 {
-                    string jsonString1 = "";
-                    var ser = new DataContractJsonSerializer(typeof(List<string>));
-                    using (var stream = new MemoryStream())
-                    {
-                        ser.WriteObject(stream, metaData);
-                        jsonString1 = Encoding.Default.GetString(stream.ToArray());
-                    }
-                    jsonString1 = jsonString1.Replace(@"\", "").Replace(@"""{", "{").Replace(@"}""", "}");
+                    // Each item is already a JSON object (its texts escaped), so the items are joined into a JSON
+                    // array as they stand, in the UTF-8 bytes read as before.
+                    string jsonString1 = Encoding.Default.GetString(Encoding.UTF8.GetBytes("[" + string.Join(",", metaData) + "]"));
                     jsonString1 = System.Web.HttpUtility.UrlEncode(jsonString1, enc);
 
                     url1 = url1 + "&metadata=" + jsonString1;
