@@ -582,7 +582,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                 this.PositionAnnotationControl(this.AnnotationView);
             }
 
-            // fix for US122715 - Comments are not displayed (Correlation Chart)
+            // Renders the annotations again so their comments are displayed (Correlation Chart).
             this.RenderAnnotations();
         }
 
