@@ -27,7 +27,7 @@ namespace Keysight.BenchVue.Common.ChartControl
             try
             {
                 System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(ixWidth, iyHeight, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-                System.Drawing.Graphics gfxScreen = System.Drawing.Graphics.FromImage((System.Drawing.Image)bmp);
+                System.Drawing.Graphics gfxScreen = System.Drawing.Graphics.FromImage(bmp);
                 gfxScreen.CopyFromScreen(xScreen, yScreen, xScreen, yScreen, new System.Drawing.Size(ixWidth, iyHeight), System.Drawing.CopyPixelOperation.SourceCopy);
                 // The dialog is opened only after the pixels are copied, so the dialog itself
                 // cannot appear in the image.
@@ -80,7 +80,7 @@ namespace Keysight.BenchVue.Common.ChartControl
             verticalControl.Visibility = System.Windows.Visibility.Collapsed;
             // Both Tag and RelatedChartObject are set, because different handlers read different
             // ones.
-            verticalControl.Tag = (Object)chartObject;
+            verticalControl.Tag = chartObject;
             verticalControl.RelatedChartObject = chartObject;
             verticalControl.Width = 35;
             // The ground indicator is shown only for traces.

@@ -348,7 +348,7 @@ namespace Keysight.BenchVue.Common.ChartControl
 
             if (scb != null)
             {
-                return (scb as SolidColorBrush).Color;
+                return scb.Color;
             }
 
             throw new Exception("Cannot get color value of brush");

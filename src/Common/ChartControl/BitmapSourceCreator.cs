@@ -190,7 +190,7 @@ namespace Keysight.BenchVue.Common.ChartControl
             // Add the color to the palette since it was not found.
             PaletteColors[PaletteColorsCount] = color;
 
-            return (byte)PaletteColorsCount++;
+            return PaletteColorsCount++;
         }
 
         /// <summary>

@@ -452,7 +452,7 @@ namespace Keysight.BenchVue.Common.ChartControl.Model
                 }
                 else
                 {
-                    for (var i = (Int32)destinationStart; i < destinationStart + length; i++)
+                    for (var i = destinationStart; i < destinationStart + length; i++)
                     {
                         RawPointCounts[i] = 1;
                     }
@@ -647,7 +647,7 @@ namespace Keysight.BenchVue.Common.ChartControl.Model
                 }
                 else
                 {
-                    for (var i = (Int32)destinationStart; i < destinationStart + length / 2; i++)
+                    for (var i = destinationStart; i < destinationStart + length / 2; i++)
                     {
                         RawPointCounts[i] = 1;
                     }

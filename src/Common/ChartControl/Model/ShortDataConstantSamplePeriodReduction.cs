@@ -330,9 +330,9 @@ namespace Keysight.BenchVue.Common.ChartControl.Model
 
                 for (var arrayIndex = startIndex; arrayIndex < (startIndex + length); arrayIndex++)
                 {
-                    Int16 valueMin = (Int16)((minInput != null) ? minInput[arrayIndex] : avgInput[arrayIndex]);
+                    Int16 valueMin = (minInput != null) ? minInput[arrayIndex] : avgInput[arrayIndex];
                     value = avgInput[arrayIndex];
-                    Int16 valueMax = (Int16)((maxInput != null) ? maxInput[arrayIndex] : avgInput[arrayIndex]);
+                    Int16 valueMax = (maxInput != null) ? maxInput[arrayIndex] : avgInput[arrayIndex];
 
                     // Detect if at the last valid point
                     reductionIndex = GetReductionIndex(arrayIndex - startIndex + TotalInputOffset);

@@ -28,14 +28,14 @@ namespace Keysight.BenchVue.Common.ChartControl.View.ToolBar
         /// OffsetValue. A change to OffsetValue copies back into Offset only outside clock time
         /// mode.
         /// </summary>
-        public static readonly DependencyProperty OffsetProperty = DependencyProperty.Register("Offset", typeof(double), typeof(OffsetSelector), new UIPropertyMetadata((double)0.0, HandleOffsetChanged));
+        public static readonly DependencyProperty OffsetProperty = DependencyProperty.Register("Offset", typeof(double), typeof(OffsetSelector), new UIPropertyMetadata(0.0, HandleOffsetChanged));
         public double Offset
         {
             get { return (double)GetValue(OffsetProperty); }
             set { SetValue(OffsetProperty, value); }
         }
        
-        public static readonly DependencyProperty OffsetValueProperty = DependencyProperty.Register("OffsetValue", typeof(double), typeof(OffsetSelector), new UIPropertyMetadata((double)0.0, HandleOffsetValueChanged));
+        public static readonly DependencyProperty OffsetValueProperty = DependencyProperty.Register("OffsetValue", typeof(double), typeof(OffsetSelector), new UIPropertyMetadata(0.0, HandleOffsetValueChanged));
         public double OffsetValue
         {
             get { return (double)GetValue(OffsetValueProperty); }
