@@ -613,7 +613,7 @@ namespace Keysight.BenchVue.Common.ChartControl
         /// </summary>
         protected virtual Point GetAnnotationMarkerPosition(Annotation anotation)
         {
-            Point clawz = new Point(double.NaN, double.NaN);
+            Point markerPosition = new Point(double.NaN, double.NaN);
 
             Matrix transVertical;
 
@@ -643,7 +643,7 @@ namespace Keysight.BenchVue.Common.ChartControl
 
                     if (index >= 0)
                     {
-                        clawz = transVertical.Transform(new Point(anotation.Time, yData[index]));
+                        markerPosition = transVertical.Transform(new Point(anotation.Time, yData[index]));
                     }
                 }
                 else
@@ -652,30 +652,30 @@ namespace Keysight.BenchVue.Common.ChartControl
 
                     if (index >= 0)
                     {
-                        clawz = transVertical.Transform(new Point(anotation.Time, anotation.Trace.Data.DataPoints[index].Y));
+                        markerPosition = transVertical.Transform(new Point(anotation.Time, anotation.Trace.Data.DataPoints[index].Y));
                     }
                 }
             }
 
             // Without a trace, or with no matching sample, fall back to Y = 0 on the default
             // transform so that X still follows the annotation time.
-            if (double.IsNaN(clawz.X) && double.IsNaN(clawz.Y))
+            if (double.IsNaN(markerPosition.X) && double.IsNaN(markerPosition.Y))
             {
                 transVertical = Data2CanvasTransformation(true, 0, 1);
-                clawz = transVertical.Transform(new Point(anotation.Time, 0));
+                markerPosition = transVertical.Transform(new Point(anotation.Time, 0));
             }
 
             // X is clamped to [0, MainCanvasActualWidth] so the marker and its connector stay on
             // the canvas.
-            if (clawz.X < 0)
-                clawz.X = 0;
-            if (clawz.X > MainCanvasActualWidth)
-                clawz.X = MainCanvasActualWidth;
+            if (markerPosition.X < 0)
+                markerPosition.X = 0;
+            if (markerPosition.X > MainCanvasActualWidth)
+                markerPosition.X = MainCanvasActualWidth;
 
             if (anotation.Trace == null)
-                clawz.Y = this.mainCanvas.ActualHeight - 2; // a bit out of the xaxis so it does not interfere with user maarker usage
+                markerPosition.Y = this.mainCanvas.ActualHeight - 2; // a bit out of the xaxis so it does not interfere with user maarker usage
 
-            return clawz;
+            return markerPosition;
         }
 
         /// <summary>
@@ -687,7 +687,7 @@ namespace Keysight.BenchVue.Common.ChartControl
             Annotation anotation = this.AnnotationView.Annotation;
             Point initialTargetPoint = new Point(double.NaN, double.NaN);
             initialTargetPoint = GetAnnotationMarkerPosition(anotation);
-            Point clawz = new Point();
+            Point viewPosition = new Point();
             // Measure with unlimited space so DesiredSize is valid even before the view has been
             // laid out.
             markerView.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
@@ -700,15 +700,15 @@ namespace Keysight.BenchVue.Common.ChartControl
                 if ((initialTargetPoint.Y - size.Height) < 0)
                 {
                     // goes right, goes down
-                    clawz.X = initialTargetPoint.X + markerView.MarginSpace.Width;
-                    clawz.Y = initialTargetPoint.Y;
+                    viewPosition.X = initialTargetPoint.X + markerView.MarginSpace.Width;
+                    viewPosition.Y = initialTargetPoint.Y;
                 }
                 else
                 {
                     // goes right, goes up
-                    clawz.X = initialTargetPoint.X + markerView.MarginSpace.Width;
+                    viewPosition.X = initialTargetPoint.X + markerView.MarginSpace.Width;
 
-                    clawz.Y = initialTargetPoint.Y - size.Height;
+                    viewPosition.Y = initialTargetPoint.Y - size.Height;
                 }
             }
             else
@@ -716,18 +716,18 @@ namespace Keysight.BenchVue.Common.ChartControl
                 if ((initialTargetPoint.Y - size.Height) < 0)
                 {
                     // goes left goes down
-                    clawz.X = initialTargetPoint.X - size.Width;
-                    clawz.Y = initialTargetPoint.Y;
+                    viewPosition.X = initialTargetPoint.X - size.Width;
+                    viewPosition.Y = initialTargetPoint.Y;
                 }
                 else
                 {
                     //goes left goes up
-                    clawz.X = initialTargetPoint.X - size.Width;
-                    clawz.Y = initialTargetPoint.Y - size.Height;
+                    viewPosition.X = initialTargetPoint.X - size.Width;
+                    viewPosition.Y = initialTargetPoint.Y - size.Height;
                 }
             }
-            Canvas.SetLeft(markerView, clawz.X);
-            Canvas.SetTop(markerView, clawz.Y);
+            Canvas.SetLeft(markerView, viewPosition.X);
+            Canvas.SetTop(markerView, viewPosition.Y);
             PositionAnnotationsViewControlConnection(markerView, false);
         }
 
@@ -737,16 +737,16 @@ namespace Keysight.BenchVue.Common.ChartControl
         /// </summary>
         public virtual void PositionAnnotationsViewControlConnection(AnnotationView markerView, bool doNotSaveOffset)
         {
-            Line LGuidKidator = markerView.Connection;
+            Line connection = markerView.Connection;
             BrushConverter brushConverter = new BrushConverter();
-            LGuidKidator.Stroke = Brushes.LightGray;
-            LGuidKidator.StrokeThickness = 1;
-            LGuidKidator.StrokeDashArray = new DoubleCollection(new double[] { 1, 1 });
+            connection.Stroke = Brushes.LightGray;
+            connection.StrokeThickness = 1;
+            connection.StrokeDashArray = new DoubleCollection(new double[] { 1, 1 });
 
             Point initialTargetPoint = GetAnnotationMarkerPosition(markerView.Annotation);
             Point existingPosition = new Point();
-            LGuidKidator.X2 = initialTargetPoint.X;
-            LGuidKidator.Y2 = initialTargetPoint.Y;
+            connection.X2 = initialTargetPoint.X;
+            connection.Y2 = initialTargetPoint.Y;
             existingPosition.X = Canvas.GetLeft(markerView);
             existingPosition.Y = Canvas.GetTop(markerView);
             Size markerViewSize;
@@ -757,13 +757,13 @@ namespace Keysight.BenchVue.Common.ChartControl
                 markerView.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
                 markerViewSize = markerView.DesiredSize;
             }
-            LGuidKidator.X1 = existingPosition.X + (markerViewSize.Width / 2);
-            LGuidKidator.Y1 = existingPosition.Y + (markerViewSize.Height / 2);
+            connection.X1 = existingPosition.X + (markerViewSize.Width / 2);
+            connection.Y1 = existingPosition.Y + (markerViewSize.Height / 2);
 
             // The saved offset is the view's top-left corner minus the marker point. Callers that
             // only redraw pass true to keep the stored offset.
             if (!doNotSaveOffset)
-                markerView.AnnotationMarkerOffset = new Point(existingPosition.X - LGuidKidator.X2, existingPosition.Y - LGuidKidator.Y2);
+                markerView.AnnotationMarkerOffset = new Point(existingPosition.X - connection.X2, existingPosition.Y - connection.Y2);
         }
 
         /// <summary>
@@ -773,15 +773,15 @@ namespace Keysight.BenchVue.Common.ChartControl
         /// </summary>
         public virtual void PositionAnnotationMinimalViewControl(AnnotationMinimalView markerView, Point timeCanvasPosition)
         {
-            Point clawz = new Point();
+            Point viewPosition = new Point();
 
             double htGap = 20;
             double htOffset = 30;
-            Line lguidkid = markerView.Connection;
-            lguidkid.Stroke = Brushes.White;
-            lguidkid.StrokeThickness = 1;
-            lguidkid.X2 = timeCanvasPosition.X;
-            lguidkid.Y2 = timeCanvasPosition.Y;
+            Line connection = markerView.Connection;
+            connection.Stroke = Brushes.White;
+            connection.StrokeThickness = 1;
+            connection.X2 = timeCanvasPosition.X;
+            connection.Y2 = timeCanvasPosition.Y;
 
             markerView.TextPlacement = VerticalAlignment.Top;
             //place vertically UP by default
@@ -793,21 +793,21 @@ namespace Keysight.BenchVue.Common.ChartControl
                 {
                     //place vertically bottom
                     markerView.TextPlacement = VerticalAlignment.Bottom;
-                    clawz.X = timeCanvasPosition.X + htOffset;
-                    clawz.Y = timeCanvasPosition.Y;
+                    viewPosition.X = timeCanvasPosition.X + htOffset;
+                    viewPosition.Y = timeCanvasPosition.Y;
                     // The line starts at the box edge nearest the point, offset VerticalGap + 1
                     // from its top or bottom edge depending on TextPlacement.
-                    lguidkid.X1 = clawz.X;
-                    lguidkid.Y1 = clawz.Y + markerView.VerticalGap + 1;
+                    connection.X1 = viewPosition.X;
+                    connection.Y1 = viewPosition.Y + markerView.VerticalGap + 1;
                 }
                 else
                 {
                     //place vertically up
                     markerView.TextPlacement = VerticalAlignment.Top;
-                    clawz.X = timeCanvasPosition.X + htOffset;
-                    clawz.Y = timeCanvasPosition.Y - markerView.Height;
-                    lguidkid.X1 = clawz.X;
-                    lguidkid.Y1 = clawz.Y - markerView.VerticalGap - 1 + markerView.Height;
+                    viewPosition.X = timeCanvasPosition.X + htOffset;
+                    viewPosition.Y = timeCanvasPosition.Y - markerView.Height;
+                    connection.X1 = viewPosition.X;
+                    connection.Y1 = viewPosition.Y - markerView.VerticalGap - 1 + markerView.Height;
                 }
             }
             else
@@ -816,23 +816,23 @@ namespace Keysight.BenchVue.Common.ChartControl
                 {
                     //place vertically bottom
                     markerView.TextPlacement = VerticalAlignment.Bottom;
-                    clawz.X = timeCanvasPosition.X - htGap - markerView.Width;
-                    clawz.Y = timeCanvasPosition.Y;
-                    lguidkid.X1 = clawz.X + markerView.Width;
-                    lguidkid.Y1 = clawz.Y + markerView.VerticalGap + 1;
+                    viewPosition.X = timeCanvasPosition.X - htGap - markerView.Width;
+                    viewPosition.Y = timeCanvasPosition.Y;
+                    connection.X1 = viewPosition.X + markerView.Width;
+                    connection.Y1 = viewPosition.Y + markerView.VerticalGap + 1;
                 }
                 else
                 {
                     //place vertically up
                     markerView.TextPlacement = VerticalAlignment.Top;
-                    clawz.X = timeCanvasPosition.X - htGap - markerView.Width;
-                    clawz.Y = timeCanvasPosition.Y - markerView.Height;
-                    lguidkid.X1 = clawz.X + markerView.Width;
-                    lguidkid.Y1 = clawz.Y - markerView.VerticalGap - 1 + markerView.Height;
+                    viewPosition.X = timeCanvasPosition.X - htGap - markerView.Width;
+                    viewPosition.Y = timeCanvasPosition.Y - markerView.Height;
+                    connection.X1 = viewPosition.X + markerView.Width;
+                    connection.Y1 = viewPosition.Y - markerView.VerticalGap - 1 + markerView.Height;
                 }
             }
-            Canvas.SetLeft(markerView, clawz.X);
-            Canvas.SetTop(markerView, clawz.Y);
+            Canvas.SetLeft(markerView, viewPosition.X);
+            Canvas.SetTop(markerView, viewPosition.Y);
         }
 
         /// <summary>
@@ -883,7 +883,7 @@ namespace Keysight.BenchVue.Common.ChartControl
             foreach (PointMarker pm in this.PointMarkers.PointMarkers)
             {
                 PointMarkerFlag flag = mapPointMarker2PMFlag[pm];
-                Point clawz = new Point();
+                Point flagPosition = new Point();
 
                 // if in chart limits, render
                 // HACK - perhaps to fix full fixed? Might be not so good.
@@ -915,14 +915,14 @@ namespace Keysight.BenchVue.Common.ChartControl
                                 // sample.
                                 Point intermediate = new Point(pm.XValue, yData[index]);
                                 if (tr.YAxisType == YAxisType.Left)
-                                    clawz = Data2CanvasTransformPoint(intermediate, false, tr.VerticalControl.Value, tr.VerticalScale);
+                                    flagPosition = Data2CanvasTransformPoint(intermediate, false, tr.VerticalControl.Value, tr.VerticalScale);
                                 else
-                                    clawz = DataRight2CanvasTransformPoint(intermediate, false, tr.VerticalControl.Value, tr.VerticalScale);
+                                    flagPosition = DataRight2CanvasTransformPoint(intermediate, false, tr.VerticalControl.Value, tr.VerticalScale);
 
                                 // The flag is centred horizontally, with its bottom 0.5 px above
                                 // the point.
-                                Canvas.SetLeft(flag, clawz.X - flag.Width / 2);
-                                Canvas.SetTop(flag, clawz.Y - flag.Height - 0.5);
+                                Canvas.SetLeft(flag, flagPosition.X - flag.Width / 2);
+                                Canvas.SetTop(flag, flagPosition.Y - flag.Height - 0.5);
                                 ok = true;
                             }
                         }
@@ -934,22 +934,22 @@ namespace Keysight.BenchVue.Common.ChartControl
                             {
                                 Point intermediate = new Point(pm.Trace.Data.DataPoints[index].X, pm.Trace.Data.DataPoints[index].Y);
                                 if (tr.YAxisType == YAxisType.Left)
-                                    clawz = Data2CanvasTransformPoint(intermediate, false, tr.VerticalControl.Value, tr.VerticalScale);
+                                    flagPosition = Data2CanvasTransformPoint(intermediate, false, tr.VerticalControl.Value, tr.VerticalScale);
                                 else
-                                    clawz = DataRight2CanvasTransformPoint(intermediate, false, tr.VerticalControl.Value, tr.VerticalScale);
+                                    flagPosition = DataRight2CanvasTransformPoint(intermediate, false, tr.VerticalControl.Value, tr.VerticalScale);
 
                                 // eMyMisses flags are centred on the point and shifted 5 px right,
                                 // instead of sitting above it.
                                 if (flag.Type == enumPointMarkerType.eMyMisses)
                                 {
-                                    Canvas.SetLeft(flag, clawz.X - flag.Width / 2 + 5);
-                                    Canvas.SetTop(flag, clawz.Y - flag.Height / 2 + 0);
+                                    Canvas.SetLeft(flag, flagPosition.X - flag.Width / 2 + 5);
+                                    Canvas.SetTop(flag, flagPosition.Y - flag.Height / 2 + 0);
                                     ok = true;
                                 }
                                 else
                                 {
-                                    Canvas.SetLeft(flag, clawz.X - flag.Width / 2);
-                                    Canvas.SetTop(flag, clawz.Y - flag.Height - 0.5);
+                                    Canvas.SetLeft(flag, flagPosition.X - flag.Width / 2);
+                                    Canvas.SetTop(flag, flagPosition.Y - flag.Height - 0.5);
                                     ok = true;
                                 }
                             }
@@ -960,28 +960,28 @@ namespace Keysight.BenchVue.Common.ChartControl
                         //use default x axis sampling
                         if (index < 0)
                         {
-                            clawz = Data2CanvasTransformPoint(new Point(pm.XValue, 0), false, 0, 1);
+                            flagPosition = Data2CanvasTransformPoint(new Point(pm.XValue, 0), false, 0, 1);
                         }
                     }
                     else
                     {
-                        clawz = Data2CanvasTransformPoint(new Point(pm.XValue, 0), false, 0, 1);
+                        flagPosition = Data2CanvasTransformPoint(new Point(pm.XValue, 0), false, 0, 1);
                     }
 
                     // place it on the time axis, but below the y axis
-                    if (!ok && this.IsRealNumber(clawz.Y) && this.IsRealNumber(clawz.X))
+                    if (!ok && this.IsRealNumber(flagPosition.Y) && this.IsRealNumber(flagPosition.X))
                     {
                         if (flag.Type == enumPointMarkerType.eMyMisses)
                         {
-                            Canvas.SetLeft(flag, clawz.X - flag.Width / 2 + 5);
-                            Canvas.SetTop(flag, clawz.Y - flag.Height / 2 + 0);
+                            Canvas.SetLeft(flag, flagPosition.X - flag.Width / 2 + 5);
+                            Canvas.SetTop(flag, flagPosition.Y - flag.Height / 2 + 0);
                         }
                         else
                         {
-                            Canvas.SetLeft(flag, clawz.X - flag.Width / 2);
-                            Canvas.SetTop(flag, clawz.Y - flag.Height - 0.5);
+                            Canvas.SetLeft(flag, flagPosition.X - flag.Width / 2);
+                            Canvas.SetTop(flag, flagPosition.Y - flag.Height - 0.5);
                         }
-                        clawz.Y = this.mainCanvas.ActualHeight - 2; // a bit out of the xaxis so it does not interfere with user maarker usage
+                        flagPosition.Y = this.mainCanvas.ActualHeight - 2; // a bit out of the xaxis so it does not interfere with user maarker usage
                     }
                 }
                 else
