@@ -955,7 +955,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                             }
                         }
 
-                        //User Story 100276 PM moves with Yoffset
+                        //The point marker moves with the vertical offset.
                         //if sample index fails because of y value sometimes due to the limited resoluton of the chart
                         //use default x axis sampling
                         if (index < 0)
