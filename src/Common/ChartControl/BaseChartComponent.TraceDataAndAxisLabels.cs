@@ -287,17 +287,17 @@ namespace Keysight.BenchVue.Common.ChartControl
 
         protected virtual void RenderXGridLabels(GridBase gridBase)
         {
-            double labelWidths1;
+            double labelStep;
             if (XAxisDataType == XAxisDataType.Double)
             {
                 // This is the X distance between adjacent labels. With SpanX 10 and 6 labels it is
                 // 2, so label 3 sits at StartX + 6. A Long axis labels from StartXLong and
                 // SpanXLong instead.
-                labelWidths1 = SpanX / (gridBase.XLabels.Count - 1);
+                labelStep = SpanX / (gridBase.XLabels.Count - 1);
             }
             else
             {
-                labelWidths1 = 0;
+                labelStep = 0;
             }
 
             Point textSize;
@@ -313,7 +313,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                     int index = gridBase.XLabels.IndexOf(textBlock);
                     if (XAxisLabelType == XAxisLabelType.Double)
                     {
-                        double denormalizedPosition = StartX + (index * labelWidths1);
+                        double denormalizedPosition = StartX + (index * labelStep);
                         string[] splitString = XLabelRound(denormalizedPosition, null).Split(' ');
                         if (splitString.Length == 1 || (string.IsNullOrWhiteSpace(splitString[1])))
                         {
@@ -392,11 +392,11 @@ namespace Keysight.BenchVue.Common.ChartControl
                 {
                     if (XAxisLabelType == XAxisLabelType.Double)
                     {
-                        double denormalizedPosition = StartX + (index * labelWidths1);
+                        double denormalizedPosition = StartX + (index * labelStep);
                         // Values within 1% of one label step from zero are snapped to 0. This
                         // keeps floating drift such as 1e-17 from printing as a tiny exponent on
                         // the zero label.
-                        if (Math.Abs(denormalizedPosition) < labelWidths1 * 0.01)
+                        if (Math.Abs(denormalizedPosition) < labelStep * 0.01)
                         {
                             denormalizedPosition = 0;
                         }
@@ -407,25 +407,25 @@ namespace Keysight.BenchVue.Common.ChartControl
                         // The local start time plus StartX seconds is shown as a short date on one
                         // line and a long time with milliseconds padded to three digits on the
                         // next. Both follow the current culture.
-                        DateTime time = RealTimeClockStartTime + TimeSpan.FromSeconds(StartX + (index * labelWidths1));
+                        DateTime time = RealTimeClockStartTime + TimeSpan.FromSeconds(StartX + (index * labelStep));
                         label.Text = string.Format("{1}\n{2} {3:D3}ms", time.DayOfWeek.ToString().Substring(0, 3), time.ToShortDateString(), time.ToLongTimeString(), time.Millisecond, time);
                     }
                     else if (XAxisLabelType == XAxisLabelType.DateTimeUTC)
                     {
                         // ToUniversalTime treats an Unspecified Kind as local time. The fixed
                         // formats make this label independent of culture.
-                        DateTime time = (RealTimeClockStartTime + TimeSpan.FromSeconds(StartX + (index * labelWidths1))).ToUniversalTime();
+                        DateTime time = (RealTimeClockStartTime + TimeSpan.FromSeconds(StartX + (index * labelStep))).ToUniversalTime();
                         label.Text = string.Format("{0} (UTC)\n{1} {2:D3}ms", time.ToString("yyyy-MM-dd"), time.ToString("HH:mm:ss"), time.Millisecond);
                     }
                     else if (XAxisLabelType == XAxisLabelType.Long)
                     {
-                        // This uses StartXLong and SpanXLong instead of StartX and labelWidths1,
+                        // This uses StartXLong and SpanXLong instead of StartX and labelStep,
                         // so it ignores XAxisDataType.
                         label.Text = string.Format("{0}", StartXLong + (index * SpanXLong / (gridBase.XLabels.Count - 1)));
                     }
                     else if (XAxisLabelType == XAxisLabelType.FirstDateTime)
                     {
-                        double denormalizedPosition = StartX + (index * labelWidths1);
+                        double denormalizedPosition = StartX + (index * labelStep);
                         // Only a label at position zero, within 1e-9, shows an absolute date and
                         // time. All others show the rounded relative value.
                         if (Math.Abs(denormalizedPosition) < 0.000000001)
@@ -435,7 +435,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                         }
                         else
                         {
-                            label.Text = XLabelRound(StartX + (index * labelWidths1), null);
+                            label.Text = XLabelRound(StartX + (index * labelStep), null);
                         }
                     }
                     else
@@ -708,7 +708,7 @@ namespace Keysight.BenchVue.Common.ChartControl
         protected virtual void RenderYGridLabels(GridBase gridBase)
         {
             Point textSize = new Point(0, 0);
-            double _labelWidths2 = 0;
+            double labelStep = 0;
 
             double minValue = 2;
             double maxValue = -2;
@@ -754,7 +754,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                                 }
                                 // When several traces are visible, the step and matrix of the last
                                 // visible one win.
-                                _labelWidths2 = chartObject.VerticalScale;
+                                labelStep = chartObject.VerticalScale;
                             }
                         }
                         else if (chartObject.IsVisible == true)
@@ -766,7 +766,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                             {
                                 return;
                             }
-                            _labelWidths2 = chartObject.VerticalScale;
+                            labelStep = chartObject.VerticalScale;
                         }
 
                         // ** if there are no visible chart objects, then maxValue and minValue will be wrong.
@@ -774,7 +774,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                         {
                             maxValue = 2;
                             minValue = -2;
-                            _labelWidths2 = 0.5;
+                            labelStep = 0.5;
                         }
                     }
 
@@ -788,7 +788,7 @@ namespace Keysight.BenchVue.Common.ChartControl
             {
                 maxValue = EndY;
                 // The span is divided into NumberYGrid + 1 equal steps, counted down from EndY.
-                _labelWidths2 = SpanY / (gridBase.NumberYGrid + 1);
+                labelStep = SpanY / (gridBase.NumberYGrid + 1);
             }
             startValue = maxValue; // ** The first point of a trace is the vertical scale baseline
 
@@ -796,11 +796,11 @@ namespace Keysight.BenchVue.Common.ChartControl
             // This starts one step above the top value because the loop subtracts before the first
             // use, so the first label gets startValue exactly. With EndY 10, SpanY 20, NumberYGrid
             // 3 and five labels, the step is 5 and the labels read 10, 5, 0, -5, -10.
-            workingValue = startValue + _labelWidths2;
+            workingValue = startValue + labelStep;
             // The sorted keys drop duplicate values. A zero step leaves a single entry, and that
             // entry is then repeated on every label.
             SortedList<double, string> uniqueyValues = new SortedList<double, string>(gridBase.YLabels.Count);
-            int ind34567 = 0;
+            int labelIndex = 0;
 
             foreach (TextBlock textBlock in gridBase.YLabels)
             {
@@ -808,7 +808,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                 // error. For example, 0.3 minus 0.1 gives 0.2 instead of 0.19999999999999998. The
                 // double-to-decimal cast throws OverflowException for values outside decimal's
                 // range.
-                workingValue = (double)((decimal)workingValue - (decimal)_labelWidths2);
+                workingValue = (double)((decimal)workingValue - (decimal)labelStep);
                 try
                 {
 
@@ -822,7 +822,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                 {
                     throw ex;
                 }
-                ind34567++;
+                labelIndex++;
             }
             if (uniqueyValues.Count > 1 && FormatYLabelValueRequest == null)
             {
@@ -831,7 +831,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                 ChkNRound2AnExtralevel(0, uniqueyValues);
             }
 
-            ind34567 = 0;
+            labelIndex = 0;
             if (uniqueyValues.Count > gridBase.YLabels.Count)
             {
                 return;
@@ -910,7 +910,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                         // A label shows once more than labelInterval labels have passed since the
                         // last shown one, and on the first and last grid line. With labelInterval
                         // 2, labels 0, 3, 6 and so on are visible.
-                        if (workingInterval > labelInterval || ind34567 == 0 || ind34567 == gridBase.YDataLines.Count - 1)
+                        if (workingInterval > labelInterval || labelIndex == 0 || labelIndex == gridBase.YDataLines.Count - 1)
                         {
                             workingInterval = 0;
                             axisLabel.Visibility = Visibility.Visible;
@@ -923,13 +923,13 @@ namespace Keysight.BenchVue.Common.ChartControl
 
                         // Each label is centred on its grid line, and the placements below raise
                         // it 2 units further.
-                        workingValue = mainCanvas.ActualHeight / (gridBase.YDataLines.Count - 1) * ind34567 - (textSize.Y / 2.0);
+                        workingValue = mainCanvas.ActualHeight / (gridBase.YDataLines.Count - 1) * labelIndex - (textSize.Y / 2.0);
 
-                        if (ind34567 == 0)
+                        if (labelIndex == 0)
                         {
                             Canvas.SetTop(axisLabel, workingValue - 2);
                         }
-                        else if (ind34567 == gridBase.YLabels.Count)
+                        else if (labelIndex == gridBase.YLabels.Count)
                         {
                             Canvas.SetTop(axisLabel, workingValue - 4);
                         }
@@ -938,7 +938,7 @@ namespace Keysight.BenchVue.Common.ChartControl
                             Canvas.SetTop(axisLabel, workingValue - 2);
                         }
 
-                        ind34567++;
+                        labelIndex++;
                         axisLabel.Foreground = this.YGridLabelsBrush;
                         FormattedText formattedText = new FormattedText(
                                             axisLabel.Text,
