@@ -995,12 +995,12 @@ namespace Keysight.BenchVue.Common.ChartControl
             bool isformatRequired = false;
             try
             {
-                foreach (string item88 in list)
+                foreach (string label in list)
                 {
                     // If any label is already exponential, every nonzero parseable label is
                     // converted so the column reads uniformly. Zero and unparseable entries stay
                     // as they are.
-                    if (item88.Contains('e'))
+                    if (label.Contains('e'))
                     {
                         isformatRequired = true;
                         break;
@@ -1008,22 +1008,22 @@ namespace Keysight.BenchVue.Common.ChartControl
                 }
                 if (isformatRequired)
                 {
-                    int ax = list.Count;
-                    for (int xx = 0; xx < ax; xx++)
+                    int labelCount = list.Count;
+                    for (int i = 0; i < labelCount; i++)
                     {
                         try
                         {
-                            double t77;
-                            bool result = double.TryParse(list[xx], out t77);
-                            if (result && t77 != 0.0)
+                            double number;
+                            bool result = double.TryParse(list[i], out number);
+                            if (result && number != 0.0)
                             {
                                 // Precision is the character count of the value's default text
                                 // minus one, so signs and decimal points count too. 1500 gives
                                 // "1500", precision 3 and "1.500e+003" before trailing zeros are
                                 // removed.
-                                int Precision = t77.ToString().Count() - 1;
-                                string yy = string.Format("{0:e" + Precision + "}", t77);
-                                list[xx] = RemoveExtraZeros(yy);
+                                int Precision = number.ToString().Count() - 1;
+                                string exponentialText = string.Format("{0:e" + Precision + "}", number);
+                                list[i] = RemoveExtraZeros(exponentialText);
                             }
                         }
                         catch (Exception ex)
