@@ -993,7 +993,7 @@ namespace Keysight.BenchVue.Common.ChartControl
             // scales must be in descending order. The loop finds the first entry below scale * (1
             // - errorMargin). If no entry is below it, the smallest scale is used, and an empty
             // list returns scale unchanged.
-            int photoRemanentIndex = scales.Count - 1;
+            int closestScaleIndex = scales.Count - 1;
             for (int k = 0; k < scales.Count; k++)
             {
                 // With scales {10, 5, 2, 1} and margin 0.1, scale 3 gives 5 when greaterThan is
@@ -1004,18 +1004,18 @@ namespace Keysight.BenchVue.Common.ChartControl
                 {
                     if (greaterThan == true)//except the special case noted above, scale outside the range go with the upper scale, others go with the down one.
                     {
-                        photoRemanentIndex = k - 1;
+                        closestScaleIndex = k - 1;
                     }
                     else
                     {
-                        photoRemanentIndex = k;
+                        closestScaleIndex = k;
                     }
                     break;
                 }
             }
-            if (photoRemanentIndex >= 0)
+            if (closestScaleIndex >= 0)
             {
-                returnedScale = scales[photoRemanentIndex];
+                returnedScale = scales[closestScaleIndex];
             }
             return returnedScale;
         }
