@@ -116,11 +116,11 @@ namespace Keysight.BenchVue.Common.ChartControl
 
             ChartObject chartObject = offset.RelatedChartObject;
             int maxZIndex = Int32.MinValue;
-            foreach (ChartObject chap in this.chartObjects)
+            foreach (ChartObject eachChartObject in this.chartObjects)
             {
-                if (chap.ZIndex > maxZIndex)
+                if (eachChartObject.ZIndex > maxZIndex)
                 {
-                    maxZIndex = chap.ZIndex;
+                    maxZIndex = eachChartObject.ZIndex;
                 }
             }
             // The moved object itself counts in the scan, so it is raised even if it already holds
@@ -141,11 +141,11 @@ namespace Keysight.BenchVue.Common.ChartControl
 
             ChartObject chartObject = offset.RelatedChartObject;
             int minZIndex = Int32.MaxValue;
-            foreach (ChartObject chap in this.chartObjects)
+            foreach (ChartObject eachChartObject in this.chartObjects)
             {
-                if (chap.ZIndex < minZIndex)
+                if (eachChartObject.ZIndex < minZIndex)
                 {
-                    minZIndex = chap.ZIndex;
+                    minZIndex = eachChartObject.ZIndex;
                 }
             }
             // The object is placed below the lowest ZIndex. A minimum of Int32.MinValue wraps to
