@@ -75,13 +75,13 @@ namespace Keysight.BenchVue.Common.ChartControl
             }
         }
 
-        protected void RemoveEllipseDataPoints(string ley)
+        protected void RemoveEllipseDataPoints(string identification)
         {
             // An unknown key is ignored. Ellipses not currently on the overlay are skipped, so
             // calling this twice is harmless.
-            if (DataPointForChartObjects.ContainsKey(ley))
+            if (DataPointForChartObjects.ContainsKey(identification))
             {
-                foreach (Ellipse e in DataPointForChartObjects[ley])
+                foreach (Ellipse e in DataPointForChartObjects[identification])
                 {
                     if (this.mainCanvasOverlay.Children.Contains(e))
                     {
