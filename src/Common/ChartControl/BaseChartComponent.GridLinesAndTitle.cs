@@ -21,14 +21,12 @@ namespace Keysight.BenchVue.Common.ChartControl
                     List<Ellipse> ellipseToAdd = DataPointForChartObjects[chartObject.Identification];
                     for (int n = 0; n < chartObject.DataPoints.Count; n++)
                     {
-                        Point temp = new Point();
-                        temp = chartObject.DataPoints[n];
-                        Point dataPoint = temp;
+                        Point dataPoint = chartObject.DataPoints[n];
                         // An invalid measurement still gets a marker, placed at Y = 0, so the
                         // marker index keeps matching the data point index.
-                        if (!this.IsValidMeasurement(temp.Y))
+                        if (!this.IsValidMeasurement(dataPoint.Y))
                         {
-                            dataPoint = new Point(temp.X, 0);
+                            dataPoint = new Point(dataPoint.X, 0);
                         } 
                         
 
