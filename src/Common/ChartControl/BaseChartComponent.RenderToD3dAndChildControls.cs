@@ -363,25 +363,25 @@ namespace Keysight.BenchVue.Common.ChartControl
         {
             bool hit = false;
 
-            foreach (List<Point> p4clins in lines)
+            foreach (List<Point> polyline in lines)
             {
                 if (!pointClicked.Equals(NOT_A_POINT))
                 {
-                    if (chartBitmapSourceCreator.DrawLines(p4clins, colorIndex, width, dash, pointClicked))
+                    if (chartBitmapSourceCreator.DrawLines(polyline, colorIndex, width, dash, pointClicked))
                     {
                         hit = true;
                     }
                 }
                 else
                 {
-                    chartBitmapSourceCreator.DrawLines(p4clins, colorIndex, width, dash);
+                    chartBitmapSourceCreator.DrawLines(polyline, colorIndex, width, dash);
                 }
 
                 if (IsDrawPointsEnabled)
                 {
-                    foreach (Point p4c in p4clins)
+                    foreach (Point vertex in polyline)
                     {
-                        chartBitmapSourceCreator.SetPixel(p4c, pointColorIndex);
+                        chartBitmapSourceCreator.SetPixel(vertex, pointColorIndex);
                     }
                 }
             }
