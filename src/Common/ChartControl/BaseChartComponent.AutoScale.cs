@@ -376,8 +376,8 @@ namespace Keysight.BenchVue.Common.ChartControl
                                     // EndY is derived from the transform built with the new scale
                                     // and offset, so this must stay after SetVerticalOffset.
                                     Matrix dataTransformMatrix = Canvas2DataTransformation(true, chartObject.VerticalControl.Value, chartObject.VerticalScale, null, null);
-                                    Point bottomLTestLeftSide = dataTransformMatrix.Transform(new Point(0, 0));
-                                    chartObject.EndY = bottomLTestLeftSide.Y;
+                                    Point canvasTopLeftInData = dataTransformMatrix.Transform(new Point(0, 0));
+                                    chartObject.EndY = canvasTopLeftInData.Y;
                                 }
                                 else
                                     if (!this.IsYAxisSameForAllTraces)
@@ -527,8 +527,8 @@ namespace Keysight.BenchVue.Common.ChartControl
                                         // come after both SetVerticalScale and SetVerticalOffset.
                                         // Otherwise it would reflect the old scale or offset.
                                         Matrix dataTransformMatrix = Canvas2DataTransformation(true, chartObject.VerticalControl.Value, chartObject.VerticalScale, null, null);
-                                        Point bottomLTestLeftSide = dataTransformMatrix.Transform(new Point(0, 0));
-                                        chartObject.EndY = bottomLTestLeftSide.Y;
+                                        Point canvasTopLeftInData = dataTransformMatrix.Transform(new Point(0, 0));
+                                        chartObject.EndY = canvasTopLeftInData.Y;
                                     }
                             }
 
