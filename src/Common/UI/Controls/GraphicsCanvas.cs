@@ -50,8 +50,6 @@ namespace Keysight.BenchVue.Common.UI.Controls
         public GadgetClosedDelagate GadgetClosedDel;
 
         /// <summary>
-        /// //74) Fix Cosmetic -  Milestone 2
-        /// 
         /// Used to Track value of Active Gadget
         /// </summary>
         private ControlHolder _activeGadget;
@@ -67,8 +65,6 @@ namespace Keysight.BenchVue.Common.UI.Controls
 
         /// <summary>
         /// A list that was being maintained for Gadgets created on the Canvas
-        /// 
-        /// 74) Fix Cosmetic -  Milestone 2
         /// </summary>
         private List<ControlHolder> _gadgetsList = new List<ControlHolder>();
 
@@ -79,8 +75,6 @@ namespace Keysight.BenchVue.Common.UI.Controls
         /// <summary>
         /// Tracks the order in which the Gadgets were created to allow the Properties
         /// panel gadget to be brought to the front if no selection change is made
-        /// 
-        /// 74) Fix Cosmetic -  Milestone 2
         /// </summary>
         public List<ControlHolder> GadgetsList
         {
@@ -140,8 +134,6 @@ namespace Keysight.BenchVue.Common.UI.Controls
 
         /// <summary>
         /// Tool-Tip for the Bring gadget to front combo box
-        /// 
-        /// 74) Fix Cosmetic - Milestone 2
         /// </summary>
         public string LBL_BringGadgetToFront
         {
@@ -162,7 +154,6 @@ namespace Keysight.BenchVue.Common.UI.Controls
         {
             InitializeComponent();
 
-            // CLM - 160
             _delCloseHandler = new CallbackOnDlgClose(HandlerOnClose);
             _delControlClicked = new ControlClicked(HolderClickedHandler);
 
@@ -252,7 +243,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
             {
                 if (mapCtrlType2BaseButton.ContainsKey(addControlButton.ControlType))
                 {
-                    //CLM - Add Control - New Control Drawn in the center
+                    // New Control Drawn in the center
                     posInRootCanvas += 25;
                     if ((posInRootCanvas > this.ManualCanvas.ActualHeight - 30) || (posInRootCanvas > this.ManualCanvas.ActualWidth - 30))
                     {
@@ -263,7 +254,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
                     Holders holder = new Holders(nKey++, addControlButton.ControlType, addControlButton, control, controlProperties);
                     mapKey2Holders.Add(holder.UniqueKey, holder);
 
-                    //74) Ensure Tool-Tip is kept inline with the newly created Gadgets
+                    // Ensure Tool-Tip is kept inline with the newly created Gadgets
                     UpdateGadgetsList();
 
                     //Add Control - Position the new control
@@ -284,13 +275,11 @@ namespace Keysight.BenchVue.Common.UI.Controls
                     holder.ControlHolder.RegisterForControlClicked(_delControlClicked);
                     _delDrawingPatternChanged += holder.ControlHolder.DrawingPatternChanged;
 
-                    //CLM - 134
                     holder.PropertiesHolder.ControlProperties.InitializePropertyControl();
 
                     // Line Up the Border colors
                     SetBorderColors(ManualCanvas, controlHolder);
 
-                    //CLM - 139
                     ManualCanvas.Children.Add(controlHolder);
 
                     holder.ControlHolder.Control.PropertyChanged += OnControlPropertyChanged;
@@ -307,7 +296,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
                         MapType2Count[addControlButton.ControlType]++;
                     }
 
-                    //74) Set the Active Gadget
+                    // Set the Active Gadget
                     ActiveGadget = holder.ControlHolder;
 
                 }
@@ -385,7 +374,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
                     this.PropertiesCanvas.Children.Add(holder);
                     mapKey2Holders.Remove(controlHolder.UniqueKey);
 
-                    //74) Ensure Tool-Tip is kept inline with the newly created Gadgets
+                    // Ensure Tool-Tip is kept inline with the newly created Gadgets
                     UpdateGadgetsList();
                     ActiveGadget = viewControlHolder;
                 }
@@ -408,7 +397,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
                     }
                     mapKey2Holders.Remove(controlHolder.UniqueKey);
 
-                    //74) Ensure Tool-Tip is kept inline with the newly created Gadgets
+                    // Ensure Tool-Tip is kept inline with the newly created Gadgets
                     UpdateGadgetsList();
                     ActiveGadget = viewControlHolder;
                 }
@@ -421,7 +410,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
 
                     if (ctrlHolder.UniqueKey == controlHolder.UniqueKey)
                     {
-                        //CLM - 137: Remove from ControlCanvas
+                        // Remove from ControlCanvas
                         ManualCanvas.Children.Remove(controlHolder);
 
                         // Notify that a gadget was closed
@@ -461,7 +450,6 @@ namespace Keysight.BenchVue.Common.UI.Controls
                                     ActiveGadget = mapKey2Holders[controlHolderEnd.UniqueKey].ControlHolder;
                                 }
 
-                                //71)(C) Display Period & Tool-Tip not reflecting correct value
                                 if (ManualCanvas.Children.Count == 0)
                                 {
                                     ActiveGadget = null;
@@ -486,7 +474,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
 
                         mapKey2Holders.Remove(key);
 
-                        //74) Ensure Tool-Tip is kept inline with the newly created Gadgets
+                        // Ensure Tool-Tip is kept inline with the newly created Gadgets
                         UpdateGadgetsList();
 
                         // Keys are unique, so the search stops at the first match.
@@ -530,7 +518,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
                     // Add Control - Add Properties 
                     PropertiesCanvas.Children.Add(holder);
 
-                    //74) Set the current gadget to be active
+                    // Set the current gadget to be active
                     ActiveGadget = Sender;
                 }
             }
@@ -549,14 +537,13 @@ namespace Keysight.BenchVue.Common.UI.Controls
                     //Add Control - Add Properties 
                     PropertiesCanvas.Children.Add(holder);
 
-                    //74) Set the Active Gadget
+                    // Set the Active Gadget
                     ActiveGadget = Sender;
                 }
             }
         }
 
         /// <summary>
-        /// CLM - 137 / Add Control
         /// Changing the border colors for All control holders on the graphics
         /// to the deselection color
         /// </summary>
@@ -592,7 +579,6 @@ namespace Keysight.BenchVue.Common.UI.Controls
         }
 
         /// <summary>
-        /// CLM - 137 / Add Control
         /// Changing the border colors for All control holders on the graphics
         /// to the deselection color
         /// </summary>
@@ -616,15 +602,13 @@ namespace Keysight.BenchVue.Common.UI.Controls
         }
 
         /// <summary>
-        /// CLM-49: Measure Screen Resolution, all controls must be constrained to within the canvas
+        /// Measure Screen Resolution, all controls must be constrained to within the canvas
         /// EXCLUDING the PropertiesCanvas & LHS of the GraphicsCanvas
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
         private void ManualCanvas_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            //CLM - 50
-            //74) 33(B) 
             // This is likely to be called upon initial startup
             if ((e.PreviousSize.Width > 0) && (e.PreviousSize.Height > 0) &&
                 (e.NewSize.Width > 0) && (e.NewSize.Height > 0))
@@ -701,9 +685,6 @@ namespace Keysight.BenchVue.Common.UI.Controls
             dCanvasPreviousWidth = e.PreviousSize.Width;
         }
 
-        /// <summary>
-        /// 74) Fix Cosmetic - Milestone 2
-        /// </summary>
         private void UpdateGadgetsList()
         {
             _gadgetsList.Clear();
@@ -722,8 +703,6 @@ namespace Keysight.BenchVue.Common.UI.Controls
 
         /// <summary>
         /// When a new gadget is added to the canvas, the tool-tip should reflect this
-        /// 
-        /// 74) Fix Cosmetic - Milestone 2
         /// </summary>
         private void OnControlPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
@@ -749,13 +728,11 @@ namespace Keysight.BenchVue.Common.UI.Controls
         // Type of control added in the Graphical canvas
         public enumControlType ControlType { get; private set; }
 
-        //CLM - 137
         internal BaseButton      AddControlButton { get; set; }
         private ControlHolder     controlHolder;
         private PropertiesHolder propertiesHolder;
 
         #region Properties
-        //CLM - 137
         public ControlHolder ControlHolder
         {
             get { return controlHolder; }
@@ -787,7 +764,6 @@ namespace Keysight.BenchVue.Common.UI.Controls
             this.AddControlButton = addControlButton;
             AddControlButton.UniqueKey = nkey;
              
-            //CLM - 137
             this.controlHolder    = new ControlHolder(control);
             this.propertiesHolder = new PropertiesHolder(controlProperties);
             // Each change from the properties panel is delivered to both the control and its
@@ -825,7 +801,6 @@ namespace Keysight.BenchVue.Common.UI.Controls
     /// </summary>
     public class Loader
     {
-        //65) - Milestone 2 - Load tool
         public double LaunchHeight { get; set; }
         public double LaunchWidth { get; set; }
         public string Title = "";
@@ -876,7 +851,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
             set
             {
                 _ControlProperties = value;
-                //71) Ensure gadget properties still display after change of selection in toolbar
+                // Ensure gadget properties still display after change of selection in toolbar
                 CenterGrid.Children.Clear();
                 if (value != null)
                     CenterGrid.Children.Add(value);

@@ -263,7 +263,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
         private void UpdateConnectionStatus()
         {
             string newState = null;
-            // Use if/else-if statements to avoid showing wrong status due to stale connected/disconnected info (BVIL-298)
+            // Use if/else-if statements to avoid showing wrong status due to stale connected/disconnected info
             if(IsConnecting)
             {
                 newState = "Connecting";

@@ -562,7 +562,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
             {
 
                 element.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-                if (element.DesiredSize.Height > 0) // EAOXB-568
+                if (element.DesiredSize.Height > 0)
                 {
                     this.SettingsPopup.Height = element.DesiredSize.Height;
                 }
