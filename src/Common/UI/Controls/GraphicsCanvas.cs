@@ -364,10 +364,10 @@ namespace Keysight.BenchVue.Common.UI.Controls
 
                 // A gadget moved out of a Viewbox must be detached before it can be placed in
                 // another, because a WPF element has only one parent.
-                if (Fourth.Child != null && ((ControlHolder)(object)Fourth.Child).UniqueKey == key)
+                if (Fourth.Child != null && ((ControlHolder)Fourth.Child).UniqueKey == key)
                 {
                     Fourth.Child = null;
-                    ControlHolder viewControlHolder = ((ControlHolder)(object)Third.Child);
+                    ControlHolder viewControlHolder = ((ControlHolder)Third.Child);
                     PropertiesHolder holder = mapKey2Holders[viewControlHolder.UniqueKey].PropertiesHolder;
                     Canvas.SetLeft(holder, 0);
                     Canvas.SetTop(holder, 0);
@@ -378,16 +378,16 @@ namespace Keysight.BenchVue.Common.UI.Controls
                     UpdateGadgetsList();
                     ActiveGadget = viewControlHolder;
                 }
-                else if (((ControlHolder)(object)Third.Child).UniqueKey == key)
+                else if (((ControlHolder)Third.Child).UniqueKey == key)
                 {
                     Third.Child = null;
-                    ControlHolder fourthGadget = (ControlHolder)(object)Fourth.Child;
+                    ControlHolder fourthGadget = (ControlHolder)Fourth.Child;
                     // Fourth is cleared before its gadget is assigned to Third, since the element
                     // cannot be a child of both at once.
                     Fourth.Child = null;
                     Third.Child = fourthGadget;
 
-                    ControlHolder viewControlHolder = ((ControlHolder)(object)Third.Child);
+                    ControlHolder viewControlHolder = ((ControlHolder)Third.Child);
                     if (viewControlHolder != null)
                     {
                         PropertiesHolder holder = mapKey2Holders[viewControlHolder.UniqueKey].PropertiesHolder;
@@ -406,7 +406,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
             {
                 for (int i = 0; i < ManualCanvas.Children.Count; i++)
                 {
-                    ControlHolder ctrlHolder = ((ControlHolder)(object)ManualCanvas.Children[i]);
+                    ControlHolder ctrlHolder = ((ControlHolder)ManualCanvas.Children[i]);
 
                     if (ctrlHolder.UniqueKey == controlHolder.UniqueKey)
                     {
@@ -427,7 +427,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
 
                         if (PropertiesCanvas.Children.Count > 0)
                         {
-                            PropertiesHolder curHolder = ((PropertiesHolder)(object)PropertiesCanvas.Children[0]);
+                            PropertiesHolder curHolder = ((PropertiesHolder)PropertiesCanvas.Children[0]);
                             int nUniKey = curHolder.UniqueKey;
                             // The properties panel is replaced only when it belongs to the gadget
                             // being closed. The last remaining child, the most recently added,
@@ -439,7 +439,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
                                 int nEnd = ManualCanvas.Children.Count - 1;
                                 if (nEnd >= 0)
                                 {
-                                    ControlHolder controlHolderEnd = ((ControlHolder)(object)ManualCanvas.Children[nEnd]);
+                                    ControlHolder controlHolderEnd = ((ControlHolder)ManualCanvas.Children[nEnd]);
                                     SetBorderColors(ManualCanvas, controlHolderEnd);
                                     PropertiesHolder holder = mapKey2Holders[controlHolderEnd.UniqueKey].PropertiesHolder;
                                     Canvas.SetLeft(holder, 0);
@@ -558,7 +558,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
                 for (int i = 0; i < ActiveCanvas.Children.Count; i++)
                 {
                     // Set the current control position
-                    Panel.SetZIndex((ControlHolder)(object)ActiveCanvas.Children[i], nZIndex);
+                    Panel.SetZIndex((ControlHolder)ActiveCanvas.Children[i], nZIndex);
                     nZIndex++;
                 }
             }
@@ -570,7 +570,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
             // brush is set after this loop.
             for (int i = 0; i < ActiveCanvas.Children.Count; i++)
             {
-                ControlHolder ctrlHolder = ((ControlHolder)(object)ActiveCanvas.Children[i]);
+                ControlHolder ctrlHolder = ((ControlHolder)ActiveCanvas.Children[i]);
                 ctrlHolder.BorderBrush = ctrlHolder.DeSelectionBrush;
             }
 
@@ -590,7 +590,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
             {
                 // Each AutoGrid child is a Viewbox; an empty slot has a null Child and is skipped.
                 // No Z-index change is made in this layout.
-                ControlHolder ctrlHolder = ((ControlHolder)(object)((Viewbox)(object)ActiveGrid.Children[i]).Child);
+                ControlHolder ctrlHolder = ((ControlHolder)((Viewbox)ActiveGrid.Children[i]).Child);
                 if (ctrlHolder != null)
                 {
                     ctrlHolder.BorderBrush = ctrlHolder.DeSelectionBrush;

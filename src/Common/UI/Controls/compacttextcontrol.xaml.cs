@@ -1523,7 +1523,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
             }
             if (dependencyObject != null)                               // Not found  
             {
-                TextBox tb = (TextBox)(object)dependencyObject;             // We found it  
+                TextBox tb = (TextBox)dependencyObject;             // We found it  
                 if (!tb.IsKeyboardFocusWithin)                          // If not already focused  
                 {
                     tb.Focus();
