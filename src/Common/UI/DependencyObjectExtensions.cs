@@ -24,10 +24,8 @@ namespace Keysight.BenchVue.Common.UI
                     childObjects.Add((T)(object)domObj);
                 }
 
-                var childDepObj = domObj as DependencyObject;
-
                 //recursive
-                childObjects.AddRange(childDepObj.GetChildObjects<T>());
+                childObjects.AddRange(domObj.GetChildObjects<T>());
             }
 
             return childObjects;
@@ -53,7 +51,7 @@ namespace Keysight.BenchVue.Common.UI
                 var childReturn = domObj.GetChildObject<T>(name);
                 if (childReturn != null)
                 {
-                    return (T)childReturn;
+                    return childReturn;
                 }
             }
 
