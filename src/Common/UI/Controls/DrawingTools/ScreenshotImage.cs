@@ -90,18 +90,18 @@ namespace Keysight.BenchVue.Common.UI.Controls.DrawingTools
                 Clipboard.SetImage(renderBitmap);
             }
 
-            var image1Encoder = new PngBitmapEncoder();
-            image1Encoder.Frames.Add(BitmapFrame.Create(renderBitmap));
+            var pngEncoder = new PngBitmapEncoder();
+            pngEncoder.Frames.Add(BitmapFrame.Create(renderBitmap));
 
-            byte[] image1Image;
+            byte[] pngImage;
 
             using (var stream = new MemoryStream())
             {
-                image1Encoder.Save(stream);
-                image1Image = stream.ToArray();
+                pngEncoder.Save(stream);
+                pngImage = stream.ToArray();
             }
 
-            return image1Image;
+            return pngImage;
         }
 
         /// <summary>
@@ -222,12 +222,12 @@ namespace Keysight.BenchVue.Common.UI.Controls.DrawingTools
             var bmpCopied = GetRenderTargetBitmap(source, image);
 
             var bi = new BitmapImage();
-            var image1Encoder = new PngBitmapEncoder();
-            image1Encoder.Frames.Add(BitmapFrame.Create(bmpCopied));
+            var pngEncoder = new PngBitmapEncoder();
+            pngEncoder.Frames.Add(BitmapFrame.Create(bmpCopied));
 
             using (var ms = new MemoryStream())
             {
-                image1Encoder.Save(ms);
+                pngEncoder.Save(ms);
                 // The encoder leaves the stream at its end, so it is rewound before decoding.
                 ms.Seek(0, SeekOrigin.Begin);
                 bi.BeginInit();
