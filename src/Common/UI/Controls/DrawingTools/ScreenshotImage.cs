@@ -166,33 +166,32 @@ namespace Keysight.BenchVue.Common.UI.Controls.DrawingTools
 
         public static RenderTargetBitmap GetRenderTargetBitmap(this DrawingCanvas source, Image image)
         {
-            // width holds the render height and height the render width; the bitmap below swaps
-            // them back, so its pixel size equals the canvas size.
-            double width = source.RenderSize.Height;
-            double height = source.RenderSize.Width;
+            // The bitmap's pixel size equals the canvas's render size.
+            double renderHeight = source.RenderSize.Height;
+            double renderWidth = source.RenderSize.Width;
             // Returns null when either dimension is zero, such as before the canvas has been laid
             // out.
-            if ((width == .0) || (height == .0))
+            if ((renderHeight == .0) || (renderWidth == .0))
                 return null;
 
             const double scale = 1;
-            var heightScale = width * scale;
+            var heightScale = renderHeight * scale;
 
             // At 96 DPI one pixel equals one device-independent unit, so the bitmap matches the
             // on-screen layout at scale 1.
-            var bmpCopied = new RenderTargetBitmap((int)(height * scale), (int)heightScale, 96, 96, PixelFormats.Pbgra32);
+            var bmpCopied = new RenderTargetBitmap((int)(renderWidth * scale), (int)heightScale, 96, 96, PixelFormats.Pbgra32);
             var dv = new VisualBrush(source);
 
             var dg = new DrawingVisual();
             var dc = dg.RenderOpen();
-            var dimImage = new Rect(0, 0, height, width);
+            var dimImage = new Rect(0, 0, renderWidth, renderHeight);
             using (dc)
             {
                 dc.PushTransform(new ScaleTransform(scale, scale));
                 // Layering order: the canvas's own visual first, then the background picture over
                 // it, then the shapes on top.
                 dc.DrawRectangle(dv, null,
-                    new Rect(new Point(0, 0), new Point(height, width)));
+                    new Rect(new Point(0, 0), new Point(renderWidth, renderHeight)));
 
                 dc.DrawImage(image.Source, dimImage);
 
