@@ -118,9 +118,9 @@ namespace Keysight.BenchVue.Common.UI.Controls.DrawingTools
             var s = Assembly.GetEntryAssembly().Location;
             if (s != null)
             {
-                var iapdbn = s.LastIndexOf(@"\", s.Length);
-                var appDataBenchVueFolderNameStart = s.LastIndexOf(@"\", iapdbn - 2);
-                ret = s.Substring(appDataBenchVueFolderNameStart + 1, iapdbn - appDataBenchVueFolderNameStart - 1);
+                var appDataBenchVueFolderNameEnd = s.LastIndexOf(@"\", s.Length);
+                var appDataBenchVueFolderNameStart = s.LastIndexOf(@"\", appDataBenchVueFolderNameEnd - 2);
+                ret = s.Substring(appDataBenchVueFolderNameStart + 1, appDataBenchVueFolderNameEnd - appDataBenchVueFolderNameStart - 1);
                 ret = Keysight.BenchVue.Common.TypeSystem.Constant.LocalApplicationDataForApp(ret);
             }
 
