@@ -301,10 +301,10 @@ namespace Keysight.BenchVue.Common.UI.Controls
                     // block flag set while text is rewritten, and the flag is cleared only if it
                     // was clear on entry, so an outer caller's block survives.
                     InputBox.SelectionChanged -= TextBox_SelectionChanged;
-                    bool oldBlicking = _BlockSelectionChangedEvent;
+                    bool oldBlocking = _BlockSelectionChangedEvent;
                     _BlockSelectionChangedEvent = true;
                     InputBox.Text = value + " " + lbi.Content.ToString();
-                    if (!oldBlicking)
+                    if (!oldBlocking)
                     {
                         _BlockSelectionChangedEvent = false;
                     }
@@ -938,10 +938,10 @@ namespace Keysight.BenchVue.Common.UI.Controls
                                 _SuggestionTimer.Enabled = true;
                                 _SuggestionTimer.Elapsed += timer_Elapsed;
                                 _SuggestionTimer.AutoReset = false;
-                                bool networkUnitCommited = false;
+                                bool oldBlocking = false;
                                 if (_BlockSelectionChangedEvent == true)
                                 {
-                                    networkUnitCommited = true;
+                                    oldBlocking = true;
                                 }
                                 _BlockSelectionChangedEvent = true;
                                 InputBox.SelectionChanged -= TextBox_SelectionChanged;
@@ -949,7 +949,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
                                 // The unselected part is what has been typed so far, and the
                                 // selection is what the next letter will overwrite.
                                 InputBox.Select(UnitsStartPosition + 1, item.Content.ToString().Length - 1);
-                                if (networkUnitCommited == false)
+                                if (oldBlocking == false)
                                 {
                                     _BlockSelectionChangedEvent = false;
                                 }
@@ -991,16 +991,16 @@ namespace Keysight.BenchVue.Common.UI.Controls
                                 _SuggestionBuffer = _SuggestionBuffer + nextCharacter;
                                 item.IsSelected = true;
                                 InputBox.SelectionChanged -= TextBox_SelectionChanged;
-                                bool networkUnitCommited = false;
+                                bool oldBlocking = false;
                                 if (_BlockSelectionChangedEvent == true)
                                 {
-                                    networkUnitCommited = true;
+                                    oldBlocking = true;
                                 }
                                 _BlockSelectionChangedEvent = true;
                                 InputBox.Text = InputBox.Text.Substring(0, UnitsStartPosition - 1) + " " + item.Content.ToString();
                                 InputBox.Select(UnitsStartPosition + _SuggestionBuffer.Length, item.Content.ToString().Length - _SuggestionBuffer.Length);
                                 CaretPosition = UnitsStartPosition + _SuggestionBuffer.Length;
-                                if (networkUnitCommited == false)
+                                if (oldBlocking == false)
                                 {
                                     _BlockSelectionChangedEvent = false;
                                 }
@@ -1027,10 +1027,10 @@ namespace Keysight.BenchVue.Common.UI.Controls
                 {
                     _IsSuggesting = false;
                     InputBox.SelectionChanged -= TextBox_SelectionChanged;
-                    bool networkUnitCommited = false;
+                    bool oldBlocking = false;
                     if (_BlockSelectionChangedEvent == true)
                     {
-                        networkUnitCommited = true;
+                        oldBlocking = true;
                     }
                     _BlockSelectionChangedEvent = true;
                     UnitsListBox.SelectedItem = _OldSelectedUnit;
@@ -1039,7 +1039,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
                     _SuggestionBuffer = "";
                     _OldUnits = "";
                     _OldSelectedUnit = null;
-                    if (networkUnitCommited == false)
+                    if (oldBlocking == false)
                     {
                         _BlockSelectionChangedEvent = false;
                     }
@@ -1084,10 +1084,10 @@ namespace Keysight.BenchVue.Common.UI.Controls
             if (!_IsSuggesting && UnitsListBox.SelectedItem != null)
             {
                 InputBox.SelectionChanged -= TextBox_SelectionChanged;
-                bool networkUnitCommited = false;
+                bool oldBlocking = false;
                 if (_BlockSelectionChangedEvent == true)
                 {
-                    networkUnitCommited = true;
+                    oldBlocking = true;
                     //This block prevents the dependency property from resetting to its previous value, prevent its from possible firing methods
                 }
                 _BlockSelectionChangedEvent = true;
@@ -1096,7 +1096,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
                     InputBox.Text = InputBox.Text.Substring(0, UnitsStartPosition - 1) + " " + ((ListBoxItem)UnitsListBox.SelectedItem).Content;
                     InputBox.Select(UnitsStartPosition, 0);
                 }
-                if (networkUnitCommited == false)
+                if (oldBlocking == false)
                 {
                     _BlockSelectionChangedEvent = false;
                 }
@@ -1334,16 +1334,16 @@ namespace Keysight.BenchVue.Common.UI.Controls
                                 _IsSuggesting = false;
                                 _OldSelectedUnit = UnitsListBox.SelectedItem as ListBoxItem;
                             }
-                            bool networkUnitCommited = false;
+                            bool oldBlocking = false;
                             if (_BlockSelectionChangedEvent == true)
                             {
-                                networkUnitCommited = true;
+                                oldBlocking = true;
                             }
                             InputBox.SelectionChanged -= TextBox_SelectionChanged;
                             _BlockSelectionChangedEvent = true;
                             InputBox.Text = InputBox.Text.Substring(0, UnitsStartPosition - 1) + " " + ((ListBoxItem)UnitsListBox.SelectedItem).Content;
                             InputBox.Select(UnitsStartPosition - 1, 0);
-                            if (networkUnitCommited == false)
+                            if (oldBlocking == false)
                             {
                                 _BlockSelectionChangedEvent = false;
                             }
