@@ -926,8 +926,8 @@ namespace Keysight.BenchVue.Common.UI.Controls
                         }
                         foreach (ListBoxItem item in UnitsListBox.Items)
                         {
-                            string foo = item.Content as string;
-                            if (foo.Length > 0 && foo.Substring(0, 1) == nextCharacter)
+                            string unitText = item.Content as string;
+                            if (unitText.Length > 0 && unitText.Substring(0, 1) == nextCharacter)
                             {
                                 _OldUnits = InputBox.Text.Substring(UnitsStartPosition);
                                 _SuggestionBuffer = nextCharacter;
@@ -984,9 +984,9 @@ namespace Keysight.BenchVue.Common.UI.Controls
                         }
                         foreach (ListBoxItem item in UnitsListBox.Items)
                         {
-                            string foo = item.Content as string;
+                            string unitText = item.Content as string;
 
-                            if (foo.Length >= _SuggestionBuffer.Length + 1 && foo.Substring(0, _SuggestionBuffer.Length + 1) == _SuggestionBuffer + nextCharacter)
+                            if (unitText.Length >= _SuggestionBuffer.Length + 1 && unitText.Substring(0, _SuggestionBuffer.Length + 1) == _SuggestionBuffer + nextCharacter)
                             {
                                 _SuggestionBuffer = _SuggestionBuffer + nextCharacter;
                                 item.IsSelected = true;
