@@ -609,18 +609,18 @@ namespace Keysight.BenchVue.Common.UI.Controls
         /// </summary>
         private void DraggableListBox_DragOver(object sender, DragEventArgs e)
         {
-            DraggableListItemContainer toCost = null;
+            DraggableListItemContainer dragged = null;
             if (!CareAboutDrag(e, false))
             {
                 return;
             }
             try
             {
-                toCost = (DraggableListItemContainer)e.Data.GetData(new DraggableListItemContainer().GetType());
+                dragged = (DraggableListItemContainer)e.Data.GetData(new DraggableListItemContainer().GetType());
             }
             catch (Exception) { }
 
-            if (toCost == null)
+            if (dragged == null)
             {
                 // if we don't know about it, no go on the move
                 e.Effects = System.Windows.DragDropEffects.None;
@@ -673,7 +673,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
 
                 // Adds an end placeholder, with drop index Items.Count, only when none exists and
                 // the last item is not the one being dragged.
-                if (y.X > lastZ.X + _ItemsToContainers[lastTag].ActualWidth && _ItemsToContainers[lastTag] != toCost && dragTarget == null)
+                if (y.X > lastZ.X + _ItemsToContainers[lastTag].ActualWidth && _ItemsToContainers[lastTag] != dragged && dragTarget == null)
                 {
                     AddDragTarget(Items.Count - 1, e, Items.Count);
                 }
