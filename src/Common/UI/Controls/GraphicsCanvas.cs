@@ -93,9 +93,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
             get
             {
                 // Returns a new list each time; changing it does not affect the map.
-                List<Holders> holdersList = mapKey2Holders.Values.ToList<Holders>();
-
-                return holdersList;
+                return mapKey2Holders.Values.ToList<Holders>();
             }
         }
 
