@@ -133,7 +133,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
         /// </summary>
         public static readonly DependencyProperty IsInstrumentInUseProperty =
             DependencyProperty.Register("IsInstrumentInUse", typeof(bool), typeof(InstrumentConnectionControlTile),
-            new UIPropertyMetadata((bool)false, new PropertyChangedCallback(HandleIsInstrumentInUseChanged)));
+            new UIPropertyMetadata(false, new PropertyChangedCallback(HandleIsInstrumentInUseChanged)));
 
         /// <summary>
         /// Callback for the IsInstrumentInUse property.
@@ -209,7 +209,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
         /// The IsConnecting property
         /// </summary>
         public static readonly DependencyProperty IsConnectingProperty = DependencyProperty.Register("IsConnecting", typeof(bool), typeof(InstrumentConnectionControlTile),
-            new UIPropertyMetadata((bool)false, new PropertyChangedCallback(HandleIsConnectingChanged)));
+            new UIPropertyMetadata(false, new PropertyChangedCallback(HandleIsConnectingChanged)));
 
         /// <summary>
         /// Callback for the IsConnecting property.

@@ -31,7 +31,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
          set { SetValue(MinValueProperty, value); }
       }
       public static readonly DependencyProperty MinValueProperty =
-         DependencyProperty.Register("MinValue", typeof(double), typeof(NumPadEntry), new PropertyMetadata((double)0.0, null));
+         DependencyProperty.Register("MinValue", typeof(double), typeof(NumPadEntry), new PropertyMetadata(0.0, null));
 
       public double DefaultValue
       {
@@ -39,7 +39,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
          set { SetValue(DefaultValueProperty, value); }
       }
       public static readonly DependencyProperty DefaultValueProperty =
-        DependencyProperty.Register("DefaultValue", typeof(double), typeof(NumPadEntry), new PropertyMetadata((double)0.0, null));
+        DependencyProperty.Register("DefaultValue", typeof(double), typeof(NumPadEntry), new PropertyMetadata(0.0, null));
 
       public double MaxValue
       {
@@ -47,7 +47,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
          set { SetValue(MaxValueProperty, value); }
       }
       public static readonly DependencyProperty MaxValueProperty =
-          DependencyProperty.Register("MaxValue", typeof(double), typeof(NumPadEntry), new PropertyMetadata((double)0.0, null));
+          DependencyProperty.Register("MaxValue", typeof(double), typeof(NumPadEntry), new PropertyMetadata(0.0, null));
 
 
       public ICommand EditCompletedCommand
