@@ -1422,7 +1422,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
 
         public object HiddenHeaderObject
         {
-            get { return (object)GetValue(HiddenHeaderObjectProperty); }
+            get { return GetValue(HiddenHeaderObjectProperty); }
             set { SetValue(HiddenHeaderObjectProperty, value); }
         }
 
