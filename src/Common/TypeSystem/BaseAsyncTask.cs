@@ -156,7 +156,7 @@ namespace Keysight.BenchVue.Common.TypeSystem
                 {
                     // GetBaseException unwraps to the innermost exception, so an out-of-space
                     // IOException wrapped by other layers still maps to code -8009.
-                    BenchVueException bvExp = new BenchVueException("Not enough memory to accommodate more samples", null, -8009);
+                    BenchVueException bvExp = new BenchVueException("Not enough memory to accommodate more samples", null, CommonErrorCode.DATALOG_OUT_OF_MEMORY);
 
                     if (ExceptionNotifier != null)
                     {
