@@ -83,10 +83,10 @@ namespace Keysight.BenchVue.Common.TypeSystem
 			} else if (tX_Type == typeof(IndexedLong)) {
 				// IndexedLong is 4 bytes of index followed by 8 bytes of value, matching
 				// IndexedLong.ToByteArray.
-				int i = (int)BitConverter.ToInt32 (Buff, nOffset + nCummulatedOffset);
+				int i = BitConverter.ToInt32 (Buff, nOffset + nCummulatedOffset);
 				nCummulatedOffset += sizeof(Int32);
 
-				Int64 d = (Int64)BitConverter.ToInt64 (Buff, nOffset + nCummulatedOffset);
+				Int64 d = BitConverter.ToInt64 (Buff, nOffset + nCummulatedOffset);
 				nCummulatedOffset += sizeof(Int64);
 
 				IndexedLong index = new IndexedLong (i, d);
@@ -109,10 +109,10 @@ namespace Keysight.BenchVue.Common.TypeSystem
 				nCummulatedOffset += sizeof(Decimal);
 			} else if (tX_Type == typeof(IndexedDouble)) {
 				// Uses the same 4-plus-8-byte layout as IndexedDouble.ToByteArray.
-				int i = (int)BitConverter.ToInt32 (Buff, nOffset + nCummulatedOffset);
+				int i = BitConverter.ToInt32 (Buff, nOffset + nCummulatedOffset);
 				nCummulatedOffset += sizeof(Int32);
 
-				double d = (double)BitConverter.ToDouble (Buff, nOffset + nCummulatedOffset);
+				double d = BitConverter.ToDouble (Buff, nOffset + nCummulatedOffset);
 				nCummulatedOffset += sizeof(double);
 
 				IndexedDouble index = new IndexedDouble (i, d);
