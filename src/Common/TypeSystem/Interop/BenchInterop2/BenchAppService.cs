@@ -983,7 +983,6 @@ namespace Keysight.BenchVue.Common.TypeSystem.Interop.BenchInterop2
             {
                 oTile = this._TileManagerProxy.GetTileForApp(this._CommUniqueId, timeout);
             }
-            // Similar to TM bug VEE-3237 
             // workaround to ignore exception if TM is temporarily not available - the next attempt will usually work (Extended startup timeout)
             catch (Exception ex) 
             {
