@@ -229,32 +229,32 @@ namespace Keysight.BenchVue.Common.TypeSystem
 
             switch (type)
             {
-                case 3:					// bool
+                case (int)TypeCode.Boolean:					// bool
                     o = Reader.ReadBoolean();
                     break;
-                case 6:					// byte
+                case (int)TypeCode.Byte:					// byte
                     o = Reader.ReadByte();
                     break;
-                case 4:					// char
+                case (int)TypeCode.Char:					// char
                     o = Reader.ReadChar();
                     break;
-                case 14:
+                case (int)TypeCode.Double:
                     // double
                     o = Reader.ReadDouble();
                     break;
-                case 9:					// int
+                case (int)TypeCode.Int32:					// int
                     o = Reader.ReadInt32();
                     break;
-                case 11:					// long
+                case (int)TypeCode.Int64:					// long
                     o = Reader.ReadInt64();
                     break;
-                case 18:					// string
+                case (int)TypeCode.String:					// string
                     o = Reader.ReadString();
                     break;
-                case 10:					// uint
+                case (int)TypeCode.UInt32:					// uint
                     o = Reader.ReadUInt32();
                     break;
-                case 12:					// ulong
+                case (int)TypeCode.UInt64:					// ulong
                     o = Reader.ReadUInt64();
                     break;
                 // Codes above the TypeCode range come from TypeEnum. An unrecognised code returns
