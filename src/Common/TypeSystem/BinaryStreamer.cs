@@ -134,7 +134,7 @@ namespace Keysight.BenchVue.Common.TypeSystem
         {
             // The list layout is type code, Int32 count, then eight bytes per element. For
             // example, {1.5, 2.0} takes 4 + 4 + 16 = 24 bytes.
-            int inttype = Convert.ToInt32(TypeEnum.Instance.DoubleList);
+            int inttype = TypeEnum.Instance.DoubleList;
             int count = value.Count;
 
             Writer.Write(inttype);
@@ -148,7 +148,7 @@ namespace Keysight.BenchVue.Common.TypeSystem
 
         public void WriteField(List<UInt64> value)
         {
-            int inttype = Convert.ToInt32(TypeEnum.Instance.ULongList);
+            int inttype = TypeEnum.Instance.ULongList;
             int count = value.Count;
 
             Writer.Write(inttype);
@@ -156,7 +156,7 @@ namespace Keysight.BenchVue.Common.TypeSystem
 
             foreach (UInt64 d in value)
             {
-                Writer.Write(Convert.ToUInt64(d));
+                Writer.Write(d);
             }
         }
 
@@ -165,7 +165,7 @@ namespace Keysight.BenchVue.Common.TypeSystem
         /// </summary>
         public void WriteField(byte[] bytes)
         {
-            int inttype = Convert.ToInt32(TypeEnum.Instance.ByteArray);
+            int inttype = TypeEnum.Instance.ByteArray;
             int length = bytes.Length;
 
             Writer.Write(inttype);
@@ -194,7 +194,7 @@ namespace Keysight.BenchVue.Common.TypeSystem
                     throw new Exception("Unknown object type.");
                 }
 
-                Writer.Write(Convert.ToInt32(codeEnum));
+                Writer.Write(codeEnum);
             }
             else
             {
@@ -270,7 +270,7 @@ namespace Keysight.BenchVue.Common.TypeSystem
                             List<double> doubleList = new List<double>();
                             for (int idx = 0; idx < length; idx++)
                             {
-                                doubleList.Add(Convert.ToDouble(Reader.ReadDouble()));
+                                doubleList.Add(Reader.ReadDouble());
                             }
                             o = doubleList;
                         }
@@ -282,7 +282,7 @@ namespace Keysight.BenchVue.Common.TypeSystem
                             List<UInt64> ulList = new List<UInt64>();
                             for (int idx = 0; idx < length; idx++)
                             {
-                                ulList.Add(Convert.ToUInt64(Reader.ReadUInt64()));
+                                ulList.Add(Reader.ReadUInt64());
                             }
                             o = ulList;
                         }
