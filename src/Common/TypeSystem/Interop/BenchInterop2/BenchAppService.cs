@@ -470,7 +470,7 @@ namespace Keysight.BenchVue.Common.TypeSystem.Interop.BenchInterop2
             ArgMap oResult = new ArgMap();
             // This is read before the try block, so any exception from reading AppCanCancel
             // propagates out of the handler instead of becoming ErrorCode -1.
-            bool appCanCancel = (bool)parms.Payload.GetBool("AppCanCancel");
+            bool appCanCancel = parms.Payload.GetBool("AppCanCancel");
             try
             {
                 CloseApplication(appCanCancel);

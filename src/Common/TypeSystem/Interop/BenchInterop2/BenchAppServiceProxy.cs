@@ -169,7 +169,7 @@ namespace Keysight.BenchVue.Common.TypeSystem.Interop.BenchInterop2
             }
             if (retVal.ContainsKey(BenchAppServiceConstants.BenchInteropHostRequestVerifyExportPrerequiste))
             {
-                bResult = (bool)retVal.GetBool(BenchAppServiceConstants.BenchInteropHostRequestVerifyExportPrerequiste);
+                bResult = retVal.GetBool(BenchAppServiceConstants.BenchInteropHostRequestVerifyExportPrerequiste);
             }
             return bResult;
         }
