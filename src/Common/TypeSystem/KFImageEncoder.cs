@@ -46,7 +46,6 @@ namespace Keysight.BenchVue.Common.TypeSystem
             BitmapSource arg = null;
             if (args != null)
             {
-                var icon = new InstrumentIcon();
                 byte[] arr = args["PngBytes"] as byte[];
 
                 // Same dual format as in InstrumentIcon: either a byte array, or an ArgList of
