@@ -394,11 +394,11 @@ namespace Keysight.BenchVue.Common.TypeSystem
         /// Does not check IsConnected. Any failure is logged and rethrown as a BenchVueException
         /// whose message carries the original exception text.
         /// </summary>
-        public void Call(string opId, ArgMap payload = null, CallSuccessCallback callback = null, CallErrorCallback errorCallback = null, long timeoutInMilltimeoutMilliseconds = 30000)
+        public void Call(string opId, ArgMap payload = null, CallSuccessCallback callback = null, CallErrorCallback errorCallback = null, long timeoutMilliseconds = 30000)
         {
             try
             {
-                cm.Call(cm.ServiceNode, this.serviceCommUniqueId, opId, payload, callback, errorCallback, timeoutInMilltimeoutMilliseconds);
+                cm.Call(cm.ServiceNode, this.serviceCommUniqueId, opId, payload, callback, errorCallback, timeoutMilliseconds);
             }
             catch (Exception ex)
             {
