@@ -300,7 +300,7 @@ namespace Keysight.BenchVue.Common.TypeSystem
 
             if (retry)
             {
-                throw new BenchVueException(-1000);
+                throw new BenchVueException(CommonErrorCode.SERVICE_NOT_AVAILABLE);
             }
         }
 
@@ -419,7 +419,7 @@ namespace Keysight.BenchVue.Common.TypeSystem
             ArgMap retValue = new ArgMap();
             if (IsConnected == false)
             {
-                retValue["ErrorCode"] = -1000;
+                retValue["ErrorCode"] = CommonErrorCode.SERVICE_NOT_AVAILABLE;
                 return retValue;
             }
 
@@ -437,7 +437,7 @@ namespace Keysight.BenchVue.Common.TypeSystem
             catch (Exception ex)
             {
                 BenchVueLogger.Instance.Log("[ServiceProxyBase] Error during CallWait opdId:" + opId + " Exception: " + ex.Message + " " + ex.StackTrace);
-                errorCode = -1001;
+                errorCode = CommonErrorCode.SERVICE_RAISE_EXCEPTION;
                 retValue["ErrorDescription"] = ex.Message;
                 retValue["CallStack"] = ex.StackTrace;
                 retValue["ErrorCode"] = errorCode;

@@ -1081,7 +1081,7 @@ namespace Keysight.BenchVue.Common.GenericProxy.XMLProxy
             {
                 // A missing file is reported with code -7005 as an exception rather than as a
                 // returned status.
-                status = -7005;
+                status = CommonErrorCode.FILE_NOT_FOUND;
                 throw new BenchVueException(status, "File missing in installation directory : \"" + _SettingsFileName+"\"");
             }
 
