@@ -438,7 +438,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                     {
                         this.LogSCPIEvent(strQuery);
                         if (!_bIsSimulated)
-                            throw new COMException("VI_ERROR_CONN_LOST", -2147221338);
+                            throw new COMException("VI_ERROR_CONN_LOST", CommonErrorCode.VI_ERROR_CONN_LOST);
                     }
                 }
             }//lock
@@ -548,7 +548,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                 catch (AccessViolationException e)
                 {
                     BenchVueLogger.Instance.LogError("[Keysight.BenchVue.Common.SAProxy.IO.ReadFloatList] " + e.Message);
-                    throw (new Keysight.BenchVue.Common.TypeSystem.BenchVueException(-2147221338, e.Message));
+                    throw (new Keysight.BenchVue.Common.TypeSystem.BenchVueException(CommonErrorCode.VI_ERROR_CONN_LOST, e.Message));
                 }
 
                 catch (COMException e)
@@ -556,7 +556,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                     BenchVueLogger.Instance.LogError("[Keysight.BenchVue.Common.SAProxy.IO.ReadFloatList] " + e.Message);
                     errorCode = e.ErrorCode;
 
-                    if ((errorCode == -2147221489) && (memoryErrors > 0))
+                    if ((errorCode == CommonErrorCode.VI_ERROR_RSRC_LOCKED) && (memoryErrors > 0))
                     {
                         memoryErrors--;
                         retries++;
@@ -570,7 +570,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                         }
                     }
                     else
-                    if (errorCode == -2147221483 && retries > 0)
+                    if (errorCode == CommonErrorCode.VI_ERROR_TMO && retries > 0)
                     {
                         if (retries > 0)
                         {
@@ -579,7 +579,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                         }
                     }
                     else
-                    if(errorCode == -2147221504 && timeoutRetries > 0)
+                    if(errorCode == CommonErrorCode.VI_ERROR_SYSTEM_ERROR && timeoutRetries > 0)
                     {
                         timeoutRetries--;
                         retries++;
@@ -591,11 +591,11 @@ namespace Keysight.BenchVue.Common.GenericProxy
                         }
                     }
                     else
-                    if (errorCode == -2147221338 ||
-                        errorCode == -2147221442 ||
-                        errorCode == -2147221483 ||
-                        errorCode == -2147221408 ||
-                        errorCode == -2147418113)
+                    if (errorCode == CommonErrorCode.VI_ERROR_CONN_LOST ||
+                        errorCode == CommonErrorCode.E_VISA_IO ||
+                        errorCode == CommonErrorCode.VI_ERROR_TMO ||
+                        errorCode == CommonErrorCode.E_VISA_NCIC ||
+                        errorCode == CommonErrorCode.E_UNEXPECTED)
                     {
                         if (retries == 0)
                         {
@@ -1032,7 +1032,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                 {
                     errorCode = e.ErrorCode;
 
-                    if ((errorCode == -2147221489) && 
+                    if ((errorCode == CommonErrorCode.VI_ERROR_RSRC_LOCKED) && 
                         memoryErrors > 0)
                     {
                         memoryErrors--;
@@ -1044,7 +1044,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                         }
                     }
                     else
-                        if (errorCode == -2147221483 && retries > 0)
+                        if (errorCode == CommonErrorCode.VI_ERROR_TMO && retries > 0)
                         {
                             if (retries > 0)
                             {
@@ -1052,7 +1052,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                             }
                         }
                         else
-                            if (errorCode == -2147221504 && deviceRetries > 0)
+                            if (errorCode == CommonErrorCode.VI_ERROR_SYSTEM_ERROR && deviceRetries > 0)
                             {
                                 deviceRetries--;
                                 retries++;
@@ -1093,7 +1093,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                 {
                     errorCode = e.ErrorCode;
 
-                    if ((errorCode == -2147221489) && 
+                    if ((errorCode == CommonErrorCode.VI_ERROR_RSRC_LOCKED) && 
                         memoryErrors > 0)
                     {
                         memoryErrors--;
@@ -1105,7 +1105,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                         }
                     }
                     else
-                        if (errorCode == -2147221483 && retries > 0)
+                        if (errorCode == CommonErrorCode.VI_ERROR_TMO && retries > 0)
                         {
                             if (retries > 0)
                             {
@@ -1113,7 +1113,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                             }
                         }
                         else
-                            if (errorCode == -2147221504 && deviceRetries > 0)
+                            if (errorCode == CommonErrorCode.VI_ERROR_SYSTEM_ERROR && deviceRetries > 0)
                             {
                                 deviceRetries--;
                                 retries++;
@@ -1165,7 +1165,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                 {
                     errorCode = e.ErrorCode;
 
-                    if ((errorCode == -2147221489) && (memoryErrors > 0))
+                    if ((errorCode == CommonErrorCode.VI_ERROR_RSRC_LOCKED) && (memoryErrors > 0))
                     {
                         memoryErrors--;
                         retries++;
@@ -1176,7 +1176,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                         }
                     }
                     else
-                        if (errorCode == -2147221483 && retries > 0)
+                        if (errorCode == CommonErrorCode.VI_ERROR_TMO && retries > 0)
                         {
                             if (retries > 0)
                             {
@@ -1184,7 +1184,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                             }
                         }
                         else
-                            if (errorCode == -2147221504 && deviceRetries > 0)
+                            if (errorCode == CommonErrorCode.VI_ERROR_SYSTEM_ERROR && deviceRetries > 0)
                             {
                                 deviceRetries--;
                                 retries++;
@@ -1250,7 +1250,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
 
                         errorCode = e.ErrorCode;
                     
-                        if ((errorCode == -2147221489) && 
+                        if ((errorCode == CommonErrorCode.VI_ERROR_RSRC_LOCKED) && 
                             memoryErrors > 0)
                         {
                             memoryErrors--;
@@ -1262,7 +1262,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                             }
                         }
                         else
-                            if (errorCode == -2147221483 && retries > 0)
+                            if (errorCode == CommonErrorCode.VI_ERROR_TMO && retries > 0)
                             {
                                 if (retries > 0)
                                 {
@@ -1270,7 +1270,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                                 }
                             }
                             else
-                                if (errorCode == -2147221504 && deviceRetries > 0)
+                                if (errorCode == CommonErrorCode.VI_ERROR_SYSTEM_ERROR && deviceRetries > 0)
                                 {
                                     deviceRetries--;
                                     retries++;
@@ -1360,7 +1360,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                         {
                             // On -2147221483 this read is retried up to three times, 200 ms apart,
                             // before a plain Exception is thrown. Any other COM error propagates.
-                            if (cex.ErrorCode == -2147221483)
+                            if (cex.ErrorCode == CommonErrorCode.VI_ERROR_TMO)
                             {
                                 newLineRetries++;
                                 Thread.Sleep(200);
@@ -1379,7 +1379,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                 {
                     errorCode = e.ErrorCode;
 
-                    if (errorCode == -2147221489 &&
+                    if (errorCode == CommonErrorCode.VI_ERROR_RSRC_LOCKED &&
                         memoryErrors > 0)
                     {
                         Thread.Sleep(200);
@@ -1511,7 +1511,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                 {
                     errorCode = e.ErrorCode;
 
-                    if (errorCode == -2147221489 && memoryErrors > 0)
+                    if (errorCode == CommonErrorCode.VI_ERROR_RSRC_LOCKED && memoryErrors > 0)
                     {
                         Thread.Sleep(200);
                         continue;
@@ -1563,7 +1563,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                 {
                     errorCode = e.ErrorCode;
 
-                    if (errorCode == -2147221489 && memoryErrors > 0)
+                    if (errorCode == CommonErrorCode.VI_ERROR_RSRC_LOCKED && memoryErrors > 0)
                     {
                         Thread.Sleep(200);
                         continue;
@@ -1664,7 +1664,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                 {
                     errorCode = e.ErrorCode;
 
-                    if (errorCode == -2147221489 && memoryErrors > 0)
+                    if (errorCode == CommonErrorCode.VI_ERROR_RSRC_LOCKED && memoryErrors > 0)
                     {
                         Thread.Sleep(200);
                         continue;
@@ -1720,7 +1720,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                 {
                     errorCode = e.ErrorCode;
 
-                    if (errorCode == -2147221489 && memoryErrors > 0)
+                    if (errorCode == CommonErrorCode.VI_ERROR_RSRC_LOCKED && memoryErrors > 0)
                     {
                         Thread.Sleep(200);
                         continue;
@@ -1757,7 +1757,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                 {
                     errorCode = e.ErrorCode;
 
-                    if (errorCode == -2147221489 && memoryErrors > 0)
+                    if (errorCode == CommonErrorCode.VI_ERROR_RSRC_LOCKED && memoryErrors > 0)
                     {
                         Thread.Sleep(200);
                         continue;
@@ -1807,7 +1807,7 @@ namespace Keysight.BenchVue.Common.GenericProxy
                 {
                     errorCode = e.ErrorCode;
 
-                    if (errorCode == -2147221489 && memoryErrors > 0)
+                    if (errorCode == CommonErrorCode.VI_ERROR_RSRC_LOCKED && memoryErrors > 0)
                     {
                         Thread.Sleep(200);
                         continue;
