@@ -34,7 +34,7 @@ namespace Keysight.BenchVue.Common.TypeSystem
             if (element == null)
             {
                 //null string - so that we do not add null string to checkpoint file
-                this.Data = Convert.ToString("");
+                this.Data = "";
 
                 //flag to indicate that it is the empty element
                 IsEmpty = true;
@@ -52,7 +52,7 @@ namespace Keysight.BenchVue.Common.TypeSystem
         /// </summary>
         public HeaderElement()
         {
-            this.Data = Convert.ToString("");
+            this.Data = "";
             IsEmpty = true;
         }
 
