@@ -88,7 +88,7 @@ namespace Keysight.BenchVue.Common
                 else
                 {
                     // An unknown test ID is answered with an error map rather than an exception.
-                    am["ErrorCode"] = -11001;
+                    am["ErrorCode"] = CommonErrorCode.UNIT_TESTCASE_NOT_SUPPORTED;
                     am.Add("ErrorDescription", "Unit test case not supported.");
                 }
             }
