@@ -678,7 +678,7 @@ namespace Keysight.BenchVue.Common
             {
                 // When the app is in the shell's updating list, this code is returned and no
                 // launch is attempted.
-                result = -12004;
+                result = CommonErrorCode.CanNotStartAppAsItsUnderUpdate;
                 return result;
             }
 
