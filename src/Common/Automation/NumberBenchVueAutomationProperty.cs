@@ -49,7 +49,7 @@ namespace Keysight.BenchVue.Common.Automation
             this.SupportsGet = this.SupportsSet = this.SupportsSweep = true;
         }
 
-        public override object Value { get => this.CurrentValue; set { if (value != null) this.CurrentValue = (double)Convert.ToDouble(value); else this.CurrentValue = (double)0.0f; } }
+        public override object Value { get => this.CurrentValue; set { if (value != null) this.CurrentValue = Convert.ToDouble(value); else this.CurrentValue = (double)0.0f; } }
 
         public override ArgMap ToArgMap()
         {
