@@ -137,7 +137,7 @@ namespace Keysight.BenchVue.Common.Automation {
             // Only AppPluginID is set, which is all GetProxyForApp needs to find or create the
             // cached proxy. This throws if the ID is already dead.
             BenchVueAutomationApplication bvapp = new BenchVueAutomationApplication();
-            ((IBenchVueAutomationApplication)bvapp).AppPluginID = app;
+            bvapp.AppPluginID = app;
             return GetProxyForApp(bvapp).GetApplicationMetaData();
         }
 
