@@ -612,7 +612,7 @@ namespace Keysight.BenchVue.Common.Tutorial
             //Cut the line at the boundary of the target's rect, closest to the corner
             BasicLine l = new BasicLine(ClosestCorner, TargetPosition);
 
-            Rect r = GetBounds((FrameworkElement)end);
+            Rect r = GetBounds(end);
 
             if(r.Width > 10 && r.Height > 10)
             {
