@@ -522,7 +522,7 @@ namespace Keysight.BenchVue.Common.Automation
                     else if (ApplicationStatus == ApplicationCommunicationSessionStatus.Cancelled)
                     {
                         // A cancelled session returns only ReturnCode 202, with no result data.
-                        results["ReturnCode"] = 202;
+                        results["ReturnCode"] = AutomationConstant.AUTOMATION_CANCELLED;
                     }
                 }
 
