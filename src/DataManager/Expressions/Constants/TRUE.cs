@@ -19,7 +19,7 @@ namespace Keysight.BenchVue.DataManager.Expressions.Constants
             get
             {
                 // Keep this equal to the value returned by Value below.
-                return ((int)(1));
+                return 1;
             }
         }
 
