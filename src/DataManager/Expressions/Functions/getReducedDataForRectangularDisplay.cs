@@ -162,7 +162,7 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
             // bucket. Otherwise the range is divided by the exact width: range 0 to 1000 at 2.6
             // units per pixel gives 1 + 384 = 385 buckets.
             if (horizontal_pixel_units < 0.51)
-                num_buckets = 1 + (long)Math.Abs(end_range - start_range);
+                num_buckets = 1 + Math.Abs(end_range - start_range);
             else
                 num_buckets = 1 + (long)Math.Abs((end_range - start_range) / horizontal_pixel_units);
 
@@ -528,7 +528,7 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
             // Zero-width rounding is avoided the same way as in the long/long variant: below 0.51
             // units per pixel, each integer indep value gets its own bucket.
             if (horizontal_pixel_units < 0.51)
-                num_buckets = 1 + (long)Math.Abs(end_range - start_range);
+                num_buckets = 1 + Math.Abs(end_range - start_range);
             else
                 num_buckets = 1 + (long)Math.Abs((end_range - start_range) / horizontal_pixel_units);
 

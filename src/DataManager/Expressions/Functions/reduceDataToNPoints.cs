@@ -120,7 +120,7 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
             System.Random r = null;
             // The list is filled only in sampling mode. Its capacity N + 2 is read through
             // GetItemAsInt.
-            List<long> selectionOrder = new List<long>((int)(numPoints.GetItemAsInt(0) + 2));
+            List<long> selectionOrder = new List<long>(numPoints.GetItemAsInt(0) + 2);
             if (numpts > LARGE_DATA_ALGORITHM_BREAKPOINT)
             {
                 // Fixed seed so the sampling is repeatable.

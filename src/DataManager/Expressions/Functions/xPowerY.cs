@@ -129,7 +129,7 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
                         // Each element raises the constant base y to the second series' value. The
                         // independent axis comes from the second series.
                         finalData[i] = Math.Pow((double)y, secondDependent.GetItemAsDouble(i));
-                        indep_time[i] = (long)secondIndependent.GetItemAsLong(i);
+                        indep_time[i] = secondIndependent.GetItemAsLong(i);
                     }
                 }
 
@@ -142,13 +142,13 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
                             // Each element raises the first series' value to the constant exponent
                             // x.
                             finalData[i] = Math.Pow(firstDependent.GetItemAsDouble(i), (double)x);
-                            indep_time[i] = (long)firstIndependent.GetItemAsLong(i);
+                            indep_time[i] = firstIndependent.GetItemAsLong(i);
                         }
 
                         else
                         {
                             finalData[i] = Math.Pow(firstDependent.GetItemAsDouble(i), secondDependent.GetItemAsDouble(i));
-                            indep_time[i] = (long)firstIndependent.GetItemAsLong(i);
+                            indep_time[i] = firstIndependent.GetItemAsLong(i);
                         }
                     }
 
