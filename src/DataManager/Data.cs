@@ -875,7 +875,7 @@ namespace Keysight.BenchVue.DataManager
             AppendableDataBundle aa;
             lock (_lock_object)
             {
-                aa = (AppendableDataBundle)GetShallowDataSnapshot(false);
+                aa = GetShallowDataSnapshot(false);
             }
 
             foreach (var x in aa)

@@ -377,7 +377,7 @@ namespace Keysight.BenchVue.DataManager
                 // so the rule holds. The save paths rely on the same rule.
                 var metadaClone = (Metadata)kvp.Value.GetSnapshot();
                 {
-                    snapshot._metadata.Add(kvp.Key, (BVBundleItem)metadaClone);
+                    snapshot._metadata.Add(kvp.Key, metadaClone);
                 }
             }
             // Together these route the snapshot's progress, in-progress flag and error message to
@@ -1336,7 +1336,7 @@ namespace Keysight.BenchVue.DataManager
                         // max_items_to_return names can come back.
                         if (extentpoints > max_items_to_return)
                         {
-                            extentpoints = (int)max_items_to_return;
+                            extentpoints = max_items_to_return;
                         }
 
                         var no_of_points = extentpoints;

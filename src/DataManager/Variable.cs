@@ -765,7 +765,7 @@ namespace Keysight.BenchVue.DataManager
                 // we actually only support one level of multidimensionality
                 if (!IsMultidimensional) return;
 
-                System.Array.Resize(ref _multidimensional_dependent_data, (int)(_multidimensional_dependent_data.Length + 1));
+                System.Array.Resize(ref _multidimensional_dependent_data, _multidimensional_dependent_data.Length + 1);
 
                 _multidimensional_dependent_data[_multidimensional_dependent_data.Length - 1] = new_sweep;
 
@@ -1361,7 +1361,7 @@ namespace Keysight.BenchVue.DataManager
                     names_hglobal_pointers[i] = Marshal.StringToHGlobalAnsi(names[i]);
                 }
 
-                H5D.write(ds_id, tid, new H5Array<IntPtr>((IntPtr[])names_hglobal_pointers));
+                H5D.write(ds_id, tid, new H5Array<IntPtr>(names_hglobal_pointers));
                 // free allocated strings used only for instancing their pointers.
 
                 for (long i = 0; i < numitems; i++)
