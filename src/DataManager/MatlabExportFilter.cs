@@ -477,7 +477,7 @@ namespace Keysight.BenchVue.DataManager
           var bundle = _namespace.GetMetadata();
           if (bundle.ContainsMetadata<ExportLayout>() == true)
           {
-            BVDocument docLayout = bundle.Get<ExportLayout>().GetDocumentLayout(FileExportTypeEnum.Matlab) as BVDocument;
+            BVDocument docLayout = bundle.Get<ExportLayout>().GetDocumentLayout(FileExportTypeEnum.Matlab);
             if (docLayout != null)
             {
               string oRelativeDir = Path.GetDirectoryName(_filePathWithExt);
@@ -611,7 +611,7 @@ namespace Keysight.BenchVue.DataManager
             continue;
           }
 
-          BVDocument docLayout = bundleAD.Get<ExportLayout>().GetDocumentLayout(FileExportTypeEnum.Matlab) as BVDocument;
+          BVDocument docLayout = bundleAD.Get<ExportLayout>().GetDocumentLayout(FileExportTypeEnum.Matlab);
           if (docLayout == null)
           {
             _dataPointsExported += 1;

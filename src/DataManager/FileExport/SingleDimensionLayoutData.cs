@@ -55,7 +55,7 @@ namespace Keysight.BenchVue.DataManager.FileExport
 
 				if ((null != _data) && (layoutElement.Orientation == LayoutOrientationEnum.vertical))
 				{
-                    nCalculatedLength = ((long)_data.NumElements)+ 1;
+                    nCalculatedLength = _data.NumElements+ 1;
 				}
 				return nCalculatedLength;
 			}
@@ -72,7 +72,7 @@ namespace Keysight.BenchVue.DataManager.FileExport
 
 				if ((null!=_data) && (layoutElement.Orientation == LayoutOrientationEnum.horizontal))
 				{
-					nCalculatedLength = ((long)_data.NumElements) + 1;
+					nCalculatedLength = _data.NumElements + 1;
 				}
 				return nCalculatedLength;
 			}
