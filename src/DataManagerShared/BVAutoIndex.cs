@@ -346,7 +346,7 @@ namespace Keysight.BenchVue.DataManagerShared
 			H5DataSpaceId dataspace_id = null;
 			H5DataTypeId dataset_type_id = null;
 			H5DataSetId dataset_id = null;
-			H5GroupId qucsSignalId = null;
+			H5GroupId functionGroupId = null;
 			H5AttributeId attr_id = null;
 
 			try
@@ -367,11 +367,11 @@ namespace Keysight.BenchVue.DataManagerShared
 				{
 					// Ivi layout: a "Function" group whose attributes describe a Linear function
 					// with Coeff [start, step]. No dataset is created in this branch.
-					qucsSignalId = H5G.create((H5GroupId)target, "Function");
+					functionGroupId = H5G.create((H5GroupId)target, "Function");
 					dataspace_id = H5S.create(H5S.H5SClass.SCALAR);
 					dataset_type_id = H5T.create(H5T.CreateClass.STRING, 11); // don't count the null terminator!  It adds a zero when exporting to txt or csv; just use 11
 					// Create dataset and write it.
-					attr_id = H5A.create(qucsSignalId, "IviSchema", dataset_type_id, dataspace_id);
+					attr_id = H5A.create(functionGroupId, "IviSchema", dataset_type_id, dataspace_id);
 					H5Array<byte> data_array = new H5Array<byte>(Encoding.ASCII.GetBytes("IviFunction"));
 					H5A.write(attr_id, dataset_type_id, data_array);
 
@@ -384,7 +384,7 @@ namespace Keysight.BenchVue.DataManagerShared
 					dataspace_id = H5S.create(H5S.H5SClass.SCALAR);
 					dataset_type_id = H5T.create(H5T.CreateClass.STRING, 5); // don't count the null terminator!  It adds a zero when exporting to txt or csv; just use 5
 																			 // Create dataset and write it.
-					attr_id = H5A.create(qucsSignalId, "IviSchemaVersion", dataset_type_id, dataspace_id);
+					attr_id = H5A.create(functionGroupId, "IviSchemaVersion", dataset_type_id, dataspace_id);
 					data_array = new H5Array<byte>(Encoding.ASCII.GetBytes("1.0.0"));
 					H5A.write(attr_id, dataset_type_id, data_array);
 
@@ -395,7 +395,7 @@ namespace Keysight.BenchVue.DataManagerShared
 					dataspace_id = H5S.create(H5S.H5SClass.SCALAR);
 					dataset_type_id = H5T.create(H5T.CreateClass.STRING, 6); // don't count the null terminate;  It adds a zero when exporting to txt or csv; just use 6
 																			 // Create dataset and write it.
-					attr_id = H5A.create(qucsSignalId, "Function", dataset_type_id, dataspace_id);
+					attr_id = H5A.create(functionGroupId, "Function", dataset_type_id, dataspace_id);
 					data_array = new H5Array<byte>(Encoding.ASCII.GetBytes("Linear"));
 					H5A.write(attr_id, dataset_type_id, data_array);
 
@@ -406,7 +406,7 @@ namespace Keysight.BenchVue.DataManagerShared
 					dataspace_id = H5S.create_simple(1, new Int64[] { 2 });
 					dataset_type_id = H5T.copy(H5T.H5Type.STD_I64LE);
 					// Create dataset and write it.
-					attr_id = H5A.create(qucsSignalId, "Coeff", dataset_type_id, dataspace_id);
+					attr_id = H5A.create(functionGroupId, "Coeff", dataset_type_id, dataspace_id);
 					H5Array<long> coeff_array = new H5Array<long>(new long[] { _start, _step });
 					H5A.write(attr_id, dataset_type_id, coeff_array);
 
@@ -436,9 +436,9 @@ namespace Keysight.BenchVue.DataManagerShared
 				{
 					H5A.close(attr_id);
 				}
-				if (!(qucsSignalId is null))
+				if (!(functionGroupId is null))
 				{
-					H5G.close(qucsSignalId);
+					H5G.close(functionGroupId);
 				}
 
 				H5.GarbageCollect();
