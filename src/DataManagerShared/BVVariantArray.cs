@@ -669,10 +669,10 @@ namespace Keysight.BenchVue.DataManagerShared
                 IntPtr[] stringPtr = new IntPtr[NumElements];
                 for (long i = 0; i < NumElements; i++)
                 {
-                    BVVariant wbs2 = _theData[i];
+                    BVVariant variant = _theData[i];
                     // ANSI marshalling is used, and the hex text is pure ASCII. Each string is
                     // unmanaged memory and is freed after the write below.
-                    stringPtr[i] = Marshal.StringToHGlobalAnsi(BVVariant.ConvertToStringRepresentation(wbs2));
+                    stringPtr[i] = Marshal.StringToHGlobalAnsi(BVVariant.ConvertToStringRepresentation(variant));
                 }
 
                 // There is no selection, so the whole in-memory array is written: one string per
@@ -824,8 +824,8 @@ namespace Keysight.BenchVue.DataManagerShared
                 for (long i = 0; i < numToSave; i++)
                 {
                     // The offset skips the elements the file already holds.
-                    BVVariant wbs2 = _theData[i + alreadySaved];
-                    stringPtr[i] = Marshal.StringToHGlobalAnsi(BVVariant.ConvertToStringRepresentation(wbs2));
+                    BVVariant variant = _theData[i + alreadySaved];
+                    stringPtr[i] = Marshal.StringToHGlobalAnsi(BVVariant.ConvertToStringRepresentation(variant));
                 }
 
                 HDF5DotNet.H5D.write(datasetId, dataType, memoryDataSpaceId, fileDataSpaceId,
