@@ -359,14 +359,14 @@ namespace Keysight.BenchVue.DataManagerShared
             // The element type is a copy, so setting its byte order leaves the predefined type
             // untouched.
             H5DataTypeId element_type = H5T.copy((H5T.H5Type)28);
-            H5T.setOrder(element_type, (H5T.Order)0);
+            H5T.setOrder(element_type, H5T.Order.LE);
             // The compound is exactly two elements wide, with Real at offset 0 and Imaginary
             // directly after it and no padding. These field names are what saved files contain.
-            H5DataTypeId complex_type = H5T.create((H5T.CreateClass)6, 2 * H5T.getSize(element_type));
+            H5DataTypeId complex_type = H5T.create(H5T.CreateClass.COMPOUND, 2 * H5T.getSize(element_type));
 
             H5T.insert(complex_type, "Real", 0, element_type);
             H5T.insert(complex_type, "Imaginary", H5T.getSize(element_type), element_type);
-            H5T.setOrder(complex_type, (H5T.Order)0);
+            H5T.setOrder(complex_type, H5T.Order.LE);
             // The compound keeps its own copy of each member type, so element_type can be closed
             // once both fields are inserted.
             H5T.close(element_type);
