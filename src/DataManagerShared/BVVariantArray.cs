@@ -83,7 +83,7 @@ namespace Keysight.BenchVue.DataManagerShared
             // through BVVariant.Copy, while the content objects are shared. The num argument is
             // not used.
             _theData = new BVVariant[other.NumElements];
-            for (long i = 0; i < (long)other.NumElements; i++)
+            for (long i = 0; i < other.NumElements; i++)
             {
                 _theData[i] = BVVariant.Copy(other._theData[i]);
             }
@@ -127,7 +127,7 @@ namespace Keysight.BenchVue.DataManagerShared
                 if (n >= _num_elements) {
                     throw new ArgumentException("Tried to index into a BVVariantArray item with an index that's too big.");
                 }
-                return (BVVariant)_theData[n];
+                return _theData[n];
             }
        }
 
@@ -315,7 +315,7 @@ namespace Keysight.BenchVue.DataManagerShared
             }
             BVVariant[] build_result = new BVVariant[found];
             long o = 0;
-            for (long i = 0; i < (long)trim_array.LongLength; i++) {
+            for (long i = 0; i < trim_array.LongLength; i++) {
                 if (trim_array[i]) {
                     build_result[o++] = BVVariant.Copy(this._theData[i]);
                 }
@@ -490,16 +490,16 @@ namespace Keysight.BenchVue.DataManagerShared
             // Let's copy all the data we currently have into a new array that is large enough to hold
             // all of it. Since the data arrays will sometimes grow in chunks, let's make our new array
             // at an increased length we know will contain the item
-            long alloc_diff = (long)(num_items - _theData.Length);
+            long alloc_diff = num_items - _theData.Length;
             // Growth comes in whole 64-slot chunks, rounded up. Going from 64 slots to a need of
             // 200 gives a shortfall of 136, which is 2 chunks plus a remainder of 8, so 3 chunks
             // and a new length of 256.
-            long num_chunks_to_alloc = (long)(alloc_diff / NUM_OBJECTS_TO_ALLOCATE_AT_ONE_TIME);
-            if ((long)(alloc_diff % NUM_OBJECTS_TO_ALLOCATE_AT_ONE_TIME) > 0) {
+            long num_chunks_to_alloc = alloc_diff / NUM_OBJECTS_TO_ALLOCATE_AT_ONE_TIME;
+            if (alloc_diff % NUM_OBJECTS_TO_ALLOCATE_AT_ONE_TIME > 0) {
                 num_chunks_to_alloc++;
             }
 
-            BVVariant[] new_data_array = new BVVariant[_theData.Length + (long)num_chunks_to_alloc * NUM_OBJECTS_TO_ALLOCATE_AT_ONE_TIME];
+            BVVariant[] new_data_array = new BVVariant[_theData.Length + num_chunks_to_alloc * NUM_OBJECTS_TO_ALLOCATE_AT_ONE_TIME];
             Array.Copy(_theData, new_data_array, _theData.Length);
 
             _theData = new_data_array;
