@@ -377,7 +377,7 @@ namespace Keysight.BenchVue.DataManagerShared
             ISpoolableDataArray<T> ret = null;
             long numElements = stop - start + 1;
 
-            SpoolableDataArray<T> temp = (SpoolableDataArray<T>) CreateWithCapacity(numElements);
+            SpoolableDataArray<T> temp = CreateWithCapacity(numElements);
             lock(_disk_read_lock_object)
             {
                 lock(temp._disk_read_lock_object)
@@ -775,7 +775,7 @@ namespace Keysight.BenchVue.DataManagerShared
                                     // we have to spool this puppy to disk I think
 
                                     // this object is smaller than all the available memory
-                                    _minDataSizeForSpooling = (int)theData.Length;
+                                    _minDataSizeForSpooling = theData.Length;
                                     // use the disk from now on to store data
                                     OpenTempFile(ref _winFileIO);
                                     WriteCurrentMemoryCacheToDisk();
@@ -794,7 +794,7 @@ namespace Keysight.BenchVue.DataManagerShared
                                     // we have to spool this puppy to disk I think
 
                                     // this object is smaller than all the available memory
-                                    _minDataSizeForSpooling = (int)theData.Length;
+                                    _minDataSizeForSpooling = theData.Length;
                                     // use the disk from now on to store data
                                     OpenTempFile(ref _winFileIO);
                                     WriteCurrentMemoryCacheToDisk();
@@ -867,14 +867,14 @@ namespace Keysight.BenchVue.DataManagerShared
                                 try
                                 {
                                     AllocateMemoryBuffer(len);
-                                    _minDataSizeForSpooling = (int) theData.Length;
+                                    _minDataSizeForSpooling = theData.Length;
                                     do_reset_memory_after_copy = true;
                                 }
                                 catch
                                 {
                                     // something went wrong, so use the old memory again 
                                     _theData = temp_mem;
-                                    _minDataSizeForSpooling = (int) theData.Length;
+                                    _minDataSizeForSpooling = theData.Length;
                                     do_reset_memory_after_copy = false;
                                 }
                                 finally
@@ -882,7 +882,7 @@ namespace Keysight.BenchVue.DataManagerShared
                                     if (_theData.Length < temp_mem.Length)
                                     {
                                         _theData = temp_mem;
-                                        _minDataSizeForSpooling = (int)theData.Length;
+                                        _minDataSizeForSpooling = theData.Length;
                                         do_reset_memory_after_copy = false;
                                     }
                                     else
@@ -1231,11 +1231,11 @@ namespace Keysight.BenchVue.DataManagerShared
             }
             catch (InsufficientMemoryException)
             {
-                _minDataSizeForSpooling = (int)theData.Length;
+                _minDataSizeForSpooling = theData.Length;
             }
             catch (OutOfMemoryException)
             {
-                _minDataSizeForSpooling = (int)theData.Length;
+                _minDataSizeForSpooling = theData.Length;
             }
             finally
             {
@@ -1377,7 +1377,7 @@ namespace Keysight.BenchVue.DataManagerShared
         /// </summary>
         public void ForceDataArrayToExpandBy(int items)
         {
-            System.Array.Resize(ref _theData, (int)(theData.Length + items));
+            System.Array.Resize(ref _theData, theData.Length + items);
         }
 
         /// <summary>
