@@ -214,7 +214,7 @@ namespace Keysight.BenchVue.DataManagerClientInterface
             long index = 0;
             long totalRemaining = item.NumElements;
             // For example, 1 MB divided by 8-byte elements gives 131072 elements per packet.
-            int numItemsInCurrentPacket = _max_buffer_transfer_size / (int)item.SizeOfOneElement;
+            int numItemsInCurrentPacket = _max_buffer_transfer_size / item.SizeOfOneElement;
 
             if (numItemsInCurrentPacket <= 0)
                 numItemsInCurrentPacket = 1;  // Can have packets bigger than the buffer size if 1 element exceeds the buffer size.

@@ -1537,7 +1537,7 @@ namespace Keysight.BenchVue.DataManagerShared
                 var accuracy_data = (double[])data_map.Get(_accuracyKey);
                 var lower_accuracy_data = (double[])data_map.Get(_lowerAccuracyKey);
                 // Each index of the serialized units must yield a UnitsSingle.
-                var units_data = (Units)Units.GetUnitsFromSerializedData(data_map.Get(_unitsKey));
+                var units_data = Units.GetUnitsFromSerializedData(data_map.Get(_unitsKey));
 
                 var data = new double_accuracy_struct[accuracy_data.Length];
 

@@ -153,7 +153,7 @@ namespace Keysight.BenchVue.DataManagerShared
 		{
             // Flattens to three doubles per point in the order min, max, average, which the ArgMap
             // constructor reads back. For example, 4 points give 12 doubles.
-            double[] serializationData = new double[(long)this.NumElements * 3];
+            double[] serializationData = new double[this.NumElements * 3];
             long j = 0;
             for (long i = 0; i < serializationData.Length; i += 3)
             {

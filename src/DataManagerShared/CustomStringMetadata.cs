@@ -177,7 +177,7 @@ namespace Keysight.BenchVue.DataManagerShared
                     for (long i = 0; i < NumElements; i++)
                     {
                         var v = ArrayValue[i];
-                        ptr_arr[i] = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi((string)v);
+                        ptr_arr[i] = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(v);
                     }
                     H5D.write<IntPtr>(dset, ttype, filespace, dspace, plist, new H5Array<IntPtr>(ptr_arr));
                     for (long i = 0; i < NumElements; i++)

@@ -154,7 +154,7 @@ namespace Keysight.BenchVue.DataManagerShared
                 // Reading continues while the next index exists, so a gap cuts the list short.
                 for (int i = 0; instr_list.ContainsKey(InstrumentString + i.ToString()); i++)
                 {
-                    Instruments.Add((string)instr_list.GetString(InstrumentString + i.ToString()));
+                    Instruments.Add(instr_list.GetString(InstrumentString + i.ToString()));
                 }
             }
             NoOfChannel = contents.GetInt(NumChannelsString, 0);
@@ -172,7 +172,7 @@ namespace Keysight.BenchVue.DataManagerShared
             loaded_type_of_meas_data = loaded_type_of_meas_data != null ? loaded_type_of_meas_data : new short[0];
 
             UnitEnum[] type_of_meas_data = new UnitEnum[loaded_type_of_meas_data.Length];
-            for (int i = 0; i < (int)loaded_type_of_meas_data.Length; i++)
+            for (int i = 0; i < loaded_type_of_meas_data.Length; i++)
             {
                 type_of_meas_data[i] = (UnitEnum)loaded_type_of_meas_data[i];
             }

@@ -326,7 +326,7 @@ namespace Keysight.BenchVue.DataManagerShared
 
         public MeasurementTypeEnum GetMeasurementTypeEnum()
         {
-            return (MeasurementTypeEnum)(Int32)_value;
+            return (MeasurementTypeEnum)_value;
         }
 
         public override string ToString()
