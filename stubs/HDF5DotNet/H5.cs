@@ -150,8 +150,7 @@ namespace HDF5DotNet
         public enum CreateClass { COMPOUND = 6, OPAQUE = 5, ENUM = 8, STRING = 3 }
         public enum H5TClass { NO_CLASS = -1, INTEGER = 0, FLOAT = 1, TIME = 2, STRING = 3, BITFIELD = 4, OPAQUE = 5, COMPOUND = 6, REFERENCE = 7, ENUM = 8, VLEN = 9, ARRAY = 10 }
         public enum Order { LE = 0, BE = 1, VAX = 2, MIXED = 3, NONE = 4 }
-        /// <summary>The predefined types; each is the library's global H5T_&lt;name&gt;_g.</summary>
-        /// <summary>BVComplexArray names the double element type by its number, 28.</summary>
+        /// <summary>The predefined types; each is the library's global H5T_&lt;name&gt;_g. BVComplexArray names the double element type by its number, 28.</summary>
         public enum H5Type
         {
             NATIVE_CHAR, NATIVE_SCHAR, NATIVE_UCHAR, NATIVE_SHORT, NATIVE_INT, NATIVE_LONG, NATIVE_LLONG, NATIVE_FLOAT, NATIVE_DOUBLE = 28,
