@@ -154,7 +154,7 @@ namespace Keysight.CommunicationsFabric.Protocol
             if (tag == 0 && v is IDictionary) tag = MapTag;
             else if (tag == 0 && v is IEnumerable) tag = ListTag;
             w.Write(tag);
-            switch ((int)tag)
+            switch (tag)
             {
                 case MapTag:
                     var dict = (v as ArgMap)?.ToDictionary(kv => kv.Key, kv => kv.Value) ?? (IDictionary)v;
