@@ -11,8 +11,9 @@ using Newtonsoft.Json.Linq;
 
 namespace Keysight.CommunicationsFabric.Protocol
 {
-    /// <summary>String-keyed map of wire values. Add and the indexer both add or overwrite.</summary>
-    public class ArgMap : IDictionary<string, object>
+    /// <summary>String-keyed map of wire values. Add and the indexer both add or overwrite. It is also a
+    /// non-generic IDictionary, as callers hand it on as one.</summary>
+    public class ArgMap : IDictionary<string, object>, IDictionary
     {
         readonly Dictionary<string, object> _map = new Dictionary<string, object>();
 
@@ -40,6 +41,18 @@ namespace Keysight.CommunicationsFabric.Protocol
         public bool Remove(string key) => _map.Remove(key);
         public void Clear() => _map.Clear();
         public bool TryGetValue(string key, out object value) => _map.TryGetValue(key, out value);
+
+        object IDictionary.this[object key] { get => this[(string)key]; set => _map[(string)key] = value; }
+        ICollection IDictionary.Keys => _map.Keys;
+        ICollection IDictionary.Values => _map.Values;
+        bool IDictionary.IsFixedSize => false;
+        void IDictionary.Add(object key, object value) => _map[(string)key] = value;
+        bool IDictionary.Contains(object key) => key is string s && ContainsKey(s);
+        IDictionaryEnumerator IDictionary.GetEnumerator() => ((IDictionary)_map).GetEnumerator();
+        void IDictionary.Remove(object key) => ((IDictionary)_map).Remove(key);
+        void ICollection.CopyTo(Array array, int index) => ((IDictionary)_map).CopyTo(array, index);
+        bool ICollection.IsSynchronized => false;
+        object ICollection.SyncRoot => ((IDictionary)_map).SyncRoot;
 
         public object Get(string key, object defaultValue = null)
         {
