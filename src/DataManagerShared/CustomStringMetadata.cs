@@ -163,8 +163,6 @@ namespace Keysight.BenchVue.DataManagerShared
                     dspace = H5D.getSpace(dset);
                     // The dataset is already extended to NumElements, so all elements are written
                     // from position 0, the new ones included.
-                    if (_must_save_data_completely)
-                        offset = 0; //   So we can overwrite previous data
 
                     plist = new H5PropertyListId(H5P.Template.DEFAULT);
                     filespace = H5S.create_simple(1, new long[] { NumElements - offset });

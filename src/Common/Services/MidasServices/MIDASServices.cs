@@ -17,7 +17,6 @@ using System.Security.Cryptography;
 using System.Linq;
 using System.Numerics;
 using System.Text;
-using System.Runtime.Serialization.Json;
 using System.Windows.Input;
 using System.Runtime.InteropServices;
 using Keysight.BenchVue.Common.UI.Controls.GenericExport.MidasExport;
