@@ -48,13 +48,15 @@ namespace Keysight.BenchVue.Common.ChartControl
                     // This is a probe that leaves state as it was. All four lists are copied to
                     // locals, emptied so the hit test starts clean, and restored afterwards. The
                     // restored lists are the copies, so the original list instances end up empty.
+                    // The clicked list is copied first, because after a rotation it is the same
+                    // instance as the previous clicked list, which is cleared below.
+                    currClickedChartObjectList = new List<ChartObject>(clickedChartObjects);
                     prevClickedAndSelectedChartObjectList = new List<ChartObject>(previousSelectedChartObjects);
                     previousSelectedChartObjects.Clear();
 
                     prevClickedChartObjectList = new List<ChartObject>(previousClickedChartObjects);
                     previousClickedChartObjects.Clear();
 
-                    currClickedChartObjectList = new List<ChartObject>(clickedChartObjects);
                     currSelectedChartObjectList = new List<ChartObject>(selectedChartObjects);
                     clickedChartObjects.Clear();
                     selectedChartObjects.Clear();
