@@ -820,7 +820,28 @@ namespace Keysight.BenchVue.Common.ChartControl
 
             retMatrix.Translate(translation.X, translation.Y);
             Point scale = new Point();
-            scale.X = gridBase.HorizontalScale / HorizontalScale;
+            if (XAxisDataType == XAxisDataType.Double)
+            {
+                if (horizontalAxisScale == null)
+                {
+                    scale.X = gridBase.HorizontalScale / HorizontalScale;
+                }
+                else
+                {
+                    scale.X = gridBase.SpanX / horizontalAxisScale.Span;
+                }
+            }
+            else if (XAxisDataType == XAxisDataType.Long)
+            {
+                if (horizontalAxisScaleLong == null)
+                {
+                    scale.X = gridBase.SpanX / SpanXLong;
+                }
+                else
+                {
+                    scale.X = gridBase.SpanX / horizontalAxisScaleLong.Span;
+                }
+            }
             if (!IsYAxisSameForAllTraces)
             {
                 scale.Y = gridBase.verticalScale / verticalScale;
