@@ -34,6 +34,8 @@ namespace Keysight.BenchVue.Tests
                 Assert.Equal("1,2,3", Encoding.ASCII.GetString(server.Uploads[Path.GetFileName(file)]));
                 Assert.Equal("run 1", server.LastDescription);
                 Assert.Equal(new[] { "bench" }, server.LastTags);
+                // The login was not to be remembered, so what a next session loads is no signed-in user.
+                Assert.False(MIDASServices.isUserLoginSucess());
                 MIDASServices.LogOut();
                 File.Delete(file);
             }

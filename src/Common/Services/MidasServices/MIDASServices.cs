@@ -122,7 +122,7 @@ namespace Keysight.BenchVue.Common.Services.MidasServices
                 AccessToken = (string)jLoginData["AccToken"];
                 RefreshToken = (string)jLoginData["RefToken"];
                 IsRememberMe = (bool)jLoginData["RememberMe"];
-                if (AccessToken.Length > 1 && UserName.Length > 1)
+                if (IsRememberMe && AccessToken.Length > 1 && UserName.Length > 1)
                 {
                     IsLoginSucess = true;
                 }
@@ -229,7 +229,10 @@ namespace Keysight.BenchVue.Common.Services.MidasServices
                                 RefreshToken = result.Value.ToString();
                             }
                         }
-                        WriteLoginDetails();
+                        if (IsRememberMe)
+                        {
+                            WriteLoginDetails();
+                        }
                     }
                 }
             }
