@@ -240,7 +240,8 @@ namespace Keysight.BenchVue.Common.DefectReporter.Views
                     tabItem.Visibility = Visibility.Collapsed;
                 }
 
-                if (!_presenter.ReportInfo.ShowConfigTab && tabItem.Name == tabGeneral.Name)
+                // This view has no config tab, so a hidden config tab collapses no other tab.
+                if (!_presenter.ReportInfo.ShowConfigTab && tabItem.Name == "tabConfig")
                     tabItem.Visibility = Visibility.Collapsed;
 
                 if (!_presenter.ReportInfo.ShowSysInfoTab && tabItem.Name == tabSystem.Name)
