@@ -936,7 +936,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
                                 item.IsSelected = true;
                                 _SuggestionTimer = new Timer(6000);
                                 _SuggestionTimer.Enabled = true;
-                                _SuggestionTimer.Elapsed += timer_Elapsed;
+                                _SuggestionTimer.Elapsed += (s, a) => Dispatcher.BeginInvoke(new Action(() => timer_Elapsed(s, a)));
                                 _SuggestionTimer.AutoReset = false;
                                 bool oldBlocking = false;
                                 if (_BlockSelectionChangedEvent == true)
