@@ -186,6 +186,10 @@ namespace Keysight.BenchVue.Tests
             using (Package zip = Package.Open(zipPath, FileMode.Open, FileAccess.Read))
                 Assert.Contains(zip.GetParts(), p => p.Uri.ToString() == "/" + Path.GetFileName(BenchVueLogger.Instance.LogFilePath).Replace(" ", "_"));
             File.Delete(zipPath);
+            // A file name met twice cannot go into the archive, and the caller is told so.
+            using (var zipper = new Zipper())
+                Assert.ThrowsAny<Exception>(() => zipper.ZipFiles(files.Concat(files).ToList(), zipPath));
+            File.Delete(zipPath);
 
             string intro = DefectReporterStringProvider.Instance.AppStringProvider.GetString("STR_EmailMessageWithoutScreenshot");
             Assert.Contains("{0} has encountered a problem", intro);

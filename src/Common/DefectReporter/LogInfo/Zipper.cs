@@ -44,13 +44,15 @@ namespace Keysight.BenchVue.Common.DefectReporter.LogInfo
                 // -------------------------- 
                 foreach (string cFile in files)
                 {
-                    // The first exception stops the loop, but files added before it are kept and
-                    // the package is still closed.
+                    // The first exception stops the loop; the package is closed and the exception
+                    // is passed on to the caller.
                     AddFileToZip(zip, cFile);
                 }
             }
             catch (Exception)
             {
+                zip.Close();
+                throw;
             }
             // Close Zip File 
             // -------------- 
