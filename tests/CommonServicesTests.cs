@@ -236,6 +236,20 @@ namespace Keysight.BenchVue.Tests
         }
 
         [Fact]
+        public void ACancellableRequestThatFailsIsAnsweredWithAnError()
+        {
+            var cm = CommunicationManager.Instance;
+            using (var server = new CancellableOperationServiceBase("Failing"))
+            {
+                server.AddSupportedOperation("Sweep", p => new ArgMap());
+                server.StartInterop();
+                var e = Assert.Throws<Keysight.CommunicationsFabric.IO.CommunicationIOException>(() =>
+                    cm.CallWait(cm.ServiceNode, CancellableOperationServiceBase.AddressFromArgMap(server.GetAddress()), "Sweep", null, 5000));
+                Assert.Contains("Sweep", e.Message);
+            }
+        }
+
+        [Fact]
         public void OldAppsGetTheBlockingChannel()
         {
             using (var channel = ApplicationCommunicationChannelFactory.GetCommunicationChannel(App.PluginName, new Version(3, 0, 0, 0)))

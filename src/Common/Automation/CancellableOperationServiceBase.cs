@@ -129,7 +129,12 @@ namespace Keysight.BenchVue.Common.Automation
                 }
                 catch (Exception e)
                 {
-                    throw new Exception(string.Format("Keysight BenchVue encountered exception {0} handling request {1}.", e.Message, svcParms.OperationId));
+                    string error = string.Format("Keysight BenchVue encountered exception {0} handling request {1}.", e.Message, svcParms.OperationId);
+                    BenchVueLogger.Instance.Log(error);
+                    if (RemoteConnection.IsConnected())
+                    {
+                        svcParms.ResponseCallback(null, error);
+                    }
                 }
             });
 
