@@ -62,11 +62,14 @@ namespace Keysight.BenchVue.Common.Automation
                     // The first idle session is reused before a new one is created.
                     if (_SessionObjects[i].ReadyForWork)
                     {
+                        // Marked busy before the lock is released, so no other request gets it.
+                        _SessionObjects[i].ReadyForWork = false;
                         return _SessionObjects[i];
                     }
                 }
 
                 var session = new ApplicationCommunicationSession();
+                session.ReadyForWork = false;
                 _SessionObjects.Add(session);
 
                 // Handlers are attached once, when the session is created.
