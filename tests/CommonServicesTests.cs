@@ -224,6 +224,10 @@ namespace Keysight.BenchVue.Tests
             Assert.IsType<NumberBenchVueAutomationProperty>(back);
             Assert.Equal(2.5, ((NumberBenchVueAutomationProperty)back).CurrentValue);
             Assert.Equal("Level", back.PropertyID);
+
+            var export = BenchVueAutomationProperty.FromArgMap(new ExportBenchVueAutomationProperty { ExportFileName = "run" }.ToArgMap());
+            Assert.Equal("run", ((ExportBenchVueAutomationProperty)export).ExportFileName);
+            Assert.Null(((ExportBenchVueAutomationProperty)export).ExportTargetType);
         }
 
         [Fact]

@@ -146,8 +146,8 @@ namespace Keysight.BenchVue.Common.Automation
             map["IncludeTime"] = this._IncludeTime;
             map["IncludeTestNumber"] = this._IncludeTestNumber;
             map["ExportDirectoryPath"] = this._ExportDirectoryPath;
-            // ExportTargetType must be set before this call because it is dereferenced here.
-            map["ExportTargetType"] = this._ExportTargetType.ToArgMap();
+            // An export target not yet set is written as null, which PropFromArgMap reads back as null.
+            map["ExportTargetType"] = this._ExportTargetType == null ? null : this._ExportTargetType.ToArgMap();
 
             ArgMap PropertiesList = new ArgMap();
             foreach (KeyValuePair<string, IBenchVueAutomationProperty> pair in this._PropertiesList)
