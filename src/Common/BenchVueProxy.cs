@@ -369,6 +369,9 @@ namespace Keysight.BenchVue.Common
                     // GetAllInterops are not affected.
                     _interopsApplications = laterApp;
                 }
+            }
+            lock (_tileLock)
+            {
                 if (_BenchTiles != null && _BenchTiles.Any())
                 {
                     IEnumerable<TileModel> notPWApps = _BenchTiles.Where(p => !p.AppID.ToLower().Contains("pathwave"));
@@ -401,6 +404,9 @@ namespace Keysight.BenchVue.Common
                 {
                     interop.PluginName = newAppPlugInId;
                 }
+            }
+            lock (_tileLock)
+            {
                 foreach (TileModel tile in _BenchTiles.Where(p => p.AppID == oldAppPlugInId))
                 {
                     tile.AppID = newAppPlugInId;
