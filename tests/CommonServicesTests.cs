@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using BackEndService;
+using Keysight.BenchVue.Common;
 using Keysight.BenchVue.Common.AppEvents;
 using Keysight.BenchVue.Common.Automation;
 using Keysight.BenchVue.Common.TypeSystem;
+using Keysight.BenchVue.Common.TypeSystem.Interop.BenchInterop2;
 using Keysight.CommunicationsFabric.Protocol;
 using Xunit;
 
@@ -250,6 +253,17 @@ namespace Keysight.BenchVue.Tests
                 var e = Assert.Throws<Keysight.CommunicationsFabric.IO.CommunicationIOException>(() =>
                     cm.CallWait(cm.ServiceNode, CancellableOperationServiceBase.AddressFromArgMap(server.GetAddress()), "Sweep", null, 5000));
                 Assert.Contains("Sweep", e.Message);
+            }
+        }
+
+        [Fact]
+        public void RemovingPathwaveKeepsTilesWithoutAnApp()
+        {
+            using (var bench = new BenchVueProxy())
+            {
+                bench.AddPWTiles(new List<TileModel> { new TileModel { AppID = "DemoApp" }, new TileModel(), new TileModel { AppID = "PathwaveApp" }, new TileModel { AppID = "OtherApp" } });
+                bench.RemovePathwaveFromBenchService();
+                Assert.Equal(new[] { "DemoApp", null, "OtherApp" }, bench.GetAllTiles().Select(t => t.AppID));
             }
         }
 

@@ -374,7 +374,7 @@ namespace Keysight.BenchVue.Common
             {
                 if (_BenchTiles != null && _BenchTiles.Any())
                 {
-                    IEnumerable<TileModel> notPWApps = _BenchTiles.Where(p => !p.AppID.ToLower().Contains("pathwave"));
+                    IEnumerable<TileModel> notPWApps = _BenchTiles.Where(p => String.IsNullOrEmpty(p.AppID) || !p.AppID.ToLower().Contains("pathwave"));
                     List<TileModel> tiles = new List<TileModel>();
                     try
                     {
