@@ -103,6 +103,19 @@ public class ExportTests : IClassFixture<LocalBesideGlobalDataManager>, IDisposa
     }
 
     [Fact]
+    public void NestedMultidimensionalDataIsExportedToAnIviFile()
+    {
+        Func<double[], BVMultidimensionalDataReadOnly> leaf = v => new BVMultidimensionalDataReadOnly(TestData.Bundle(v), null, null, "y", null);
+        var inner = new BVMultidimensionalDataReadOnly(new[] { leaf(new[] { 2.5, 3.5 }), leaf(new[] { 4.5, 5.5 }) }, null, null, "y", null);
+        var outer = new BVMultidimensionalDataReadOnly(new[] { leaf(new[] { 1.5, 7.5 }), inner }, null, null, "y", null);
+        var filter = new Keysight.BenchVue.DataManager.FileExport.IviFileExport(Path.Combine(_dir, "nested"), true);
+        filter.Export("t", outer);
+        filter.Close();
+        byte[] bytes = File.ReadAllBytes(Path.Combine(_dir, "nested.ivif"));
+        Assert.True(Holds(bytes, Doubles(2.5, 3.5)) && Holds(bytes, Doubles(4.5, 5.5)));
+    }
+
+    [Fact]
     public void ExportRequestWritesTheFile()
     {
         Proxy.Export(Document(FileExportTypeEnum.CSV, "req"));

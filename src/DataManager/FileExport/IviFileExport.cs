@@ -545,7 +545,8 @@ namespace Keysight.BenchVue.DataManager.FileExport
             try
             {
                 // Only the root call creates "MultiDimData<n>" at file root and advances
-                // _data_group_index.
+                // _data_group_index. A nested call is handed that group and writes its leaves
+                // there.
                 if (root_level_call)
                 {
                     subgroup = H5G.create(_file, "MultiDimData" + _data_group_index);
@@ -555,9 +556,9 @@ namespace Keysight.BenchVue.DataManager.FileExport
                 foreach (BVMultidimensionalDataReadOnly element in vardata.MultidimensionalData)
                 {
                     if (element.IsMultiDimensional)
-                        AddMultidimensionalDependentData(subgroup, element, ref start_index, false);
+                        AddMultidimensionalDependentData(subgroup ?? group, element, ref start_index, false);
                     else
-                        AddDataToExplicitGroup(subgroup, element.DependentData, start_index++);
+                        AddDataToExplicitGroup(subgroup ?? group, element.DependentData, start_index++);
                 }
 
                 if (root_level_call)
