@@ -95,6 +95,22 @@ public class ExportTests : IClassFixture<LocalBesideGlobalDataManager>, IDisposa
     }
 
     [Fact]
+    public void WordSkipsAnElementMaskedForItInsideAGroup()
+    {
+        var doc = new BVDocument("", Path.Combine(_dir, "grpw"), FileExportTypeEnum.Word, true);
+        var group = new GroupLayout("");
+        var hidden = new TextLayout("", "hidden");
+        hidden.MaskTheExportTarget(FileExportTypeEnum.Word);
+        group.Add(hidden);
+        group.Add(new TextLayout("", "shown"));
+        doc.Add(group);
+        Assert.Null(Export(doc).ErrorMessage);
+        string text = File.ReadAllText(Path.Combine(_dir, "grpw.docx"));
+        Assert.Contains("shown", text);
+        Assert.DoesNotContain("hidden", text);
+    }
+
+    [Fact]
     public void VariablesExportedToAnIviFileHoldTheirValues()
     {
         Proxy.ExportVariablesToFile(new[] { _a, _b }, FileExportTypeEnum.IVI, Path.Combine(_dir, "vars"));

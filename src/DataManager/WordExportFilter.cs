@@ -341,8 +341,11 @@ namespace Keysight.BenchVue.DataManager
                 var groupLayout = oLayoutData as FileExport.GroupLayoutData;
                 foreach (var onlayoutdata in groupLayout.LayoutElementData)
                 {
-                    // Throws KeyNotFoundException if CompileLayoutPosition did not record this
-                    // element.
+                    // Masked elements are skipped, as CompileLayoutPosition did not record them.
+                    if (onlayoutdata.layoutElement.IsTargetMasked(FileExportTypeEnum.Word) == true)
+                    {
+                        continue;
+                    }
                     var newrange = _Layout2Range[onlayoutdata.GetHashCode()];
                     SerializeLayout(onlayoutdata, newrange);
                     // Cancellation is checked after each child and skips the remaining siblings.
