@@ -166,6 +166,16 @@ public class ExportTests : IClassFixture<LocalBesideGlobalDataManager>, IDisposa
     }
 
     [Fact]
+    public void AFinishedOrFailedExportReleasesItsService()
+    {
+        DataExportOperation done = Export(Document(FileExportTypeEnum.CSV, "out"));
+        DataExportOperation failed = Export(Document(FileExportTypeEnum.CSV, Path.Combine("nofolder", "out")));
+        Assert.True(done.IsComplete && failed.ErrorMessage != null);
+        foreach (DataExportOperation op in new[] { done, failed })
+            Assert.Null(Keysight.CommunicationsFabric.Protocol.CommunicationDirectory.GetInstance().FindServiceByName(op.ServiceName, "service"));
+    }
+
+    [Fact]
     public void EveryFilterRefusesAKeptFileWithTheCause()
     {
         // All five run at once, so the aborted status following each refusal has time to arrive.

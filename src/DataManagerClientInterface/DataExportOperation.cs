@@ -229,6 +229,7 @@ namespace Keysight.BenchVue.DataManagerClientInterface
             {
                 _aborted = true;
                 _error_message = replyArgs.GetException().Message;
+                _cm.RemoveService(_serviceName, GetServiceHandler);
                 exportCompleteEvent.Set();
                 // throw same exception as in DataManager backend process
                 throw replyArgs.GetException();
@@ -355,6 +356,9 @@ namespace Keysight.BenchVue.DataManagerClientInterface
                                 _error_message = payload.GetException().Message;
                             }
                         }                            
+                        // The operation has ended, so its service is released and the manager no
+                        // longer keeps this object alive.
+                        _cm.RemoveService(_serviceName, GetServiceHandler);
                         exportCompleteEvent.Set();
                     }
                     break;
@@ -364,6 +368,7 @@ namespace Keysight.BenchVue.DataManagerClientInterface
                         // Waiters are released before the cleanup call, so WaitUntilFinished can
                         // return while cleanup is still pending.
                         _is_all_done = true;                    
+                        _cm.RemoveService(_serviceName, GetServiceHandler);
                         exportCompleteEvent.Set();
 
                         ArgMap theArgs = new ArgMap();
