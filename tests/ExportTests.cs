@@ -132,6 +132,19 @@ public class ExportTests : IClassFixture<LocalBesideGlobalDataManager>, IDisposa
     }
 
     [Fact]
+    public void TwoSweptVariablesAreExportedToOneIviFile()
+    {
+        var doc = new BVDocument("", Path.Combine(_dir, "sweeps"), FileExportTypeEnum.IVI, true);
+        foreach (string name in new[] { "ab", "ba" })
+        {
+            var layout = new VariableLayout();
+            layout.AddVariable(Proxy.CreateVariable(_ds, name, Proxy.CreateData(_ds, "s" + name, TestData.Bundle(0, 1)), new BVVarArray(new[] { _a, _b })), "x", new[] { "a", "b" });
+            doc.Add(layout);
+        }
+        Assert.Null(Export(doc).ErrorMessage);
+    }
+
+    [Fact]
     public void ExportRequestWritesTheFile()
     {
         Proxy.Export(Document(FileExportTypeEnum.CSV, "req"));

@@ -619,9 +619,9 @@ namespace Keysight.BenchVue.DataManager.FileExport
                 // Step 4: Is it multidimensional?
                 if (vardata.IsMultiDimensional)
                 {
-                    // Multidimensional dependent data goes under "MultidimensionalData" at file
-                    // root, not under the trace's "Dependent" group.
-                    multi_dim_group = H5G.create(_file, "MultidimensionalData");
+                    // Multidimensional dependent data goes under "MultidimensionalData" in the
+                    // trace group, not under the trace's "Dependent" group.
+                    multi_dim_group = H5G.create(trace_group, "MultidimensionalData");
 
                     Int32 index = 0;
                     AddMultidimensionalDependentData(multi_dim_group, vardata, ref index, true);
