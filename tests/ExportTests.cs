@@ -131,14 +131,18 @@ public class ExportTests : IClassFixture<LocalBesideGlobalDataManager>, IDisposa
         Assert.True(Holds(bytes, Doubles(2.5, 3.5)) && Holds(bytes, Doubles(4.5, 5.5)));
     }
 
-    [Fact]
-    public void TwoSweptVariablesAreExportedToOneIviFile()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void TwoSweptVariablesAreExportedToOneIviFile(bool secondOverItsOwnX)
     {
+        // With its own x, the second sweep's elements differ in independent data, so each sweep gets a cell group.
+        VarHandle second = secondOverItsOwnX ? Proxy.CreateVariable(_ds, "c", Proxy.CreateData(_ds, "xc", TestData.Bundle(5, 6, 7)), Proxy.CreateData(_ds, "yc", TestData.Bundle(4, 5, 6))) : _b;
         var doc = new BVDocument("", Path.Combine(_dir, "sweeps"), FileExportTypeEnum.IVI, true);
         foreach (string name in new[] { "ab", "ba" })
         {
             var layout = new VariableLayout();
-            layout.AddVariable(Proxy.CreateVariable(_ds, name, Proxy.CreateData(_ds, "s" + name, TestData.Bundle(0, 1)), new BVVarArray(new[] { _a, _b })), "x", new[] { "a", "b" });
+            layout.AddVariable(Proxy.CreateVariable(_ds, name, Proxy.CreateData(_ds, "s" + name, TestData.Bundle(0, 1)), new BVVarArray(new[] { _a, second })), "x", new[] { "a", "b" });
             doc.Add(layout);
         }
         Assert.Null(Export(doc).ErrorMessage);

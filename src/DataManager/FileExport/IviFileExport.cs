@@ -510,6 +510,7 @@ namespace Keysight.BenchVue.DataManager.FileExport
                         // The reference dataset is named by the current index inside group. Its
                         // targets live in the cell group at file root.
                         CreateIndependentCellGroup(group, vardata, "CellGroup" + _cell_group_index.ToString(), index.ToString());
+                        _cell_group_index++;
                         index++;
                         using_a_virtual_cell_group = true;
                     }
