@@ -149,6 +149,22 @@ public class ExportTests : IClassFixture<LocalBesideGlobalDataManager>, IDisposa
     }
 
     [Fact]
+    public void SweptDataWithUnitsAndTimesIsExportedToAnIviFile()
+    {
+        Func<double, BVMultidimensionalDataReadOnly> leaf = v =>
+        {
+            BVDataBundle b = TestData.Bundle(v);
+            b.Add(Units.CreateInstance(UnitEnum.DCVolt, 1));
+            b.Add(Timestamp.CreateInstance(new DateTime(2021, 3, 4)));
+            return new BVMultidimensionalDataReadOnly(b, null, null, "y", null);
+        };
+        var filter = new Keysight.BenchVue.DataManager.FileExport.IviFileExport(Path.Combine(_dir, "units"), true);
+        filter.Export("t", new BVMultidimensionalDataReadOnly(new[] { leaf(1.5), leaf(2.5) }, null, null, "y", null));
+        filter.Close();
+        Assert.True(Holds(File.ReadAllBytes(Path.Combine(_dir, "units.ivif")), Doubles(2.5)));
+    }
+
+    [Fact]
     public void ExportRequestWritesTheFile()
     {
         Proxy.Export(Document(FileExportTypeEnum.CSV, "req"));

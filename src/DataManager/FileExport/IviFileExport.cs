@@ -215,8 +215,8 @@ namespace Keysight.BenchVue.DataManager.FileExport
 
         /// <summary>
         /// With index -1 the dataset is named "Data", otherwise "Data&lt;index&gt;", so several
-        /// items can share one group. "IviTimestamp" and "IviUnit" are created by fixed name on the
-        /// group itself.
+        /// items can share one group. "IviTimestamp" and "IviUnit" are created on the group itself
+        /// and take the same index suffix.
         /// </summary>
         private void AddDataToExplicitGroup(H5GroupId group, BVDataBundle data, Int32 index = -1)
         {
@@ -242,7 +242,7 @@ namespace Keysight.BenchVue.DataManager.FileExport
                 {
                     Timestamp td = data.Get<Timestamp>();
                     // Only the first timestamp of the bundle is written.
-                    AddTimestampAttributeToGroup(group, "IviTimestamp", (Timestamp.TimestampSingle)td.ItemAtIndex(0));
+                    AddTimestampAttributeToGroup(group, index == -1 ? "IviTimestamp" : "IviTimestamp" + index.ToString(), (Timestamp.TimestampSingle)td.ItemAtIndex(0));
                 }
 
                 // Unit                type::metadata::Units
@@ -261,7 +261,7 @@ namespace Keysight.BenchVue.DataManager.FileExport
                 if (data.ContainsMetadata<Units>())
                 {
                     Units units = data.Get<Units>();
-                    child = H5G.create(group, "IviUnit");
+                    child = H5G.create(group, index == -1 ? "IviUnit" : "IviUnit" + index.ToString());
                     HDF5InterfaceHelper.AddStringAttribute(child, "IviSchema", "IviUnit");
                     HDF5InterfaceHelper.AddStringAttribute(child, "IviSchemaVersion", "1.0.0");
                     // Only the unit at index 0 is written.
