@@ -149,6 +149,17 @@ public class ExportTests : IClassFixture<LocalBesideGlobalDataManager>, IDisposa
     }
 
     [Fact]
+    public void NestedSweepsWithTheirXAreExportedToAnIviFile()
+    {
+        Func<double, BVMultidimensionalDataReadOnly> leaf = v => new BVMultidimensionalDataReadOnly(TestData.Bundle(v, v), TestData.Bundle(0, 1), null, "y", "x");
+        Func<BVMultidimensionalDataReadOnly> inner = () => new BVMultidimensionalDataReadOnly(new[] { leaf(1.5), leaf(2.5) }, TestData.Bundle(0, 1), null, "y", "s");
+        var filter = new Keysight.BenchVue.DataManager.FileExport.IviFileExport(Path.Combine(_dir, "nestedx"), true);
+        filter.Export("t", new BVMultidimensionalDataReadOnly(new[] { inner(), inner() }, TestData.Bundle(0, 1), null, "y", "t"));
+        filter.Close();
+        Assert.True(Holds(File.ReadAllBytes(Path.Combine(_dir, "nestedx.ivif")), Doubles(2.5, 2.5)));
+    }
+
+    [Fact]
     public void SweptDataWithUnitsAndTimesIsExportedToAnIviFile()
     {
         Func<double, BVMultidimensionalDataReadOnly> leaf = v =>

@@ -398,10 +398,10 @@ namespace Keysight.BenchVue.DataManager.FileExport
 
         /// <summary>
         /// Unless recurse_only is set, first writes vardata's own independent data as trace
-        /// subgroup index, or a generated item when it has none. index is passed by value, so
-        /// increments here never reach the caller or sibling calls.
+        /// subgroup index, or a generated item when it has none. index is shared by ref across the
+        /// recursion, so nested calls and their siblings each take the next free name in group.
         /// </summary>
-        private void AddMultidimensionalIndependentData(H5GroupId group, BVMultidimensionalDataReadOnly vardata, Int32 index, bool recurse_only)
+        private void AddMultidimensionalIndependentData(H5GroupId group, BVMultidimensionalDataReadOnly vardata, ref Int32 index, bool recurse_only)
         {
             H5GroupId subgroup = null;
             bool using_a_virtual_cell_group = false;
@@ -519,7 +519,7 @@ namespace Keysight.BenchVue.DataManager.FileExport
                     // multidimensional.
                     foreach (BVMultidimensionalDataReadOnly independent_data in vardata.MultidimensionalData)
                     {
-                        AddMultidimensionalIndependentData(group, independent_data, index, using_a_virtual_cell_group);
+                        AddMultidimensionalIndependentData(group, independent_data, ref index, using_a_virtual_cell_group);
                     }
                 }
             }
@@ -638,9 +638,10 @@ namespace Keysight.BenchVue.DataManager.FileExport
                 if (vardata.IndependentData != null)
                 {
                     independent = H5G.create(trace_group, "Independent");
+                    Int32 index = 0;
 
                     if (vardata.IsMultiDimensional)
-                        AddMultidimensionalIndependentData(independent, vardata, 0, false);
+                        AddMultidimensionalIndependentData(independent, vardata, ref index, false);
                     else
                         AddDataToTraceGroup(independent, vardata.IndependentData, 0);
                 }
