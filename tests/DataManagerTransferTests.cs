@@ -2,10 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
+using Keysight.BenchVue.DataManager;
 using Keysight.BenchVue.DataManagerClientInterface;
 using Keysight.BenchVue.DataManagerShared;
 using Xunit;
+using DM = Keysight.BenchVue.DataManager.DataManager;
 using Proxy = Keysight.BenchVue.DataManagerClientInterface.DataManagerClientProxy;
 
 /// <summary>
@@ -70,6 +73,25 @@ public class DataManagerTransferTests : IClassFixture<LocalDataManager>, IDispos
         Task appends = Task.Run(() => { for (int i = 0; i < 40; i++) Proxy.AppendData(y, TestData.Bundle(1)); });
         Assert.True(appends.Wait(TimeSpan.FromSeconds(20)), "appends deadlocked");
         Assert.Equal(200040, Proxy.GetVariableData(e, true).DependentData.GetData().NumElements);
+    }
+
+    [Fact]
+    public void LongTransferFinishDoesNotDeadlockWithASnapshotTakenUnderTheSnapshotLock()
+    {
+        var d = new Data(0, null, "y");
+        d.StartLongDataTransfer(0, true);
+        d.ContinueLongDataTransfer(TestData.Bundle(1, 2));
+        Task finish, snapshot;
+        lock (DM.SnapshotLock)
+        {
+            finish = Task.Run(() => d.FinishLongDataTransfer());
+            Thread.Sleep(200);
+            snapshot = Task.Run(() => d.GetSnapshot());
+            Assert.True(snapshot.Wait(5000), "snapshot deadlocked with the finish");
+        }
+        Assert.True(finish.Wait(5000));
+        Assert.Equal(2, d.NumDataItems);
+        d.Dispose();
     }
 
     [Fact]

@@ -722,6 +722,7 @@ namespace Keysight.BenchVue.DataManager
                 throw new DataManagerException(DataManagerException.ErrorNumberEnum.badDataTransferFinishSequence, "Tried to finish data transfer to a data object that isn't currently accepting data.");
             }
 
+            lock (DataManager.SnapshotLock)
             lock (_lock_object)
             {
                 // The whole incoming bundle goes through the same queue as a single append or
