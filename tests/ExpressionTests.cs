@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using HDF5DotNet;
+using Keysight.BenchVue.DataManager;
 using Keysight.BenchVue.DataManagerShared;
 using Xunit;
 using Proxy = Keysight.BenchVue.DataManagerClientInterface.DataManagerClientProxy;
@@ -118,6 +120,25 @@ public class ExpressionTests : IClassFixture<LocalBesideGlobalDataManager>, IDis
         Proxy.CreateExpression(_ds, "bad2", "a*+b");
         Proxy.DeleteVariable(bad);
         Assert.Equal(new[] { "bad2" }, Proxy.GetExpressionList(_ds));
+    }
+
+    [Fact]
+    public void ExpressionWhoseSaveFailsStillHasUnsavedData()
+    {
+        string path = Path.Combine(_dir, "readonly.h5");
+        H5F.close(H5F.create(path, H5F.CreateMode.ACC_TRUNC));
+        H5FileId file = H5F.open(path, H5F.OpenMode.ACC_RDONLY);
+        var e = new Expression("e", "a*2", 0, null, false) { HasNewUnsavedData = true };
+        try
+        {
+            Assert.ThrowsAny<Exception>(() => e.SaveToHDF5(file));
+        }
+        finally
+        {
+            H5F.close(file);
+        }
+        Assert.True(e.HasNewUnsavedData);
+        Assert.False(e.HasBeenSavedOnce);
     }
 
     [Theory]

@@ -687,9 +687,9 @@ namespace Keysight.BenchVue.DataManager
                 {
                     HDF5DotNet.H5S.close(spaceid);
                 }
-                this.HasNewUnsavedData = false;
-                this.HasBeenSavedOnce = true;
             }
+            this.HasNewUnsavedData = false;
+            this.HasBeenSavedOnce = true;
         }
 
         internal static bool GetVisibilityFlagFromHDF5(HDF5DotNet.H5GroupId group)
