@@ -95,6 +95,17 @@ public class DataManagerTransferTests : IClassFixture<LocalDataManager>, IDispos
     }
 
     [Fact]
+    public void DisposeDuringALongTransferLetsTheTransferBeAborted()
+    {
+        var d = new Data(0, null, "y");
+        d.StartLongDataTransfer(0, true);
+        Task dispose = Task.Run(() => d.Dispose());
+        Thread.Sleep(200);
+        Assert.True(Task.Run(() => d.AbortLongDataTransfer()).Wait(5000), "abort waited for the dispose");
+        Assert.True(dispose.Wait(5000));
+    }
+
+    [Fact]
     public void ExpressionOverAnExpressionStillBeingEvaluatedIsEvaluated()
     {
         Proxy.CreateVariable(_ds, "v", Proxy.CreateData(_ds, "x", TestData.Bundle(0, 1)), Proxy.CreateData(_ds, "y", TestData.Bundle(1, 2)));

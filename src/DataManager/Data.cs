@@ -336,8 +336,8 @@ namespace Keysight.BenchVue.DataManager
 
 				// we need to wait until any outstanding sends to people
 				// have been completed.
-				if (_data_transfer_in_progress)
-					System.Threading.SpinWait.SpinUntil(() => { return !_data_transfer_in_progress; });
+				while (_data_transfer_in_progress)
+					System.Threading.Monitor.Wait(_lock_object, 1);
 
                 if (disposing)
                 {
