@@ -77,13 +77,33 @@ namespace Keysight.BenchVue.DataManager
             // The thread starts before the constructor returns, so sending may already be under
             // way when the caller gets the object. IsBackground keeps it from holding the process
             // open.
-            _sending_thread = new System.Threading.Thread(() => this.Start());
+            _sending_thread = new System.Threading.Thread(() =>
+            {
+                // A DataManagerException out of Start comes before any finalize (the receiver was
+                // not ready in time), so it is sent in the finalize. If that call fails as well,
+                // there is nowhere left to report to.
+                try
+                {
+                    this.Start();
+                }
+                catch (DataManagerShared.DataManagerException e)
+                {
+                    var resultParams = new Protocol.ArgMap();
+                    resultParams.AddException(e);
+                    try
+                    {
+                        Protocol.CommunicationManager.Instance.CallWait(Protocol.CommunicationManager.Instance.ServiceNode, _receiving_service_name, "BVAsyncCommandFinalize", resultParams);
+                    }
+                    catch { }
+                }
+            });
             _sending_thread.IsBackground = true;
             _sending_thread.Start();
         }
 
         /// <summary>
-        /// Waits up to 60000 ms (60 s) for the receiver, then throws on this background thread.
+        /// Waits up to 60000 ms (60 s) for the receiver, then throws; the thread started in the
+        /// constructor sends that exception to the receiver in the finalize.
         /// </summary>
         private void Start()
         {
