@@ -783,15 +783,19 @@ namespace Keysight.BenchVue.Common.ChartControl
         {
             Matrix retMatrix = inputMatrix;
             Point translation = new Point();
+            Point scale = new Point();
+            // X is scaled from the same range it is translated by.
             if (XAxisDataType == XAxisDataType.Double)
             {
                 if (horizontalAxisScale == null)
                 {
                     translation.X = -(StartX + SpanX / 2);
+                    scale.X = gridBase.HorizontalScale / HorizontalScale;
                 }
                 else
                 {
                     translation.X = -(horizontalAxisScale.Start + horizontalAxisScale.Span / 2);
+                    scale.X = gridBase.SpanX / horizontalAxisScale.Span;
                 }
             }
             else if (XAxisDataType == XAxisDataType.Long)
@@ -799,10 +803,12 @@ namespace Keysight.BenchVue.Common.ChartControl
                 if (horizontalAxisScaleLong == null)
                 {
                     translation.X = -(StartXLong + SpanXLong / 2);
+                    scale.X = gridBase.SpanX / SpanXLong;
                 }
                 else
                 {
                     translation.X = -(horizontalAxisScaleLong.Start + horizontalAxisScaleLong.Span / 2);
+                    scale.X = gridBase.SpanX / horizontalAxisScaleLong.Span;
                 }
             }
             else
@@ -819,29 +825,6 @@ namespace Keysight.BenchVue.Common.ChartControl
             }
 
             retMatrix.Translate(translation.X, translation.Y);
-            Point scale = new Point();
-            if (XAxisDataType == XAxisDataType.Double)
-            {
-                if (horizontalAxisScale == null)
-                {
-                    scale.X = gridBase.HorizontalScale / HorizontalScale;
-                }
-                else
-                {
-                    scale.X = gridBase.SpanX / horizontalAxisScale.Span;
-                }
-            }
-            else if (XAxisDataType == XAxisDataType.Long)
-            {
-                if (horizontalAxisScaleLong == null)
-                {
-                    scale.X = gridBase.SpanX / SpanXLong;
-                }
-                else
-                {
-                    scale.X = gridBase.SpanX / horizontalAxisScaleLong.Span;
-                }
-            }
             if (!IsYAxisSameForAllTraces)
             {
                 scale.Y = gridBase.verticalScale / verticalScale;
