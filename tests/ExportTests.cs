@@ -123,12 +123,14 @@ public class ExportTests : IClassFixture<LocalBesideGlobalDataManager>, IDisposa
     {
         Func<double[], BVMultidimensionalDataReadOnly> leaf = v => new BVMultidimensionalDataReadOnly(TestData.Bundle(v), null, null, "y", null);
         var inner = new BVMultidimensionalDataReadOnly(new[] { leaf(new[] { 2.5, 3.5 }), leaf(new[] { 4.5, 5.5 }) }, null, null, "y", null);
-        var outer = new BVMultidimensionalDataReadOnly(new[] { leaf(new[] { 1.5, 7.5 }), inner }, null, null, "y", null);
+        // With a sweep axis, the elements' own axes go to a cell group: the leaf's is 0..2 (start 0, step 1, 3 points).
+        var outer = new BVMultidimensionalDataReadOnly(new[] { leaf(new[] { 1.5, 7.5, 9.5 }), inner }, TestData.Bundle(0, 1), null, "y", "s");
         var filter = new Keysight.BenchVue.DataManager.FileExport.IviFileExport(Path.Combine(_dir, "nested"), true);
         filter.Export("t", outer);
         filter.Close();
         byte[] bytes = File.ReadAllBytes(Path.Combine(_dir, "nested.ivif"));
         Assert.True(Holds(bytes, Doubles(2.5, 3.5)) && Holds(bytes, Doubles(4.5, 5.5)));
+        Assert.True(Holds(bytes, new long[] { 0, 1, 3 }.SelectMany(BitConverter.GetBytes).ToArray()));
     }
 
     [Theory]

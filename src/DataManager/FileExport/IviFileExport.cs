@@ -360,13 +360,12 @@ namespace Keysight.BenchVue.DataManager.FileExport
                     {
                         BVDataItem item;
 
-                        // The generated item's length comes from vardata, not from the element:
-                        // its sub-element count when multidimensional, else its DependentData
-                        // element count.
-                        if (vardata.IsMultiDimensional)
-                            item = BVDataItem.CreateDataItem(0, 1, (long)vardata.MultidimensionalData.Length);
+                        // The generated item's length comes from the element: its sub-element
+                        // count when multidimensional, else its DependentData element count.
+                        if (independen_element.IsMultiDimensional)
+                            item = BVDataItem.CreateDataItem(0, 1, (long)independen_element.MultidimensionalData.Length);
                         else
-                            item = BVDataItem.CreateDataItem(0, 1, vardata.DependentData.GetData().NumElements);
+                            item = BVDataItem.CreateDataItem(0, 1, independen_element.DependentData.GetData().NumElements);
 
                         dataset = item.SaveToHDF5Dataset(subgroup, count.ToString(), true);
                         H5D.close(dataset);
