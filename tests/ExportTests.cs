@@ -103,6 +103,12 @@ public class ExportTests : IClassFixture<LocalBesideGlobalDataManager>, IDisposa
         hidden.MaskTheExportTarget(FileExportTypeEnum.Word);
         group.Add(hidden);
         group.Add(new TextLayout("", "shown"));
+        // A subgroup with nothing unmasked below it takes no cell either.
+        var allHidden = new GroupLayout("");
+        var hiddenToo = new TextLayout("", "hidden");
+        hiddenToo.MaskTheExportTarget(FileExportTypeEnum.Word);
+        allHidden.Add(hiddenToo);
+        group.Add(allHidden);
         doc.Add(group);
         Assert.Null(Export(doc).ErrorMessage);
         string text = File.ReadAllText(Path.Combine(_dir, "grpw.docx"));

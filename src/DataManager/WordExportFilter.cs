@@ -81,7 +81,8 @@ namespace Keysight.BenchVue.DataManager
                 CompileLayoutPosition(_Data, _docRange);
                 foreach (var onelayoutdata in _Data.LayoutElementData)
                 {
-                    if (onelayoutdata.layoutElement.IsTargetMasked(FileExportTypeEnum.Word) == true)
+                    if (onelayoutdata.layoutElement.IsTargetMasked(FileExportTypeEnum.Word) == true
+                        || (onelayoutdata is FileExport.GroupLayoutData && GetValidLayoutDataCount(onelayoutdata as FileExport.GroupLayoutData) == 0))
                     {
                         continue;
                     }
@@ -233,11 +234,14 @@ namespace Keysight.BenchVue.DataManager
             }
 
             _Layout2Range[oGroupLayout.GetHashCode()] = oRange;
-            // Only unmasked elements advance nCount, so masked ones leave no empty cell.
+            // Only unmasked elements advance nCount, so masked ones leave no empty cell. A group
+            // with nothing unmasked below it is skipped too, as GetValidLayoutDataCount gave it no
+            // cell.
             var nCount = 1;
             foreach (var onelayoutdata in oGroupLayout.LayoutElementData)
             {
-                if (onelayoutdata.layoutElement.IsTargetMasked(FileExportTypeEnum.Word) == true)
+                if (onelayoutdata.layoutElement.IsTargetMasked(FileExportTypeEnum.Word) == true
+                    || (onelayoutdata is FileExport.GroupLayoutData && GetValidLayoutDataCount(onelayoutdata as FileExport.GroupLayoutData) == 0))
                 {
                     continue;
                 }
@@ -341,8 +345,10 @@ namespace Keysight.BenchVue.DataManager
                 var groupLayout = oLayoutData as FileExport.GroupLayoutData;
                 foreach (var onlayoutdata in groupLayout.LayoutElementData)
                 {
-                    // Masked elements are skipped, as CompileLayoutPosition did not record them.
-                    if (onlayoutdata.layoutElement.IsTargetMasked(FileExportTypeEnum.Word) == true)
+                    // Masked elements and groups with nothing unmasked below them are skipped, as
+                    // CompileLayoutPosition did not record them.
+                    if (onlayoutdata.layoutElement.IsTargetMasked(FileExportTypeEnum.Word) == true
+                        || (onlayoutdata is FileExport.GroupLayoutData && GetValidLayoutDataCount(onlayoutdata as FileExport.GroupLayoutData) == 0))
                     {
                         continue;
                     }
