@@ -228,6 +228,13 @@ public class ExportTests : IClassFixture<LocalBesideGlobalDataManager>, IDisposa
     }
 
     [Fact]
+    public void AbortBeforeTheStartedCallbackReturns()
+    {
+        var op = new DataExportOperation(_ds, FileExportTypeEnum.CSV, Path.Combine(_dir, "out"), false);
+        Assert.True(System.Threading.Tasks.Task.Run(() => op.Abort()).Wait(10000));
+    }
+
+    [Fact]
     public void EveryFilterRefusesAKeptFileWithTheCause()
     {
         // All five run at once, so the aborted status following each refusal has time to arrive.

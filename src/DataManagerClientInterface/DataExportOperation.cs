@@ -237,13 +237,14 @@ namespace Keysight.BenchVue.DataManagerClientInterface
         }
 
         /// <summary>
-        /// Aborts an BeginExportDataUsingInbuiltLayout operation. Will only work if called between start completion and AllDone. It blocks until an abort response is received from the back-end DataManager method
+        /// Aborts an BeginExportDataUsingInbuiltLayout operation. Will only work if called between start completion and AllDone. It blocks until the operation ends, normally with an abort response from the back-end DataManager method
         /// </summary>
         public void Abort()
         {
-            // After the completed callback there is nothing to abort, so the data manager is not
+            // Before the started callback there is no thread id to name the export by, and after
+            // the completed callback there is nothing to abort, so the data manager is not
             // contacted.
-            if (IsComplete)
+            if (IsComplete || !IsExportStarted)
             {
                 return;
             }
@@ -256,8 +257,8 @@ namespace Keysight.BenchVue.DataManagerClientInterface
             // Note that command response is not processed internally and such waits for timeout or response handler is accessed
             DataManagerClientProxy.CallDataManager(_cm, _dsHandle.GetHostingDataManagerService, "AbortExportDataUsingInbuiltLayout", theArgs);
 
-            // Spin until the operation is flagged as aborted
-            SpinWait.SpinUntil(() =>{ return _aborted; });
+            // Wait until the operation ends: aborted, or completed or failed before the abort reached it
+            exportCompleteEvent.WaitOne();
             exportCompleteEvent.Set();
         }
 
