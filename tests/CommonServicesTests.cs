@@ -273,5 +273,33 @@ namespace Keysight.BenchVue.Tests
             using (var channel = ApplicationCommunicationChannelFactory.GetCommunicationChannel(App.PluginName, new Version(3, 0, 0, 0)))
                 Assert.IsType<NonCancellableAppCommChannel>(channel);
         }
+
+        [Fact]
+        public void ASecondCallDoneAtOnceGetsItsOwnSessionsResult()
+        {
+            // The app replies with a new session per call and reports Done without the result: after
+            // 500 ms the first time, at once the second.
+            var cm = CommunicationManager.Instance;
+            string app = "SessionApp" + Guid.NewGuid().ToString("N");
+            int calls = 0;
+            cm.AddService(app, (path, op, payload) =>
+            {
+                int n = Interlocked.Increment(ref calls);
+                string channelName = payload.GetString("AppCommunicationChannelName");
+                cm.AddService(app + n, (p2, op2, pl2) => { var m = new ArgMap { { "v", n } }; AppStatusHelper.ToArgMap(ApplicationCommunicationSessionStatus.Ok, m); return m; });
+                ThreadPool.QueueUserWorkItem(_ =>
+                {
+                    Thread.Sleep(n == 1 ? 500 : 0);
+                    using (var channel = new AppCommunicationChannelProxy(channelName))
+                        channel.ReportProgress(ApplicationCommunicationSessionStatus.Done);
+                });
+                return new ArgMap { { "AppSessionId", app + n } };
+            });
+            using (var channel = ApplicationCommunicationChannelFactory.GetCommunicationChannel(app, new Version(3, 1)))
+            {
+                Assert.Equal(1L, Convert.ToInt64(channel.CallWait("Run", null)["v"]));
+                Assert.Equal(2L, Convert.ToInt64(channel.CallWait("Run", null)["v"]));
+            }
+        }
     }
 }

@@ -280,7 +280,7 @@ namespace Keysight.BenchVue.Common.Automation
             {
                 if (_CurrentSession == null)
                 {
-                    // A proxy is made here only if none exists yet for this channel.
+                    // A proxy is made here only if none exists yet for this call.
                     _CurrentSession = new ApplicationCommunicationSessionProxy(_CurrentSessionId);
                 }
 
@@ -452,6 +452,7 @@ namespace Keysight.BenchVue.Common.Automation
                 // CancelOperationInProgress sends a cancel.
                 ApplicationStatus = ApplicationCommunicationSessionStatus.Ok;
                 Result = null;
+                _CurrentSession = null;
 
                 if (timeout == null)
                 {
