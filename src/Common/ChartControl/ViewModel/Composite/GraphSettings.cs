@@ -205,7 +205,7 @@ namespace Keysight.BenchVue.Common.ChartControl.ViewModel.Composite
                 }
                 else if (ChartReference.selectedChartObjects.Count <= 0)
                 {
-                    return ChartReference.StartY + ChartReference.SpanY;
+                    return ChartReference.StartY;
                 }
                 else
                 {
@@ -299,7 +299,7 @@ namespace Keysight.BenchVue.Common.ChartControl.ViewModel.Composite
                 }
                 else if (ChartReference.selectedChartObjects.Count <= 0)
                 {
-                    return ChartReference.StartY;
+                    return ChartReference.StartY + ChartReference.SpanY;
                 }
                 else
                 {
