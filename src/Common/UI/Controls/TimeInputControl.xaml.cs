@@ -200,7 +200,7 @@ namespace Keysight.BenchVue.Common.UI.Controls
 
         /// <summary>
         /// Every assignment goes through SetTime, so a value outside Min/Max raises a warning and
-        /// the display falls back to LastTime.
+        /// Time falls back to LastTime while editing, else to its previous value.
         /// </summary>
         public static readonly DependencyProperty TimeProperty =
             DependencyProperty.Register("Time", 
@@ -224,6 +224,8 @@ namespace Keysight.BenchVue.Common.UI.Controls
         {
             (obj as TimeInputControl).SetTime((double)args.NewValue);
             (obj as TimeInputControl).UpdateTimeText();
+            // A rejected value is replaced by the kept one, so Time and its binding hold what is shown.
+            (obj as TimeInputControl).SetCurrentValue(TimeProperty, (obj as TimeInputControl).InternalTime);
         }
 
         public static readonly DependencyProperty IsScaleModeProperty =
@@ -342,8 +344,9 @@ namespace Keysight.BenchVue.Common.UI.Controls
         }
 
         /// <summary>
-        /// Rejects a value outside Min/Max by showing a warning and reverting to LastTime. Accepted
-        /// values only update InternalTime, not the text.
+        /// Rejects a value outside Min/Max by showing a warning and, while editing, reverting to
+        /// LastTime; otherwise InternalTime keeps its value. Accepted values only update
+        /// InternalTime, not the text.
         /// </summary>
         private void SetTime(double time)
         {
@@ -358,7 +361,10 @@ namespace Keysight.BenchVue.Common.UI.Controls
                     warningMsg = MinValueCustomWarningMessage;
                 }
                 ShowMessage(warningMsg);
-                CancelChanges();
+                if (isInEditState)
+                {
+                    CancelChanges();
+                }
             }
             else
             {
