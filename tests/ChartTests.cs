@@ -81,6 +81,19 @@ namespace Keysight.BenchVue.Tests
         }
 
         [Fact]
+        public void ReductionInitializedAgainAfterAStoreReducesAgain()
+        {
+            var reduction = Reduction(1, 4);
+            reduction.InitWithReductionFactor(2, 4, 1.0, 10.0, 10.0, 4);
+            reduction.Add(new[] { 1.0, 5.0, 2.0, 8.0 }, 0, 4);
+            Assert.Equal(new[] { 1.0, 2.0 }, reduction.MinReducedData);
+
+            reduction = Reduction(1, 4);
+            reduction.InitWithReducedDataPeriod(2.0, 4, 1.0, 10.0, 10.0, 4);
+            Assert.Equal(2, reduction.Length);
+        }
+
+        [Fact]
         public void ScaleLabelFollowsItsValueAndUnit()
         {
             var scale = new ScaleViewModel(0.002, "V");

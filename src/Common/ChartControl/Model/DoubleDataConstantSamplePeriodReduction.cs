@@ -110,14 +110,11 @@ namespace Keysight.BenchVue.Common.ChartControl.Model
                 throw new Exception("Unexpected reduction factor");
             }
 
-            // A factor of 1 or less would make buckets shorter than one sample. Once set, IsStore
-            // stays true for this instance, since no member clears it.
-            if (reductionFactor <= 1)
-            {
-                // Use a store here so calling users can still treat this as a reduction
-                // with a reductionFactor of 1
-                IsStore = true;
-            }
+            // A factor of 1 or less would make buckets shorter than one sample. Each Init sets
+            // IsStore afresh, so a later Init with a larger factor reduces again.
+            // Use a store here so calling users can still treat this as a reduction
+            // with a reductionFactor of 1
+            IsStore = reductionFactor <= 1;
 
             if (IsStore == false)
             {
@@ -163,12 +160,9 @@ namespace Keysight.BenchVue.Common.ChartControl.Model
             ReductionFactor = Period / rawDataPeriod;
             // A bucket period no longer than the input period falls back to store mode. Period is
             // then reset to rawDataPeriod.
-            if (ReductionFactor <= 1)
-            {
-                // Use a store here so calling users can still treat this as a reduction
-                // with a reductionFactor of 1
-                IsStore = true;
-            }
+            // Use a store here so calling users can still treat this as a reduction
+            // with a reductionFactor of 1
+            IsStore = ReductionFactor <= 1;
 
             if (IsStore == false)
             {
