@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using HDF5DotNet;
+using Keysight.BenchVue.DataManager;
 using Keysight.BenchVue.DataManagerClientInterface;
 using Keysight.BenchVue.DataManagerShared;
 using Xunit;
@@ -198,6 +200,30 @@ public class DataManagerTests : IClassFixture<LocalDataManager>, IDisposable
 
         DatasetHandle again = Restore(ds);
         Assert.Equal(new double[] { 1, 2 }, Values(Proxy.GetData(Proxy.GetDataByName(again, "y"))));
+    }
+
+    [Fact]
+    public void DataWhoseAppendFailsStillHasUnsavedData()
+    {
+        string path = Path.Combine(_dir, "readonly.h5");
+        var d = new Data(0, null, "y", TestData.Bundle(1));
+        H5FileId file = H5F.create(path, H5F.CreateMode.ACC_TRUNC);
+        d.SaveToHDF5(file);
+        H5F.close(file);
+        d.AppendData(TestData.Bundle(2));
+        file = H5F.open(path, H5F.OpenMode.ACC_RDONLY);
+        H5GroupId root = H5G.open(file, "/");
+        try
+        {
+            Assert.Throws<DataManagerException>(() => d.AppendToHDF5(root));
+        }
+        finally
+        {
+            H5G.close(root);
+            H5F.close(file);
+        }
+        Assert.True(d.HasNewUnsavedData);
+        d.Dispose();
     }
 
     [Fact]

@@ -1175,6 +1175,10 @@ namespace Keysight.BenchVue.DataManager
 						MustSaveAllData = true;
                         AppendToHDF5(group);
                     }
+                    else
+                    {
+                        throw;
+                    }
                 }
                 catch 
                 {
@@ -1190,11 +1194,9 @@ namespace Keysight.BenchVue.DataManager
             {
                 if (f != null)
                     H5G.close(f);
-                // Runs even when the append failed, so the object is marked as saved with no
-                // unsaved data either way.
-                HasNewUnsavedData = false;
-                HasBeenSavedOnce = true;
             }
+            HasNewUnsavedData = false;
+            HasBeenSavedOnce = true;
 
 			FreeMemorySpaceIfOKToSpoolAfterSave();
 		}
