@@ -227,6 +227,18 @@ public class DataManagerTests : IClassFixture<LocalDataManager>, IDisposable
     }
 
     [Fact]
+    public void AppendSavesNewMetadataOfDataWithoutValues()
+    {
+        DatasetHandle ds = Proxy.CreateDataset(_dir, "run1");
+        DataHandle d = Proxy.CreateData(ds, "m");
+        Proxy.AddMetadata(d, Description.CreateInstance("first"));
+        Proxy.SaveDataset(ds);
+        Proxy.AddMetadata(d, Description.CreateInstance("second"));
+        Proxy.AppendToSavedDataset(ds);
+        Assert.Equal("second", Proxy.GetMetadata<Description>(Proxy.GetDataByName(Restore(ds), "m")).Value);
+    }
+
+    [Fact]
     public void AsyncSaveReportsProgressToTheEnd()
     {
         DatasetHandle ds = Proxy.CreateDataset(_dir, "run1");

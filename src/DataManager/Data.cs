@@ -1123,7 +1123,9 @@ namespace Keysight.BenchVue.DataManager
 
             try
             {
-                if (HasBeenSavedOnce)
+                // Without main data there is nothing to append to: SaveToHDF5 writes the empty
+                // marker and the metadata anew.
+                if (HasBeenSavedOnce && dd != null)
                 {
 					// If the group from an earlier save cannot be opened, the catch below falls
 					// back to writing everything from scratch.
