@@ -239,6 +239,16 @@ public class DataManagerTests : IClassFixture<LocalDataManager>, IDisposable
     }
 
     [Fact]
+    public void DataWithoutValuesAllowedToSpoolIsSaved()
+    {
+        DatasetHandle ds = Proxy.CreateDataset(_dir, "run1");
+        Proxy.AllowDataToBeSpooledToDiskAfterDatasetSave(Proxy.CreateData(ds, "m"), true);
+        Proxy.SaveDataset(ds);
+        Assert.Null(Proxy.GetLastDatasetFileOperationErrorMessage(ds));
+        Assert.Contains("m", Proxy.GetDataList(Restore(ds)));
+    }
+
+    [Fact]
     public void AsyncSaveReportsProgressToTheEnd()
     {
         DatasetHandle ds = Proxy.CreateDataset(_dir, "run1");

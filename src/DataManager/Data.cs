@@ -1217,7 +1217,7 @@ namespace Keysight.BenchVue.DataManager
             {
                 // Spooling runs on a background thread so the save returns without waiting for the
                 // disk writes.
-                if (!_dataBundle.GetData().First().AllDataHasBeenSpooledToDisk)
+                if (_dataBundle.GetData().Count > 0 && !_dataBundle.GetData().First().AllDataHasBeenSpooledToDisk)
                 {
 					(new System.Threading.Thread(() =>
 						{
