@@ -1221,14 +1221,17 @@ namespace Keysight.BenchVue.DataManager
                 {
 					(new System.Threading.Thread(() =>
 						{
-							foreach (var x in _dataBundle)
+							lock (_lock_object)
 							{
-								foreach (var y in x.Value)
+								foreach (var x in _dataBundle)
 								{
-									if (!y.AllDataHasBeenSpooledToDisk)
+									foreach (var y in x.Value)
 									{
-                                        y.SpoolAllDataToDiskImmediately();
-                                    }
+										if (!y.AllDataHasBeenSpooledToDisk)
+										{
+                                            y.SpoolAllDataToDiskImmediately();
+                                        }
+									}
 								}
 							}
 						}){ IsBackground = true}).Start();
