@@ -83,6 +83,17 @@ public class DataManagerTests : IClassFixture<LocalDataManager>, IDisposable
     }
 
     [Fact]
+    public void DataOfADifferentLengthIsNotTheSame()
+    {
+        var one = new Data(0, null, "a", TestData.Bundle(1));
+        var two = new Data(0, null, "b", TestData.Bundle(1, 2));
+        Assert.False(one.ContainsTheSameDataAs(two));
+        Assert.False(two.ContainsTheSameDataAs(one));
+        one.Dispose();
+        two.Dispose();
+    }
+
+    [Fact]
     public void VariableGivesItsDataPreviewAndVisibility()
     {
         DatasetHandle ds = Proxy.CreateDataset(_dir, "run1");

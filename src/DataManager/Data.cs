@@ -62,7 +62,7 @@ namespace Keysight.BenchVue.DataManager
 
         /// <summary>
         /// Checks go from cheapest to most expensive: the same object, the same bundle, a
-        /// piece-by-piece shallow match, then an element-by-element comparison.
+        /// piece-by-piece shallow match, the element counts, then an element-by-element comparison.
         /// </summary>
         public bool ContainsTheSameDataAs(Data other)
         {
@@ -74,6 +74,9 @@ namespace Keysight.BenchVue.DataManager
 
             if (_dataBundle.DataIsAShallowCopyOf(other._dataBundle))
                 return true;
+
+            if (NumDataItems != other.NumDataItems)
+                return false;
 
             // now do it the old fashioned way
             for (long i = 0; i < NumDataItems; i++)
