@@ -52,6 +52,7 @@ public class ExpressionTests : IClassFixture<LocalBesideGlobalDataManager>, IDis
     [InlineData("-a*2+(a+b)*15e-1", new double[] { 2.5, 5, 7.5, 10 })]
     [InlineData("a*2+PI/PI", new double[] { 3, 5, 7, 9 })]
     [InlineData("a[1:2]", new double[] { 2, 3 })]
+    [InlineData("a[1:-1+3]", new double[] { 2, 3 })]
     public void OperatorsFollowArithmeticRules(string expression, double[] expected)
     {
         Assert.Equal(expected, Calc(expression));

@@ -605,9 +605,9 @@ namespace Keysight.BenchVue.DataManager.Expressions
 					continue;
 				}
 
-				// A '-' at the start, or right after + - * / or a comma, is a sign and becomes -1
-				// times the next item. This runs after function calls and before *, so -mean(x)
-				// works, and -a*b becomes (-1*a)*b.
+				// A '-' at the start, or right after + - * /, a comma or a colon, is a sign and
+				// becomes -1 times the next item. This runs after function calls and before *, so
+				// -mean(x) works, and -a*b becomes (-1*a)*b.
 				if ((String)tree[j] == "-")
 				{
 					if (j == 0)
@@ -619,7 +619,7 @@ namespace Keysight.BenchVue.DataManager.Expressions
 					{
 						if (tree[j - 1] is String)
 						{
-							if ((String)tree[j - 1] == "+" || (String)tree[j - 1] == "-" || (String)tree[j - 1] == "*" || (String)tree[j - 1] == "/" || (String)tree[j-1] == ",")
+							if ((String)tree[j - 1] == "+" || (String)tree[j - 1] == "-" || (String)tree[j - 1] == "*" || (String)tree[j - 1] == "/" || (String)tree[j-1] == "," || (String)tree[j-1] == ":")
 							{
 								tree[j] = new Multiply(new IntValue(-1), (ExpressionTreeItem)tree[j + 1]);
 								tree.RemoveRange(j + 1, 1);
