@@ -67,6 +67,7 @@ public class ExpressionTests : IClassFixture<LocalBesideGlobalDataManager>, IDis
     [InlineData("dataInIndexRange(b,1,2)", new double[] { 4, 6 })]
     [InlineData("histogram(a,3,0,6)", new double[] { 0, 1, 2, 1, 0 })]
     [InlineData("xPowerY(a*a,0.5)", new double[] { 1, 2, 3, 4 })]
+    [InlineData("xPowerY(2,3)", new double[] { 8 })]
     [InlineData("getDataBeforeAndAfterAlarm(a-1,b,1,2)", new double[] { 4, 6, 8 })]
     public void FunctionsOfEachFamilyGiveTheirValues(string expression, double[] expected)
     {

@@ -40,8 +40,9 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
         {
             IBVDataItemReadOnly firstDependent = p[0];
             IBVDataItemReadOnly secondDependent = p[1];
-            IBVDataItemReadOnly firstIndependent = indep[0];
-            IBVDataItemReadOnly secondIndependent = indep[1];
+            // indep is null when neither operand is a variable, as in xPowerY(2,3).
+            IBVDataItemReadOnly firstIndependent = indep?[0];
+            IBVDataItemReadOnly secondIndependent = indep?[1];
             double x = 0;
             double y = 0;
             bool firstConstant = false;
@@ -62,6 +63,12 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
             {
                 x = secondDependent.GetItemAsDouble(0);
                 firstConstant = true;
+            }
+
+            // Two constants give the single value y^x, with no independent data.
+            if (firstConstant && secondConstant)
+            {
+                return Atomic.CreateFromData(Math.Pow(y, x));
             }
 
             // When both operands are series, they must be non-empty, of equal length, and of
