@@ -129,6 +129,8 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
                     indexOfMax = 0;
                     for (int j = 1; j < dependent.Count() - 2; j++)
                     {
+                        if (i >= dependent[j].NumElements)
+                            continue;
                         double currentholder = dependent[j].GetItemAsDouble(i);
                         if (currentMax < currentholder)
                         {
@@ -179,6 +181,8 @@ namespace Keysight.BenchVue.DataManager.Expressions.Functions
                     indexOfMax = 0;
                     for (int j = 1; j < dependent.Count() - 2; j++)
                     {
+                        if (i >= dependent[j].NumElements)
+                            continue;
                         // Long values are compared as long here.
                         long currentholder = dependent[j].GetItemAsLong(i);
                         if (currentMax < currentholder)
