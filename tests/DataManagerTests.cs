@@ -6,6 +6,7 @@ using HDF5DotNet;
 using Keysight.BenchVue.DataManager;
 using Keysight.BenchVue.DataManagerClientInterface;
 using Keysight.BenchVue.DataManagerShared;
+using Keysight.CommunicationsFabric.Protocol;
 using Xunit;
 using static TestData;
 using DM = Keysight.BenchVue.DataManager.DataManager;
@@ -269,6 +270,15 @@ public class DataManagerTests : IClassFixture<LocalDataManager>, IDisposable
 
         Assert.Null(Proxy.GetLastDatasetFileOperationErrorMessage(ds));
         Assert.True(File.Exists(Path.Combine(_dir, "run1.hdf5")));
+    }
+
+    [Fact]
+    public void AsyncSaveWithAPathButNoNameRepliesWithAnError()
+    {
+        var args = new ArgMap();
+        args.AddDatasetHandle(Proxy.CreateDataset(_dir, "run1"));
+        args.AddPath(_dir);
+        Assert.True(_local.ServiceHandler("SaveDatasetAsync", args).ContainsError());
     }
 
     [Fact]

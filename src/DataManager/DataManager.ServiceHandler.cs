@@ -415,7 +415,8 @@ namespace Keysight.BenchVue.DataManager
                         DriveFreeBytes(Path.GetDirectoryName( ds.Name), out bytesFree);
                         if (bytesFree < MIN_DISK_SPACE_ALLOWABLE)
                         {
-                            throw new DataManagerException(DataManagerException.ErrorNumberEnum.INSUFFICIENT_DISK_SPACE_ALLOWABLE, "Saving data not allowed unless there is at least 25MBytes of space available"); 
+                            returns.AddException(new DataManagerException(DataManagerException.ErrorNumberEnum.INSUFFICIENT_DISK_SPACE_ALLOWABLE, "Saving data not allowed unless there is at least 25MBytes of space available"));
+                            break;
                         }
 
                         String path = payload.GetPath();
@@ -423,9 +424,15 @@ namespace Keysight.BenchVue.DataManager
 
                         // Check to make sure we got file and Path
                         if ((path == null) && (name != null))
-                            throw new DataManagerException(DataManagerException.ErrorNumberEnum.INVALID_ARGUMENT, "Must supply both a file and path to save a dataset");
+                        {
+                            returns.AddException(new DataManagerException(DataManagerException.ErrorNumberEnum.INVALID_ARGUMENT, "Must supply both a file and path to save a dataset"));
+                            break;
+                        }
                         if ((path != null) && (name == null))
-                            throw new DataManagerException(DataManagerException.ErrorNumberEnum.INVALID_ARGUMENT, "Must supply both a file and path to save a dataset");
+                        {
+                            returns.AddException(new DataManagerException(DataManagerException.ErrorNumberEnum.INVALID_ARGUMENT, "Must supply both a file and path to save a dataset"));
+                            break;
+                        }
 
                         // Do we have something else going on with this dataset right now?
                         if (GetDatasetFromHandle(ds).FileOperationInProgress)
@@ -440,9 +447,15 @@ namespace Keysight.BenchVue.DataManager
                         if ((path != null) && (name != null))
                         {
                             if (name.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
-                                throw new DataManagerException(DataManagerException.ErrorNumberEnum.INVALID_FUNCTION_ARGS, "Illegal characters in file name");
+                            {
+                                returns.AddException(new DataManagerException(DataManagerException.ErrorNumberEnum.INVALID_FUNCTION_ARGS, "Illegal characters in file name"));
+                                break;
+                            }
                             if (path.IndexOfAny(Path.GetInvalidPathChars()) >= 0)
-                                throw new DataManagerException(DataManagerException.ErrorNumberEnum.INVALID_FUNCTION_ARGS, "Illegal characters in path name");
+                            {
+                                returns.AddException(new DataManagerException(DataManagerException.ErrorNumberEnum.INVALID_FUNCTION_ARGS, "Illegal characters in path name"));
+                                break;
+                            }
                             if (!path.EndsWith(@"\"))
                                 path = path + @"\";
                         }
