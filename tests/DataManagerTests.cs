@@ -282,6 +282,14 @@ public class DataManagerTests : IClassFixture<LocalDataManager>, IDisposable
     }
 
     [Fact]
+    public void AbortOfAVariableRetrievalThatIsNotRunningRepliesWithAnError()
+    {
+        var args = new ArgMap();
+        args.AddThreadID(-1);
+        Assert.True(_local.ServiceHandler("AbortLongVariableRetrieval", args).ContainsError());
+    }
+
+    [Fact]
     public void RestoringAFileThatIsNotHDF5IsRefused()
     {
         File.WriteAllText(Path.Combine(_dir, "run1.hdf5"), "not hdf5");

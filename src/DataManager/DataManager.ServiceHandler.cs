@@ -2346,8 +2346,11 @@ namespace Keysight.BenchVue.DataManager
                         var threadId = payload.GetThreadID();
                         ReturnLargeVarBuffer ldbt = LargeVarRetrievalThreadList.Find(x => x.threadId == threadId);
                         if (ldbt == null)
-                            throw new DataManagerException(DataManagerException.ErrorNumberEnum.ABORT_VAR_RETRIEVAL_NOT_RUNNING,
-                                    "Tried to abort a variable retrieval that wasn't running.");
+                        {
+                            returns.AddException(new DataManagerException(DataManagerException.ErrorNumberEnum.ABORT_VAR_RETRIEVAL_NOT_RUNNING,
+                                    "Tried to abort a variable retrieval that wasn't running."));
+                            break;
+                        }
 
                         ldbt.Abort();
                         lock (LargeVarRetrievalThreadList)
