@@ -456,8 +456,7 @@ namespace Keysight.BenchVue.DataManager
                 // for a later CommitCachedData.
                 AddToCachedData(data, ActionEnum.append);
 
-                // Checking for a null owning dataset first matters, because GetHandle dereferences
-                // it.
+                // Data with no owning dataset has no handle, so it is committed at once.
                 if ((_owning_dataset == null) || !DataManager.IsPartOfUpdateSequence(this.GetHandle()))
                 {
                     _data_transfer_in_progress = true;
