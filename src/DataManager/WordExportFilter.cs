@@ -81,8 +81,7 @@ namespace Keysight.BenchVue.DataManager
                 CompileLayoutPosition(_Data, _docRange);
                 foreach (var onelayoutdata in _Data.LayoutElementData)
                 {
-                    if (onelayoutdata.layoutElement.IsTargetMasked(FileExportTypeEnum.Word) == true
-                        || (onelayoutdata is FileExport.GroupLayoutData && GetValidLayoutDataCount(onelayoutdata as FileExport.GroupLayoutData) == 0))
+                    if (GetsNoCell(onelayoutdata))
                     {
                         continue;
                     }
@@ -240,8 +239,7 @@ namespace Keysight.BenchVue.DataManager
             var nCount = 1;
             foreach (var onelayoutdata in oGroupLayout.LayoutElementData)
             {
-                if (onelayoutdata.layoutElement.IsTargetMasked(FileExportTypeEnum.Word) == true
-                    || (onelayoutdata is FileExport.GroupLayoutData && GetValidLayoutDataCount(onelayoutdata as FileExport.GroupLayoutData) == 0))
+                if (GetsNoCell(onelayoutdata))
                 {
                     continue;
                 }
@@ -298,6 +296,15 @@ namespace Keysight.BenchVue.DataManager
         }
 
         /// <summary>
+        /// An element masked for Word, or a group with nothing unmasked below it, gets no cell.
+        /// </summary>
+        private bool GetsNoCell(FileExport.LayoutData oLayoutData)
+        {
+            return oLayoutData.layoutElement.IsTargetMasked(FileExportTypeEnum.Word) == true
+                || (oLayoutData is FileExport.GroupLayoutData && GetValidLayoutDataCount(oLayoutData as FileExport.GroupLayoutData) == 0);
+        }
+
+        /// <summary>
         /// Matches on the exact runtime type, so subclasses of these types render nothing. Only
         /// leaves advance _ElementSerialized, matching TotalLayoutElements, which counts leaves
         /// only.
@@ -347,8 +354,7 @@ namespace Keysight.BenchVue.DataManager
                 {
                     // Masked elements and groups with nothing unmasked below them are skipped, as
                     // CompileLayoutPosition did not record them.
-                    if (onlayoutdata.layoutElement.IsTargetMasked(FileExportTypeEnum.Word) == true
-                        || (onlayoutdata is FileExport.GroupLayoutData && GetValidLayoutDataCount(onlayoutdata as FileExport.GroupLayoutData) == 0))
+                    if (GetsNoCell(onlayoutdata))
                     {
                         continue;
                     }
