@@ -250,8 +250,7 @@ namespace Keysight.BenchVue.DataManagerClientInterface
             }
 
             ArgMap theArgs = new ArgMap();
-            // The thread id comes from the started callback; before that callback it still holds
-            // its default of 0.
+            // The thread id comes from the started callback.
             theArgs.AddThreadID(_server_thread_id);
 
             // Note that command response is not processed internally and such waits for timeout or response handler is accessed
@@ -259,7 +258,6 @@ namespace Keysight.BenchVue.DataManagerClientInterface
 
             // Wait until the operation ends: aborted, or completed or failed before the abort reached it
             exportCompleteEvent.WaitOne();
-            exportCompleteEvent.Set();
         }
 
         /// <summary>
